@@ -1,0 +1,42 @@
+using System.Collections.Generic;
+using Assets.Scripts.WorldData.Agents;
+using Assets.Scripts.WorldData.Agents.Social.Relationships;
+using Assets.Scripts.WorldData.Phases;
+using Assets.Scripts.WorldData.Player;
+using Assets.Scripts.WorldData.Templates.Places;
+using Assets.Scripts.WorldData.Templates.Places.ScenarioEventTemplates;
+
+namespace Assets.Scripts.WorldData.Places.Data.TownEvents.Events.Interactive
+{
+    /// <summary>
+    /// Two-camp event with no option text or outcomes yet; choosing either side only triggers the
+    /// base motivation pass.
+    /// </summary>
+    public class Caravan : ChoiceEvent
+    {
+        public override AgentWorldData PivotSurvivor => null;
+        public MultiCamp Camps { get; set; }
+
+        public Caravan(BaseEventTemplate template, Location location, IEnumerable<AgentWorldData> focalAgents) : base(template, location, focalAgents)
+        {
+
+        }
+
+        public override void Initialise()
+        {
+            // Camps are split over FocalAgents in the given order, without a preferred first
+            // member.
+            Camps = new MultiCamp(FocalAgents, true, false, 1, 2);
+            UpdateIntroText("[Caravan - UPDATED TEXT - " + TimeManager.GameWorldTime + "] " + Camps);
+
+            ConfigureOptions();
+        }
+
+        public override void ConfigureOptions()
+        {
+            // Guards keep a repeated call from re-adding options 1 and 2.
+            if (!Options.ContainsKey(1)) Options.Add(1, new EventOption { Supporters = Camps.Camps[1] });
+            if (!Options.ContainsKey(2)) Options.Add(2, new EventOption { Supporters = Camps.Camps[2] });
+        }
+    }
+}

@@ -1,0 +1,36 @@
+using System;
+using System.Collections.Generic;
+using Assets.Scripts.WorldData.Agents;
+using Assets.Scripts.WorldData.Missions;
+using Assets.Scripts.WorldData.Orders.Collect.Collectables;
+using Assets.Scripts.WorldData.Orders.Missions.Defends;
+using Assets.Scripts.WorldData.Orders.Scavenge.Scavengables;
+using Assets.Scripts.WorldData.Orders.Visit.Stumble;
+using Assets.Scripts.WorldData.Orders.Visit.Stumble.Stumbles;
+using Assets.Scripts.WorldData.Places;
+using Assets.Scripts.WorldData.Places.Buildings.Locations.Repair;
+using Assets.Scripts.WorldData.Places.Districts;
+using RiskAversions = Assets.Scripts.WorldData.Orders.Missions.Mission.RiskAversions;
+
+namespace Assets.Scripts.WorldData.Player.Diary.Categories
+{
+    /// <summary>
+    /// Records an investigation, its risk setting and whether the discovery is new.
+    /// </summary>
+    public class InvestigateEntry : Entry
+    {
+        public Location TargetBuilding { get; private set; }
+        public RiskAversions Risk { get; private set; }
+        public bool IsDiscoveryFresh { get; private set; }
+
+        public InvestigateEntry(bool isFresh, Location location, RiskAversions risk, string text = null, DateTime? timestamp = null, HashSet<AgentWorldData> agentsInvolved = null)
+            : base(location, text, timestamp, agentsInvolved)
+        {
+            // TargetBuilding is always the same as the entry's Location, since both come from the
+            // same argument.
+            TargetBuilding = location;
+            Risk = risk;
+            IsDiscoveryFresh = isFresh;
+        }
+    }
+}

@@ -1,0 +1,28 @@
+using System;
+using System.Collections.Generic;
+using Assets.Scripts.WorldData.Agents;
+using Assets.Scripts.WorldData.Missions;
+using Assets.Scripts.WorldData.Orders.Collect.Collectables;
+using Assets.Scripts.WorldData.Orders.Scavenge.Scavengables;
+using Assets.Scripts.WorldData.Orders.Visit.Stumble;
+using Assets.Scripts.WorldData.Orders.Visit.Stumble.Stumbles;
+using Assets.Scripts.WorldData.Places;
+using Assets.Scripts.WorldData.Places.Districts;
+
+namespace Assets.Scripts.WorldData.Player.Diary.Categories
+{
+    /// <summary>
+    /// Holds an entry restored from save data, keeping only its recorded type name.
+    /// </summary>
+    public class LoadedEntry : Entry
+    {
+        public string EntryTypeName { get; private set; }
+
+        public LoadedEntry(string entryType, Location location, string text = null,
+            DateTime? timestamp = null, HashSet<AgentWorldData> agentsInvolved = null)
+            : base(location, text, timestamp, agentsInvolved)
+        {
+            EntryTypeName = entryType;
+        }
+    }
+}

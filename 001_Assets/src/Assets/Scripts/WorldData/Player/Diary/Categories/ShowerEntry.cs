@@ -1,0 +1,17 @@
+using System;
+using System.Collections.Generic;
+using Assets.Scripts.WorldData.Agents;
+using Assets.Scripts.WorldData.Places;
+
+namespace Assets.Scripts.WorldData.Player.Diary.Categories
+{
+    public class ShowerEntry : Entry
+    {
+        /// <summary>
+        /// A shower is recorded with only the shared entry fields.
+        /// </summary>
+        public ShowerEntry(Location location, string text = null, DateTime? timestamp = default(DateTime?), HashSet<AgentWorldData> agentsInvolved = null) : base(location, text, timestamp, agentsInvolved)
+        {
+        }
+    }
+}

@@ -1,0 +1,63 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+/// <summary>
+/// Collection helpers that choose an equality comparer by key type instead of relying on the
+/// default.
+/// </summary>
+public static class GeneralUtilities {
+	public static void Swap<T>(ref T x, ref T y) {
+		T t = y;
+		y = x;
+		x = t;
+	}
+
+	public static HashSet<T> ToHashSet<T>(this IEnumerable<T> source) {
+		// Enum keys use EnumComparer rather than the default comparer.
+		if (Dalrolin.Core.EnumComparer<T>.IsEnum) {
+			return new HashSet<T>(source, Dalrolin.Core.EnumComparer<T>.Comparer);
+		}
+
+		return new HashSet<T>(source, EqualityComparer<T>.Default);
+	}
+
+	/// <summary>
+	/// Strings compare ordinally, so case and culture never merge keys.
+	/// </summary>
+	public static HashSet<String> ToHashSet(this IEnumerable<String> source) {
+		return new HashSet<String>(source, StringComparer.Ordinal);
+	}
+
+	/// <summary>
+	/// Duplicate keys throw as in the LINQ ToDictionary this calls.
+	/// </summary>
+	public static Dictionary<TKey, TElement> ToDictionary<TSource, TKey, TElement>(this IEnumerable<TSource> source, Func<TSource, TKey> keySelector, Func<TSource, TElement> elementSelector) {
+		if (Dalrolin.Core.EnumComparer<TKey>.IsEnum) {
+			return source.ToDictionary(keySelector, elementSelector, Dalrolin.Core.EnumComparer<TKey>.Comparer);
+		}
+		return source.ToDictionary(keySelector, elementSelector, EqualityComparer<TKey>.Default);
+	}
+
+	public static Dictionary<String, TElement> ToDictionary<TSource, TElement>(this IEnumerable<TSource> source, Func<TSource, String> keySelector, Func<TSource, TElement> elementSelector) {
+		return source.ToDictionary(keySelector, elementSelector, StringComparer.Ordinal);
+	}
+
+	public static Dictionary<Type, TElement> ToDictionary<TSource, TElement>(this IEnumerable<TSource> source, Func<TSource, Type> keySelector, Func<TSource, TElement> elementSelector) {
+
+		// Type keys are compared with the comparer from ReflectionUtilities.
+		return source.ToDictionary(keySelector, elementSelector, Dalrolin.Reflection.ReflectionUtilities.TypeComparer.Comparer);
+	}
+
+	/// <summary>
+	/// Copies a dictionary, choosing the comparer by key type rather than keeping the source's own
+	/// comparer.
+	/// </summary>
+	public static Dictionary<TSource, TElement> ToDictionary<TSource, TElement>(this IDictionary<TSource, TElement> source) {
+		return ToDictionary<KeyValuePair<TSource, TElement>, TSource, TElement>(source, x => x.Key, x => x.Value);
+	}
+
+	public static Dictionary<TSource, TElement> ToDictionary<TSource, TElement>(this IEnumerable<KeyValuePair<TSource, TElement>> source) {
+		return ToDictionary<KeyValuePair<TSource, TElement>, TSource, TElement>(source, x => x.Key, x => x.Value);
+	}
+}

@@ -1,0 +1,6 @@
+using Assets.Scripts.WorldData.Places;
+
+public class PlaceHistory
+{
+    public Partition Partition;
+}

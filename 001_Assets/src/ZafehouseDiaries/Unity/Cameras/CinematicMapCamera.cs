@@ -1,0 +1,18 @@
+using UnityEngine;
+using Dalrolin.Unity;
+using Dalrolin.Unity.MonoBehaviourBase;
+
+namespace ZafehouseDiaries.Unity.Cameras
+{
+    /// <summary>
+    /// Single shared instance, reached through the Singleton base.
+    /// </summary>
+    public class CinematicMapCamera : Singleton<CinematicMapCamera>
+    {
+        /// <summary>
+        /// Filled in by the base framework, never assigned here.
+        /// </summary>
+        [CacheComponent]
+        private Camera cinematicMapCamera;
+    }
+}
