@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using Assets.Scripts.Utilities;
-using UnityEngine.Assertions;
 using UnityEngine;
 
 public static class DictionaryExtensions

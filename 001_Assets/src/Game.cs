@@ -101,7 +101,7 @@ public class Game : Dalrolin.Unity.Singleton<Game>
 						Directory.CreateDirectory(altCustomDataPath);
 					}
 				} catch (Exception ex) {
-					Dalrolin.Unity.Debugging.LogAlways("[GAME] Alt custom data path creation failed (" + altCustomDataPath + "). " + ex.ToString(), Dalrolin.Unity.Debugging.MessageTypes.ERROR);
+					Dalrolin.Unity.Debugging.LogAlways("[GAME] Alt custom data path creation failed (" + altCustomDataPath + "). " + ex.ToString(), Dalrolin.Unity.Debugging.MessageTypes.Error);
 				}
 
 				altCustomDataPathSet = true;

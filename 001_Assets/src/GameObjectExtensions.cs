@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Assets.Scripts.Utilities;
 using Dalrolin.Collections.Generic;
 using Dalrolin.Unity;
 using UnityEngine;

@@ -60,4 +60,23 @@ public static class GeneralUtilities {
 	public static Dictionary<TSource, TElement> ToDictionary<TSource, TElement>(this IEnumerable<KeyValuePair<TSource, TElement>> source) {
 		return ToDictionary<KeyValuePair<TSource, TElement>, TSource, TElement>(source, x => x.Key, x => x.Value);
 	}
+
+	/// <summary>
+	/// How many times each distinct element occurs, e.g. a, b, a gives {a: 2, b: 1}.
+	/// </summary>
+	public static Dictionary<T, int> CountByElement<T>(this IEnumerable<T> source) {
+		var counts = new Dictionary<T, int>();
+		foreach (var element in source) {
+			int count;
+			counts.TryGetValue(element, out count);
+			counts[element] = count + 1;
+		}
+		return counts;
+	}
+
+	public static void Fill<T>(this T[] array, T value) {
+		for (int i = 0; i < array.Length; i++) {
+			array[i] = value;
+		}
+	}
 }

@@ -500,6 +500,17 @@ namespace Dalrolin.Linq
             return false;
         }
 
+        /// <summary>
+        /// Runs the action on every key and value, in the dictionary's enumeration order.
+        /// </summary>
+        public static void ForEach<TKey, TValue>(this Dictionary<TKey, TValue> source, Action<TKey, TValue> action)
+        {
+            foreach (var pair in source)
+            {
+                action(pair.Key, pair.Value);
+            }
+        }
+
         public static Query<T> ToQuery<T>(this IEnumerable<T> source)
         {
             return Query<T>.Create(source);

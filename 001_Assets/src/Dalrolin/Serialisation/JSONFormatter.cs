@@ -845,7 +845,7 @@ namespace Dalrolin.Serialisation
                 else if (outsideQuotes) // Is the char out of quotes?
                 {
                     // Check whether we've hit a break character
-                    if (c == ',' || c == ' ' || c == '}')
+                    if (c == ',' || c == ' ' || c == '}' || c == ']')
                     {
                         --readIndex;
                         break;

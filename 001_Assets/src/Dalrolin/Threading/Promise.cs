@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 
 using Dalrolin.Unity;
-using Dalrolin.Unity.Debugging;
 
 namespace Dalrolin.Threading {
 

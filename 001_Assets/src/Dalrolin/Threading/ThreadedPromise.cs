@@ -4,7 +4,7 @@ using System.Threading;
 
 using UnityEngine;
 
-using Dalrolin.Unity.Debugging;
+using Dalrolin.Unity;
 
 namespace Dalrolin.Threading {
 

@@ -3,7 +3,6 @@ namespace Dalrolin.Unity
     using System;
     using Collections.Generic;
     using UnityEngine;
-    using Debugging;
 
     public static class Components
     {
@@ -59,7 +58,7 @@ namespace Dalrolin.Unity
                 }
                 else
                 {
-                    ("Failed to get component " + typeof(T).Name + " on object " + component.name).Log(Debugging.MessageTypes.Error);
+                    Debugging.Log("Failed to get component " + typeof(T).Name + " on object " + component.name, Debugging.MessageTypes.Error);
                     return false;
                 }
             }

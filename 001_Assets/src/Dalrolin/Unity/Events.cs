@@ -6,7 +6,6 @@ namespace Dalrolin.Unity
     using System.Diagnostics;
     using Audio;
     using Collections.Generic;
-    using Debugging;
     using Dalrolin;
     using UnityEngine;
     using Debug = UnityEngine.Debug;

@@ -681,7 +681,7 @@ namespace ZafehouseDiaries.Data
 
                     // Throws if "Game.Data" was not among the resources; the catch then returns
                     // false, though the module stays set and registered.
-                    Dalrolin.Unity.Debugging.Log(@"[MODULE] Core module of " + GameCoreModule.Databases.Count + " database(s) loaded successfully; REF pack: " + Core.ReferencePackDb.Source, Debugging.MessageTypes.Message);
+                    Dalrolin.Unity.Debugging.Log(@"[MODULE] Core module of " + GameCoreModule.Databases.Count + " database(s) loaded successfully; REF pack: " + Core.ReferencePackDb.Source, Debugging.MessageTypes.Default);
                     return true;
                 }
                 catch (Exception e)

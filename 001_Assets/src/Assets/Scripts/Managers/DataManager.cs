@@ -6,7 +6,6 @@ using Assets.Scripts.WorldData.Agents;
 using Assets.Scripts.WorldData.Phases;
 using Assets.Scripts.WorldData.Places;
 using Assets.Scripts.WorldData.Templates.Agents.Demographics;
-using Dalrolin.Debugging;
 using Dalrolin.Unity;
 using UnityEngine;
 

@@ -5,7 +5,6 @@ using Dalrolin.Collections.Generic;
 using Dalrolin.Linq;
 using Dalrolin.Reflection;
 using Dalrolin.Unity;
-using Dalrolin.Unity.Debugging;
 using UnityEngine;
 using UnityEngine.Events;
 
@@ -654,7 +653,7 @@ namespace Dalrolin.Unity.Audio
                         // used up.
                         shuffle.Rewind();
                     }
-                    Debugging.Log(String.Format("[SOUND EMITTER] Maximum short sounds count reached. Effect '{0}' was not played.", name), Debugging.MessageTypes.Info);
+                    Debugging.Log(String.Format("[SOUND EMITTER] Maximum short sounds count reached. Effect '{0}' was not played.", name), Debugging.MessageTypes.Default);
                     return;
                 }
             }

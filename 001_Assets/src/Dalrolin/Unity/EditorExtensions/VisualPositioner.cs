@@ -1,4 +1,3 @@
-using Dalrolin.Unity.Entities;
 using UnityEngine;
 using Dalrolin.Collections.Generic;
 using System.Collections.Generic;
@@ -77,7 +76,7 @@ namespace Dalrolin.Unity.EditorExtensions
 				return visualPositions[index].Position;
 			}
 
-			Debugging.Log("Visual position \"" + id + "\" is not defined,", Debugging.MessageTypes.Warn);
+			Debugging.Log("Visual position \"" + id + "\" is not defined,", Debugging.MessageTypes.Warning);
 
 			return Vector3.zero;
 		}

@@ -335,7 +335,7 @@ namespace Dalrolin.Unity.Entities
 			// In the case where it's double destroyed.
 			if (!DoesEntityExist(entity))
 			{
-				Debugging.Log("Tried to recycle non-existent entity " + (entity != null ? entity.name : "null"), Debugging.MessageTypes.Warn);
+				Debugging.Log("Tried to recycle non-existent entity " + (entity != null ? entity.name : "null"), Debugging.MessageTypes.Warning);
 				return;
 			}
 			

@@ -4,9 +4,7 @@ using System.Collections.Generic;
 using DG.Tweening;
 
 using Dalrolin.Reflection;
-using Dalrolin.Unity.Debugging;
-using Dalrolin.Unity.IO;
-using Dalrolin.Unity.RootObjects;
+using Dalrolin.Unity;
 
 using UnityEngine;
 

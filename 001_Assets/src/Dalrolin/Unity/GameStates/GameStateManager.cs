@@ -5,7 +5,7 @@ using UnityEngine.Events;
 using Dalrolin.Linq;
 using Dalrolin.Reflection;
 using System.Reflection;
-using Dalrolin.Unity.Debugging;
+using Dalrolin.Unity;
 
 namespace Dalrolin.Unity.GameStates
 {
@@ -180,7 +180,7 @@ namespace Dalrolin.Unity.GameStates
                 OnGameStateDeactivation(state);
 
                 if (verboseDebugging)
-                    Debugging.Log("[GAMESTATE MANAGER] Gamestate " + state.ToString() + " was deactivated.", Debugging.MessageTypes.Info);
+                    Debugging.Log("[GAMESTATE MANAGER] Gamestate " + state.ToString() + " was deactivated.", Debugging.MessageTypes.Default);
 
                 // keepCurrentStateRootObjectActive leaves the popped state's root object enabled,
                 // for example so it stays visible under the incoming state.
@@ -191,7 +191,7 @@ namespace Dalrolin.Unity.GameStates
                 activeGameStateTypes.Remove(state.GetType());
 
                 if (verboseDebugging)
-                    Debugging.Log("[GAMESTATE MANAGER] Gamestate " + state.ToString() + " was removed from the stack.", Debugging.MessageTypes.Info);
+                    Debugging.Log("[GAMESTATE MANAGER] Gamestate " + state.ToString() + " was removed from the stack.", Debugging.MessageTypes.Default);
 
                 // After a pop with several removals, this holds the last state removed, the
                 // deepest one.
@@ -207,7 +207,7 @@ namespace Dalrolin.Unity.GameStates
                     OnGameStateReactivation(activeState);
 
                     if (verboseDebugging)
-                        Debugging.Log("[GAMESTATE MANAGER] Gamestate " + activeState.ToString() + " was reactivated.", Debugging.MessageTypes.Info);
+                        Debugging.Log("[GAMESTATE MANAGER] Gamestate " + activeState.ToString() + " was reactivated.", Debugging.MessageTypes.Default);
 
                     // A parent only hears about a child leaving when the state now on top is a
                     // non-child and the removed state is a child.
@@ -216,7 +216,7 @@ namespace Dalrolin.Unity.GameStates
                         activeState.OnPostChildGameStateDeactivation(state);
 
                         if (verboseDebugging)
-                            Debugging.Log("[GAMESTATE MANAGER] Gamestate " + activeState.ToString() + " called post-child deactivate, passed child state " + state.ToString(), Debugging.MessageTypes.Info);
+                            Debugging.Log("[GAMESTATE MANAGER] Gamestate " + activeState.ToString() + " called post-child deactivate, passed child state " + state.ToString(), Debugging.MessageTypes.Default);
                     }
                 }
 
@@ -249,7 +249,7 @@ namespace Dalrolin.Unity.GameStates
 
             if (!gameState.OnTryActivateGameState())
             {
-                Debugging.Log("[GAMESTATE MANAGER] Game state " + gameState.GetType().Name + " refused to be activated.", Debugging.MessageTypes.Info);
+                Debugging.Log("[GAMESTATE MANAGER] Game state " + gameState.GetType().Name + " refused to be activated.", Debugging.MessageTypes.Default);
                 return false;
             }
 
@@ -266,7 +266,7 @@ namespace Dalrolin.Unity.GameStates
                 previousGameState.OnPreChildGameStateActivation(gameState);
 
                 if (verboseDebugging)
-                    Debugging.Log("[GAMESTATE MANAGER] Gamestate " + previousGameState.ToString() + " called post-child activate, passed child state " + gameState.ToString(), Debugging.MessageTypes.Info);
+                    Debugging.Log("[GAMESTATE MANAGER] Gamestate " + previousGameState.ToString() + " called post-child activate, passed child state " + gameState.ToString(), Debugging.MessageTypes.Default);
             }
 
             if (gameStates.Count > 0 && !keepCurrentStateOnStack)
@@ -290,13 +290,13 @@ namespace Dalrolin.Unity.GameStates
             activeGameStateTypes.Add(gameState.GetType());
 
             if (verboseDebugging)
-                Debugging.Log("[GAMESTATE MANAGER] Gamestate " + gameState.ToString() + " was added to the stack.", Debugging.MessageTypes.Info);
+                Debugging.Log("[GAMESTATE MANAGER] Gamestate " + gameState.ToString() + " was added to the stack.", Debugging.MessageTypes.Default);
 
             gameState.OnGameStateActivation();
             OnGameStateActivation(gameState);
 
             if (verboseDebugging)
-                Debugging.Log("[GAMESTATE MANAGER] Gamestate " + gameState.ToString() + " was activated.", Debugging.MessageTypes.Info);
+                Debugging.Log("[GAMESTATE MANAGER] Gamestate " + gameState.ToString() + " was activated.", Debugging.MessageTypes.Default);
 
             settingGameState = NoGameState;
 
@@ -571,7 +571,7 @@ namespace Dalrolin.Unity.GameStates
         {
             if (Instance.gameStates.Count == 0)
             {
-                Debugging.Log("[GAMESTATE MANAGER] Can't back up game state, stack is empty!", Debugging.MessageTypes.Info);
+                Debugging.Log("[GAMESTATE MANAGER] Can't back up game state, stack is empty!", Debugging.MessageTypes.Default);
                 return;
             }
 

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using Dalrolin.Collections.Generic;
 using Dalrolin.Linq;
-using Dalrolin.Unity.Debugging;
+using Dalrolin.Unity;
 using UnityEngine;
 using UnityEngine.Events;
 

@@ -1,6 +1,5 @@
 using UnityEngine;
 using Dalrolin.Unity;
-using Dalrolin.Unity.MonoBehaviourBase;
 
 namespace ZafehouseDiaries.Unity.Cameras
 {

@@ -1,5 +1,4 @@
 using Dalrolin.Unity;
-using Dalrolin.Unity.MonoBehaviourBase;
 using System;
 using UnityEngine;
 using ZafehouseDiaries.Unity.Entities;

@@ -1,4 +1,3 @@
-using Dalrolin.Unity.MonoBehaviourBase;
 using UnityEngine;
 
 namespace ZafehouseDiaries.Unity.Cameras

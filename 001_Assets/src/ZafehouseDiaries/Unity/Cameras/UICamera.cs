@@ -1,6 +1,5 @@
 using DG.Tweening;
 using Dalrolin.Unity;
-using Dalrolin.Unity.MonoBehaviourBase;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -8,7 +8,6 @@ using Dalrolin.Unity;
 using Dalrolin.Unity.Cameras;
 using Dalrolin.Unity.Entities;
 using Dalrolin.Unity.GameStates;
-using Dalrolin.Unity.MonoBehaviourBase;
 using System;
 using System.Collections;
 using System.Collections.Generic;

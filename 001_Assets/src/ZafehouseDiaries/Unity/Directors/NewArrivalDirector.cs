@@ -13,7 +13,6 @@ using Dalrolin.Unity.UserInterface;
 using System.Xml;
 using UnityEngine;
 using UnityEngine.Events;
-using UnityEngine.SceneManagement;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Dalrolin.Unity.DebugCommands;

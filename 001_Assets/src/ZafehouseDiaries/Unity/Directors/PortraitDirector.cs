@@ -523,7 +523,7 @@ namespace ZafehouseDiaries.Unity.Directors
             var match = Singleton<PortraitDirector>.Instance.portraits.Values.FirstOrDefault(x => x.HasAttributes(attribs) && x.ItemFileName == filename);
             if (match == null)
             {
-                Debugging.Log("No portrait found for item " + filename + ". Wanted filename: " + filename, Debugging.MessageTypes.DebugWarning);
+                Debugging.Log("No portrait found for item " + filename + ". Wanted filename: " + filename, Debugging.MessageTypes.Warning);
 
                 portrait = null;
                 editParams = DefaultPortraitScaleOffset;
@@ -564,7 +564,7 @@ namespace ZafehouseDiaries.Unity.Directors
                 // All images assigned? Make the ones of this location type available again and reuse them.
                 if (!ResetPortraitAvailability(x => x.HasAttributes(attribs) && x.LocationFlag == flag))
                 {
-                    Debugging.Log("[PORTRAITS] Could not find portrait for location -- no valid portraits.", Debugging.MessageTypes.DebugWarning);
+                    Debugging.Log("[PORTRAITS] Could not find portrait for location -- no valid portraits.", Debugging.MessageTypes.Warning);
 
                     // Set to defaults
                     portrait = null;
@@ -681,7 +681,7 @@ namespace ZafehouseDiaries.Unity.Directors
                     // Not even just gender works? Make the matching portraits available again and retry.
                     if (!ResetPortraitAvailability(x => x.HasAttributes(attribs)))
                     {
-                        Debugging.LogAlways("[PORTRAITS] Could not find portrait for agent -- no valid portraits.", Debugging.MessageTypes.DebugError);
+                        Debugging.LogAlways("[PORTRAITS] Could not find portrait for agent -- no valid portraits.", Debugging.MessageTypes.Error);
 
                         // Set to defaults
                         portrait = null;
@@ -692,7 +692,7 @@ namespace ZafehouseDiaries.Unity.Directors
                     return GetPortraitForAgent(agent, false, out portrait, out editParams);
                 }
 
-                Debugging.LogAlways("[PORTRAITS] Could not find portrait for agent (gender match only) -- no valid portraits.", Debugging.MessageTypes.DebugWarning);
+                Debugging.LogAlways("[PORTRAITS] Could not find portrait for agent (gender match only) -- no valid portraits.", Debugging.MessageTypes.Warning);
 
                 // Set to defaults
                 portrait = null;
@@ -814,7 +814,7 @@ namespace ZafehouseDiaries.Unity.Directors
         {
             if (texture == null)
             {
-                Debugging.Log("[PORTRAITS] Can't unregister null portrait.", Debugging.MessageTypes.DebugWarning);
+                Debugging.Log("[PORTRAITS] Can't unregister null portrait.", Debugging.MessageTypes.Warning);
                 return;
             }
 
@@ -825,7 +825,7 @@ namespace ZafehouseDiaries.Unity.Directors
 
             if (string.IsNullOrEmpty(hash.Key) || hash.Value == null)
             {
-                Debugging.Log("[PORTRAITS] Portrait is not registered. Nothing to do.", Debugging.MessageTypes.DebugWarning);
+                Debugging.Log("[PORTRAITS] Portrait is not registered. Nothing to do.", Debugging.MessageTypes.Warning);
                 return;
             }
 
@@ -834,7 +834,7 @@ namespace ZafehouseDiaries.Unity.Directors
             Singleton<PortraitDirector>.Instance.portraits.Remove(hash.Key);
             UnityEngine.Object.Destroy(hash.Value.Texture);
 
-            Debugging.Log("[PORTRAITS] Portrait '" + hash.Key + "' was unregistered and texture destroyed.", Debugging.MessageTypes.DebugWarning);
+            Debugging.Log("[PORTRAITS] Portrait '" + hash.Key + "' was unregistered and texture destroyed.", Debugging.MessageTypes.Warning);
         }
 
         /// <summary>

@@ -3,7 +3,6 @@ using Assets.Scripts.WorldData.Agents.Injuries;
 using Assets.Scripts.WorldData.Artifacts;
 using Assets.Scripts.WorldData.Modifiers;
 using Dalrolin.Core;
-using Dalrolin.Debugging;
 using Dalrolin.Linq;
 using Dalrolin.Text;
 using Dalrolin.Unity;
@@ -212,7 +211,7 @@ namespace ZafehouseDiaries.Unity.Entities
                                 Dalrolin.Unity.Debugging.Log(
                                     "[DOSSIER] Protection item had more than three " +
                                     "entries in summary: " + secondaryItem.Name,
-                                    Dalrolin.Unity.Debugging.MessageTypes.ErrorDevelopment);
+                                    Dalrolin.Unity.Debugging.MessageTypes.Error);
                                 break;
                             }
 
@@ -230,7 +229,7 @@ namespace ZafehouseDiaries.Unity.Entities
                             + secondaryItem.Name 
                             + ". Error: " 
                             + e.ToString(),
-                            Dalrolin.Unity.Debugging.MessageTypes.ErrorImportant);
+                            Dalrolin.Unity.Debugging.MessageTypes.Error);
                     }
                 }
 
@@ -410,7 +409,7 @@ namespace ZafehouseDiaries.Unity.Entities
                 {
                     Dalrolin.Unity.Debugging.Log(
                         "Count mismatch between ideal and actual skills.",
-                        Dalrolin.Unity.Debugging.MessageTypes.ErrorDevelopment);
+                        Dalrolin.Unity.Debugging.MessageTypes.Error);
                 }
                 else
                 {
@@ -445,7 +444,7 @@ namespace ZafehouseDiaries.Unity.Entities
             {
                 Dalrolin.Unity.Debugging.Log(
                     "Agent is null, dossier not populated.", 
-                    Dalrolin.Unity.Debugging.MessageTypes.ErrorDevelopment);
+                    Dalrolin.Unity.Debugging.MessageTypes.Error);
             }
 
             RumourSelector.UpdateAddRumourButton();

@@ -33,7 +33,6 @@ using Dalrolin.Text;
 using Dalrolin.Unity;
 using Dalrolin.Unity.Entities;
 using Dalrolin.Unity.IO;
-using Dalrolin.Unity.MonoBehaviourBase;
 using Dalrolin.Unity.Pulses;
 using Dalrolin.Unity.Settings;
 using Dalrolin.Unity.UserInterface;

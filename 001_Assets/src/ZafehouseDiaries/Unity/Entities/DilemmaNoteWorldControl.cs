@@ -156,7 +156,7 @@ namespace ZafehouseDiaries.Unity.Entities
         private void SideWithThird()
         {
             Dalrolin.Unity.Debugging.Log($"[DILEMMA] Third option clicked!",
-                Dalrolin.Unity.Debugging.MessageTypes.Info);
+                Dalrolin.Unity.Debugging.MessageTypes.Default);
             // Unlike left and right, the third option is optional, so a photo click with no
             // callback set does nothing.
             if (thirdOptionCallback == null)

@@ -192,7 +192,7 @@ namespace ZafehouseDiaries.Unity.Entities
             }
             catch (System.Exception e)
             {
-                Dalrolin.Unity.Debugging.Log($"Cargo removal failed with exception: {e.Message}", Dalrolin.Unity.Debugging.MessageTypes.FATAL_ERROR);
+                Dalrolin.Unity.Debugging.Log($"Cargo removal failed with exception: {e.Message}", Dalrolin.Unity.Debugging.MessageTypes.Error);
                 result = false;
             }
 

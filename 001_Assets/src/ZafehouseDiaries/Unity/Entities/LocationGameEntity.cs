@@ -278,7 +278,7 @@ namespace ZafehouseDiaries.Unity.Entities
                 // and is left out of Portals.
                 if (roomA == null || roomB == null)
                 {
-                    Debugging.Log("[LOCATION ENTITY GENERATION] Skipped portal placement, RoomA or RoomB was null.", Debugging.MessageTypes.WARNING);
+                    Debugging.Log("[LOCATION ENTITY GENERATION] Skipped portal placement, RoomA or RoomB was null.", Debugging.MessageTypes.Warning);
 
                     continue;
                 }

@@ -11,7 +11,6 @@ using Dalrolin.Unity.UserInterface;
 using UnityEngine;
 using TMPro;
 using UnityEngine.UI;
-using LZ4;
 using Assets.Scripts.WorldData.Orders;
 using Assets.Scripts.WorldData.Agents;
 using Assets.Scripts.WorldData.Templates.Agents;

@@ -1013,7 +1013,7 @@ namespace ZafehouseDiaries.Unity.Entities
 
                 if (pooledPoints.Count == 0)
                 {
-                    Dalrolin.Unity.Debugging.Log("[LOCATION UI GENERATION] Skipped border generation, no outline points could be generated.", Dalrolin.Unity.Debugging.MessageTypes.Verbose);
+                    Dalrolin.Unity.Debugging.Log("[LOCATION UI GENERATION] Skipped border generation, no outline points could be generated.", Dalrolin.Unity.Debugging.MessageTypes.Default);
                     return;
                 }
 

@@ -154,7 +154,7 @@ namespace ZafehouseDiaries.Unity.Entities
 
             if (TokenPlacement.IsFull && !tokenAssigned)
             {
-                Debugging.Log("[TOKEN] Token not placed on overflow, no spots available.", Debugging.MessageTypes.Info);
+                Debugging.Log("[TOKEN] Token not placed on overflow, no spots available.", Debugging.MessageTypes.Default);
                 return false;
             }
 

@@ -5,7 +5,6 @@ using DG.Tweening;
 using DG.Tweening.Core;
 using DG.Tweening.Plugins.Options;
 using Dalrolin.Unity;
-using Dalrolin.Unity.Debugging;
 using Dalrolin.Unity.UserInterface;
 using Dalrolin.Unity.UserInterface.TMPro;
 using UnityEngine;

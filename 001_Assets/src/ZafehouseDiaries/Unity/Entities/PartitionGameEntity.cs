@@ -4,7 +4,7 @@ using Assets.Scripts.WorldData.Interface.Containers;
 using Dalrolin.Data.BoxSpatial;
 using Dalrolin.Linq;
 using Dalrolin.RuntimeSerialization;
-using Dalrolin.Unity.Debugging;
+using Dalrolin.Unity;
 using Dalrolin.Unity.Entities;
 using System.Linq;
 using System.Text;

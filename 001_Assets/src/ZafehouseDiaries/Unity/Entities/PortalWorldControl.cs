@@ -1,5 +1,4 @@
 using Dalrolin.Linq;
-using Dalrolin.Unity.MonoBehaviourBase;
 using UnityEngine;
 using UnityEngine.UI;
 using Dalrolin.Unity.UserInterface;

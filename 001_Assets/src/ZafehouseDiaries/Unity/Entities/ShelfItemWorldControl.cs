@@ -9,7 +9,6 @@ using System.Collections;
 using System.Collections.Generic;
 using TMPro;
 using UnityEngine;
-using UnityEngine.Rendering;
 using ZafehouseDiaries.GameStates;
 using ZafehouseDiaries.Unity.UserInterface;
 

@@ -73,7 +73,7 @@ namespace ZafehouseDiaries.Unity.Entities
 
             if (!orderOptions.TryGetValue(option, out var value))
             {
-                Debugging.LogAlways("[BARRICADE ORDER UI] Couldn't set option to " + option + "! Option not available.", Debugging.MessageTypes.WARNING);
+                Debugging.LogAlways("[BARRICADE ORDER UI] Couldn't set option to " + option + "! Option not available.", Debugging.MessageTypes.Warning);
                 return;
             }
 
@@ -118,7 +118,7 @@ namespace ZafehouseDiaries.Unity.Entities
                 }
                 else
                 {
-                    Debugging.Log($"[ORDER UI] Order {order.Template.Name} has no options, yet is still available!", Debugging.MessageTypes.ERROR);
+                    Debugging.Log($"[ORDER UI] Order {order.Template.Name} has no options, yet is still available!", Debugging.MessageTypes.Error);
                 }
             }
             return option;

@@ -62,7 +62,7 @@ namespace ZafehouseDiaries.Unity.Entities
                     }
                     else
                     {
-                        Debugging.Log($"[ORDER UI] Order {order.Template.Name} has no options, yet is still available!", Debugging.MessageTypes.ERROR);
+                        Debugging.Log($"[ORDER UI] Order {order.Template.Name} has no options, yet is still available!", Debugging.MessageTypes.Error);
                     }
                 }
                 return spotFocus;

@@ -730,7 +730,7 @@ namespace ZafehouseDiaries.Unity.Entities
                         return d.PartitionEntity;
                     }
 
-                    Debugging.Log("Agent could not be placed in defense room!", Debugging.MessageTypes.WARNING);
+                    Debugging.Log("Agent could not be placed in defense room!", Debugging.MessageTypes.Warning);
                     return null;
                 }
             }

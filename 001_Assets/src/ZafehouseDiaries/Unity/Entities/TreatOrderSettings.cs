@@ -4,7 +4,7 @@ namespace ZafehouseDiaries.Unity.Entities
     using Assets.Scripts.WorldData.Agents;
     using Assets.Scripts.WorldData.Orders;
     using Dalrolin.Linq;
-    using Dalrolin.Unity.Debugging;
+    using Dalrolin.Unity;
 
     /// <summary>
     /// <see cref="OrderSettingsUserInterfaceObject{T}"/> implementation for Treat orders.

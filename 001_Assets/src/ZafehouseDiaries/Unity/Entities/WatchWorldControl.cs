@@ -8,7 +8,6 @@ using ZafehouseDiaries.GameStates;
 using ZafehouseDiaries.Unity.Directors;
 using ZafehouseDiaries.Unity.Cameras;
 using Dalrolin.Unity;
-using Dalrolin.Unity.MonoBehaviourBase;
 using Dalrolin.Unity.Audio;
 using Dalrolin.Unity.Entities;
 using Dalrolin.Unity.GameStates;

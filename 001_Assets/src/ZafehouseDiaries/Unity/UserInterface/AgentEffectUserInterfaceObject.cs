@@ -252,7 +252,7 @@ namespace ZafehouseDiaries.Unity.UserInterface
 					break;
 
 				default:
-					Debugging.Log("[AGENT EFFECT UI] Unhandled modifier: " + flag, Debugging.MessageTypes.WARNING);
+					Debugging.Log("[AGENT EFFECT UI] Unhandled modifier: " + flag, Debugging.MessageTypes.Warning);
 					break;
 			}
 			return null;
@@ -331,7 +331,7 @@ namespace ZafehouseDiaries.Unity.UserInterface
 			}
 			catch
 			{
-				Debugging.LogAlways($"[STATUS EFFECT] Couldn't get injury tooltip for injury " + this.tooltipTitle + ". Using defaults.", Debugging.MessageTypes.ERROR);
+				Debugging.LogAlways($"[STATUS EFFECT] Couldn't get injury tooltip for injury " + this.tooltipTitle + ". Using defaults.", Debugging.MessageTypes.Error);
 				this.tooltipText = injury.IsTreated ? "This injury has been treated." : "This injury has not been treated.";
 			}
 
@@ -427,7 +427,7 @@ namespace ZafehouseDiaries.Unity.UserInterface
 							break;
 
 						default:
-							Debugging.Log("[AGENT EFFECT UI] Modifier doesn't have sprite and is neither a buff or debuff. Using neutral sprite.", Debugging.MessageTypes.WARNING);
+							Debugging.Log("[AGENT EFFECT UI] Modifier doesn't have sprite and is neither a buff or debuff. Using neutral sprite.", Debugging.MessageTypes.Warning);
 							// If no sprite in effectSprites is named "Stat_All", s is null and the
 							// icon is left empty.
 							s = this.effectSprites.FirstOrDefault(x => x.name == "Stat_All", true);
@@ -456,7 +456,7 @@ namespace ZafehouseDiaries.Unity.UserInterface
 			}
 			catch(Exception e)
 			{
-				Debugging.Log(e, Debugging.MessageTypes.ERROR);
+				Debugging.Log(e, Debugging.MessageTypes.Error);
 				this.tooltipText = "A modifier.";
 			}
 

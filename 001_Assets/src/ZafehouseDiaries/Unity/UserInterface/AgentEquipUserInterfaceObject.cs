@@ -7,7 +7,6 @@ using DG.Tweening;
 using Dalrolin.Collections.Generic;
 using Dalrolin.Unity;
 using Dalrolin.Unity.Entities;
-using Dalrolin.Unity.MonoBehaviourBase;
 using Dalrolin.Unity.UserInterface;
 using TMPro;
 using UnityEngine;

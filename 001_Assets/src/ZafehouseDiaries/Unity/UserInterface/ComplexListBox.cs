@@ -10,12 +10,10 @@ using Dalrolin.Unity.UserInterface;
 using Dalrolin.Unity;
 using Assets.Scripts.Rendering.Tracking;
 using Assets.Scripts.WorldData.Places.Data;
-using Dalrolin.Debugging;
 using Dalrolin.Linq;
 using System;
 using Dalrolin.Unity.Engine;
 using Dalrolin.Unity.Engine.MeshGeneration;
-using LZ4;
 
 namespace ZafehouseDiaries.Unity.UserInterface
 {

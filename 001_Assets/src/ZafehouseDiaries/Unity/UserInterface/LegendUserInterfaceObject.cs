@@ -6,7 +6,6 @@ using Dalrolin.Unity;
 using Assets.Scripts.WorldData;
 using System;
 using Dalrolin.Linq;
-using Dalrolin.Unity.MonoBehaviourBase;
 using Assets.Scripts.WorldData.Places;
 using UnityEngine.UI;
 using Dalrolin.Unity.Entities;
@@ -69,7 +68,7 @@ namespace ZafehouseDiaries.Unity.UserInterface
         }
         if (locationsWorldData.Count > maxLegendIcons) {
           Debugging.Log("[MAP LEGEND] Icon maximum exceeded. Wanted " + locationsWorldData.Count + ". Capped at " +
-            maxLegendIcons + ".", Debugging.MessageTypes.WARNING);
+            maxLegendIcons + ".", Debugging.MessageTypes.Warning);
         }
       }
 

@@ -1,4 +1,4 @@
-using Dalrolin.Unity.Debugging;
+using Dalrolin.Unity;
 using UnityEngine;
 
 namespace ZafehouseDiaries.Unity.UserInterface

@@ -35,7 +35,6 @@ using ZafehouseDiaries.Unity.Searching;
 using ZafehouseDiaries.Unity.Cinematics;
 using ZafehouseDiaries.Unity.UserInterface;
 using Dalrolin.Core;
-using Dalrolin.Debugging;
 using Dalrolin.Text;
 using Dalrolin.Characters;
 using Dalrolin.Unity;

@@ -3,7 +3,6 @@ using UnityEngine.Events;
 using UnityEngine.UI;
 
 using Dalrolin.Unity;
-using Dalrolin.Unity.Debugging;
 using Dalrolin.Unity.Directors;
 using Dalrolin.Unity.GameObjects;
 using Dalrolin.Unity.UserInterface;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using DG.Tweening;
 using Dalrolin.Unity;
 using Dalrolin.Unity.GameStates;
-using Dalrolin.Unity.MonoBehaviourBase;
 using Dalrolin.Unity.UserInterface;
 using Dalrolin.Unity.UserInterface.Input;
 using TMPro;

@@ -1,6 +1,5 @@
 using System;
 using DG.Tweening;
-using Dalrolin.Unity.MonoBehaviourBase;
 using UnityEngine;
 using Dalrolin.Unity.GameStates;
 using Dalrolin.Unity;

@@ -1,5 +1,4 @@
 using DG.Tweening;
-using Dalrolin.Unity.MonoBehaviourBase;
 using Dalrolin.Unity.UserInterface;
 using Dalrolin.Unity.UserInterface.Input;
 using TMPro;

@@ -13,7 +13,6 @@ using Assets.Scripts.WorldData.Templates.Agents.Demographics;
 using Assets.Scripts.WorldData.Templates.Agents.Rumours;
 using Assets.Scripts.WorldData.Timelogs;
 using Dalrolin.Unity;
-using Dalrolin.Unity.Debugging;
 using Dalrolin.Unity.Entities;
 
 

@@ -8,7 +8,7 @@ using Assets.Scripts.WorldData.Places;
 using Assets.Scripts.WorldData.Player.Diary.Categories;
 using Assets.Scripts.WorldData.Templates.Artifacts;
 using UnityEngine;
-using Dalrolin.Unity.Debugging;
+using Dalrolin.Unity;
 
 namespace Assets.Scripts.WorldData.Orders
 {

@@ -5,7 +5,7 @@ using Assets.Scripts.WorldData.Orders.Combat.Antagonists;
 using Assets.Scripts.WorldData.Places;
 using Assets.Scripts.WorldData.Player.Diary;
 using Assets.Scripts.WorldData.Player.Diary.Categories;
-using Dalrolin.Unity.Debugging;
+using Dalrolin.Unity;
 
 namespace Assets.Scripts.WorldData.Orders
 {

@@ -160,7 +160,7 @@ namespace Assets.Scripts.WorldData.Places
             {
                 // Still, silently ignore the situation - best I can figure, whatever triggered this, all the AgentsHere are injured, but they were not during the switch case?
                 Debugging.Log("Anxiety check mismatch between between AgentsHere and AgentsHere.Living; possibly due to this running in an injury update...?",
-                    Debugging.MessageTypes.StepChange);
+                    Debugging.MessageTypes.Default);
                 return;
             }
 
@@ -168,7 +168,7 @@ namespace Assets.Scripts.WorldData.Places
             {
                 // Still, silently ignore the situation - no apparent reason for this to happen, as of this writing.
                 Debugging.Log("Anxiety check mismatch between between AgentsHere, AgentsHere.Living, and grit ordering; possibly due to this running in an injury update...?",
-                    Debugging.MessageTypes.StepChange);
+                    Debugging.MessageTypes.Default);
                 return;
             }
 

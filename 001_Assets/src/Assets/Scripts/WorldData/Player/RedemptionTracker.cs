@@ -3,7 +3,7 @@ using Assets.Scripts.Extensions;
 using Assets.Scripts.WorldData.Agents;
 using Assets.Scripts.WorldData.Places;
 using Assets.Scripts.WorldData.Places.Data;
-using Dalrolin.Unity.Debugging;
+using Dalrolin.Unity;
 using UnityEngine;
 
 namespace Assets.Scripts.WorldData.Player {

@@ -6,7 +6,7 @@ using Assets.Scripts.Extensions;
 using Assets.Scripts.WorldData.Agents;
 using Assets.Scripts.WorldData.Places.Data;
 using Dalrolin.Core;
-using Dalrolin.Unity.Debugging;
+using Dalrolin.Unity;
 
 namespace Assets.Scripts.WorldData.Player {
     public class MultiCamp

@@ -70,7 +70,7 @@ namespace Assets.Scripts.WorldData.Templates
 					customGroup.Agents.FirstNames(true)
 				}));
 			}
-			Debugging.Log(stringBuilder.ToString(), Debugging.MessageTypes.INFO);
+			Debugging.Log(stringBuilder.ToString(), Debugging.MessageTypes.Default);
 		}
 
 		public ScenarioTemplateManager ScenarioTemplateManager = new ScenarioTemplateManager(string.Empty);

@@ -88,7 +88,7 @@ namespace Assets.Scripts.WorldData.Orders.Missions
             // finishes in this tick and is cancelled straight after returning to origin.
             if (Status != Statuses.ASSIGNED && Status != Statuses.EN_ROUTE)
             {
-                Dalrolin.Unity.Debugging.Log("[INVESTIGATING!] " + Controller.Location.NameAndCoord + ": " + Assigned.FullNames(true), Debugging.MessageTypes.ORDER_STATUS);
+                Dalrolin.Unity.Debugging.Log("[INVESTIGATING!] " + Controller.Location.NameAndCoord + ": " + Assigned.FullNames(true), Debugging.MessageTypes.Default);
 
                 // TargetBuilding stays unset until arrival, so the border and text helpers that
                 // read it must not run earlier.
@@ -400,7 +400,7 @@ namespace Assets.Scripts.WorldData.Orders.Missions
                 results = Order.Results.EXCELLENT;
 
 
-            Dalrolin.Unity.Debugging.Log("Average investi score: " + avg + " | " + results.ToString() + " (min score: " + expectedMinimum + ")", Debugging.MessageTypes.ORDER_STATUS);
+            Dalrolin.Unity.Debugging.Log("Average investi score: " + avg + " | " + results.ToString() + " (min score: " + expectedMinimum + ")", Debugging.MessageTypes.Default);
 
             // The same room selection is used by the assault, so both cover the same rooms for a
             // given start border and risk level.
@@ -450,7 +450,7 @@ namespace Assets.Scripts.WorldData.Orders.Missions
 
             float f = TravelDisruptor.GetTroubleRatioInBorders(TargetBuilding, Assigned.Count);
 
-            Dalrolin.Unity.Debugging.Log($"Trying to injure investigators; trouble factor: {f:P1}", Debugging.MessageTypes.ORDER_STATUS);
+            Dalrolin.Unity.Debugging.Log($"Trying to injure investigators; trouble factor: {f:P1}", Debugging.MessageTypes.Default);
 
             if (f < Rng.Value)
                 return;
@@ -506,7 +506,7 @@ namespace Assets.Scripts.WorldData.Orders.Missions
 
             foreach (Directions b in BordersToInvestigate)
             {
-                Dalrolin.Unity.Debugging.Log("Investigating border: " + b + " - " + borders[b].NameAndCoord, Debugging.MessageTypes.ORDER_STATUS);
+                Dalrolin.Unity.Debugging.Log("Investigating border: " + b + " - " + borders[b].NameAndCoord, Debugging.MessageTypes.Default);
 
                 //The borders of the target are immediately set to certain knowledge,
                 //and said in the report.

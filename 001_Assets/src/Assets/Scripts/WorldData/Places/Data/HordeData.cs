@@ -174,7 +174,7 @@ namespace Assets.Scripts.WorldData.Places.Data
 
 			StartTime = TimeManager.GameWorldTime;
 			UpcomingHorde = TimeSpan.FromHours(inHours);
-			Debugging.Log(this, Debugging.MessageTypes.NORMAL);
+			Debugging.Log(this, Debugging.MessageTypes.Default);
 		}
 
 		private void ConfigureEntryPoints(BoxSpatial.Directions edge)

@@ -229,7 +229,7 @@ namespace Assets.Scripts.WorldData.Places.Data
             int space = Preferences.WalkerMax - _walkers;
             if (space < 0)
             {
-                Debugging.Log("More roamers than max; should be impossible", Debugging.MessageTypes.WARNING);
+                Debugging.Log("More roamers than max; should be impossible", Debugging.MessageTypes.Warning);
                 return;
             }
 

@@ -8,7 +8,6 @@ using Assets.Scripts.WorldData.Templates;
 using Assets.Scripts.WorldData.Templates.Places;
 using Dalrolin.Core;
 using UnityEngine;
-using UnityEngine.Internal;
 
 namespace Assets.Scripts.WorldData.Places.TownPlanner
 {

@@ -17,7 +17,7 @@ namespace Assets.Scripts.WorldData.Player.Commands
             
             // Logged before the phase change so the marker comes before anything the next phase
             // logs.
-            Dalrolin.Unity.Debugging.Log("............ Ending turn ............", Dalrolin.Unity.Debugging.MessageTypes.ZDEV);
+            Dalrolin.Unity.Debugging.Log("............ Ending turn ............", Dalrolin.Unity.Debugging.MessageTypes.Default);
 
             // Move the game into the next phase
             Dalrolin.Unity.Singleton<DataManager>.Instance.PhaseManager.ProcessToPhase(Phase.Phases.PREPARE_ORDER);

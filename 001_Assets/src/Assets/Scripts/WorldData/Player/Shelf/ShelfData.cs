@@ -237,7 +237,7 @@ namespace Assets.Scripts.WorldData.Player.Shelf
 		public void RegisterShelfItem(ShelfItem item)
 		{
 			AllShelfItems.Add(item);
-			Debugging.Log("Registering shelf item: " + item.ToString(), Debugging.MessageTypes.LOG);
+			Debugging.Log("Registering shelf item: " + item.ToString(), Debugging.MessageTypes.Default);
 		}
 	}
 }

@@ -1,6 +1,5 @@
 using System;
 using Dalrolin.Core;
-using Dalrolin.Core.Hashing;
 using Assets.Scripts.WorldData.Agents;
 using Assets.Scripts.WorldData.GlobalFlags;
 using Assets.Scripts.WorldData.Player.Diary;

@@ -9,7 +9,6 @@ using Assets.Scripts.WorldData.Orders.Visit.Stumble;
 using Assets.Scripts.WorldData.Orders.Visit.Stumble.Stumbles;
 using Assets.Scripts.WorldData.Places;
 using Assets.Scripts.WorldData.Places.Districts;
-using Dalrolin.Core.Hashing;
 using Dalrolin.Unity.Entities;
 
 namespace Assets.Scripts.WorldData.Player.Diary.Categories

@@ -155,7 +155,7 @@ namespace Assets.Scripts.WorldData.Templates.Agents.Rumours
             sb.AppendLine("FAVOURABLE TO TARGET: " + GetFavourableToRumoured(OtherAgents).FirstNames(true));
             sb.AppendLine("UNFAVOURABLE TO TARGET: " + GetUnfavourableToRumoured(OtherAgents).FirstNames(true));
             sb.AppendLine("NEUTRAL TO TARGET: " + GetNeutralToRumoured(OtherAgents).FirstNames(true));
-            Debugging.Log(sb.ToString(), Debugging.MessageTypes.Debug);
+            Debugging.Log(sb.ToString(), Debugging.MessageTypes.Default);
         }
 
         #region Demographic to string

@@ -4,7 +4,7 @@ using System.Data;
 using Assets.Scripts.WorldData.Agents;
 using Assets.Scripts.WorldData.Places;
 using Dalrolin.Data;
-using Dalrolin.Unity.Debugging;
+using Dalrolin.Unity;
 
 namespace Assets.Scripts.WorldData.Templates.Places.ScenarioEventTemplates.ConditionTemplates
 {

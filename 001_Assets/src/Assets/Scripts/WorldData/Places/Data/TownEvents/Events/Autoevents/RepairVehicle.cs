@@ -11,7 +11,7 @@ using Assets.Scripts.WorldData.Templates.Places;
 using Assets.Scripts.WorldData.Templates.Places.ScenarioEventTemplates;
 using Assets.Scripts.WorldData.Templates.Scenarios;
 using Assets.Scripts.WorldData.Orders;
-using Dalrolin.Unity.Debugging;
+using Dalrolin.Unity;
 using Assets.Scripts.WorldData.Artifacts;
 
 

@@ -10,7 +10,7 @@ using Assets.Scripts.WorldData.Personal.Skills;
 using Assets.Scripts.WorldData.Player;
 using Assets.Scripts.WorldData.Player.Diary.Categories;
 using Assets.Scripts.WorldData.Templates.Places.ScenarioEventTemplates;
-using Debugging;
+using Dalrolin.Unity;
 using Dalrolin.Core;
 using TimeManagement;
 using DailyLog = Assets.Scripts.WorldData.Player.Diary.Categories.DailyLog;

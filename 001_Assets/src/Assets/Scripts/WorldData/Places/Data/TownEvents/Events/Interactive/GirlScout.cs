@@ -7,9 +7,8 @@ using Assets.Scripts.WorldData.Player.Diary.Categories;
 using Assets.Scripts.WorldData.Player.Diary.Categories.CinematicData.Story;
 using Assets.Scripts.WorldData.Templates.Places.ScenarioEventTemplates;
 using Cinematic.StoryGuiseTemplates;
-using Debugging;
+using Dalrolin.Unity;
 using TimeManagement;
-using UnityEngine.Rendering;
 using DailyLog = Assets.Scripts.WorldData.Player.Diary.Categories.DailyLog;
 using Scenario = Assets.Scripts.WorldData.Player.Diary.Entries.Scenario;
 

@@ -26,7 +26,6 @@ using Assets.Scripts.WorldData.Templates.Player;
 using Assets.Scripts.WorldData.Templates.Places.ScenarioEventTemplates;
 using Dalrolin.Core;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 
 namespace Assets.Scripts.WorldData.Places.Data.TownEvents.Events.Interactive
 {

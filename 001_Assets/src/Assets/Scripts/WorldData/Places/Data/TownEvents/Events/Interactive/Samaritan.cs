@@ -11,7 +11,7 @@ using Assets.Scripts.WorldData.Templates.Agents;
 using Assets.Scripts.WorldData.Templates.Artifacts;
 using Assets.Scripts.WorldData.Templates.Places.ScenarioEventTemplates;
 using Dalrolin.Core;
-using Dalrolin.Unity.Debugging;
+using Dalrolin.Unity;
 using Assets.Scripts.WorldData.GlobalFlags;
 using Assets.Scripts.WorldData.Agents.ContextModifieds.AgentNeeds;
 using Assets.Scripts.WorldData.Agents;

@@ -11,7 +11,7 @@ using Assets.Scripts.WorldData.Templates.Artifacts;
 using Assets.Scripts.WorldData.Templates.Places.ScenarioEventTemplates;
 using Assets.Scripts.WorldData.Templates.Places.TownEvents.TownEventForks;
 using Dalrolin.Core;
-using Dalrolin.Unity.Debugging;
+using Dalrolin.Unity;
 
 namespace Assets.Scripts.WorldData.Places.Data.TownEvents.Events.Interactive
 {

@@ -21,7 +21,7 @@ using Assets.Scripts.WorldData.Templates.Places.ScenarioEventTemplates;
 using Assets.Scripts.WorldData.Templates.TextTemplates;
 using Assets.Scripts.WorldData.Towns.Core.TownExceptionCheckers;
 using Dalrolin.Core;
-using Dalrolin.Unity.Debugging;
+using Dalrolin.Unity;
 using ArtifactTemplateManager = Assets.Scripts.WorldData.Templates.ArtifactTemplateManager;
 using Assets.Scripts.WorldData.Templates.Artifacts;
 using Assets.Scripts.WorldData.Templates.Places.TownEvents.TownEventForks;

@@ -437,7 +437,7 @@ namespace Assets.Scripts.WorldData.Places.Data.TownEvents.Events.Interactive
                 }
                 else
                 {
-                    Debug.Log("Couldn't flee from lynch mob, even though living survivors are still here?", Debug.MessageTypes.Exception);
+                    Debug.Log("Couldn't flee from lynch mob, even though living survivors are still here?", Debug.MessageTypes.Error);
                 }
                 localSummary.AppendLine("The mob will be back, and in greater numbers next time. ");
             }

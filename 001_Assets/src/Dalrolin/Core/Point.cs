@@ -1,0 +1,55 @@
+namespace Dalrolin.Core
+{
+    using System;
+    using UnityEngine;
+
+    /// <summary>
+    /// A whole-number grid position.
+    /// </summary>
+    public struct Point : IEquatable<Point>
+    {
+        public int X;
+        public int Y;
+
+        public Point(int x, int y)
+        {
+            X = x;
+            Y = y;
+        }
+
+        public Vector3 ToVector3()
+        {
+            return new Vector3(X, Y, 0f);
+        }
+
+        public bool Equals(Point other)
+        {
+            return X == other.X && Y == other.Y;
+        }
+
+        public override bool Equals(object obj)
+        {
+            return obj is Point && Equals((Point)obj);
+        }
+
+        public override int GetHashCode()
+        {
+            return (X * 397) ^ Y;
+        }
+
+        public static bool operator ==(Point a, Point b)
+        {
+            return a.Equals(b);
+        }
+
+        public static bool operator !=(Point a, Point b)
+        {
+            return !a.Equals(b);
+        }
+
+        public override string ToString()
+        {
+            return "(" + X + ", " + Y + ")";
+        }
+    }
+}

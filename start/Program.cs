@@ -1,0 +1,28 @@
+// The program's start: does what the engine does when it opens the game's scene. The scene itself is
+// not in the sources, so this creates its root objects and then runs the engine stand-in's frame loop
+// until the game quits or --frames N frames have run.
+using System;
+using Dalrolin.Unity.GameStates;
+using UnityEngine;
+
+public static class Program
+{
+    public static int Main(string[] args)
+    {
+        var frames = 0;
+        for (var i = 0; i < args.Length; i++)
+        {
+            if (args[i] == "--frames" && i + 1 < args.Length)
+                frames = int.Parse(args[++i]);
+            else if (args[i] == "--editor")
+                EngineHost.IsEditor = true;
+        }
+
+        // The scene's root object: GameStateManager's Awake pushes StartupGameState by name.
+        new GameObject("Game").AddComponent<GameStateManager>();
+
+        var ran = EngineHost.Run(frames);
+        Console.WriteLine("Ran " + ran + " frame(s); active game state: " + GameStateManager.GetActiveGameState());
+        return 0;
+    }
+}
