@@ -66,7 +66,7 @@ namespace UnityEngine
         public override bool Equals(object other)
         {
             Object otherObject = other as Object;
-            if (other != null && otherObject == null)
+            if (other != null && (object)otherObject == null)
             {
                 return false;
             }
