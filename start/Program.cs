@@ -2,6 +2,7 @@
 // not in the sources, so this creates its root objects and then runs the engine stand-in's frame loop
 // until the game quits or --frames N frames have run.
 using System;
+using Dalrolin.Unity;
 using Dalrolin.Unity.GameStates;
 using UnityEngine;
 
@@ -18,8 +19,13 @@ public static class Program
                 EngineHost.IsEditor = true;
         }
 
-        // The scene's root object: GameStateManager's Awake pushes StartupGameState by name.
-        new GameObject("Game").AddComponent<GameStateManager>();
+        // The scene's root object holds the singletons that nothing creates in code; GameStateManager
+        // comes last, as its Awake pushes StartupGameState by name and that state reaches the others.
+        var root = new GameObject("Game");
+        root.AddComponent<Game>();
+        root.AddComponent<Events>();
+        root.AddComponent<TimeManager>();
+        root.AddComponent<GameStateManager>();
 
         var ran = EngineHost.Run(frames);
         Console.WriteLine("Ran " + ran + " frame(s); active game state: " + GameStateManager.GetActiveGameState());

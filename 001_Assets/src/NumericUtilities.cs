@@ -411,6 +411,19 @@ public static class NumericUtilities
         return Rng.Range(min, max + 1);
     }
 
+    /// <summary>
+    /// One of the three values, each as likely.
+    /// </summary>
+    public static T Random<T>(T first, T second, T third)
+    {
+        switch (Rng.Range(0, 3))
+        {
+            case 0: return first;
+            case 1: return second;
+            default: return third;
+        }
+    }
+
 
     public static class FastExponent
     {

@@ -1,9 +1,10 @@
 // Stand-in for MegaBook (the page-turning book mesh plug-in) in the customised form the game calls:
 // MegaBookBuilder turns its pages over time (page is a float: -1 closed, n = n leaves turned) with
-// start/progress/end events and a hover curl; MBComplexPage keeps the child mesh providers feeding a
-// page. The book mesh itself is not built or drawn.
+// try (vetoable)/start/progress/end events and a hover curl; MBComplexPage keeps the child mesh
+// providers feeding a page. The book mesh itself is not built or drawn.
 using System;
 using System.Collections.Generic;
+using Dalrolin.Core;
 using UnityEngine;
 using UnityEngine.Events;
 
@@ -20,6 +21,8 @@ public class MegaBookBuilder : MonoBehaviour
 
     [Serializable] public class PageTurnStartEvent : UnityEvent<int, int> { }
     [Serializable] public class PageTurnProgressEvent : UnityEvent<float> { }
+    /// <summary>Raised with (vote, current page, new page) before a turn starts; a listener adding false stops it.</summary>
+    [Serializable] public class PageTurnTryEvent : UnityEvent<TryBool, int, int> { }
 
     public List<MegaBookPage> pages = new List<MegaBookPage>();
     /// <summary>Leaves turned so far: -1 is the closed book, fractions are turns in progress.</summary>
@@ -33,6 +36,7 @@ public class MegaBookBuilder : MonoBehaviour
     public UnityEvent OnEndMegaBookPageTurn = new UnityEvent();
     public PageTurnStartEvent OnStartMegaBookPageTurn = new PageTurnStartEvent();
     public PageTurnProgressEvent OnUpdateProgressMegaBookPageTurn = new PageTurnProgressEvent();
+    public PageTurnTryEvent OnTryMegaBookPageTurn = new PageTurnTryEvent();
 
     [SerializeField] private float turnTime = 0.5f;
     [SerializeField] private float bulkPagesPerSecond = 8f;
@@ -82,6 +86,8 @@ public class MegaBookBuilder : MonoBehaviour
         if (turning || target == page)
             return;
         int from = Mathf.RoundToInt(page);
+        if (TurnVetoed(from, target))
+            return;
         if (temporaryBulkTurningMode == BulkTurningModes.Instant)
         {
             OnStartMegaBookPageTurn.Invoke(from, target);
@@ -98,8 +104,15 @@ public class MegaBookBuilder : MonoBehaviour
         if (turning)
             return;
         float from = Mathf.Round(page);
+        if (TurnVetoed((int)from, (int)from + direction))
+            return;
         BeginTurn(from, from + direction, 1f / Math.Max(turnTime, 0.0001f));
         page = from + direction * Mathf.Clamp01(Math.Abs(lifted));
+    }
+
+    private bool TurnVetoed(int from, int to)
+    {
+        return TryBool.Fails(vote => OnTryMegaBookPageTurn.Invoke(vote, from, to));
     }
 
     private void BeginTurn(float from, float to, float pagesPerSecond)

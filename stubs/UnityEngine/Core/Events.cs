@@ -11,6 +11,8 @@ namespace UnityEngine.Events
 
     public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
 
+    public delegate void UnityAction<T0, T1, T2>(T0 arg0, T1 arg1, T2 arg2);
+
     public delegate void UnityAction<T0, T1, T2, T3>(T0 arg0, T1 arg1, T2 arg2, T3 arg3);
 
     [Serializable]
@@ -112,6 +114,28 @@ namespace UnityEngine.Events
             foreach (Delegate call in Calls())
             {
                 ((UnityAction<T0, T1>)call)(arg0, arg1);
+            }
+        }
+    }
+
+    [Serializable]
+    public class UnityEvent<T0, T1, T2> : UnityEventBase
+    {
+        public void AddListener(UnityAction<T0, T1, T2> call)
+        {
+            Add(call);
+        }
+
+        public void RemoveListener(UnityAction<T0, T1, T2> call)
+        {
+            Remove(call);
+        }
+
+        public void Invoke(T0 arg0, T1 arg1, T2 arg2)
+        {
+            foreach (Delegate call in Calls())
+            {
+                ((UnityAction<T0, T1, T2>)call)(arg0, arg1, arg2);
             }
         }
     }

@@ -17,6 +17,30 @@ namespace Dalrolin.Core
             Y = y;
         }
 
+        /// <summary>
+        /// Takes whole cells: fractions are dropped, as an int cast does.
+        /// </summary>
+        public Point(float x, float y)
+        {
+            X = (int)x;
+            Y = (int)y;
+        }
+
+        public static float Distance(Point a, Point b)
+        {
+            return Vector2.Distance((Vector2)a, (Vector2)b);
+        }
+
+        public static explicit operator Point(Vector2 v)
+        {
+            return new Point(v.x, v.y);
+        }
+
+        public static explicit operator Vector2(Point p)
+        {
+            return new Vector2(p.X, p.Y);
+        }
+
         public Vector3 ToVector3()
         {
             return new Vector3(X, Y, 0f);

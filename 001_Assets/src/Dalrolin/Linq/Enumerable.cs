@@ -338,6 +338,38 @@ namespace Dalrolin.Linq
         }
 
         /// <summary>
+        /// The number of elements; a query is recycled afterwards when <paramref name="recycle"/>
+        /// is set.
+        /// </summary>
+        public static int Count<T>(this IEnumerable<T> source, bool recycle)
+        {
+            Query<T> query = source as Query<T>;
+            if (query != null)
+            {
+                int queryCount = query.Count;
+                if (recycle)
+                {
+                    query.Recycle();
+                }
+                return queryCount;
+            }
+            ICollection<T> collection = source as ICollection<T>;
+            if (collection != null)
+            {
+                return collection.Count;
+            }
+            int count = 0;
+            using (IEnumerator<T> e = source.GetEnumerator())
+            {
+                while (e.MoveNext())
+                {
+                    count++;
+                }
+            }
+            return count;
+        }
+
+        /// <summary>
         /// Returns the amount of elements in the source that matches a certain predicate.
         /// </summary>
         public static int CountOf<T>(this IEnumerable<T> source, Func<T, bool> predicate, bool recycle = true)

@@ -11,7 +11,7 @@ namespace Dalrolin.Linq
     /// recycles this one), so chains of operators allocate nothing once the pools are warm.
     /// A recycled query goes back to the pool and must not be used again.
     /// </summary>
-    public sealed class Query<T> : IEnumerable<T>
+    public sealed class Query<T> : IEnumerable<T>, IDisposable
     {
         private static readonly Stack<Query<T>> pool = new Stack<Query<T>>();
 
@@ -399,6 +399,50 @@ namespace Dalrolin.Linq
             T result = count > 0 ? items[Rng.Range(0, count)] : default(T);
             RecycleIf(recycle);
             return result;
+        }
+
+        /// <summary>
+        /// Recycles the query, so it can close a using block.
+        /// </summary>
+        public void Dispose()
+        {
+            Recycle();
+        }
+
+        /// <summary>
+        /// Groups the elements by key, keys in order of first appearance, each group holding the
+        /// selected values in element order; this query is recycled.
+        /// </summary>
+        public Query<KeyValuePair<K, List<V>>> GroupBy<K, V>(Func<T, K> keySelector, Func<T, V> valueSelector)
+        {
+            var groups = new Dictionary<K, List<V>>();
+            Query<KeyValuePair<K, List<V>>> result = Query<KeyValuePair<K, List<V>>>.Rent();
+            for (int i = 0; i < count; i++)
+            {
+                K key = keySelector(items[i]);
+                List<V> group;
+                if (!groups.TryGetValue(key, out group))
+                {
+                    group = new List<V>();
+                    groups.Add(key, group);
+                    result.AddItem(new KeyValuePair<K, List<V>>(key, group));
+                }
+                group.Add(valueSelector(items[i]));
+            }
+            Recycle();
+            return result;
+        }
+
+        /// <summary>
+        /// Runs the action on the elements from <paramref name="startIndex"/> on.
+        /// </summary>
+        public void ForEach(int startIndex, Action<T> action, bool recycle = true)
+        {
+            for (int i = startIndex; i < count; i++)
+            {
+                action(items[i]);
+            }
+            RecycleIf(recycle);
         }
 
         public void ForEach(Action<T> action, bool recycle = true)

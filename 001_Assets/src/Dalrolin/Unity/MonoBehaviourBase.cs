@@ -148,16 +148,20 @@ namespace Dalrolin.Unity
         /// Stops the coroutine held in <paramref name="coroutine"/>, if any, and stores the newly
         /// started one in its place.
         /// </summary>
-        public void RestartCoroutine(ref Coroutine coroutine, IEnumerator routine)
+        /// <summary>
+        /// Stops the routine the field holds, if any, and starts the new one in its place.
+        /// </summary>
+        public void RestartCoroutine(ref IEnumerator coroutine, IEnumerator routine)
         {
             if (coroutine != null)
             {
                 StopCoroutine(coroutine);
             }
-            coroutine = StartCoroutine(routine);
+            coroutine = routine;
+            StartCoroutine(routine);
         }
 
-        public void StopAndNullCoroutine(ref Coroutine coroutine)
+        public void StopAndNullCoroutine(ref IEnumerator coroutine)
         {
             if (coroutine != null)
             {
@@ -199,6 +203,15 @@ namespace Dalrolin.Unity
                 copy.name = original.name;
             }
             return copy;
+        }
+
+        /// <summary>
+        /// False once the active scene has no root objects left, as while it is torn down, when
+        /// managers reached through the scene may already be gone.
+        /// </summary>
+        protected static bool DoesRootObjectExist
+        {
+            get { return SceneManager.GetActiveScene().GetRootGameObjects().Length > 0; }
         }
 
         public static bool IsNullOrDestroyed(Object obj)

@@ -4,7 +4,6 @@ using Assets.Scripts.WorldData.Agents;
 using Assets.Scripts.WorldData.Places.Data.TownEvents.Events;
 using Assets.Scripts.WorldData.Places.Data.TownEvents.Events.Interactive;
 using DG.Tweening;
-using DG.Tweening.Plugins.Core.PathCore;
 using Dalrolin.Core;
 using Dalrolin.Linq;
 using Dalrolin.Text;

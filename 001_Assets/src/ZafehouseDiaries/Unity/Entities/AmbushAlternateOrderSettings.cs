@@ -21,7 +21,7 @@ using Assets.Scripts.WorldData.Templates.Graph;
 using Assets.Scripts.WorldData.Templates.Simulations;
 using Assets.Scripts.WorldData.Orders.EventArgs;
 using Assets.Scripts.WorldData.Places;
-using Dalrolin.Data.BoxSpatial;
+using static Dalrolin.Data.BoxSpatial;
 using Assets.Scripts.WorldData.Orders.OrderProperties.Actions;
 using System;
 using Assets.Scripts.WorldData.Orders.SupplyRoutes;

@@ -13,7 +13,6 @@ using Dalrolin.Collections.Generic;
 using Dalrolin.Serialisation;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
-using Dalrolin.Unity.Rendering;
 using ZafehouseDiaries.Unity.Cameras;
 using Dalrolin.Unity;
 using Dalrolin.Unity.Entities;

@@ -1,6 +1,5 @@
 using DG.Tweening;
 using DG.Tweening.Core;
-using DG.Tweening.Plugins.Options;
 using Dalrolin.Unity;
 using Dalrolin.Unity.UserInterface;
 using UnityEngine;

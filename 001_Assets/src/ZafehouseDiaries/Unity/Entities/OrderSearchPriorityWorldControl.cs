@@ -3,7 +3,6 @@ using Assets.Scripts.WorldData.Orders;
 using Assets.Scripts.WorldData.Templates.Artifacts;
 using DG.Tweening;
 using DG.Tweening.Core;
-using DG.Tweening.Plugins.Options;
 using Dalrolin.Unity;
 using Dalrolin.Unity.UserInterface;
 using Dalrolin.Unity.UserInterface.TMPro;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Assets.Scripts.WorldData.Agents;
-using Dalrolin.Data.BoxSpatial;
 using JetBrains.Annotations;
 using Dalrolin.Collections.Generic;
 using TMPro;

@@ -7,7 +7,7 @@ using Assets.Scripts.WorldData.Places;
 using Assets.Scripts.WorldData.Timelogs;
 using DG.Tweening;
 using Dalrolin.Data;
-using Dalrolin.Data.BoxSpatial;
+using static Dalrolin.Data.BoxSpatial;
 using Dalrolin.Linq;
 using Dalrolin.Text;
 using Dalrolin.Text.RichText;

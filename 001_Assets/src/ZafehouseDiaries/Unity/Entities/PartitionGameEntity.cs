@@ -1,7 +1,7 @@
 using Assets.Scripts.Extensions;
 using Assets.Scripts.WorldData;
 using Assets.Scripts.WorldData.Interface.Containers;
-using Dalrolin.Data.BoxSpatial;
+using static Dalrolin.Data.BoxSpatial;
 using Dalrolin.Linq;
 using Dalrolin.RuntimeSerialization;
 using Dalrolin.Unity;

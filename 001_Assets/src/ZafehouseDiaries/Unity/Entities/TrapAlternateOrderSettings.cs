@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Dalrolin.Data.BoxSpatial;
 using JetBrains.Annotations;
 using Dalrolin.Linq;
 using Dalrolin.Unity;

@@ -8,7 +8,7 @@ using Assets.Scripts.WorldData.Places;
 using Assets.Scripts.WorldData.Orders.Combat;
 using Assets.Scripts.WorldData.Orders.Combat.Antagonists;
 using Dalrolin.Core;
-using Dalrolin.Data.BoxSpatial;
+using static Dalrolin.Data.BoxSpatial;
 using Dalrolin.Unity;
 
 namespace Assets.Scripts.WorldData.Orders

@@ -1,5 +1,4 @@
 using System;
-using Dalrolin.Data.BoxSpatial;
 using Dalrolin.Unity;
 using Assets.Scripts.Extensions;
 using Assets.Scripts.WorldData.Places;

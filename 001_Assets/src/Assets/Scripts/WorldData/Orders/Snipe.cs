@@ -12,7 +12,7 @@ using Assets.Scripts.WorldData.Player;
 using Assets.Scripts.WorldData.Player.Diary.Categories;
 using Assets.Scripts.WorldData.Templates.Artifacts;
 using Dalrolin.Core;
-using Dalrolin.Data.BoxSpatial;
+using static Dalrolin.Data.BoxSpatial;
 
 namespace Assets.Scripts.WorldData.Orders
 {

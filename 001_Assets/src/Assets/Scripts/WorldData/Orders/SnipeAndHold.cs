@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using Dalrolin.Data.BoxSpatial;
 using Dalrolin.Unity;
 using Assets.Scripts.Extensions;
 using Assets.Scripts.WorldData.Places;

@@ -10,7 +10,7 @@ using Assets.Scripts.WorldData.Orders.Combat;
 using Assets.Scripts.WorldData.Places;
 using Assets.Scripts.WorldData.Places.Data;
 using Dalrolin.Core;
-using Dalrolin.Data.BoxSpatial;
+using static Dalrolin.Data.BoxSpatial;
 using Dalrolin.Unity;
 using Assets.Scripts.WorldData.Places.Findable;
 using Assets.Scripts.WorldData.Places.Structures;

@@ -1,6 +1,6 @@
 using Assets.Scripts.Extensions;
 using Assets.Scripts.WorldData.Agents;
-using Dalrolin.Data.BoxSpatial;
+using static Dalrolin.Data.BoxSpatial;
 using System.Collections.Generic;
 using System.Linq;
 using Assets.Scripts.WorldData.Places;

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using Assets.Scripts.WorldData.Orders.Combat.Antagonists;
 using Assets.Scripts.WorldData.Places;
-using Dalrolin.Data.BoxSpatial;
+using static Dalrolin.Data.BoxSpatial;
 
 namespace Assets.Scripts.WorldData.Orders.Combat
 {

@@ -5,7 +5,7 @@ using Assets.Scripts.Extensions;
 using Assets.Scripts.Utilities;
 using Assets.Scripts.WorldData.Agents;
 using Assets.Scripts.WorldData.Places;
-using Dalrolin.Data.BoxSpatial;
+using static Dalrolin.Data.BoxSpatial;
 
 namespace Assets.Scripts.WorldData.Orders.Combat
 {

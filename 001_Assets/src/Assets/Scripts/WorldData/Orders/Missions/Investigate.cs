@@ -15,7 +15,7 @@ using Assets.Scripts.WorldData.Player.DiffOptions;
 using Assets.Scripts.WorldData.Templates.Agents.Injuries;
 using Assets.Scripts.WorldData.Templates.Artifacts;
 using Dalrolin.Core;
-using Dalrolin.Data.BoxSpatial;
+using static Dalrolin.Data.BoxSpatial;
 using Dalrolin.Unity;
 using Dalrolin.Unity.Entities;
 using Dalrolin.Unity.Utilities;

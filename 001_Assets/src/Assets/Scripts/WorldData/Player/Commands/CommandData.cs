@@ -16,7 +16,7 @@ using Assets.Scripts.WorldData.Orders.Search;
 using Assets.Scripts.WorldData.Orders.Snipe;
 using Assets.Scripts.WorldData.Orders.Spot;
 using Assets.Scripts.WorldData.Orders.TrapOrder;
-using Dalrolin.Data.BoxSpatial;
+using static Dalrolin.Data.BoxSpatial;
 using Dalrolin.Unity;
 
 namespace Assets.Scripts.WorldData.Player.Commands

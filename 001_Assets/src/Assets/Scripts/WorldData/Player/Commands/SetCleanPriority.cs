@@ -1,5 +1,4 @@
 using Assets.Scripts.WorldData.Orders;
-using Dalrolin.Data.BoxSpatial;
 using System;
 using static Assets.Scripts.WorldData.Orders.Clean;
 

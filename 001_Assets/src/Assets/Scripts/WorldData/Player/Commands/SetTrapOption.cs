@@ -1,5 +1,5 @@
 using Assets.Scripts.WorldData.Orders;
-using Dalrolin.Data.BoxSpatial;
+using static Dalrolin.Data.BoxSpatial;
 using System;
 using static Assets.Scripts.WorldData.Orders.TrapOrder;
 
