@@ -546,7 +546,7 @@ namespace Dalrolin.Unity.UserInterface
             if (isSkinnedRenderer && useOwnMesh == false)
             {
                 useOwnMesh = false;
-                Debugging.Debugging.Log("Virtual screen with skinned mesh must use own mesh!", Debugging.Debugging.MessageTypes.Warning);
+                Debugging.Log("Virtual screen with skinned mesh must use own mesh!", Debugging.MessageTypes.Warning);
             }
 
             MeshFilter filter = GetComponent<MeshFilter>();
