@@ -31,6 +31,16 @@ namespace Dalrolin.Social
         private static bool asyncUpdateFailed;
 
         /// <summary>
+        /// The service's base address: GAME_TWITCH_URL when set (a local stand-in answering both the
+        /// channel and the chatters paths), otherwise the real one given.
+        /// </summary>
+        private static string ServiceAddress(string realAddress)
+        {
+            string address = Environment.GetEnvironmentVariable("GAME_TWITCH_URL");
+            return string.IsNullOrEmpty(address) ? realAddress : address.TrimEnd('/');
+        }
+
+        /// <summary>
         /// Returns true only when the channel response body does not start with an error object;
         /// network failures return false without being cached, so they are retried on the next
         /// call.
@@ -46,7 +56,7 @@ namespace Dalrolin.Social
 
             // Blocking request; the calling frame stalls until the response arrives or the request
             // throws.
-            string url = string.Format("https://api.twitch.tv/kraken/channels/{0}", twitchChannel);
+            string url = string.Format("{0}/kraken/channels/{1}", ServiceAddress("https://api.twitch.tv"), twitchChannel);
             string json = string.Empty;
 
             WebRequest.DefaultWebProxy = null;
@@ -122,7 +132,7 @@ namespace Dalrolin.Social
             asyncUpdateFailed = true; // Set to false if we succeed.
 
             twitchChannel = Utilities.Sanitise(twitchChannel, Utilities.StringSanitiseOptions.Default | Utilities.StringSanitiseOptions.Lowercase);
-            string url = string.Format("https://tmi.twitch.tv/group/user/{0}/chatters", twitchChannel);
+            string url = string.Format("{0}/group/user/{1}/chatters", ServiceAddress("https://tmi.twitch.tv"), twitchChannel);
             string JSON = string.Empty;
 
             WebRequest.DefaultWebProxy = null;
@@ -274,7 +284,7 @@ namespace Dalrolin.Social
                 }
 
             // Blocking request made on the calling thread.
-            string url = string.Format("https://tmi.twitch.tv/group/user/{0}/chatters", twitchChannel);
+            string url = string.Format("{0}/group/user/{1}/chatters", ServiceAddress("https://tmi.twitch.tv"), twitchChannel);
             string json = string.Empty;
 
             WebRequest.DefaultWebProxy = null;

@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 using Assets.Scripts.Managers;
-using ZafehouseDiaries.Data.Module;
+using Core = ZafehouseDiaries.Data.Module.Core;
 using ZafehouseDiaries.Unity;
 using ZafehouseDiaries.Unity.Cameras;
 using ZafehouseDiaries.Unity.UserInterface;

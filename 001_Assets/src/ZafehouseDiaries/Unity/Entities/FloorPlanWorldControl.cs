@@ -244,7 +244,7 @@ namespace ZafehouseDiaries.Unity.Entities
             if (!IsMapVisible)
                 return false;
             
-            if (WatchGameEntity.TimeAccelerationState != WatchGameEntity.WatchAccelerationData.AccelerationState.Normal)
+            if (WatchGameEntity.TimeAccelerationState != WatchGameEntity.TimeAccelerationStates.NotAccelerating)
                 return false;
             
             if (hidePath == null)

@@ -3,6 +3,7 @@ using System.Collections;
 using UnityEngine;
 using UnityObject = UnityEngine.Object;
 using DG.Tweening;
+using Assets.Scripts.WorldData.Templates.Places.EndingEvents;
 using ZafehouseDiaries.Unity.UserInterface;
 using ZafehouseDiaries.GameStates;
 using ZafehouseDiaries.Unity.Directors;
@@ -221,10 +222,10 @@ namespace ZafehouseDiaries.Unity.Entities
 			OnUserInterfaceObjectMouseExit();
 			// On game over the face stays lit in the win or loss colour instead of returning to
 			// normal, and the hover handlers stop changing it.
-			if (GameOverManager.GameOverState != GameOverManager.GameOverStates.NoGameOver)
+			if (GameOverManager.GameOverState != GameOverManager.GameOverStates.None)
 			{
 				// Game over does not permit you to mess with time, so display the special game over colour.
-				var winLoseColour = (GameOverManager.EndGameData.EndingType == GameOverManager.EndGameTypes.Win)
+				var winLoseColour = (GameOverManager.EndGameData.EndingType == EndingEventTemplate.EndingTypes.WIN)
 					? watchWinGameEmissionColour : watchEndGameEmissionColour;
 				watchFaceBack.SetFloat("_Emission", watchFaceGlowingEmission);
 				watchFaceBack.SetColor("_EmissionColor", winLoseColour);
@@ -553,7 +554,7 @@ namespace ZafehouseDiaries.Unity.Entities
 			}
 
 			// Do not glow if this is the endgame.
-			if (GameOverManager.GameOverState != GameOverManager.GameOverStates.NoGameOver)
+			if (GameOverManager.GameOverState != GameOverManager.GameOverStates.None)
 			{
 				return;
 			}
@@ -600,7 +601,7 @@ namespace ZafehouseDiaries.Unity.Entities
 			}
 
 			// Do not glow if this is the endgame.
-			if (GameOverManager.GameOverState != GameOverManager.GameOverStates.NoGameOver)
+			if (GameOverManager.GameOverState != GameOverManager.GameOverStates.None)
 			{
 				return;
 			}

@@ -31,6 +31,15 @@ namespace Assets.Scripts.WorldData.Templates
 				this._templatesByPlaceType.Add(placeTemplate.GetType(), new HashSet<PlaceTemplate>());
 			}
 			this._templatesByPlaceType[placeTemplate.GetType()].Add(placeTemplate);
+			// Place rules name other templates by id; each pair is joined once both are registered.
+			foreach (PlaceTemplate other in this.GetAllTemplates().Cast<PlaceTemplate>())
+			{
+				placeTemplate.LinkRules(other);
+				if (other != placeTemplate)
+				{
+					other.LinkRules(placeTemplate);
+				}
+			}
 		}
 
 		public void RegisterTemplateFromData(DataRow data, Database db)

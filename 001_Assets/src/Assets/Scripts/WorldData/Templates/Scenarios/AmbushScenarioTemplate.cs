@@ -11,7 +11,7 @@ using Assets.Scripts.WorldData.Agents.Data;
 using Assets.Scripts.WorldData.Debug.Domain;
 using Assets.Scripts.WorldData.Factions.Data;
 using Assets.Scripts.WorldData.GlobalFlags;
-using Assets.Scripts.WorldData.Orders.Ambush;
+using static Assets.Scripts.WorldData.Orders.Ambush;
 using Assets.Scripts.WorldData.Orders.SneakScrounge;
 using Assets.Scripts.WorldData.Orders.Zombies;
 using Assets.Scripts.WorldData.Places;

@@ -4,7 +4,7 @@ using Assets.Scripts.WorldData.Agents;
 using Assets.Scripts.WorldData.Artifacts;
 using Assets.Scripts.WorldData.Contexts;
 using Assets.Scripts.WorldData.Orders;
-using Assets.Scripts.WorldData.Orders.Ambush;
+using static Assets.Scripts.WorldData.Orders.Ambush;
 using Assets.Scripts.WorldData.Orders.Routing;
 using Assets.Scripts.WorldData.Places;
 using Assets.Scripts.WorldData.Templates.Agents;

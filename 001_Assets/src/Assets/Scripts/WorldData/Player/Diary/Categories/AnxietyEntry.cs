@@ -4,7 +4,7 @@ using System.Linq;
 using Assets.Scripts.WorldData.Agents;
 using Assets.Scripts.WorldData.Contexts;
 using Assets.Scripts.WorldData.Orders;
-using Assets.Scripts.WorldData.Orders.Ambush;
+using static Assets.Scripts.WorldData.Orders.Ambush;
 using Assets.Scripts.WorldData.Places;
 using Assets.Scripts.WorldData.Templates.Agents;
 using Assets.Scripts.WorldData.Templates.Agents.Relationships;

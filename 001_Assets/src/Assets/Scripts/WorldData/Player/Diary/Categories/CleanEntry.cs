@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using Assets.Scripts.WorldData.Agents;
 using Assets.Scripts.WorldData.Artifacts;
 using Assets.Scripts.WorldData.Missions;
-using Assets.Scripts.WorldData.Orders.Clean;
+using static Assets.Scripts.WorldData.Orders.Clean;
 using Assets.Scripts.WorldData.Orders.Collect.Collectables;
 using Assets.Scripts.WorldData.Orders.Scavenge.Scavengables;
 using Assets.Scripts.WorldData.Orders.Storing;

@@ -4,7 +4,7 @@ using Assets.Scripts.WorldData.Agents;
 using Assets.Scripts.WorldData.Artifacts;
 using Assets.Scripts.WorldData.Missions;
 using Assets.Scripts.WorldData.Orders.Collect.Collectables;
-using Assets.Scripts.WorldData.Orders.Distract;
+using static Assets.Scripts.WorldData.Orders.Distract;
 using Assets.Scripts.WorldData.Orders.Distract.Distractables;
 using Assets.Scripts.WorldData.Orders.Missions.Ambushes;
 using Assets.Scripts.WorldData.Orders.Missions.Defends;

@@ -4,7 +4,7 @@ using Assets.Scripts.WorldData.Agents;
 using Assets.Scripts.WorldData.Artifacts;
 using Assets.Scripts.WorldData.Missions;
 using Assets.Scripts.WorldData.Orders.Collect.Collectables;
-using Assets.Scripts.WorldData.Orders.Modify;
+using static Assets.Scripts.WorldData.Orders.Modify;
 using Assets.Scripts.WorldData.Orders.Scavenge.Scavengables;
 using Assets.Scripts.WorldData.Orders.Visit.Stumble;
 using Assets.Scripts.WorldData.Orders.Visit.Stumble.Stumbles;

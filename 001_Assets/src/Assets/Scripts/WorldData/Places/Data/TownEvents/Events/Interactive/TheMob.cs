@@ -8,7 +8,7 @@ using Assets.Scripts.WorldData.Agents;
 using Assets.Scripts.WorldData.Agents.Injuries;
 using Assets.Scripts.WorldData.Artifacts;
 using Assets.Scripts.WorldData.GlobalFlags;
-using Assets.Scripts.WorldData.GlobalFlags.GlobalData;
+using static Assets.Scripts.WorldData.GlobalFlags.GlobalData;
 using Assets.Scripts.WorldData.Orders;
 using Assets.Scripts.WorldData.Orders.Combat;
 using Assets.Scripts.WorldData.Orders.Combat.Antagonists;

@@ -10,7 +10,7 @@ using Assets.Scripts.WorldData.Modifiers;
 using Assets.Scripts.WorldData.Orders;
 using Assets.Scripts.WorldData.Player;
 using Assets.Scripts.WorldData.Player.Diary;
-using Assets.Scripts.WorldData.Player.Diary.Categories.CinematicData;
+using Assets.Scripts.WorldData.Player.Diary.Categories;
 using Assets.Scripts.WorldData.Templates;
 using Assets.Scripts.WorldData.Templates.Agents.Vawg;
 using Assets.Scripts.WorldData.Templates.Places.ScenarioEventTemplates;
