@@ -2,6 +2,8 @@
 // not in the sources, so this creates its root objects and then runs the engine stand-in's frame loop
 // until the game quits or --frames N frames have run.
 using System;
+using System.IO;
+using System.Runtime.CompilerServices;
 using Dalrolin.Unity;
 using Dalrolin.Unity.GameStates;
 using UnityEngine;
@@ -19,6 +21,11 @@ public static class Program
                 EngineHost.IsEditor = true;
         }
 
+        // Resources.Load reads the content the build makes in 001_Assets/Resources (Data/Game.Data,
+        // Data/Custom.Base) unless GAME_RESOURCES_PATH names another folder.
+        if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("GAME_RESOURCES_PATH")))
+            Environment.SetEnvironmentVariable("GAME_RESOURCES_PATH", DefaultResourcesPath());
+
         // The scene's root object holds the singletons that nothing creates in code; GameStateManager
         // comes last, as its Awake pushes StartupGameState by name and that state reaches the others.
         var root = new GameObject("Game");
@@ -30,5 +37,10 @@ public static class Program
         var ran = EngineHost.Run(frames);
         Console.WriteLine("Ran " + ran + " frame(s); active game state: " + GameStateManager.GetActiveGameState());
         return 0;
+    }
+
+    private static string DefaultResourcesPath([CallerFilePath] string programFile = "")
+    {
+        return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(programFile), "..", "001_Assets", "Resources"));
     }
 }

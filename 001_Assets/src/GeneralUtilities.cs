@@ -79,4 +79,35 @@ public static class GeneralUtilities {
 			array[i] = value;
 		}
 	}
+
+	/// <summary>
+	/// The element at the index wrapped round the list, so with 2 items index 4 gives the first.
+	/// An empty list throws.
+	/// </summary>
+	public static T ElementAtMod<T>(this IList<T> source, int index) {
+		return source[index % source.Count];
+	}
+
+	/// <summary>
+	/// True once at least the duration has gone by between start and this time.
+	/// </summary>
+	public static bool HasDurationPassed(this DateTime now, DateTime start, TimeSpan duration) {
+		return now - start >= duration;
+	}
+
+	/// <summary>
+	/// The first share of the elements, rounded up: half of 3 gives 2, 0.6 of 10 gives 6.
+	/// </summary>
+	public static IEnumerable<T> TakePercent<T>(this IEnumerable<T> source, float percent) {
+		var list = source.ToList();
+		// Rounded to 4 places first, so float error such as 6.0000002 doesn't round up to 7.
+		return list.Take((int)Math.Ceiling(Math.Round(list.Count * (double)percent, 4)));
+	}
+
+	/// <summary>
+	/// The last count elements in their order; all of them when there are fewer.
+	/// </summary>
+	public static IEnumerable<T> TakeLastN<T>(this IList<T> source, int count) {
+		return source.Skip(Math.Max(0, source.Count - count));
+	}
 }

@@ -1,6 +1,7 @@
 using Dalrolin.Unity;
 using System.Collections;
 using UnityEngine;
+using ZafehouseDiaries.Unity.Cameras;
 
 /// <summary>
 /// Singleton that sizes the virtual screen mesh and render texture to the chosen aspect ratio, and

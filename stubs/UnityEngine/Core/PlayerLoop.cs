@@ -1,6 +1,7 @@
 // Stands in for the Unity engine's player loop: the live objects, script messages sent by name
-// (Awake, OnEnable, Start, Update, LateUpdate, OnDisable, OnDestroy, OnApplicationQuit,
-// OnTransformParentChanged), the coroutine scheduler, InvokeRepeating and deferred destruction.
+// (Awake, OnEnable, Start, Update, LateUpdate, OnRenderImage through the cameras' render,
+// OnDisable, OnDestroy, OnApplicationQuit, OnTransformParentChanged), the coroutine scheduler,
+// InvokeRepeating and deferred destruction.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -48,6 +49,38 @@ namespace UnityEngine
                 byName.Add(name, method);
             }
             return method;
+        }
+
+        private static readonly Dictionary<Type, MethodInfo> renderImageCache = new Dictionary<Type, MethodInfo>();
+
+        /// <summary>The script's OnRenderImage(RenderTexture, RenderTexture), public or not, or null.</summary>
+        internal static MethodInfo FindRenderImageMethod(Type type)
+        {
+            MethodInfo method;
+            if (!renderImageCache.TryGetValue(type, out method))
+            {
+                const BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
+                Type[] parameters = { typeof(RenderTexture), typeof(RenderTexture) };
+                for (Type t = type; t != null && method == null; t = t.BaseType)
+                {
+                    method = t.GetMethod("OnRenderImage", flags, null, parameters, null);
+                }
+                renderImageCache.Add(type, method);
+            }
+            return method;
+        }
+
+        /// <summary>Calls the script's OnRenderImage; an exception is logged, as the engine does.</summary>
+        internal static void SendRenderImage(MonoBehaviour behaviour, RenderTexture source, RenderTexture destination)
+        {
+            try
+            {
+                FindRenderImageMethod(behaviour.GetType()).Invoke(behaviour, new object[] { source, destination });
+            }
+            catch (TargetInvocationException e)
+            {
+                Debug.WriteException(e.InnerException ?? e);
+            }
         }
 
         /// <summary>Calls the message method if the script has one; an exception is logged, as the engine does.</summary>
@@ -458,6 +491,7 @@ namespace UnityEngine
                     Send(behaviour, "LateUpdate");
                 }
             }
+            Camera.RenderAll();
             ProcessDestroys();
         }
 

@@ -133,6 +133,22 @@ namespace UnityEngine
 
         public static float Dot(Quaternion a, Quaternion b) { return a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w; }
 
+        /// <summary>Spherical interpolation along the shorter arc from a to b, t clamped to 0..1.</summary>
+        public static Quaternion Slerp(Quaternion a, Quaternion b, float t)
+        {
+            t = Mathf.Clamp01(t);
+            float d = Dot(a, b);
+            if (d < 0f) { b = new Quaternion(-b.x, -b.y, -b.z, -b.w); d = -d; }
+            float wa = 1f - t, wb = t;
+            if (d < 0.9995f)
+            {
+                float angle = (float)Math.Acos(d), sin = (float)Math.Sin(angle);
+                wa = (float)Math.Sin((1f - t) * angle) / sin;
+                wb = (float)Math.Sin(t * angle) / sin;
+            }
+            return new Quaternion(a.x * wa + b.x * wb, a.y * wa + b.y * wb, a.z * wa + b.z * wb, a.w * wa + b.w * wb).normalized;
+        }
+
         public static Quaternion operator *(Quaternion a, Quaternion b)
         {
             return new Quaternion(

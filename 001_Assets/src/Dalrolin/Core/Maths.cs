@@ -9,15 +9,35 @@ namespace Dalrolin.Core
             return value < min ? min : (value > max ? max : value);
         }
 
-        public static float Clamp(float value, float min, float max)
+        public static float Clamp(this float value, float min, float max)
         {
             return value < min ? min : (value > max ? max : value);
         }
 
         /// <summary>
+        /// Wraps an index into 0 to max inclusive, e.g. -1 gives max and max + 1 gives 0.
+        /// </summary>
+        public static int Wrap(this int value, int max)
+        {
+            int range = max + 1;
+            return ((value % range) + range) % range;
+        }
+
+        /// <summary>
+        /// Sets every element of the array to the value.
+        /// </summary>
+        public static void Populate<T>(this T[] array, T value)
+        {
+            for (int i = 0; i < array.Length; i++)
+            {
+                array[i] = value;
+            }
+        }
+
+        /// <summary>
         /// Clamps a fraction to 0 to 1.
         /// </summary>
-        public static float ClampToPercent(float value)
+        public static float ClampToPercent(this float value)
         {
             return Clamp(value, 0f, 1f);
         }

@@ -50,6 +50,14 @@ namespace Dalrolin.Data
         }
 
         /// <summary>
+        /// The box's floor plan: X and Y as the position, Width and Length as the size.
+        /// </summary>
+        public static explicit operator Rect(BoxSpatial box)
+        {
+            return new Rect(box.X, box.Y, box.Width, box.Length);
+        }
+
+        /// <summary>
         /// Setting an edge moves only that edge: the opposite edge stays where it is.
         /// </summary>
         public float X1

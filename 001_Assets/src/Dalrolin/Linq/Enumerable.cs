@@ -132,6 +132,61 @@ namespace Dalrolin.Linq
             return count;
         }
 
+        /// <summary>
+        /// The sum of the selected values; with recycle the query is returned to its pool
+        /// afterwards.
+        /// </summary>
+        public static int Sum<T>(this Query<T> source, Func<T, int> selector, bool recycle = true)
+        {
+            int sum = 0;
+
+            foreach (var element in source)
+            {
+                sum += selector(element);
+            }
+
+            if (recycle)
+            {
+                source.Recycle();
+            }
+
+            return sum;
+        }
+
+        public static float Sum<T>(this Query<T> source, Func<T, float> selector, bool recycle = true)
+        {
+            float sum = 0;
+
+            foreach (var element in source)
+            {
+                sum += selector(element);
+            }
+
+            if (recycle)
+            {
+                source.Recycle();
+            }
+
+            return sum;
+        }
+
+        /// <summary>
+        /// Adds every element to the collection; with recycle the query is returned to its pool
+        /// afterwards.
+        /// </summary>
+        public static void CopyTo<T>(this Query<T> source, ICollection<T> destination, bool recycle = true)
+        {
+            foreach (var element in source)
+            {
+                destination.Add(element);
+            }
+
+            if (recycle)
+            {
+                source.Recycle();
+            }
+        }
+
         public static Query<T> OrderBy<T, K>(this IEnumerable<T> source, Func<T, K> keySelector)
         {
             return Query<T>.Create(source).OrderBy<K>(keySelector);
@@ -533,6 +588,29 @@ namespace Dalrolin.Linq
         }
 
         /// <summary>
+        /// Runs the action on every element, in enumeration order.
+        /// </summary>
+        public static void ForEach<T>(this IEnumerable<T> source, Action<T> action)
+        {
+            foreach (var item in source)
+            {
+                action(item);
+            }
+        }
+
+        /// <summary>
+        /// Runs the action on every element with its position, counting from 0.
+        /// </summary>
+        public static void ForEachIndexed<T>(this IEnumerable<T> source, Action<T, int> action)
+        {
+            var index = 0;
+            foreach (var item in source)
+            {
+                action(item, index++);
+            }
+        }
+
+        /// <summary>
         /// Runs the action on every key and value, in the dictionary's enumeration order.
         /// </summary>
         public static void ForEach<TKey, TValue>(this Dictionary<TKey, TValue> source, Action<TKey, TValue> action)
@@ -544,6 +622,14 @@ namespace Dalrolin.Linq
         }
 
         public static Query<T> ToQuery<T>(this IEnumerable<T> source)
+        {
+            return Query<T>.Create(source);
+        }
+
+        /// <summary>
+        /// The same as <see cref="ToQuery{T}"/>: a pooled query over the elements.
+        /// </summary>
+        public static Query<T> AsQuery<T>(this IEnumerable<T> source)
         {
             return Query<T>.Create(source);
         }

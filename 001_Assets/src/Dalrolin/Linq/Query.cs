@@ -233,6 +233,21 @@ namespace Dalrolin.Linq
         }
 
         /// <summary>
+        /// Puts the elements in a random order (Fisher-Yates, drawing from Rng).
+        /// </summary>
+        public Query<T> Shuffle()
+        {
+            for (int i = count - 1; i > 0; i--)
+            {
+                int j = Dalrolin.Core.Rng.Range(0, i + 1);
+                T swap = items[i];
+                items[i] = items[j];
+                items[j] = swap;
+            }
+            return this;
+        }
+
+        /// <summary>
         /// Stable sort by key, ascending.
         /// </summary>
         public Query<T> OrderBy<K>(Func<T, K> keySelector)
@@ -300,6 +315,15 @@ namespace Dalrolin.Linq
         }
 
         /// <summary>
+        /// Appends the elements of <paramref name="second"/> and keeps the first of each equal
+        /// element, in order.
+        /// </summary>
+        public Query<T> Union(IEnumerable<T> second)
+        {
+            return Concat(second).DistinctBy(element => element);
+        }
+
+        /// <summary>
         /// Keeps at most the first <paramref name="takeCount"/> elements.
         /// </summary>
         public Query<T> Take(int takeCount)
@@ -319,6 +343,20 @@ namespace Dalrolin.Linq
                 }
             }
             return false;
+        }
+
+        /// <summary>
+        /// As <see cref="Contains(T)"/>; with recycle the query is returned to its pool
+        /// afterwards.
+        /// </summary>
+        public bool Contains(T item, bool recycle)
+        {
+            bool found = Contains(item);
+            if (recycle)
+            {
+                Recycle();
+            }
+            return found;
         }
 
         public void CopyTo(T[] array, int arrayIndex)
@@ -517,6 +555,32 @@ namespace Dalrolin.Linq
                     continue;
                 }
                 dictionary.Add(keySelector(items[i]), value);
+            }
+            return dictionary;
+        }
+
+        /// <summary>
+        /// As above, but with <paramref name="allowOverwriting"/> a repeated key takes the later
+        /// element's value instead of throwing.
+        /// </summary>
+        public Dictionary<K, V> ToDictionary<K, V>(Func<T, K> keySelector, Func<T, V> valueSelector, bool allowOverwriting, IEqualityComparer<K> comparer = null)
+        {
+            var dictionary = new Dictionary<K, V>(count, comparer ?? EqualityComparer<K>.Default);
+            for (int i = 0; i < count; i++)
+            {
+                V value = valueSelector(items[i]);
+                if (value == null)
+                {
+                    continue;
+                }
+                if (allowOverwriting)
+                {
+                    dictionary[keySelector(items[i])] = value;
+                }
+                else
+                {
+                    dictionary.Add(keySelector(items[i]), value);
+                }
             }
             return dictionary;
         }

@@ -11,7 +11,7 @@ namespace Dalrolin.Text
         /// <summary>
         /// Empty input also throws, not just null.
         /// </summary>
-        public static string SingleToDoubleLineBreaks(string text)
+        public static string SingleToDoubleLineBreaks(this string text)
         {
             if (string.IsNullOrEmpty(text))
             {
@@ -79,7 +79,7 @@ namespace Dalrolin.Text
         /// Joins the strings with "\n". TrimEnd then strips all trailing whitespace, not only the
         /// final break, so {"a", "b "} gives "a\nb".
         /// </summary>
-        public static string StringListToString(List<string> strings)
+        public static string StringListToString(this List<string> strings)
         {
             if (strings == null)
             {

@@ -6,6 +6,59 @@ namespace Dalrolin.Unity
 
     public static class Components
     {
+        /// <summary>
+        /// A transform's pose as it was when saved: position and rotation in both world and local
+        /// space, and the local scale.
+        /// </summary>
+        public struct SavedTransform
+        {
+            public Vector3 Position;
+            public Quaternion Rotation;
+            public Vector3 LocalPosition;
+            public Quaternion LocalRotation;
+            public Vector3 LocalScale;
+        }
+
+        public static SavedTransform Save(this Transform transform)
+        {
+            return new SavedTransform
+            {
+                Position = transform.position,
+                Rotation = transform.rotation,
+                LocalPosition = transform.localPosition,
+                LocalRotation = transform.localRotation,
+                LocalScale = transform.localScale
+            };
+        }
+
+        /// <summary>
+        /// Puts the saved pose back; with <paramref name="local"/> the local values are used, so
+        /// the pose follows the transform's present parent.
+        /// </summary>
+        public static void Load(this Transform transform, SavedTransform saved, bool local = false)
+        {
+            if (local)
+            {
+                transform.localPosition = saved.LocalPosition;
+                transform.localRotation = saved.LocalRotation;
+            }
+            else
+            {
+                transform.position = saved.Position;
+                transform.rotation = saved.Rotation;
+            }
+            transform.localScale = saved.LocalScale;
+        }
+
+        /// <summary>
+        /// Turns a rotation from the transform's local space into world space, as TransformPoint
+        /// does for a point.
+        /// </summary>
+        public static Quaternion TransformRotation(this Transform transform, Quaternion localRotation)
+        {
+            return transform.rotation * localRotation;
+        }
+
         public static void Enable(this MonoBehaviour component)
         {
             if (component.enabled)

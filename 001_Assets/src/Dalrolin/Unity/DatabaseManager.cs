@@ -53,7 +53,7 @@ namespace Dalrolin.Unity
             }
         }
 
-        private static string GetDatabaseFilePath(Databases database)
+        public static string GetDatabaseFilePath(Databases database)
         {
             return Path.Combine(Application.persistentDataPath, database + Extension);
         }

@@ -31,6 +31,7 @@ namespace Dalrolin.Unity
 
         private List<IEnumerator> selfEnablingRoutines;
         private List<Coroutine> selfEnablingCoroutines;
+        private Dictionary<string, Components.SavedTransform> savedTransforms;
 
         private void Awake()
         {
@@ -151,14 +152,14 @@ namespace Dalrolin.Unity
         /// <summary>
         /// Stops the routine the field holds, if any, and starts the new one in its place.
         /// </summary>
-        public void RestartCoroutine(ref IEnumerator coroutine, IEnumerator routine)
+        public Coroutine RestartCoroutine(ref IEnumerator coroutine, IEnumerator routine)
         {
             if (coroutine != null)
             {
                 StopCoroutine(coroutine);
             }
             coroutine = routine;
-            StartCoroutine(routine);
+            return StartCoroutine(routine);
         }
 
         public void StopAndNullCoroutine(ref IEnumerator coroutine)
@@ -168,6 +169,38 @@ namespace Dalrolin.Unity
                 StopCoroutine(coroutine);
                 coroutine = null;
             }
+        }
+
+        /// <summary>
+        /// Keeps this object's present pose under the name, for LoadTransform. A pose already kept
+        /// under the name stays unless <paramref name="overwrite"/> is set. World and local values
+        /// are both kept, so the space is chosen when loading.
+        /// </summary>
+        public void SaveTransform(string name, bool local = false, bool overwrite = false)
+        {
+            if (savedTransforms == null)
+            {
+                savedTransforms = new Dictionary<string, Components.SavedTransform>(StringComparer.Ordinal);
+            }
+            if (overwrite || !savedTransforms.ContainsKey(name))
+            {
+                savedTransforms[name] = transform.Save();
+            }
+        }
+
+        /// <summary>
+        /// Returns this object to the pose kept under the name, in local or world space; false
+        /// when nothing is kept under it.
+        /// </summary>
+        public bool LoadTransform(string name, bool local = false)
+        {
+            Components.SavedTransform saved;
+            if (savedTransforms == null || !savedTransforms.TryGetValue(name, out saved))
+            {
+                return false;
+            }
+            transform.Load(saved, local);
+            return true;
         }
 
         /// <summary>

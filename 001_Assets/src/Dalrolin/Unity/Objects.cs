@@ -13,6 +13,15 @@ namespace Dalrolin.Unity
         }
 
         /// <summary>
+        /// A copy beside the original, as <see cref="MonoBehaviourBase.Instantiate{T}(T, bool)"/>
+        /// makes it.
+        /// </summary>
+        public static T Instantiate<T>(this T original, bool keepName = false) where T : Object
+        {
+            return MonoBehaviourBase.Instantiate(original, keepName);
+        }
+
+        /// <summary>
         /// Destroys the object the way the current mode allows: at the end of the frame while
         /// playing, at once in the editor, where Destroy is not available.
         /// </summary>

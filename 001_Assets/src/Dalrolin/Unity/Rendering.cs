@@ -51,6 +51,12 @@ namespace Dalrolin.Unity
                 return this;
             }
 
+            public MaterialPropertySetter Set(string name, Vector4 value)
+            {
+                block.AddVector(name, value);
+                return this;
+            }
+
             /// <summary>
             /// The "_Emission" strength of the game's shaders.
             /// </summary>
@@ -72,6 +78,27 @@ namespace Dalrolin.Unity
             public void Apply()
             {
                 renderer.SetPropertyBlock(block);
+            }
+        }
+
+        private static Texture2D transparentTexture;
+
+        /// <summary>
+        /// A shared 2x2 texture of transparent black, made on first use; a stand-in where no
+        /// image should show.
+        /// </summary>
+        public static Texture2D TransparentTexture
+        {
+            get
+            {
+                if (transparentTexture == null)
+                {
+                    transparentTexture = new Texture2D(2, 2, TextureFormat.ARGB32, false);
+                    transparentTexture.name = "Transparent";
+                    transparentTexture.SetPixels32(new Color32[] { Color.clear, Color.clear, Color.clear, Color.clear });
+                    transparentTexture.Apply();
+                }
+                return transparentTexture;
             }
         }
 

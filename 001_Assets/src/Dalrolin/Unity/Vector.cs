@@ -36,5 +36,26 @@ namespace Dalrolin.Unity
         {
             return new Vector2(Mathf.Lerp(rect.xMin, rect.xMax, tx), Mathf.Lerp(rect.yMin, rect.yMax, ty));
         }
+
+        /// <summary>
+        /// The smallest rectangle holding all the given ones; an empty rectangle when there are
+        /// none.
+        /// </summary>
+        public static Rect UnionOf(this System.Collections.Generic.IEnumerable<Rect> rects)
+        {
+            bool any = false;
+            float xMin = 0f, yMin = 0f, xMax = 0f, yMax = 0f;
+
+            foreach (var rect in rects)
+            {
+                xMin = any ? Mathf.Min(xMin, rect.xMin) : rect.xMin;
+                yMin = any ? Mathf.Min(yMin, rect.yMin) : rect.yMin;
+                xMax = any ? Mathf.Max(xMax, rect.xMax) : rect.xMax;
+                yMax = any ? Mathf.Max(yMax, rect.yMax) : rect.yMax;
+                any = true;
+            }
+
+            return Rect.MinMaxRect(xMin, yMin, xMax, yMax);
+        }
     }
 }

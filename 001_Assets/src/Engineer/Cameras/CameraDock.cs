@@ -5,6 +5,8 @@ namespace Engineer.Cameras
     using System.Collections.Generic;
     using Dalrolin.Unity;
     using Dalrolin.Core;
+    using Dalrolin.Linq;
+    using ZafehouseDiaries.Unity.Cameras;
 
     /// <summary>
     /// Docks an object to a camera by swapping between two saved transforms captured once in Start;

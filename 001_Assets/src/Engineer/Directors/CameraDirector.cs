@@ -3,7 +3,6 @@ using System.Collections;
 using UnityEngine;
 using Dalrolin.Unity;
 using Dalrolin.Unity.GameStates;
-using Dalrolin.Unity.Triggers;
 using DG.Tweening;
 using Engineer.PostProcess;
 
@@ -128,7 +127,7 @@ namespace Engineer.Directors
             cam.fieldOfView = Instance.startingFieldOfView;
             cam.farClipPlane = Instance.startingFarClipPlane;
 
-            PlayerPerceptionImageEffects.ResetBloomAmount();
+            PlayerPerceptionImageEffects.ResetBloomAmount(0.0f);
             PlayerPerceptionImageEffects.ResetComplexFogEffect();
             PlayerPerceptionImageEffects.SetColourSaturation(1.0f);
         }

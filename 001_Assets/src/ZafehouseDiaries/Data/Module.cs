@@ -122,7 +122,7 @@ namespace ZafehouseDiaries.Data
             Events.OnApplicationExit += Module.UnloadAllModules;
 
             // Code page 0 makes the zip library use the system default code page for entry names.
-            ZipConstants.DefaultCodePage = 0;
+            ZipStrings.CodePage = 0;
         }
 
         private Module(bool readOnly, string backingModule)

@@ -4,20 +4,9 @@ using Dalrolin.Collections.Generic;
 using Dalrolin.Linq;
 using Dalrolin.Unity;
 using Dalrolin.Unity.GameStates;
-using Dalrolin.Unity.Graphics.FXPipeline;
-using ZafehouseDiaries.Unity.UI;
-using ZafehouseDiaries.Unity.UI.Controllers;
-using ZafehouseDiaries.Unity.UI.Data;
-using ZafehouseDiaries.Unity.UI.Locations;
-using ZafehouseDiaries.Unity.UI.Modes;
-using Dalrolin.Unity.UI.Controllers;
-using Dalrolin.Unity.UI.UISelectables.Containers;
 using UnityEngine;
-using Assets.Scripts.WorldData.StormsOfZafehouseDiaries;
 using Dalrolin.Unity.Entities;
-using Dalrolin.Unity.Graphics;
 using Assets.Scripts.WorldData.Templates.Scenarios;
-using Dalrolin.Unity.UI.Modes;
 
 namespace ZafehouseDiaries.GameStates
 {

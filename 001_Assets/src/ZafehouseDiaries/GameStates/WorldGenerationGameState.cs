@@ -4,7 +4,6 @@ using Assets.Scripts.WorldData.Artifacts;
 using Assets.Scripts.WorldData.Places;
 using Assets.Scripts.WorldData.Places.TownPlanner;
 using Assets.Scripts.WorldData.Player;
-using Assets.Scripts.WorldData.StormsOfZafehouseDiaries;
 using Assets.Scripts.WorldData.Templates;
 using Assets.Scripts.WorldData.Templates.Agents;
 using Assets.Scripts.WorldData.Templates.Places;
@@ -16,22 +15,19 @@ using Dalrolin.Unity;
 using Dalrolin.Unity.Entities;
 using Dalrolin.Unity.GameStates;
 using Dalrolin.Unity.IO;
-using ZafehouseDiaries.Unity.UI.Modes;
-using Dalrolin.Unity.UI.Modes;
 using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics;
-using System.Linq;
 using ZafehouseDiaries.Unity.Cameras;
 using ZafehouseDiaries.Unity.Directors;
-using Dalrolin.Unity.UI.UISelectables.Containers;
 using UnityEngine;
 using UnityEngine.Events;
-using ZafehouseDiaries.Unity.UI;
 using ZafehouseDiaries.GameStates;
 
 namespace ZafehouseDiaries.GameStates
 {
+    using System.Linq;
+
     /// <summary>
     /// Loading-screen state that either restores a saved game or generates a new town. When it
     /// finishes, it always switches to WorldGameState.
@@ -204,7 +200,7 @@ namespace ZafehouseDiaries.GameStates
 
             // Consume is used because LoadState may change the entity collection while it is being
             // walked. Every entity that supports save/load reads from the restored session data.
-            foreach (var LoadEntity in GameEntityManager.AllEntities.OfType<IGameEntitySupportsSaveLoad>().Consume())
+            foreach (var LoadEntity in Dalrolin.Linq.Enumerable.OfType<IGameEntitySupportsSaveLoad>(GameEntityManager.AllEntities).Consume())
             {
                 LoadEntity.LoadState(DomainGameEntity.CurrentDomain.SessionData);
             }

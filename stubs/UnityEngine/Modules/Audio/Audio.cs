@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.AudioSource, AudioClip and AudioLowPassFilter (engine audio module):
+// Stand-in for UnityEngine.AudioSource, AudioClip, AudioListener and AudioLowPassFilter (engine audio module):
 // settings are kept and playback position runs over unscaled time; no sound is output.
 using System;
 
@@ -6,6 +6,18 @@ namespace UnityEngine
 {
     public enum AudioRolloffMode { Logarithmic = 0, Linear = 1, Custom = 2 }
     public enum AudioVelocityUpdateMode { Auto = 0, Fixed = 1, Dynamic = 2 }
+
+    public static class AudioListener
+    {
+        static float globalVolume = 1f;
+
+        /// <summary>The volume every source is scaled by, kept within 0..1.</summary>
+        public static float volume
+        {
+            get { return globalVolume; }
+            set { globalVolume = Mathf.Clamp01(value); }
+        }
+    }
 
     public sealed class AudioClip : Object
     {

@@ -1,5 +1,6 @@
 // Stand-in for UnityEngine.Camera (engine rendering module): keeps its settings, computes its
-// matrices and screen/viewport/world conversions from its transform; renders nothing.
+// matrices and screen/viewport/world conversions from its transform; renders nothing, but passes
+// each render through the image effects (OnRenderImage) on the camera's object.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -164,9 +165,36 @@ namespace UnityEngine
             return ViewportPointToRay(ScreenToViewportPoint(position));
         }
 
-        /// <summary>Renders the camera once: the stand-in draws nothing.</summary>
+        /// <summary>
+        /// Renders the camera once: nothing is drawn, but the enabled scripts on the camera's object
+        /// that have OnRenderImage get it in component order, each one's destination being the next
+        /// one's source and the last one's targetTexture (null: the screen).
+        /// </summary>
         public void Render()
         {
+            var effects = new List<MonoBehaviour>();
+            foreach (var behaviour in GetComponents<MonoBehaviour>())
+                if (behaviour.enabled && behaviour.enableCalled && PlayerLoop.FindRenderImageMethod(behaviour.GetType()) != null)
+                    effects.Add(behaviour);
+            if (effects.Count == 0) return;
+
+            var r = pixelRect;
+            int w = Mathf.Max(1, Mathf.RoundToInt(r.width)), h = Mathf.Max(1, Mathf.RoundToInt(r.height));
+            var source = RenderTexture.GetTemporary(w, h, 24);
+            for (int i = 0; i < effects.Count; i++)
+            {
+                var destination = i == effects.Count - 1 ? targetTexture : RenderTexture.GetTemporary(w, h, 0);
+                PlayerLoop.SendRenderImage(effects[i], source, destination);
+                RenderTexture.ReleaseTemporary(source);
+                source = destination;
+            }
+        }
+
+        /// <summary>The end of each frame: every enabled camera of an active object renders, in depth order.</summary>
+        internal static void RenderAll()
+        {
+            foreach (var cam in allCameras)
+                cam.Render();
         }
     }
 }

@@ -19,20 +19,22 @@ namespace Assets.Scripts.Extensions {
         /// Both entries map to the same empty prefix and suffix, so wrapping names currently adds
         /// nothing, whatever highlight is chosen.
         /// </summary>
-        private static readonly Dictionary<TextHighlights, System.Tuple<string, string>> Highlights = new Dictionary<TextHighlights, System.Tuple<string, string>>() {
-            {TextHighlights.NONE, new System.Tuple<string, string>("", "")},
-            {TextHighlights.BOLD, new System.Tuple<string, string>("", "")}
+        private static readonly Dictionary<TextHighlights, System.Collections.Generic.Tuple<string, string>> Highlights = new Dictionary<TextHighlights, System.Collections.Generic.Tuple<string, string>>() {
+            {TextHighlights.NONE, new System.Collections.Generic.Tuple<string, string>("", "")},
+            {TextHighlights.BOLD, new System.Collections.Generic.Tuple<string, string>("", "")}
         };
 
         /// <summary>
         /// Every pronoun helper asks the shared text manager, so the DataManager instance must
         /// exist before any of them is called.
         /// </summary>
-        public static string HeSheIt(this AgentWorldData agent, bool capitalise = false) {
+        public static string HeSheIt(this AgentWorldData agent, bool capitalise = false, bool appendSpace = false) {
             var pronoun =
                 DataManager.Instance.TextManager.Pronouns.GetPronoun(
                     agent.Personal.Gender.Flag, Pronouns.PronounTypes.SUBJECT,
                     Pronouns.PronounPerspectives.THIRD_PERSON);
+            if (appendSpace)
+                pronoun += " ";
             if (!capitalise)
                 return pronoun;
             return pronoun.Capitalise();
@@ -80,11 +82,13 @@ namespace Assets.Scripts.Extensions {
             return pronoun.Capitalise();
         }
 
-        public static string HimHerIt(this AgentWorldData agent, bool capitalise = false) {
+        public static string HimHerIt(this AgentWorldData agent, bool capitalise = false, bool appendSpace = false) {
             var pronoun =
                 DataManager.Instance.TextManager.Pronouns.GetPronoun(
                     agent.Personal.Gender.Flag, Pronouns.PronounTypes.OBJECT,
                     Pronouns.PronounPerspectives.THIRD_PERSON);
+            if (appendSpace)
+                pronoun += " ";
             if (!capitalise)
                 return pronoun;
             return pronoun.Capitalise();
@@ -203,8 +207,10 @@ namespace Assets.Scripts.Extensions {
             return wrap ? names.Select(n => n.ToWrappedString(GetPrefixAndSuffix(), true)) : names;
         }
 
-        public static string FirstNames<T>(this IEnumerable<T> agents, bool highlight = true) where T : AgentWorldData {
+        public static string FirstNames<T>(this IEnumerable<T> agents, bool highlight = true, bool andConjunction = true) where T : AgentWorldData {
             // Names are joined with commas and a final "and", as defined by JoinAsString.
+            if (!andConjunction)
+                return GetNames(agents.Select(a => a.Identity.FirstName), highlight).JoinAsString(",");
             var names = GetNames(agents.Select(a => a.Identity.FirstName), highlight).JoinAsString(",", "and");
             return names;
         }
@@ -389,7 +395,7 @@ namespace Assets.Scripts.Extensions {
         public static IEnumerable<AgentWorldData> WithMod<T>(this IEnumerable<T> agents, Modifier.Flags mod) where T : AgentWorldData
             => agents.Where(a => a.Status.Modifiers.HasMod(mod)).ToList();
 
-        public static System.Tuple<string, string> GetPrefixAndSuffix(TextHighlights? highlight = null) {
+        public static System.Collections.Generic.Tuple<string, string> GetPrefixAndSuffix(TextHighlights? highlight = null) {
             // No highlight argument means BOLD is used.
             return (highlight == null) ? Highlights[TextHighlights.BOLD] : Highlights[(TextHighlights) highlight];
         }

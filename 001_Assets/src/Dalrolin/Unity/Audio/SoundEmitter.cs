@@ -804,6 +804,11 @@ namespace Dalrolin.Unity.Audio
             this.Play(name, 0, 1f);
         }
 
+        public void PlaySound(string name, float delay)
+        {
+            this.Play(name, delay, 1f);
+        }
+
         public void PlaySound(string name, float delay, float volume)
         {
             this.Play(name, delay, volume);
@@ -814,7 +819,7 @@ namespace Dalrolin.Unity.Audio
             this.Play(name, delay, volume, parentTransform, loop);
         }
 
-        public void PlayAttachedSound(string name, float delay, float volume, Transform parentTransform, bool loop, float fadeInDuration, float fadeAfterSeconds = 0f)
+        public void PlayAttachedSound(string name, float delay, float volume, Transform parentTransform = null, bool loop = false, float fadeInDuration = 0f, float fadeAfterSeconds = 0f)
         {
             this.Play(name, delay, volume, parentTransform, loop, fadeInDuration, null, true, fadeAfterSeconds);
         }

@@ -263,7 +263,7 @@ namespace Dalrolin.Unity.Entities
 
                 foreach (var mission in location.MissionController.MissionsHere.ToArray())
                 {
-                    if (mission.Assigned.Count == 0 || mission.Status != Assets.Scripts.WorldData.Orders.Missions.MissionStatus.Inactive)
+                    if (mission.Assigned.Count == 0 || mission.Status != Assets.Scripts.WorldData.Orders.Missions.Mission.Statuses.BEFORE_EMBARK)
                         continue;
 
                     var savedMission = ZafehouseDiaries.Unity.Entities.SurvivorManagerGameEntity.Orders.SaveMission(mission);

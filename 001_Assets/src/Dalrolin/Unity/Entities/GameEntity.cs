@@ -3,7 +3,6 @@ using UnityEngine.Events;
 using Dalrolin.Collections.Generic;
 using Dalrolin.Linq;
 using UnityEngine.UI;
-using Dalrolin.Extensions;
 
 namespace Dalrolin.Unity.Entities
 {

@@ -69,6 +69,24 @@ namespace Dalrolin.Unity.Entities
 
 			// The read-only view wraps the live set, so AllEntities is null until Start has run.
 			readOnlyAllEntities = new ReadOnlyHashSet<GameEntity>(allEntities);
+
+			// Entity types marked [ControllerInitialize] have their controller resolved now, so
+			// their scene instance is found before anything asks for it.
+			foreach (var type in ReflectionUtilities.GetGameAssembly().GetTypes())
+			{
+				if (typeof(GameEntity).IsAssignableFrom(type) && type.IsDefined(typeof(ControllerInitializeAttribute), false))
+				{
+					typeof(Controller<>).MakeGenericType(type).GetProperty("Instance").GetValue(null, null);
+				}
+			}
+		}
+
+		/// <summary>
+		/// Marks an entity type whose Controller instance is resolved when the manager starts.
+		/// </summary>
+		[AttributeUsage(AttributeTargets.Class, Inherited = false)]
+		public sealed class ControllerInitializeAttribute : Attribute
+		{
 		}
 
 
@@ -328,15 +346,27 @@ namespace Dalrolin.Unity.Entities
 
 
 		/// <summary>
-		/// Destroy or recycle an entity depending on its type and assignment to the manager.
+		/// Raised before an entity is recycled or destroyed, while it is still registered.
 		/// </summary>
-		public static void RecycleEntity(GameEntity entity, bool forceDestruction = false)
+		public static event Action<GameEntity> OnPreEntityRecycle = delegate { };
+
+		/// <summary>
+		/// Destroy or recycle an entity depending on its type and assignment to the manager.
+		/// Without <paramref name="firePreRecycleEvent"/> OnPreEntityRecycle is not raised, as when
+		/// a whole domain is torn down.
+		/// </summary>
+		public static void RecycleEntity(GameEntity entity, bool forceDestruction = false, bool firePreRecycleEvent = true)
 		{
 			// In the case where it's double destroyed.
 			if (!DoesEntityExist(entity))
 			{
 				Debugging.Log("Tried to recycle non-existent entity " + (entity != null ? entity.name : "null"), Debugging.MessageTypes.Warning);
 				return;
+			}
+
+			if (firePreRecycleEvent)
+			{
+				OnPreEntityRecycle(entity);
 			}
 			
 			// If the entity is assigned to a pool, or we are forcing destruction then we need to unregister it so it doesn't get updated.

@@ -4,6 +4,7 @@ using System.Linq;
 using Dalrolin.Reflection;
 using Dalrolin.Unity.GameStates;
 using UnityEngine;
+using ZafehouseDiaries.Unity.Cameras;
 
 namespace Dalrolin.Unity.UserInterface
 {
@@ -36,6 +37,26 @@ namespace Dalrolin.Unity.UserInterface
         public static float MouseWheel
         {
             get { return UserInterfaceManager.MouseWheel; }
+        }
+
+        #endregion
+
+        #region Components
+
+        /// <summary>
+        /// Adds to <paramref name="results"/> every component of this object and its children,
+        /// inactive ones included, that implements <typeparamref name="T"/>.
+        /// </summary>
+        public void GetInterfaceComponents<T>(List<T> results) where T : class
+        {
+            foreach (var component in this.GetComponentsInChildren<Component>(true))
+            {
+                var match = component as T;
+                if (match != null)
+                {
+                    results.Add(match);
+                }
+            }
         }
 
         #endregion

@@ -1,9 +1,6 @@
 using System.Collections;
-using ZafehouseDiaries.Unity.Directors.CinematicDirector;
+using static ZafehouseDiaries.Unity.Directors.CinematicDirector;
 using ZafehouseDiaries.Unity.Entities;
-using ZafehouseDiaries.Unity.Extensions;
-using ZafehouseDiaries.Unity.Game;
-using ZafehouseDiaries.Unity.User_Interface.Screen;
 using Assets.Scripts.WorldData.Places.Data.TownEvents.Events.Interactive;
 using UnityEngine;
 

@@ -9,7 +9,6 @@ using Dalrolin.Linq;
 using Dalrolin.Text;
 using Dalrolin.Unity;
 using Dalrolin.Unity.Audio;
-using Dalrolin.Unity.Extensions.Core;
 using Dalrolin.Unity.UserInterface;
 using TMPro;
 using UnityEngine;

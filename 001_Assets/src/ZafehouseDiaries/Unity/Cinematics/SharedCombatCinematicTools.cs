@@ -3,7 +3,7 @@ using Dalrolin.Linq;
 using Dalrolin.Core;
 using Assets.Scripts.WorldData.Agents;
 using Assets.Scripts.WorldData.Places;
-using ZafehouseDiaries.Unity.Directors.CinematicDirector;
+using static ZafehouseDiaries.Unity.Directors.CinematicDirector;
 
 namespace ZafehouseDiaries.Unity.Cinematics
 {

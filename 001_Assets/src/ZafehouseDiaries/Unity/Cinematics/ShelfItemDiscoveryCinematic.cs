@@ -2,7 +2,7 @@ using System.Collections;
 
 using ZafehouseDiaries.Unity.Entities;
 
-using ZafehouseDiaries.Unity.Directors.CinematicDirector;
+using static ZafehouseDiaries.Unity.Directors.CinematicDirector;
 
 namespace ZafehouseDiaries.Unity.Cinematics
 {

@@ -5,7 +5,6 @@ using DG.Tweening;
 using Dalrolin.Core;
 using Dalrolin.Linq;
 using Dalrolin.Unity;
-using Dalrolin.Unity.Cameras;
 using Dalrolin.Unity.Entities;
 using Dalrolin.Unity.GameStates;
 using System;

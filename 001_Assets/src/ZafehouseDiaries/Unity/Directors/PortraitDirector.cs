@@ -1,5 +1,4 @@
 using Dalrolin.Collections.Generic;
-using Dalrolin.Functional;
 using Dalrolin.Linq;
 using Dalrolin.Unity;
 using Dalrolin.Unity.Entities;
@@ -8,7 +7,6 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using UnityEngine;
-using ZafehouseDiaries.Unity.Data;
 using ZafehouseDiaries.Unity.UserInterface;
 
 namespace ZafehouseDiaries.Unity.Directors

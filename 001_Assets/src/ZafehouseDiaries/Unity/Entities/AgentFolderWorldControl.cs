@@ -12,7 +12,6 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.Events;
 using ZafehouseDiaries.GameStates;
-using ZafehouseDiaries.Models;
 using ZafehouseDiaries.Unity.Cameras;
 using ZafehouseDiaries.Unity.Directors;
 using ZafehouseDiaries.Unity.UserInterface;

@@ -13,7 +13,6 @@ using UnityEngine.Events;
 using ZafehouseDiaries.GameStates;
 using ZafehouseDiaries.Unity.Cameras;
 using ZafehouseDiaries.Unity.UserInterface;
-using ZafehouseDiaries.Unity.Utilities;
 
 namespace ZafehouseDiaries.Unity.Entities
 {

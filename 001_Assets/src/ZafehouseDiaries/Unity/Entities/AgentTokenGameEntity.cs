@@ -1,6 +1,7 @@
 using Assets.Scripts;
 using Assets.Scripts.WorldData.Agents;
 using Assets.Scripts.WorldData.Orders.Missions;
+using Assets.Scripts.WorldData.Places;
 using Dalrolin.Linq;
 using Dalrolin.Unity;
 using Dalrolin.Unity.Entities;
@@ -66,7 +67,7 @@ namespace ZafehouseDiaries.Unity.Entities
 
                 // With no en-route mission found, any location that is not a building still counts
                 // as moving, so a token left outside a building is treated as travelling.
-                if (WorldData.Place.CurrentLocation.Category != Categories.BUILDING)
+                if (WorldData.Place.CurrentLocation.Category != Location.Categories.BUILDING)
                 {
                     Debugging.Log("[TOKEN] Agent appears to be en-route somewhere (isn't at a building), but doesn't have a mission at their current location. Returning 'true' for moving to the entity.");
                     return true;

@@ -1,37 +1,18 @@
-using Assets.Scripts.WorldData.Entities;
 using Dalrolin.Unity.Entities;
 using ZafehouseDiaries.GameStates;
 using Dalrolin.Unity.UserInterface;
 using UnityEngine;
 using UnityEngine.UI;
-using Assets.Scripts.Simulation.Simulators;
-using U = Assets.Scripts.WorldData.Orders.OrderProperties.Actions;
 using System.Collections.Generic;
 using Assets.Scripts.WorldData.Orders;
-using Assets.Scripts.WorldData.Orders.Actions;
-using Assets.Scripts.WorldData.Orders.Infiltration;
 using Assets.Scripts.WorldData.Templates.Agents;
-using Assets.Scripts.WorldData.Locations.World;
-using Dalrolin.Unity.TextRenderer;
 using Dalrolin.Unity.GameStates;
 using Dalrolin.Unity;
 using Dalrolin.Linq;
-using Assets.Scripts.WorldData.Orders.Scavenging;
-using Assets.Scripts.WorldData.Templates.Graph;
-using Assets.Scripts.WorldData.Templates.Simulations;
-using Assets.Scripts.WorldData.Orders.EventArgs;
 using Assets.Scripts.WorldData.Places;
 using static Dalrolin.Data.BoxSpatial;
-using Assets.Scripts.WorldData.Orders.OrderProperties.Actions;
 using System;
-using Assets.Scripts.WorldData.Orders.SupplyRoutes;
-using ZafehouseDiaries.Simulation;
 using DG.Tweening;
-using ZafehouseDiaries.Extensions;
-using Assets.Scripts.WorldData.Orders.GlobalActions;
-using Assets.Scripts.WorldData.Templates.Missions;
-using Assets.Scripts.WorldData.Agents.Actions;
-using Assets.Scripts.WorldData.Templates.Conditions;
 
 namespace ZafehouseDiaries.Unity.Entities
 {

@@ -504,7 +504,7 @@ namespace ZafehouseDiaries.Unity.Entities
                     // A day is crossed only when it lies strictly before today's game date, so the
                     // current day is never crossed. Both sides are truncated so the time of day
                     // plays no part in the comparison.
-                    GameObjects.SetActiveChecked(cross.gameObject, date.TruncateToDay() < TimeManager.GameWorldTime.TruncateToDay());
+                    GameObjects.SetActiveChecked(cross.gameObject, date.Date < TimeManager.GameWorldTime.Date);
                     GameObjects.Deactivate(circle.gameObject);
 
                     // The wall calendar passes false here, so only the overlay pages show note
@@ -516,7 +516,7 @@ namespace ZafehouseDiaries.Unity.Entities
                         {
                             // A day is circled only if at least one of its notes has a symbol
                             // other than None. A null or empty note list leaves the circle off.
-                            GameObjects.SetActiveChecked(circle.gameObject, notes.Any(x => x.Symbol != CalendarNoteType.None));
+                            GameObjects.SetActiveChecked(circle.gameObject, notes.Any(x => x.Symbol != WorldNote.Symbols.NONE));
                         }
                     }
                 }

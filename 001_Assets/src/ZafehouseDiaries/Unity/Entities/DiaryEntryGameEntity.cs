@@ -1,17 +1,10 @@
-using Assets.Scripts.Core.Diagnostics;
-using Assets.Scripts.GameStates.Utilities.Dynamics;
 using Assets.Scripts.WorldData.Places.Data.TownEvents.Events.Autoevents;
 using Assets.Scripts.WorldData.Places.Data.TownEvents.Events.Interactive;
-using Assets.Scripts.WorldData.Doorways.Keys.Inheriting;
-using Assets.Scripts.WorldData.Objects.Containers;
-using Assets.Scripts.WorldData.Objects.Infractions;
-using Assets.Scripts.WorldData.Objects.Items;
 using Assets.Scripts.WorldData.Player.Diary;
 using Assets.Scripts.WorldData.Player.Diary.Categories;
 using Dalrolin.Linq;
 using Dalrolin.Text;
 using Dalrolin.Unity.Entities;
-using Dalrolin.Unity.Extensions;
 using UnityEngine.Events;
 
 using Debugging = Dalrolin.Unity.Debugging;
@@ -122,7 +115,7 @@ namespace ZafehouseDiaries.Unity.Entities
                         Debugging.MessageTypes.Warning);
 
                     tag = "DilemmaDocument";
-                    hash = entry.Hash;
+                    hash = ((Dalrolin.Core.IHashable)entry).Hash;
                     return;
                 }
 
@@ -139,7 +132,7 @@ namespace ZafehouseDiaries.Unity.Entities
                     // A shelf find with no item still returns, tagged as a note with hash 0, so
                     // later rules never reach it.
                     tag = shelfDiscover.Item is not null ? "ShelfItemDiscoveryPhoto" : "NoteDiscoveryPhoto";
-                    hash = shelfDiscover.Item is not null ? shelfDiscover.Item.Hash : 0;
+                    hash = shelfDiscover.Item is not null ? ((Dalrolin.Core.IHashable)shelfDiscover.Item).Hash : 0;
                     return;
                 }
 

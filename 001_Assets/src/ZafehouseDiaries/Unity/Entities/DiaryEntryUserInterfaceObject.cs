@@ -3,26 +3,13 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using Assets.Scripts.Core.State.Transition;
-using Assets.Scripts.Simulation.Characters;
-using Assets.Scripts.Simulation.Characters.Appearance;
 using Assets.Scripts.WorldData.Agents;
 using Assets.Scripts.WorldData.Agents.Injuries;
-using Assets.Scripts.WorldData.Agents.StatusData;
-using Assets.Scripts.WorldData.Assets;
-using Assets.Scripts.WorldData.Buildings;
-using Assets.Scripts.WorldData.Characters;
-using Assets.Scripts.WorldData.Characters.Descriptors;
-using Assets.Scripts.WorldData.Core;
-using Assets.Scripts.WorldData.Data;
+using static Assets.Scripts.WorldData.Agents.StatusData;
 using Assets.Scripts.WorldData.Places;
 using Assets.Scripts.WorldData.Player;
 using Assets.Scripts.WorldData.Player.Diary.Categories;
-using Assets.Scripts.WorldData.Player.Inventory;
-using Assets.Scripts.WorldData.Player.PersonalLife;
-using Assets.Scripts.WorldData.Player.PersonalLife.Dilemmas.PostEventDilemmas;
 using Assets.Scripts.WorldData.Player.Shelf;
-using Assets.Scripts.WorldData.Social.Relationships;
 using DG.Tweening;
 using Dalrolin.Collections.Generic;
 using Dalrolin.Core;
@@ -33,8 +20,6 @@ using Dalrolin.Text;
 using Dalrolin.Unity;
 using Dalrolin.Unity.Entities;
 using Dalrolin.Unity.IO;
-using Dalrolin.Unity.Pulses;
-using Dalrolin.Unity.Settings;
 using Dalrolin.Unity.UserInterface;
 using TMPro;
 using UnityEngine;
@@ -44,7 +29,7 @@ using UnityEngine.UI;
 using ZafehouseDiaries.Unity.Cameras;
 using ZafehouseDiaries.Unity.Directors;
 using ZafehouseDiaries.Unity.UserInterface;
-using ZafehouseDiaries.Unity.UserInterface.CustomContentDirector;
+using static ZafehouseDiaries.Unity.UserInterface.CustomContentDirector;
 
 #endregion
 
@@ -183,7 +168,7 @@ namespace ZafehouseDiaries.Unity.Entities
                 LocationHash = locationHash;
             }
 
-            public void SaveIcon(Image placedIcon, Entrance door, Partition partition)
+            public void SaveIcon(Image placedIcon, Entrance door, Partition partition = null)
             {
                 IconData iconData = new IconData
                 {

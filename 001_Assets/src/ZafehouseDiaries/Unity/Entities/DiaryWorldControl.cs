@@ -20,7 +20,6 @@ using DG.Tweening;
 using ZafehouseDiaries.Unity.Directors;
 using Assets.Scripts.WorldData.Places;
 using Assets.Scripts.WorldData.Agents;
-using ZafehouseDiaries.Extensions;
 
 namespace ZafehouseDiaries.Unity.Entities
 {

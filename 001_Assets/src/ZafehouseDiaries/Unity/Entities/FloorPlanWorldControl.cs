@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using DG.Tweening;
-using Dalrolin.Extensions.Collections.Generic;
 using Dalrolin.Unity;
 using Dalrolin.Unity.Audio;
 using Dalrolin.Unity.Entities;
@@ -252,7 +251,7 @@ namespace ZafehouseDiaries.Unity.Entities
                 hidePath = hiddenToVisiblePath.ToArray();
                 // The hide path is the reveal path run backwards, so it ends at the hidden
                 // position.
-                hidePath.SlimReverse();
+                System.Array.Reverse(hidePath);
             }
             
             

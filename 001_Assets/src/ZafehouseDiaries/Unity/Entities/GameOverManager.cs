@@ -1,22 +1,17 @@
 using Assets.Scripts.WorldData.Broadcast;
-using Assets.Scripts.WorldData.Templates.Degrees.Hilum;
-using Assets.Scripts.WorldData.Templates.Items;
 using Assets.Scripts.WorldData.Templates.Misc;
 using Assets.Scripts.WorldData.Templates.Places;
 using Assets.Scripts.WorldData.Templates.Places.EndingEvents;
-using Assets.Scripts.WorldData.Templates.Places.Structure;
 using Assets.Scripts.WorldData.Templates.Scenarios;
 using DG.Tweening;
 using Dalrolin.Core;
 using Dalrolin.Text;
 using Dalrolin.Unity;
 using Dalrolin.Unity.Audio;
-using Dalrolin.Unity.Cameras;
-using Dalrolin.Unity.Components;
+using static Dalrolin.Unity.Components;
 using Dalrolin.Unity.Entities;
 using Dalrolin.Unity.GameStates;
 using Dalrolin.Unity.UserInterface;
-using Dalrolin.Unity.Utils;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -27,14 +22,8 @@ using UnityEngine.EventSystems;
 using UnityEngine.Events;
 using UnityEngine.UI;
 using ZafehouseDiaries.GameStates;
-using ZafehouseDiaries.Model;
-using ZafehouseDiaries.Unity.Autopilot;
-using ZafehouseDiaries.Unity.Behaviours;
 using ZafehouseDiaries.Unity.Cameras;
 using ZafehouseDiaries.Unity.Directors;
-using ZafehouseDiaries.Unity.DoubleDiary;
-using ZafehouseDiaries.Unity.Editing;
-using ZafehouseDiaries.Unity.Utils;
 
 namespace ZafehouseDiaries.Unity.Entities
 {
@@ -393,7 +382,7 @@ namespace ZafehouseDiaries.Unity.Entities
 
 			if (Game.Build == Game.Builds.Steam)
 			{
-				if (DomainGameEntity.CurrentModel.ActiveSector.Scenario.GetTemplate().Label == ScenarioTemplate.ScenarioLabels.TUTORIAL)
+				if (DomainGameEntity.CurrentModel.ActiveSector.Scenario.GetTemplate().Label == ScenarioTemplate.Labels.TUTORIAL)
 				{
 					Steam.DoAchievementAction("ZD2_COMPLETETUTORIAL", Steam.AchievementActions.Complete);
 				}

@@ -16,7 +16,7 @@ namespace ZafehouseDiaries.Unity.Entities
     using Assets.Scripts.WorldData.Places;
 
     using static TMPro.TMP_TextUtilities;
-    using Assets.Scripts.WorldData.Agents.InventoryData;
+    using static Assets.Scripts.WorldData.Agents.InventoryData;
 
     public class ItemManagementWorldControl : WorldControl<ItemManagementGameEntity>
     {

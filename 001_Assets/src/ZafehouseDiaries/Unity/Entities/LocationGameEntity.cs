@@ -1,32 +1,18 @@
 using Dalrolin.Unity.Entities;
 using UnityEngine;
 
-using Dalrolin.Extensions;
 using Dalrolin.Linq;
 using Dalrolin.Data;
 using Dalrolin.Collections.Generic;
 using Dalrolin.Unity;
-using ZafehouseDiaries.Unity.Simulation;
 using System;
 using System.Collections.Generic;
-using Dalrolin.Unity.Motion;
 
 using Assets.Scripts.WorldData.Places;
-using Assets.Scripts.WorldData.Effects.Travel;
-using Assets.Scripts.WorldData.Orders.Missions.Cargos;
 using Assets.Scripts.WorldData.Orders.Missions;
 using Assets.Scripts.WorldData.Agents;
-using Assets.Scripts.WorldData.Objects.BaseObjects;
 using Assets.Scripts.WorldData;
-using Assets.Scripts.WorldData.Inventory;
-using Assets.Scripts.WorldData.Effects.EffectHandler;
-using Assets.Scripts.WorldData.Effects.Health;
-using Assets.Scripts.WorldData.Actions;
-using Assets.Scripts.WorldData.Effects;
-using Assets.Scripts.WorldData.ZScript;
 using Assets.Scripts.WorldData.Orders;
-using Assets.Scripts.WorldData.Orders.Missions.Cargos.Objects;
-using Assets.Scripts.Wrappers;
 using Assets.Scripts.WorldData.Phases;
 
 namespace ZafehouseDiaries.Unity.Entities
@@ -98,7 +84,7 @@ namespace ZafehouseDiaries.Unity.Entities
             }
         }
 
-        public static Rect GetLocationBounds(Location location, bool tight)
+        public static Rect GetLocationBounds(Location location, bool tight = false)
         {
             Rect re = new Rect();
             HashSet<PlaceData> children = location.Hierarchy.Children;

@@ -1,4 +1,3 @@
-using Assets.Scripts.Simulation.Simulators;
 using Assets.Scripts.WorldData.Places;
 using Dalrolin.Linq;
 using System.Collections.Generic;
@@ -14,16 +13,8 @@ using UnityEngine.UI;
 using Assets.Scripts.WorldData.Orders;
 using Assets.Scripts.WorldData.Agents;
 using Assets.Scripts.WorldData.Templates.Agents;
-using Assets.Scripts.WorldData.Orders.BrainFunctions;
-using Assets.Scripts.WorldData.Orders.OrderProperties.Actions;
-using Dalrolin.Data.Comparers;
 using Dalrolin.Collections.Generic;
-using Assets.Scripts.WorldData.Orders.OrderProperties;
-using Assets.Scripts.WorldData.Orders.Actions;
 using Dalrolin.Unity;
-using Assets.Scripts.WorldData.Orders.BrainFunctions.Queries;
-using Dalrolin.Unity.UserInterface.TextRenderer;
-using Dalrolin.Unity.UserInterface.TextRenderer.TagConverters;
 using Assets.Scripts.WorldData.Artifacts;
 
 namespace ZafehouseDiaries.Unity.Entities

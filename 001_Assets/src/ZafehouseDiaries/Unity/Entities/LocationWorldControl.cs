@@ -14,19 +14,16 @@ using Dalrolin.Data;
 using UnityEngine.Events;
 using Vectrosity;
 using Dalrolin.Core;
-using Dalrolin.Core.Input;
 using Dalrolin.Linq;
 using Dalrolin.Unity;
 using Dalrolin.Unity.Entities;
 using Dalrolin.Unity.GameStates;
 using Dalrolin.Unity.UserInterface;
 using UnityEngine;
-using ZafehouseDiaries.Audio;
 using ZafehouseDiaries.GameStates;
 using ZafehouseDiaries.Unity.UserInterface;
 using ZafehouseDiaries.Unity.Directors;
 using Assets.Scripts.WorldData.Agents.Injuries;
-using ZafehouseDiaries.Unity.Constants;
 
 namespace ZafehouseDiaries.Unity.Entities
 {

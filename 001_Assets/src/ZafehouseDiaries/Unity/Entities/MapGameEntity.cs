@@ -1,25 +1,18 @@
 using Assets.Scripts.WorldData.Orders;
 using Assets.Scripts.WorldData.Places;
-using Assets.Scripts.WorldData.Places.Actions;
 using Assets.Scripts.WorldData.Places.Data;
-using Assets.Scripts.WorldData.QueryData;
-using Assets.Scripts.WorldData.Survivors;
 using Dalrolin.Collections.Generic;
 using Dalrolin.Core;
 using Dalrolin.Data;
 using Dalrolin.Unity.Entities;
 using Dalrolin.Unity.GameStates;
-using Dalrolin.Unity.Logging;
 using Dalrolin.Unity.UserInterface;
-using Dalrolin.Unity.UserInterface.TextFormatting.TagProcessors;
 using System;
 using System.Collections.Generic;
 using System.Globalization;
 using UnityEngine;
 using UnityEngine.Events;
-using ZafehouseDiaries.Unity.Entities.SurvivorPlacement;
 using ZafehouseDiaries.Unity.UserInterface;
-using ZafehouseDiaries.Unity.UserInterface.WorldOverlays;
 
 namespace ZafehouseDiaries.Unity.Entities
 {

@@ -1,9 +1,7 @@
 using Dalrolin.Unity;
 using Dalrolin.Unity.Entities;
 using Dalrolin.Unity.UserInterface;
-using Dalrolin.Unity.UserInterface.Resources;
 using ZafehouseDiaries.Unity.UserInterface;
-using ZafehouseDiaries.Unity.UserInterface.TooltipRequests;
 using System;
 using UnityEngine;
 using UnityEngine.UI;

@@ -2,7 +2,6 @@ using Dalrolin.Unity;
 using Dalrolin.Unity.Entities;
 using Dalrolin.Unity.UserInterface;
 using ZafehouseDiaries.Unity.UserInterface;
-using ZafehouseDiaries.Unity.UserInterface.Resources;
 using System.Collections.Generic;
 using UnityEngine;
 using Dalrolin.Unity.GameStates;

@@ -2,7 +2,6 @@
 
 using DG.Tweening;
 using Dalrolin.Collections;
-using Dalrolin.Extensions;
 using Dalrolin.Linq;
 using Dalrolin.Unity;
 using Dalrolin.Unity.Entities;

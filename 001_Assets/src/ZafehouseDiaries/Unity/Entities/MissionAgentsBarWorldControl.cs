@@ -10,6 +10,8 @@ using Dalrolin.Linq;
 using UnityEngine.EventSystems;
 using System;
 using Assets.Scripts.WorldData.Agents;
+using Assets.Scripts.WorldData.Orders;
+using Dalrolin.Unity;
 
 namespace ZafehouseDiaries.Unity.Entities
 {

@@ -2,14 +2,11 @@ using System;
 using System.Collections.Generic;
 using Assets.Scripts.Extensions;
 using Assets.Scripts.WorldData.Agents;
-using Assets.Scripts.WorldData.Agents.InventoryData;
+using static Assets.Scripts.WorldData.Agents.InventoryData;
 using Assets.Scripts.WorldData.Artifacts;
 using Assets.Scripts.WorldData.Orders;
 using Assets.Scripts.WorldData.Orders.Missions;
-using Assets.Scripts.WorldData.Orders.World_Gen;
-using Assets.Scripts.WorldData.Orders.Wounds;
 using Assets.Scripts.WorldData.Places;
-using Assets.Scripts.WorldData.Procedural_Generation;
 using Assets.Scripts.WorldData.Templates.Artifacts;
 using Assets.Scripts.WorldData.Templates.Places;
 using Dalrolin.Collections.Generic;
@@ -104,9 +101,11 @@ namespace ZafehouseDiaries.Unity.Entities {
 					return null;
 				}
 				return SelectedMissionOrigin.MissionController.MissionsHere
-					.FirstOrDefault(x => x.Status == Mission.ExecutionStatuses.UNASSIGNED && x.Origin == SelectedMissionOrigin && x.Destination == SelectedMissionDestination, true);
+					.FirstOrDefault(x => x.Status == Mission.Statuses.BEFORE_EMBARK && x.Origin == SelectedMissionOrigin && x.Destination == SelectedMissionDestination, true);
 			}
 		}
+
+		public static MissionPlanningWorldControl Instance => UserInterfaceManager.Controller<MissionPlanningWorldControl>.Instance;
 
 		public static bool IsEquipModeActive => activeEquipModeData != null;
 
@@ -787,7 +786,7 @@ namespace ZafehouseDiaries.Unity.Entities {
 		/// clicks off a link, on a disabled link, in a list with no interaction mode, or when a
 		/// slider has been opened and will apply its change later through sliderExtraCallback.
 		/// </summary>
-		public static bool OnItemListMouseDown(PointerEventData eventData, TextMeshProUGUI itemList, Dictionary<int, ItemLinkData> linkDatabase, Camera renderCam, ItemListInteractionModes interactionMode, Mission mission, Action sliderExtraCallback) {
+		public static bool OnItemListMouseDown(PointerEventData eventData, TextMeshProUGUI itemList, Dictionary<int, ItemLinkData> linkDatabase, Camera renderCam, ItemListInteractionModes interactionMode = ItemListInteractionModes.None, Mission mission = null, Action sliderExtraCallback = null) {
 			var mousePosition = eventData.position;
 			var index = TMP_TextUtilities.FindIntersectingLink(itemList, mousePosition, renderCam);
 			if (index < 0) {
@@ -1009,7 +1008,7 @@ namespace ZafehouseDiaries.Unity.Entities {
 			return total;
 		}
 
-		public static string GenerateItemList(HashSet<ArtifactWorldData> artifacts, Dictionary<int, ItemLinkData> linkDatabase, HashSet<ArtifactWorldData> disabledArtifacts, bool enabledMassMoveShortcuts) {
+		public static string GenerateItemList(HashSet<ArtifactWorldData> artifacts, Dictionary<int, ItemLinkData> linkDatabase, HashSet<ArtifactWorldData> disabledArtifacts = null, bool enabledMassMoveShortcuts = false) {
 			var stringBuilder = SharedStringBuilder.GetSharedStringBuilder();
 			var existingArtifacts = PooledHashSet<string>.GetFreeCollection(StringComparer.Ordinal);
 			// Link numbers restart at zero on every rebuild, so old entries must be disposed and

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using Dalrolin.Linq;
 using Dalrolin.Unity;
 using Dalrolin.Unity.GameStates;
@@ -10,7 +9,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using Assets.Scripts.WorldData.Orders;
 using Assets.Scripts.WorldData.Agents;
-using Dalrolin.Unity.TMPro;
 using ZafehouseDiaries.GameStates;
 using ZafehouseDiaries.Unity.UserInterface;
 using Dalrolin.Unity.Entities;
@@ -187,7 +185,7 @@ namespace ZafehouseDiaries.Unity.Entities
         /// </summary>
         public void UnassignAll()
         {
-            var order = MissionPlanningWorldControl.SelectedMission;
+            Order order = MissionPlanningWorldControl.SelectedMission;
 
             if(order == null)
             {
@@ -222,7 +220,7 @@ namespace ZafehouseDiaries.Unity.Entities
 
         public void AssignAll()
         {
-            var order = MissionPlanningWorldControl.SelectedMission;
+            Order order = MissionPlanningWorldControl.SelectedMission;
 
             if(order == null)
             {
@@ -273,7 +271,7 @@ namespace ZafehouseDiaries.Unity.Entities
                 // icon and text show only with more than one.
                 if(order.Assigned.Count > 0)
                 {
-                    var score = order.Assigned.Count() == 1
+                    var score = order.Assigned.Count == 1
                         ? 1.0f
                         : order.GetRelationshipScore();
 

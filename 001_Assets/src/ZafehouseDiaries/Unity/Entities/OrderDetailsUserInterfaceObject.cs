@@ -1,13 +1,9 @@
-using Assets.Scripts.Simulation.Simulators;
 using Assets.Scripts.WorldData.Orders;
-using Assets.Scripts.WorldData.Orders.EventArgs;
-using Assets.Scripts.WorldData.Orders.OrderProperties.Actions;
-using Assets.Scripts.WorldData.Templates.Graph;
 using DG.Tweening;
 using Dalrolin.Unity.GameStates;
+using Dalrolin.Unity;
 using Dalrolin.Unity.Entities;
 using System.Collections.Generic;
-using Assets.Scripts.WorldData.Orders.GlobalActions;
 using Dalrolin.Unity.UserInterface;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,10 +1,7 @@
-using Assets.Scripts.WorldData.Orders.Items;
-using Assets.Scripts.WorldData.Orders.Items.Types;
 using Dalrolin;
 using Dalrolin.Unity.UserInterface;
 using TMPro;
 using UnityEngine;
-using ZafehouseDiaries.GameItems.Types;
 using ZafehouseDiaries.Unity.Entities;
 
 namespace ZafehouseDiaries.Unity.Entities

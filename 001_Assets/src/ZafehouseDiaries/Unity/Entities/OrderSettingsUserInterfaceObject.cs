@@ -10,7 +10,6 @@ using Dalrolin.Unity;
 using Dalrolin.Unity.Entities;
 using Assets.Scripts.WorldData.Orders;
 using Dalrolin.Unity.UserInterface;
-using Assets.Scripts.WorldData.Orders.InteriorOrders;
 using Dalrolin.Core;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -358,7 +357,7 @@ namespace ZafehouseDiaries.Unity.Entities
         /// display names make Add throw, and a member name that is empty after formatting would
         /// break Substring.
         /// </summary>
-        protected static Dictionary<string, TEnum> GenerateOrderSettingDictionary<TEnum> () where TEnum : struct, IConvertible, IComparable, IFormattable
+        protected static Dictionary<string, TEnum> GenerateOrderSettingDictionary<TEnum> () where TEnum : struct, Enum, IConvertible, IComparable, IFormattable
         {
             var options = new Dictionary<string, TEnum>(StringComparer.Ordinal);
 

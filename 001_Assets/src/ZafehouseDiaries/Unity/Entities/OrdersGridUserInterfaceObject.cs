@@ -10,14 +10,12 @@ using Dalrolin.Data;
 using static Dalrolin.Data.BoxSpatial;
 using Dalrolin.Linq;
 using Dalrolin.Text;
-using Dalrolin.Text.RichText;
 using Dalrolin.Unity;
 using Dalrolin.Unity.Entities;
 using Dalrolin.Unity.GameStates;
 using Dalrolin.Unity.UserInterface;
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -368,7 +366,7 @@ namespace ZafehouseDiaries.Unity.Entities
         
         private void OnPostPageAnimation(OrderPagesUserInterfaceObject.PageLayers newLayer, OrderPagesUserInterfaceObject.PageLayers oldLayer)
         {
-            if (newLayer == OrderPagesUserInterfaceObject.PageLayers.MAIN)
+            if (newLayer == OrderPagesUserInterfaceObject.PageLayers.OrderPage)
                 GameObjects.Activate(gameObject);
         }
 

@@ -1,9 +1,7 @@
 using Assets.Scripts.Extensions;
 using Assets.Scripts.WorldData;
-using Assets.Scripts.WorldData.Interface.Containers;
 using static Dalrolin.Data.BoxSpatial;
 using Dalrolin.Linq;
-using Dalrolin.RuntimeSerialization;
 using Dalrolin.Unity;
 using Dalrolin.Unity.Entities;
 using System.Linq;
@@ -11,8 +9,6 @@ using System.Text;
 
 namespace ZafehouseDiaries.Unity.Entities
 {
-    using Assets.Scripts.WorldData.Combat;
-    using Assets.Scripts.WorldData.Combat.Behavior;
     using Assets.Scripts.WorldData.Orders;
     using Assets.Scripts.WorldData.Places;
 
@@ -40,7 +36,7 @@ namespace ZafehouseDiaries.Unity.Entities
         /// </summary>
         public bool GetPartitionInDirection(Adjacencies direction, out Partition partition)
         {
-            foreach (var item in WorldData.Hierarchy.Connections)
+            foreach (Partition item in WorldData.Hierarchy.Connections)
                 if (WorldData.Spatial.GetAdjacency(item.Spatial) == direction)
                 {
                     partition = item;

@@ -6,7 +6,6 @@ using Dalrolin.Data;
 using Dalrolin.Linq;
 using Dalrolin.Unity;
 using Dalrolin.Unity.Entities;
-using Dalrolin.Unity.GameOptions;
 using Dalrolin.Unity.GameStates;
 using Dalrolin.Unity.UserInterface;
 using System;

@@ -1,5 +1,3 @@
-using Assets.Scripts.Surface;
-using Assets.Scripts.WorldData.Agents.Equipment;
 using Dalrolin.Unity.Entities;
 using UnityEngine;
 using Assets.Scripts.WorldData.Agents;

@@ -6,8 +6,6 @@ using Dalrolin.Unity.GameStates;
 using Dalrolin.Unity.UserInterface;
 using ZafehouseDiaries.GameStates;
 using ZafehouseDiaries.Unity.Directors;
-using ZafehouseDiaries.Unity.Games;
-using ZafehouseDiaries.World.Agents;
 using UnityEngine;
 using UnityEngine.Events;
 

@@ -7,10 +7,10 @@ using Dalrolin.Unity.GameStates;
 using DG.Tweening;
 using Assets.Scripts.WorldData.Places;
 using Dalrolin.Unity;
+using Dalrolin.Unity.Entities;
 using Dalrolin.Core;
 using System.Collections.Generic;
 using UnityEngine.Events;
-using Assets.Scripts.UserInterface;
 using static Dalrolin.Unity.UserInterface.UserInterfaceObject;
 
 namespace ZafehouseDiaries.Unity.Entities

@@ -1,9 +1,8 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using Assets.Scripts.Utilities;
 using Assets.Scripts.WorldData.Agents;
-using Assets.Scripts.WorldData.Agents.InventoryData;
+using static Assets.Scripts.WorldData.Agents.InventoryData;
 using Assets.Scripts.WorldData.Artifacts;
 using Assets.Scripts.WorldData.Orders;
 using Assets.Scripts.WorldData.Orders.Missions;
@@ -11,30 +10,19 @@ using Assets.Scripts.WorldData.Places;
 using Assets.Scripts.WorldData.Templates.Artifacts;
 using Dalrolin.Data;
 using Dalrolin.Unity;
-using Dalrolin.Unity.AudioLibrary;
 using Dalrolin.Core;
 using Dalrolin.Unity.UserInterface;
-using Dalrolin.Unity.UserInterface.Events;
-using Dalrolin.Unity.UserInterface.LegacyUserInterface;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using ZafehouseDiaries.GameStates;
-using ZafehouseDiaries.Unity.Audio;
-using ZafehouseDiaries.Unity.EventSystems;
 using ZafehouseDiaries.Unity.UserInterface;
-using Dalrolin.Unity.Input;
 using Dalrolin.Linq;
 using Dalrolin.Unity.Entities;
 using Dalrolin.Unity.GameStates;
 using Dalrolin.Text;
 using Dalrolin.Collections.Generic;
-using ZafehouseDiaries.Unity.UserInterface.Events;
 using Dalrolin.Collections;
-using ZafehouseDiaries.Unity.UserInterface.Views.Surveillance;
-using Dalrolin.Linq.Exceptions;
-using Dalrolin.Unity.Accounter;
-using ZafehouseDiaries.Unity.UserInterface.Views.Population;
 using ZafehouseDiaries.Unity.Entities;
 
 namespace ZafehouseDiaries.Unity.Entities
@@ -238,7 +226,7 @@ namespace ZafehouseDiaries.Unity.Entities
 
         public static class Equipment
         {
-            public static int GetEquippableItemCountForAgent(AgentWorldData agent, Slots slot, bool includeCurrentEquipped)
+            public static int GetEquippableItemCountForAgent(AgentWorldData agent, Slots slot, bool includeCurrentEquipped = false)
             {
                 using (var freeArtifactCollection = PooledHashSet<ArtifactWorldData>.GetFreeCollection())
                 {
@@ -251,7 +239,7 @@ namespace ZafehouseDiaries.Unity.Entities
             /// Adds items at the agent's location that are visible and not held by any living
             /// survivor; the slot decides which bonuses qualify. Other slots add nothing.
             /// </summary>
-            public static void GetEquippableItemsAvailableToAgent(AgentWorldData agent, Slots slot, HashSet<ArtifactWorldData> artifacts, bool includeCurrentEquipped)
+            public static void GetEquippableItemsAvailableToAgent(AgentWorldData agent, Slots slot, HashSet<ArtifactWorldData> artifacts, bool includeCurrentEquipped = false)
             {
                 var location = agent.Place.CurrentLocation;
                 using (var equipped = DomainGameEntity
@@ -407,7 +395,7 @@ namespace ZafehouseDiaries.Unity.Entities
             }
 
             private static HashSet<AgentWorldData> restingSurvivors = new HashSet<AgentWorldData>();
-            private static Dictionary<Tuple<Location, Location>, Dictionary<AgentWorldData, UnityEngine.Vector3>> missionMoveFormations = new Dictionary<Tuple<Location, Location>, Dictionary<AgentWorldData, UnityEngine.Vector3>>();
+            private static Dictionary<System.Collections.Generic.Tuple<Location, Location>, Dictionary<AgentWorldData, UnityEngine.Vector3>> missionMoveFormations = new Dictionary<System.Collections.Generic.Tuple<Location, Location>, Dictionary<AgentWorldData, UnityEngine.Vector3>>();
 
             public static void OnDomainUnload()
             {
@@ -1043,7 +1031,7 @@ namespace ZafehouseDiaries.Unity.Entities
                     return false;
                 }
 
-                var missionLocationsTuple = new Tuple<Location, Location>(activeMission.Origin, activeMission.Destination);
+                var missionLocationsTuple = new System.Collections.Generic.Tuple<Location, Location>(activeMission.Origin, activeMission.Destination);
                 // Keyed by origin/destination; two missions with the same endpoints share one
                 // formation dictionary.
                 if (!missionMoveFormations.TryGetValue(missionLocationsTuple, out Dictionary<AgentWorldData, UnityEngine.Vector3> positionData))

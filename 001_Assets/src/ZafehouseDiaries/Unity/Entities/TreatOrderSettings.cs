@@ -5,6 +5,7 @@ namespace ZafehouseDiaries.Unity.Entities
     using Assets.Scripts.WorldData.Orders;
     using Dalrolin.Linq;
     using Dalrolin.Unity;
+    using static Dalrolin.Unity.Debugging;
 
     /// <summary>
     /// <see cref="OrderSettingsUserInterfaceObject{T}"/> implementation for Treat orders.

@@ -7,11 +7,9 @@ using UnityEngine.EventSystems;
 using Dalrolin.Linq;
 
 using Dalrolin.Unity;
-using Dalrolin.Unity.GameObjects;
+using static Dalrolin.Unity.GameObjects;
 using Dalrolin.Unity.UserInterface;
 
-using ZafehouseDiaries.Unity.Sessions;
-using ZafehouseDiaries.Unity.Reflection;
 
 namespace ZafehouseDiaries.Unity.UserInterface
 {

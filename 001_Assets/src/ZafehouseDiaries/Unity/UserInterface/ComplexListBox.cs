@@ -3,17 +3,13 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
-using Dalrolin.Extensions;
 using UnityEngine.EventSystems;
 using UnityEngine.Events;
 using Dalrolin.Unity.UserInterface;
 using Dalrolin.Unity;
-using Assets.Scripts.Rendering.Tracking;
 using Assets.Scripts.WorldData.Places.Data;
 using Dalrolin.Linq;
 using System;
-using Dalrolin.Unity.Engine;
-using Dalrolin.Unity.Engine.MeshGeneration;
 
 namespace ZafehouseDiaries.Unity.UserInterface
 {

@@ -7,6 +7,7 @@ using UnityEngine.UI;
 
 using DG.Tweening;
 
+using Dalrolin.Collections.Generic;
 using Dalrolin.Unity;
 using Dalrolin.Unity.UserInterface;
 

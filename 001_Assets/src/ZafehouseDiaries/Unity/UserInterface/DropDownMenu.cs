@@ -8,7 +8,6 @@ using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Dalrolin.Unity;
 using Dalrolin.Unity.UserInterface;
-using Dalrolin.Unity.UserInterface.KeyboardNavigation;
 using Dalrolin.Linq;
 using Dalrolin.Collections.Generic;
 

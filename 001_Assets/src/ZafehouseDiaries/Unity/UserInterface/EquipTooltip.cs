@@ -1,4 +1,4 @@
-using Assets.Scripts.WorldData.Agents.InventoryData;
+using static Assets.Scripts.WorldData.Agents.InventoryData;
 using Assets.Scripts.WorldData.Artifacts;
 using Assets.Scripts.WorldData.Templates.Artifacts;
 using DG.Tweening;
@@ -570,9 +570,7 @@ namespace ZafehouseDiaries.Unity.UserInterface
 
 
             // Evaluates the query once so the loop below runs over a fixed result.
-            query = query.Consume();
-
-            foreach (ArtifactWorldData artifact in query)
+            foreach (ArtifactWorldData artifact in query.Consume())
             {
                 // Counts over the unfiltered list, so the number shown covers every owned copy
                 // with that name.

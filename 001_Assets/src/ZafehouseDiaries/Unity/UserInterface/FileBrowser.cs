@@ -335,7 +335,7 @@ namespace ZafehouseDiaries.Unity.UserInterface
                 using (var orderedFileInfos = fileInfos.OrderBy(x => x.Name))
                 {
                     fileContainer.UpdateListBox(
-                        orderedFileInfos,
+                        orderedFileInfos.ToList(),
                         x => x.Name);
                 }
                 // Counts every match, duplicates included, not distinct paths.

@@ -50,7 +50,7 @@ namespace ZafehouseDiaries.Unity.UserInterface
         /// <summary>
         /// Immediate hides pass zero for both timings; otherwise both are 0.1.
         /// </summary>
-        public static void Hide(Boolean immediate)
+        public static void Hide(Boolean immediate = false)
         {
             if (immediate)
             {

@@ -47,7 +47,7 @@ namespace ZafehouseDiaries.Unity.UserInterface
             Instance.Configure(title, text);
         }
 
-        public static void Hide(Boolean immediate)
+        public static void Hide(Boolean immediate = false)
         {
             if (immediate)
             {

@@ -65,7 +65,7 @@ namespace ZafehouseDiaries.Unity.UserInterface
 
         #region Public
 
-        public static void Show(ArtifactWorldData artifact, Boolean overweight, String extra = "")
+        public static void Show(ArtifactWorldData artifact, Boolean overweight = false, String extra = "")
         {
             Instance.PositionOverMouse();
             Instance.ShowTooltip();
@@ -75,7 +75,7 @@ namespace ZafehouseDiaries.Unity.UserInterface
         /// <summary>
         /// Clearing the cached inputs makes the next Show rebuild even for the same item.
         /// </summary>
-        public static void Hide(Boolean immediate)
+        public static void Hide(Boolean immediate = false)
         {
             Instance.lastArtifact = null;
             Instance.lastExtraText = null;

@@ -6,43 +6,21 @@ using System.Linq;
 using System.Collections;
 using System.Collections.Generic;
 using Assets.Scripts.WorldData.Agents;
-using Assets.Scripts.WorldData.Templates.Decorators;
-using Assets.Scripts.WorldData.Structures;
-using Assets.Scripts.WorldData.Templates.Decals;
-using Assets.Scripts.WorldData.Templates.Furniture;
-using Assets.Scripts.WorldData.Templates.Furniture.SafeHouseFurniture;
 using Assets.Scripts.WorldData.Templates.Scenarios;
-using Assets.Scripts.WorldData.Templates.Structures;
 using Assets.Scripts.WorldData.Player;
-using Assets.Scripts.WorldData.Random;
-using Assets.Scripts.WorldData.Searching;
-using Assets.Scripts.WorldData.Map;
 using Assets.Scripts.WorldData.Player.DiffOptions;
 using Assets.Scripts.WorldData.Templates.Agents;
-using Assets.Scripts.WorldData.Base;
-using Assets.Scripts.WorldData.Items;
-using Assets.Scripts.WorldData.Player.DayActions;
-using Assets.Scripts.WorldData.GameStateFlags;
-using Assets.Scripts.WorldData.Player.CampObjectives;
-using Assets.Scripts.WorldData.Player.CampActivities;
-using Assets.Scripts.WorldData.Player.RaidActivities;
 using ZafehouseDiaries.GameStates;
 using ZafehouseDiaries.Unity.Cameras;
 using ZafehouseDiaries.Unity.Entities;
 using ZafehouseDiaries.Unity.Directors;
-using ZafehouseDiaries.Unity.Constructions;
-using ZafehouseDiaries.Unity.Searching;
 using ZafehouseDiaries.Unity.Cinematics;
 using ZafehouseDiaries.Unity.UserInterface;
 using Dalrolin.Core;
 using Dalrolin.Text;
-using Dalrolin.Characters;
 using Dalrolin.Unity;
 using Dalrolin.Unity.Audio;
-using Dalrolin.Unity.Items;
 using Dalrolin.Unity.GameStates;
-using Dalrolin.Unity.Grids;
-using Dalrolin.Unity.Characters;
 using Dalrolin.Unity.Entities;
 using Dalrolin.Unity.UserInterface;
 using Dalrolin.Collections.Generic;
@@ -50,8 +28,6 @@ using Assets.Scripts.Managers;
 using UnityEngine.UI;
 using TMPro;
 using DG.Tweening;
-using Engineer.DG.Tweening.Navigation;
-using Engineer.UI;
 
 namespace ZafehouseDiaries.Unity.UserInterface
 {
@@ -867,7 +843,7 @@ namespace ZafehouseDiaries.Unity.UserInterface
         /// </summary>
         public static bool TryShowGameInProgressMenu()
         {
-            if (GameOverManager.GameOverState != GameOverManager.GameOverStates.Playing)
+            if (GameOverManager.GameOverState != GameOverManager.GameOverStates.None)
             {
                 return false;
             }

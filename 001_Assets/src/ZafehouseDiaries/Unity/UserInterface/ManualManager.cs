@@ -47,7 +47,7 @@ namespace ZafehouseDiaries.Unity.UserInterface
         void Start()
         {
             int count = 0;
-            tocElements.ForEach(x => Deactivate(x.gameObject));
+            tocElements.ForEach(x => GameObjects.Deactivate(x.gameObject));
 
             int i = 0;
 
@@ -80,7 +80,7 @@ namespace ZafehouseDiaries.Unity.UserInterface
                 // There must be more tocElements than sections, or this indexing throws.
                 TextMeshProUGUI element = tocElements[count++];
                 var ui = element.GetComponent<UIButton>();
-                Activate(element.gameObject);
+                GameObjects.Activate(element.gameObject);
                 element.text = section.Title;
                 ui.OnMouseButtonDown.AddListener(OnTOCMouseDown);
                 compiledSections.Add(element, section);
@@ -93,9 +93,9 @@ namespace ZafehouseDiaries.Unity.UserInterface
             closeElement = tocElements[i + 1];
             closeElement.text = "<#eee8aa>Close</color>";
             closeElement.GetComponent<UIButton>().OnMouseButtonDown.AddListener(OnTOCMouseDown);
-            Activate(closeElement.gameObject);
+            GameObjects.Activate(closeElement.gameObject);
 
-            Deactivate(mainCanvas.gameObject);
+            GameObjects.Deactivate(mainCanvas.gameObject);
         }
 
         private string Clean(string text)

@@ -84,7 +84,7 @@ namespace ZafehouseDiaries.Unity.UserInterface
             }
             // Throws on any mission already past planning time, so Show must only be given
             // missions still in planning.
-            if (mission.Status != MissionStatuses.PlanningTime)
+            if (mission.Status != Mission.Statuses.BEFORE_EMBARK)
             {
                 throw new ArgumentNullException("Can't add mission that has already embarked!");
             }

@@ -3,8 +3,7 @@ using UnityEngine.Events;
 using UnityEngine.UI;
 
 using Dalrolin.Unity;
-using Dalrolin.Unity.Directors;
-using Dalrolin.Unity.GameObjects;
+using static Dalrolin.Unity.GameObjects;
 using Dalrolin.Unity.UserInterface;
 
 using DG.Tweening;
@@ -188,7 +187,7 @@ namespace ZafehouseDiaries.Unity.UserInterface
 			this.editingMaterial.SetVector (this.scaleOffsetShaderId, this.currentEditParams);
 		}
 
-		public void StopEditing(bool cancelled)
+		public void StopEditing(bool cancelled = false)
 		{
 			if (!this.IsEditing)
 			{

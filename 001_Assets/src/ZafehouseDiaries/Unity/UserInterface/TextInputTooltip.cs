@@ -4,7 +4,6 @@ using DG.Tweening;
 using Dalrolin.Unity;
 using Dalrolin.Unity.GameStates;
 using Dalrolin.Unity.UserInterface;
-using Dalrolin.Unity.UserInterface.Input;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;

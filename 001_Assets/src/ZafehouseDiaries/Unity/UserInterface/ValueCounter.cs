@@ -1,10 +1,8 @@
 using DG.Tweening;
 using Dalrolin.Unity.UserInterface;
-using Dalrolin.Unity.UserInterface.Input;
 using TMPro;
 using UnityEngine;
 using System.Collections.Generic;
-using Dalrolin.Unity.UserInterface.Layouts;
 using UnityEngine.EventSystems;
 using UnityEngine.Events;
 using UnityEngine.UI;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Assets.Scripts.WorldData.Templates.Agents;
 using Assets.Scripts.WorldData.Templates.Agents.Demographics;
-using Dalrolin.General;
 
 namespace Assets.Scripts.Managers.TextHelpers
 {

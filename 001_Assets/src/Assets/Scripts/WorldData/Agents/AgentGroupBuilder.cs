@@ -75,7 +75,7 @@ namespace Assets.Scripts.WorldData.Agents {
 			AgentGroupBuilder.AssignRelationships(controller);
 		}
 
-        public static void CreateNewGroup(PlayerController controller, AgentTemplate template, int? count) {
+        public static void CreateNewGroup(PlayerController controller, AgentTemplate template, int? count = null) {
             // This expects an empty group, because counts and assignments below run over every
             // survivor.
             if (controller.Survivors.Any()) {
@@ -158,7 +158,7 @@ namespace Assets.Scripts.WorldData.Agents {
 			// broken randomly. The farthest from the town centre come first.
 			var availableLocation = candidateLocations.Shuffle().ToList().Select(loc => new {
 				loc,
-				townCentreDistance = (Vector3.Distance(loc.Spatial.GetCentre(), controller.CurrentSector.TownMap.TownCentre))
+				townCentreDistance = (Vector3.Distance(loc.Spatial.GetCentre(), controller.CurrentSector.TownMap.TownCentre.ToVector3()))
 			}).OrderByDescending(a => a.townCentreDistance).Select(a => a.loc);
             // Only the OccupiedBuildings farthest locations are used. Survivors wrap round them
             // with ElementAtMod, so 5 survivors in 2 buildings split 3 and 2. A value of zero

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using Dalrolin.Linq;
 using Assets.Scripts.Extensions;
 using Assets.Scripts.Utilities;
 using Assets.Scripts.WorldData.Artifacts;

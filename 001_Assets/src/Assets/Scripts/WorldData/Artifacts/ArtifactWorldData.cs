@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Assets.Scripts.CommonImplementation.UI.ScreenComponents.ActiveMissionUtils;
 using Assets.Scripts.WorldData;
 using Assets.Scripts.WorldData.Orders;
 using Assets.Scripts.WorldData.Places;

@@ -14,12 +14,12 @@ namespace Assets.Scripts.WorldData.Broadcast
         {
             private readonly IWorldBroadcaster<TMessage> _bCaster;
             //                       listener reference, method to call, predicate evaluated before invoking method
-            private readonly Dictionary<IWorldListener, Tuple<Action<TMessage>, Predicate<TMessage>>> _data;
+            private readonly Dictionary<IWorldListener, System.Collections.Generic.Tuple<Action<TMessage>, Predicate<TMessage>>> _data;
             
             public ListenerData(IWorldBroadcaster<TMessage> bCaster)
             {
                 this._bCaster = bCaster;
-                this._data = new Dictionary<IWorldListener, Tuple<Action<TMessage>, Predicate<TMessage>>>();
+                this._data = new Dictionary<IWorldListener, System.Collections.Generic.Tuple<Action<TMessage>, Predicate<TMessage>>>();
             }
 
             /// <summary>
@@ -31,7 +31,7 @@ namespace Assets.Scripts.WorldData.Broadcast
                 RegisterListener(listener, this._bCaster);
                 // A missing predicate becomes one that always passes, so Send never has to test
                 // for null.
-                this._data.Add(listener, new Tuple<Action<TMessage>, Predicate<TMessage>>(method, predicate ?? ((TMessage obj) => { return true; })));
+                this._data.Add(listener, new System.Collections.Generic.Tuple<Action<TMessage>, Predicate<TMessage>>(method, predicate ?? ((TMessage obj) => { return true; })));
             }
 
             /// <summary>
@@ -64,10 +64,10 @@ namespace Assets.Scripts.WorldData.Broadcast
             /// </summary>
             public void Send(TMessage msg)
             {
-                using (var actions = PooledList<Tuple<Action<TMessage>, Predicate<TMessage>>>.GetFreeCollection(
+                using (var actions = PooledList<System.Collections.Generic.Tuple<Action<TMessage>, Predicate<TMessage>>>.GetFreeCollection(
                     this._data.Values))
                 {
-                    foreach (Tuple<Action<TMessage>, Predicate<TMessage>> tup in actions)
+                    foreach (System.Collections.Generic.Tuple<Action<TMessage>, Predicate<TMessage>> tup in actions)
                     {
                         if (tup.Second(msg))
                         {

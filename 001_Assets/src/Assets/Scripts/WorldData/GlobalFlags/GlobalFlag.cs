@@ -75,7 +75,7 @@ namespace Assets.Scripts.WorldData.GlobalFlags
         /// Core-flag constructor; it registers through RegisterCoreFlag, which rejects names
         /// outside CoreFlags.
         /// </summary>
-        public GlobalFlag(GlobalData.CoreFlags name, bool autoRegister)
+        public GlobalFlag(GlobalData.CoreFlags name, bool autoRegister = false)
         {
             this.Name = name.ToString();
             if (autoRegister)
@@ -156,6 +156,23 @@ namespace Assets.Scripts.WorldData.GlobalFlags
             : base(name, autoRegister)
         {
             this.Associations = associations.ToList();
+        }
+
+        /// <summary>
+        /// Registers itself as a core flag. With multiple, a flag already registered under the
+        /// name is replaced, so an event that can happen more than once may raise it again;
+        /// without, a second registration throws.
+        /// </summary>
+        public GlobalFlag(GlobalData.CoreFlags name, IList<T> associations, bool multiple)
+            : base(name, false)
+        {
+            this.Associations = associations.ToList();
+            var flags = DomainGameEntity.CurrentModel.GlobalFlags;
+            if (multiple && flags.FlagExists(name))
+            {
+                flags.DeleteFlag(flags.GetFlag(name));
+            }
+            flags.RegisterCoreFlag(this);
         }
 
         public override string ToString()

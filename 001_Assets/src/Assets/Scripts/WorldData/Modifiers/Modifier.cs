@@ -2,20 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
-using Assets.Scripts.Controls;
-using Assets.Scripts.Controls.UI;
 using Assets.Scripts.WorldData.Agents;
-using Assets.Scripts.WorldData.Encounters.AtHome;
-using Assets.Scripts.WorldData.Events.Happenings;
-using Assets.Scripts.WorldData.Factions;
-using Assets.Scripts.WorldData.Factions.Building.Plans;
 using Assets.Scripts.WorldData.Orders;
 using Assets.Scripts.WorldData.Player;
 using Assets.Scripts.WorldData.Templates;
 using Assets.Scripts.WorldData.Templates.Agents;
 using Assets.Scripts.WorldData.Templates.Places;
-using Assets.Scripts.WorldData.Templates.Venues;
-using Assets.Scripts.WorldData.Templates.World;
 using Dalrolin.Data;
 using Dalrolin.Linq;
 
@@ -165,6 +157,33 @@ namespace Assets.Scripts.WorldData.Modifiers
         }
 
         /// <summary>
+        /// Chance per hour of picking this modifier up in a place built from the template; 0 when
+        /// the template has no chance registered.
+        /// </summary>
+        public float GetPlaceChancePerHour(PlaceTemplate place)
+        {
+            float chance;
+            PlaceChancePerHour.TryGetValue(place, out chance);
+            return chance;
+        }
+
+        /// <summary>
+        /// Chance per hour of the agent picking this modifier up through its occupation or a
+        /// modifier it already holds; the highest applies, 0 when none does.
+        /// </summary>
+        public float GetAgentChancePerHour(AgentWorldData agent)
+        {
+            float chance;
+            OccupationChancePerHour.TryGetValue(agent.Personal.Occupation, out chance);
+            foreach (var held in agent.Status.Modifiers.GetMods())
+            {
+                float other;
+                if (OtherModChancePerHour.TryGetValue(held, out other) && other > chance) chance = other;
+            }
+            return chance;
+        }
+
+        /// <summary>
         /// Picks one order flag to sum up this modifier. On false the out values are placeholders
         /// and must be ignored. With several adjustments the sign of their sum decides direction:
         /// for example +10, -30 and +5 sum to -15, so the flag of the -30 is returned as a debuff.
@@ -290,7 +309,7 @@ namespace Assets.Scripts.WorldData.Modifiers
         /// </summary>
         public List<OrderTemplate> GetAffectedOrders()
         {
-            return _orderAdjustment.OrderByDescending(x => x.Value).Select(x => x.Key).ToList();
+            return _orderAdjustment.ToQuery().OrderByDescending(x => x.Value).Select(x => x.Key).ToList();
         }
         /// <summary>
         /// Throws KeyNotFoundException for a flag with no adjustment; check with HasOrderBonus

@@ -2,14 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-using Assets.Scripts.QBN;
-using Assets.Scripts.State_Machines.Scene_Conditional_Machine;
-using Assets.Scripts.State_Machines.State_Tags;
 using Assets.Scripts.WorldData.Agents;
-using Assets.Scripts.WorldData.Cards;
 using Assets.Scripts.WorldData.Orders.Combat.Antagonists;
-using Assets.Scripts.WorldData.Orders.Combat.Defenders;
-using Assets.Scripts.WorldData.Orders.Combat.Transitions;
 using Assets.Scripts.WorldData.Places;
 using Assets.Scripts.WorldData.Player;
 using Dalrolin.Unity;

@@ -3,16 +3,9 @@ using System.Linq;
 using System.Text;
 using Assets.Scripts.Extensions;
 using Assets.Scripts.WorldData.Artifacts;
-using Assets.Scripts.WorldData.Components;
 using Assets.Scripts.WorldData.Places;
 using Assets.Scripts.WorldData.Player.Diary.Categories;
-using Assets.Scripts.WorldData.Structures;
-using Assets.Scripts.WorldData.Structures.Channels;
-using Assets.Scripts.WorldData.Structures.Museums;
 using Assets.Scripts.WorldData.Templates.Artifacts;
-using Assets.Scripts.WorldData.Templates.Challenges;
-using Assets.Scripts.WorldData.Ship;
-using Assets.Scripts.WorldData.Templates.Generatables;
 
 namespace Assets.Scripts.WorldData.Orders
 {

@@ -200,7 +200,7 @@ namespace Assets.Scripts.WorldData.Orders
                             artifact.ChangeConcealment(ConcealmentState.Flags.VISIBLE);
                             // Ingredients are consumed only on success. A failed attempt returns
                             // false earlier and leaves them in storage.
-                            ingredients.ForEach(i => i.Destroy());
+                            ingredients.ToList().ForEach(i => i.Destroy());
                             if (!_recentCooks.ContainsKey(agent))
                             {
                                 _recentCooks.Add(agent, new HashSet<ArtifactWorldData>());

@@ -74,7 +74,7 @@ namespace Assets.Scripts.WorldData.Orders
                         t.AppendLine("Can't call for help yet. ");
                         // Each failed requirement below adds its own line, so several can appear
                         // together.
-                        if (Location.Summary.GetSecurityLevel() < Location.SecurityLevels.FORTIFIED)
+                        if (Location.Summary.GetSecurityLevel() < Entrance.Statuses.FORTIFIED)
                             t.AppendLine("Location must be fully fortified. ");
                         // Only living agents count; a single living survivor elsewhere adds this
                         // line.

@@ -19,7 +19,7 @@ namespace Assets.Scripts.WorldData.Orders
         {
             // Field traps belong only to non-building locations; building entrances use
             // EntranceTrap instead.
-            if (location.Category == LocationCategories.Buildings)
+            if (location.Category == Places.Location.Categories.BUILDING)
             {
                 throw new Exception("Can't place field trap on a building");
             }

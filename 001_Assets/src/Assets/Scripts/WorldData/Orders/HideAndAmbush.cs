@@ -3,7 +3,6 @@ using Dalrolin.Unity;
 using Assets.Scripts.Extensions;
 using Assets.Scripts.WorldData.Places;
 using Assets.Scripts.WorldData.Orders.Combat;
-using Assets.Scripts.WorldData.Orders.Combat.Abilities;
 using Assets.Scripts.WorldData.Orders.Combat.Antagonists;
 using Dalrolin.Core;
 

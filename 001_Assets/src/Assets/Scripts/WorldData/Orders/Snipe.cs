@@ -320,7 +320,7 @@ namespace Assets.Scripts.WorldData.Orders
                 return false;
             // The opposite direction is used because the sleepers must be visible from the side of
             // the building that faces this location.
-            List<Partition> snipeableSleepers = Location.Town.Zombies.GetSnipeableSleepersInPartitions(building, dir.OppositeDirection());
+            List<Partition> snipeableSleepers = Location.Town.Zombies.GetSnipeableSleepersInPartitions(building, OppositeDirection(dir));
             if (!snipeableSleepers.Any())
                 return false;
             Partition p = snipeableSleepers.Random();

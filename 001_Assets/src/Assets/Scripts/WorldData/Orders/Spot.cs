@@ -57,9 +57,9 @@ namespace Assets.Scripts.WorldData.Orders
 
         public SpotOptions SpotOption { get; set; } = SpotOptions.ANYWHERE;
 
-        public BalanceOptions.VisibilityFactors Visibility => Location.Town.Players.ActivePlayer.Balance.GetOption<BalanceOptions.VisibilityFactors>();
+        public VisibilityFactors Visibility => Location.Town.Players.ActivePlayer.Balance.GetOption<VisibilityFactors>();
 
-        private float EnvironmentVisibility => Visibility.GetEnvironmentalVisibilityModifier(Location.Town.Weather.Currentweather, Location.Town.Players.ActivePlayer.GetDifficulty(DiffOptions.DiffOption.DiffFlags.WEATHER_IMPACT), Location.Town.Time.ActiveTimeWindows());
+        private float EnvironmentVisibility => Visibility.GetEnvironmentalVisibilityModifier(Location.Town.Weather.Currentweather, Location.Town.Players.ActivePlayer.GetDifficulty(Player.DiffOptions.DiffOption.DiffFlags.WEATHER_IMPACT), Location.Town.Time.ActiveTimeWindows());
 
         public bool HasWatchtower => Location.Artifacts.GetArtifactsOfPrimaryCategory(ArtifactCategory.Flags.DEFENSE).
             Where(a => a.HasProperty(ComponentTemplate.Flags.SPOT_ASSIST)).Any();

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Text;
 using Assets.Scripts.WorldData.Agents;
 using Assets.Scripts.WorldData.Artifacts;
-using Assets.Scripts.WorldData.Artifacts.Blueprints;
 using Assets.Scripts.WorldData.Orders.Combat.Antagonists;
 using Assets.Scripts.WorldData.Orders.Combat;
 using Assets.Scripts.WorldData.Places;
@@ -12,12 +11,6 @@ using Assets.Scripts.WorldData.Places.Data;
 using Dalrolin.Core;
 using static Dalrolin.Data.BoxSpatial;
 using Dalrolin.Unity;
-using Assets.Scripts.WorldData.Places.Findable;
-using Assets.Scripts.WorldData.Places.Structures;
-using Assets.Scripts.WorldData.Places.NoteData;
-using Assets.Scripts.WorldData.DataDefinitions;
-using Assets.Scripts.WorldData.Orders.Combat.ActorCore;
-using Assets.Scripts.WorldData.Orders.Combat.ZombiePlan;
 using Assets.Scripts.WorldData.Player.DiffOptions;
 namespace Assets.Scripts.WorldData.Orders {
 public class ZombieDefensePlan : DefensePlan {
@@ -30,7 +23,7 @@ public class ZombieDefensePlan : DefensePlan {
 		foreach (KeyValuePair<AgentWorldData, Partition> item in GetAgentStartRooms()) {
 			item.Key.Place.MoveTo(item.Value);
 		}
-		var val = TownZombies.GetZombieBorderCounts(Location, addFrozen: false);
+		var val = TownZombies.GetZombieBorderCounts(Location, false);
 		int num = val.Values.Sum();
 		if (num < 1) {
 			return;
@@ -141,7 +134,7 @@ public class ZombieDefensePlan : DefensePlan {
 			} else {
 				// Damage scales with the active player's entrance-damage difficulty; it applies
 				// even when a defender then stops the breach.
-				float value = -0.1f * Location.Town.Players.ActivePlayer.GetDifficulty(DiffOptions.DiffOption.DiffFlags.ZOMBIE_DAMAGE_ENTRANCES);
+				float value = -0.1f * Location.Town.Players.ActivePlayer.GetDifficulty(Player.DiffOptions.DiffOption.DiffFlags.ZOMBIE_DAMAGE_ENTRANCES);
 				item.AdjustStrength(value, Entrance.Statuses.FORTIFIED);
 				bool breached = false;
 				foreach (KeyValuePair<AgentWorldData, Partition> item2 in agentStartRooms) {

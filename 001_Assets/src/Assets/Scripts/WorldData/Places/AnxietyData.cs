@@ -15,7 +15,6 @@ using Assets.Scripts.WorldData.Templates.Agents;
 using Assets.Scripts.WorldData.Templates.Artifacts;
 using Assets.Scripts.WorldData.Templates.Places;
 using Dalrolin.Core;
-using Dalrolin.Core.Extensions;
 using Dalrolin.Unity;
 using Dalrolin.Unity.Entities;
 
@@ -54,7 +53,7 @@ namespace Assets.Scripts.WorldData.Places
                 if (foodHere >= AgentCount)
                     return 0.0f; // If there's more food than agents, then there's no anxiety to be had.
 
-                return (1.0f - (foodHere / AgentCount)).ClampToPercent();
+                return Maths.Clamp((1.0f - (foodHere / AgentCount)), 0f, 1f);
             }
         }
 
@@ -76,7 +75,7 @@ namespace Assets.Scripts.WorldData.Places
                 // injured only, not with everyone here.
                 if (medsHere >= injuredCount) return 0.0f; // If there's more meds than injured agents, then there's no anxiety to be had.
 
-                return (1.0f - (medsHere / injuredCount)).ClampToPercent();
+                return Maths.Clamp((1.0f - (medsHere / injuredCount)), 0f, 1f);
             }
         }
 
@@ -88,7 +87,7 @@ namespace Assets.Scripts.WorldData.Places
                 // Any security level that compares at or above SHAKY returns zero here, so the
                 // SECURED scaling further down only takes effect if SECURED orders below SHAKY in
                 // the enum.
-                if (securityLevel.CompareTo(Entrance.Statuses.SHAKY) >= 0) return 0.0f; // Secured locations don't cause zeds anxiety
+                if (securityLevel.CompareTo(Entrance.Statuses.SECURED) >= 0) return 0.0f; // Secured locations don't cause zeds anxiety
 
                 var zedCount = ZombiesHere;
                 if (zedCount <= 5.0f) return 0.0f; // Don't care about 5 or under zeds
@@ -103,7 +102,7 @@ namespace Assets.Scripts.WorldData.Places
                 // Anxiety scales with zombies per agent, not the raw count: with 30 zombies, 2
                 // agents and an unsecured entrance, 30 / 2 = 15 gives full anxiety (15 / 15),
                 // while 20 agents give 1.5 / 15 = 0.1.
-                return (Math.Min(requiredZedsForMaxAnxiety, zedCount / AgentCount) / requiredZedsForMaxAnxiety).ClampToPercent();
+                return Maths.Clamp((Math.Min(requiredZedsForMaxAnxiety, zedCount / AgentCount) / requiredZedsForMaxAnxiety), 0f, 1f);
             }
         }
 
@@ -147,10 +146,10 @@ namespace Assets.Scripts.WorldData.Places
         public void Trigger(Phase ph)
         {
             // Anxiety is not yet implemented for zombies, so only listen to player locations.
-            if (Location.Category != LocationCategory.Type.PLAYER) return;
+            if (Location.Category != Location.Categories.BUILDING) return;
 
             // Only player locations with an open entrance are checked.
-            if (Location.Accessibility != Entrance.Accessibilities.OPEN) return;
+            if (Location.Accessibility != Location.Accessibilities.ACCESSIBLE) return;
 
             // No REAL reason to worry about anxiety, if no agent is here
             if (!Location.Agents.AgentsHere.Any()) return;
@@ -312,7 +311,7 @@ namespace Assets.Scripts.WorldData.Places
         {
             // The overall level is the plain mean of the three concerns: food 1.0, medicine 0 and
             // safety 0.5 average to 0.5.
-            if (AgentCount <= 0 || Location.Category != LocationCategory.Type.PLAYER) return 0.0f;
+            if (AgentCount <= 0 || Location.Category != Location.Categories.BUILDING) return 0.0f;
 
             // I'm sorry for the poor performance of this code.
             var concerns = (Types[])Enum.GetValues(typeof (Types));

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Assets.Scripts.GameData.Map.Connections;
 using Dalrolin.Core;
 using Dalrolin.Data;
 using UnityEngine;

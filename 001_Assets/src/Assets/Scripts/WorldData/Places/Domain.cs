@@ -55,7 +55,7 @@ namespace Assets.Scripts.WorldData.Places {
         /// <summary>
         /// Global flags are created once here and cannot be replaced from outside.
         /// </summary>
-        public Domain(DomainTemplate template, PlaceData parent) : base(template, parent) {
+        public Domain(DomainTemplate template, PlaceData parent = null) : base(template, parent) {
             GlobalFlags = new GlobalData(this);
         }
     }

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Assets.Scripts.GameData.Map;
 using Assets.Scripts.WorldData.Agents;
 using Assets.Scripts.WorldData.Orders;
 using Assets.Scripts.WorldData.Player;

@@ -201,7 +201,7 @@ namespace Assets.Scripts.WorldData.Places {
 
                             if (!p2.Spatial.PointInside(p_adj)) continue;
 
-                            AddPortalAndRegisterConnection(p1, p2, p, p_adj);
+                            AddPortalAndRegisterConnection(p1, p2, p.ToVector3(), p_adj.ToVector3());
                             return;
                         }
                     } else {
@@ -211,7 +211,7 @@ namespace Assets.Scripts.WorldData.Places {
 
                             if (!p1.Spatial.PointInside(p_adj)) continue;
 
-                            AddPortalAndRegisterConnection(p1, p2, p, p_adj);
+                            AddPortalAndRegisterConnection(p1, p2, p.ToVector3(), p_adj.ToVector3());
                             return;
                         }
                     }
@@ -225,7 +225,7 @@ namespace Assets.Scripts.WorldData.Places {
 
                             if (!p2.Spatial.PointInside(p_adj)) continue;
 
-                            AddPortalAndRegisterConnection(p1, p2, p, p_adj);
+                            AddPortalAndRegisterConnection(p1, p2, p.ToVector3(), p_adj.ToVector3());
                             return;
                         }
                     } else {
@@ -235,7 +235,7 @@ namespace Assets.Scripts.WorldData.Places {
 
                             if (!p1.Spatial.PointInside(p_adj)) continue;
 
-                            AddPortalAndRegisterConnection(p1, p2, p, p_adj);
+                            AddPortalAndRegisterConnection(p1, p2, p.ToVector3(), p_adj.ToVector3());
                             return;
                         }
                     }

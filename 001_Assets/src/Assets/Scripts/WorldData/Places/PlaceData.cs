@@ -21,7 +21,7 @@ namespace Assets.Scripts.WorldData.Places
         public KnowledgeData Knowledge;
 
         public string NameWithArticle { get => StringUtilities.AorAnOrThe(Template.Name, Hierarchy.Siblings.Select(s => s.Template.Name)); }
-        public string Article { get => StringUtilities.AorAnOrThe(Template.Name, Hierarchy.Siblings.Select(s => s.Template.Name), capitalise: false); }
+        public string Article { get => StringUtilities.AorAnOrThe(Template.Name, Hierarchy.Siblings.Select(s => s.Template.Name), appendWord: false); }
         public string Ordinal {
             get
             {

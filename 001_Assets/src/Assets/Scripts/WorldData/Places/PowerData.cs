@@ -7,8 +7,6 @@ using Assets.Scripts.WorldData.Agents;
 using Assets.Scripts.WorldData.Artifacts;
 using Assets.Scripts.WorldData.Timelogs;
 using Assets.Scripts.WorldData.Templates.Artifacts;
-using Assets.Scripts.Managers.Aspects.Side.Missions;
-using Assets.Scripts.WorldData.Tasks;
 
 namespace Assets.Scripts.WorldData.Places
 {

@@ -8,8 +8,6 @@ using Assets.Scripts.WorldData.Agents;
 using Assets.Scripts.WorldData.Artifacts;
 using Assets.Scripts.WorldData.Timelogs;
 using Assets.Scripts.WorldData.Templates.Artifacts;
-using Assets.Scripts.Managers.Aspects.Side.Missions;
-using Assets.Scripts.WorldData.Tasks;
 using Dalrolin.Unity;
 using Dalrolin.Core;
 using Assets.Scripts.Managers;
@@ -97,7 +95,7 @@ namespace Assets.Scripts.WorldData.Places
 
                     for (int i = 0; i < count; i++)
                     {
-                        var newArt = new ArtifactWorldData(gen.Key, inBattlePlan: true);
+                        var newArt = new ArtifactWorldData(gen.Key, generateComponents: true);
                         // The result of TryAddToContainer is ignored, so items that do not fit are
                         // dropped.
                         generator.TryAddToContainer(newArt);

@@ -1,12 +1,8 @@
 using System.Collections.Generic;
 using Assets.Scripts.WorldData.Artifacts;
 using Assets.Scripts.WorldData.Agents;
-using Assets.Scripts.WorldData.Habitation;
-using Assets.Scripts.WorldData.Factions;
-using Assets.Scripts.WorldData.Tasks;
 using Assets.Scripts.WorldData.Templates.Places;
 using Assets.Scripts.WorldData.Timelogs;
-using Assets.Scripts.WorldData.Dalrolin;
 using Assets.Scripts.WorldData.Places.Data;
 using Assets.Scripts.WorldData.GlobalFlags;
 using Dalrolin.Data;

@@ -1,4 +1,3 @@
-using Assets.Scripts.WorldData.Player.MapRelated;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -8,12 +7,7 @@ using Assets.Scripts.WorldData.Templates.Artifacts;
 using Assets.Scripts.WorldData.Agents;
 using System.Text;
 using Assets.Scripts.WorldData.Broadcast;
-using Assets.Scripts.WorldData.Tasks;
-using Assets.Scripts.WorldData.Missions.Travel.Effects;
-using Assets.Scripts.WorldData.Missions.Travel;
 using Assets.Scripts.WorldData.Player.Diary;
-using Assets.Scripts.WorldData.Dalrolin;
-using Assets.Scripts.WorldData.Entities;
 using static Assets.Scripts.WorldData.Player.Diary.Categories.CinematicData;
 using Assets.Scripts.WorldData.Player.Diary.Categories;
 using Assets.Scripts.Extensions;

@@ -275,7 +275,7 @@ namespace Assets.Scripts.WorldData.Player
                 {
                     Debugging.Log("Removing dead sole survivor from mission");
                     // if this is a wasteland mission
-                    if (mission.Location.Category != Location.Categories.TownBuilding)
+                    if (mission.Location.Category != Location.Categories.BUILDING)
                     {
                         mission.ClearCargo(true);
                         mission.RemoveAgent(survivor);

@@ -27,6 +27,7 @@ namespace Assets.Scripts.WorldData.Agents.Injuries
 		public DateTime StartTime { get; private set; }
 		public BodyPartTemplate BodyPart { get; private set; }
 		private DateTime? _treatmentApplied { get; set; }
+		public DateTime? TreatmentApplied { get { return _treatmentApplied; } }
 		public InjuryTreatment ActiveTreatment { get; private set; }
 
 		public bool IsTreated { get { return ActiveTreatment != null || SelfHealed; } }
@@ -87,6 +88,15 @@ namespace Assets.Scripts.WorldData.Agents.Injuries
 			return treatment;
 		}
 		
+		/// <summary>
+		/// Puts back a treatment from a save as it was, when it was applied; nothing is cured.
+		/// </summary>
+		public void RestoreTreatment(InjuryTreatment treatment, DateTime? applied)
+		{
+			ActiveTreatment = treatment;
+			_treatmentApplied = applied;
+		}
+
 		public void ForceTreatment()
 		{
 			SelfHealed = true;

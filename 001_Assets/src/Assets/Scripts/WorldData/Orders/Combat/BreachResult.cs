@@ -4,7 +4,6 @@ using static Dalrolin.Data.BoxSpatial;
 using System.Collections.Generic;
 using System.Linq;
 using Assets.Scripts.WorldData.Places;
-using Assets.Scripts.Toll;
 
 namespace Assets.Scripts.WorldData.Orders.Combat
 {

@@ -36,7 +36,7 @@ namespace Assets.Scripts.WorldData.Orders.Combat
         {
             // Sums to check for any waiting Antags. Negative counts could cancel positive ones and
             // print "No waiting Antags".
-            var waiting = WaitingAntags.Values.Sum() > 0 ? WaitingAntags.PrettyPrint() : "No waiting Antags";
+            var waiting = WaitingAntags.Values.Sum() > 0 ? WaitingAntags.PrettyPrint(true) : "No waiting Antags";
             var antags = AntagsInRooms.Values.Sum() > 0 ? "Antags rooms: " + AntagsInRooms.Where(x => x.Value > 0).Select(x => x.Key.NameWithCoord + "(" + x.Value + ")").JoinAsString(";") : "No Antags inside";
             // Rooms with no agents are dropped, so an empty location prints "Agents: " with
             // nothing after it.

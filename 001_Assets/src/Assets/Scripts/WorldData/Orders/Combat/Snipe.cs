@@ -9,7 +9,6 @@ using Assets.Scripts.WorldData.Artifacts;
 using Assets.Scripts.WorldData.Orders.Combat.Antagonists;
 using Assets.Scripts.WorldData.Places;
 using Assets.Scripts.WorldData.Templates.Artifacts;
-using Assets.Scripts.WorldData.Templates.Artifacts.Weapons;
 
 using Dalrolin.Core;
 using Dalrolin.Unity;

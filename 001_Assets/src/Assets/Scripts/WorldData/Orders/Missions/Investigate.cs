@@ -18,8 +18,6 @@ using Dalrolin.Core;
 using static Dalrolin.Data.BoxSpatial;
 using Dalrolin.Unity;
 using Dalrolin.Unity.Entities;
-using Dalrolin.Unity.Utilities;
-using Dalrolin.Unity.Utilities.Arrays.JaggedArray_Subsets;
 
 namespace Assets.Scripts.WorldData.Orders.Missions
 {
@@ -66,6 +64,8 @@ namespace Assets.Scripts.WorldData.Orders.Missions
         public override void Execute()
         {
             base.Execute();
+            if (Status == Statuses.None)
+                return;
 
 
             // Hard cap on loop passes, so the loop always ends even if a transition never raises
@@ -396,7 +396,7 @@ namespace Assets.Scripts.WorldData.Orders.Missions
                 results = expectedMinimum;
 
             //Always excellent in the tutorial.
-            if (Location.Town.Scenario.GetTemplate().Label == Scenario.Flags.TUTORIAL)
+            if (Location.Town.Scenario.GetTemplate().Label == Templates.Scenarios.ScenarioTemplate.Labels.TUTORIAL)
                 results = Order.Results.EXCELLENT;
 
 
@@ -437,7 +437,7 @@ namespace Assets.Scripts.WorldData.Orders.Missions
             float diffMod = Location.Town.Players.ActivePlayer.Difficulty.GetModifier(DiffOption.DiffFlags.INVESTIGATION_CHALLENGE);
 
             // A zero difficulty modifier or the tutorial means investigators are never hurt.
-            if (diffMod <= 0 || Location.Town.Scenario.GetTemplate().Label == Scenario.Flags.TUTORIAL)
+            if (diffMod <= 0 || Location.Town.Scenario.GetTemplate().Label == Templates.Scenarios.ScenarioTemplate.Labels.TUTORIAL)
             {
                 return;
             }
@@ -591,7 +591,7 @@ namespace Assets.Scripts.WorldData.Orders.Missions
             }
             else
             {
-                if (TargetBuilding.VisitState == Location.VisitStates.NOT_VISITED)
+                if (TargetBuilding.VisitState == Location.VisitStates.UNVISITED)
                 {
                     TargetBuilding.VisitState = Location.VisitStates.INVESTIGATED;
                 }

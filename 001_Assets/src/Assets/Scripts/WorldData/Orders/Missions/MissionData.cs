@@ -7,12 +7,10 @@ using Assets.Scripts.WorldData.Orders.Combat.Antagonists;
 using Assets.Scripts.WorldData.Phases;
 using Assets.Scripts.WorldData.Places;
 using Assets.Scripts.WorldData.Places.Data;
-using Assets.Scripts.WorldData.Player.ColonyManagement.Colonise;
 using Assets.Scripts.WorldData.Player.Diary;
-using Assets.Scripts.WorldData.Player.Diary.Datapoints;
 using Dalrolin.Unity;
 using Dalrolin.Unity.Entities;
-using Assets.Scripts.WorldData.Player.SocialData;
+using static Assets.Scripts.WorldData.Player.SocialData;
 using Assets.Scripts.WorldData.Templates.Agents;
 using ZafehouseDiaries.Unity.Entities;
 

@@ -2,17 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using Assets.Scripts.Entities;
 using Assets.Scripts.Managers;
-using Assets.Scripts.Managers.Language;
-using Assets.Scripts.Uuid.Common;
 using Assets.Scripts.WorldData.Agents;
 using Assets.Scripts.WorldData.Agents.Injuries;
 using Assets.Scripts.WorldData.Player.Diary.Categories;
 using Assets.Scripts.WorldData.Player.DiffOptions;
 using Assets.Scripts.WorldData.Orders.Combat.Antagonists;
-using Assets.Scripts.WorldData.Templates.Actions;
-using Assets.Scripts.WorldData.Player.SocialData;
+using static Assets.Scripts.WorldData.Player.SocialData;
 using Assets.Scripts.WorldData.Places;
 using Assets.Scripts.WorldData.Places.Data;
 using Assets.Scripts.WorldData.Player;
@@ -23,7 +19,6 @@ using Dalrolin.Unity.Entities;
 using ZafehouseDiaries.Unity.Entities;
 using Assets.Scripts.WorldData.Templates.Agents;
 using Assets.Scripts.WorldData.Templates.Agents.Injuries;
-using Assets.Scripts.WorldData.Player.ColonyManagement.Colonise;
 
 
 namespace Assets.Scripts.WorldData.Orders.Missions
@@ -32,7 +27,7 @@ namespace Assets.Scripts.WorldData.Orders.Missions
     using Assets.Scripts.Managers;
     using Assets.Scripts.WorldData.Orders.Combat.Antagonists;
     using Assets.Scripts.WorldData.Places;
-    using Assets.Scripts.WorldData.Player.SocialData;
+    using static Assets.Scripts.WorldData.Player.SocialData;
 
     public class TravelDisruptor
     {
@@ -100,7 +95,7 @@ namespace Assets.Scripts.WorldData.Orders.Missions
         {
             get
             {
-                if (CurrentLocation.Category == Location.Categories.STOREY)
+                if (CurrentLocation.Category == Location.Categories.BUILDING)
                     return 0;
                 if (CurrentLocation == _mission.Origin)
                     return 0;
@@ -278,7 +273,7 @@ namespace Assets.Scripts.WorldData.Orders.Missions
             }
             // Only survivors in bordering buildings who are on patrol orders can help; the first
             // in the list has the lowest patrol skill.
-            var possibleHelpers = CurrentLocation.Borders.BorderLocations.Values.Where(border => border.Category == Location.Categories.STOREY && border.Agents.AgentsHere.Living().Any()).ToList().SelectMany(building => building.Agents.AgentsHere, (building, agent) => new {building, agent}).Select(a => new {a, agentOrder = a.building.Orders.GetOrderOfAgentHere(a.agent)}).Where(a => a.agentOrder.Template.Flag == OrderTemplate.Flags.PATROL).OrderBy(a => a.a.agent.Personal.GetActualSkillScore(OrderTemplate.Flags.PATROL)).Select(a => a.a.agent).ToList();
+            var possibleHelpers = CurrentLocation.Borders.BorderLocations.Values.Where(border => border.Category == Location.Categories.BUILDING && border.Agents.AgentsHere.Living().Any()).ToList().SelectMany(building => building.Agents.AgentsHere, (building, agent) => new {building, agent}).Select(a => new {a, agentOrder = a.building.Orders.GetOrderOfAgentHere(a.agent)}).Where(a => a.agentOrder.Template.Flag == OrderTemplate.Flags.PATROL).OrderBy(a => a.a.agent.Personal.GetActualSkillScore(OrderTemplate.Flags.PATROL)).Select(a => a.a.agent).ToList();
         
             if (possibleHelpers.Any())
             {

@@ -6,11 +6,13 @@ using System.Text;
 using Assets.Scripts.Utilities;
 
 using Dalrolin.Data;
-using Dalrolin.Event;
 using Dalrolin.Unity;
 
 namespace Assets.Scripts.WorldData.Places.Data
 {
+	// The pair of the framework (First, Second), not System.Tuple.
+	using System.Collections.Generic;
+
 	/// <summary>
 	/// Runs a single horde at a time: CreateHorde sets entry and exit edges, Go advances it one
 	/// step per call, and TryFinish clears it after a tail period.

@@ -1,6 +1,5 @@
 using System;
 using Assets.Scripts.WorldData.Broadcast;
-using Assets.Scripts.WorldData.Templates.Notes.Templates;
 
 namespace Assets.Scripts.WorldData.Places.Data
 {

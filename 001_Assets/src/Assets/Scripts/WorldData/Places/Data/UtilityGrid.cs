@@ -281,7 +281,7 @@ namespace Assets.Scripts.WorldData.Places.Data
             var closeAccessibleBuildings =
                 location.Town.TownMap.AllBuildings.Where(
                     building =>
-                        building.Accessibility == Location.Categories.BUILDING && building.Spatial.DistanceTo(location.Spatial) < 1.5f)
+                        building.Accessibility == Location.Accessibilities.ACCESSIBLE && building.Spatial.DistanceTo(location.Spatial) < 1.5f)
                     .Select(building => new
                     {
                         building,

@@ -35,7 +35,7 @@ namespace Assets.Scripts.WorldData.Places.Data
             var zData = _sector.Zombies;
             //Rather than go through each sleeper and distribute them, we can geta list of everyone who CAN sleep or be awoken here, and just dump sleepers into those. 
 
-            var possibleLocations = _sector.TownMap.Buildings.Shuffle().ToList().Select(location => new { location, sleeperCount = zData.GetSleepers(location) }).Where(a => a.sleeperCount > 0 && a.location.Summary.GetSecurityLevel() <= Entrance.Statuses.SECURE && !a.location.Agents.AgentsHere.Living().Any()).Select(a => new { a.location, a.sleeperCount }).ToDictionary(x => x.location, x => x.sleeperCount).TakePercent(0.5f);
+            var possibleLocations = _sector.TownMap.Buildings.Shuffle().ToList().Select(location => new { location, sleeperCount = zData.GetSleepers(location) }).Where(a => a.sleeperCount > 0 && a.location.Summary.GetSecurityLevel() <= Entrance.Statuses.SECURED && !a.location.Agents.AgentsHere.Living().Any()).Select(a => new { a.location, a.sleeperCount }).ToDictionary(x => x.location, x => x.sleeperCount).TakePercent(0.5f);
             foreach (var locData in possibleLocations.ToList())
             {
                 var newSleepers = locData.Value;

@@ -8,10 +8,10 @@ using Assets.Scripts.Utilities;
 using Assets.Scripts.WorldData.Agents;
 using Assets.Scripts.WorldData.Artifacts;
 using Assets.Scripts.WorldData.Broadcast;
-using Assets.Scripts.WorldData.Events;
 using Assets.Scripts.WorldData.Orders.Combat;
 using Assets.Scripts.WorldData.Orders.Missions;
 using Assets.Scripts.WorldData.Phases;
+using Assets.Scripts.WorldData.Places.Data.Noise;
 using Assets.Scripts.WorldData.Player;
 using Assets.Scripts.WorldData.Player.BalanceOptions;
 using Assets.Scripts.WorldData.Player.DiffOptions;
@@ -23,6 +23,9 @@ using Dalrolin.Unity.Entities;
 
 namespace Assets.Scripts.WorldData.Places.Data
 {
+    // The pair of the framework (First, Second), not System.Tuple.
+    using System.Collections.Generic;
+
     public class ZombieData : IWorldListener, IDisposable
     {
         public enum ZombieKillTypes
@@ -1011,7 +1014,7 @@ namespace Assets.Scripts.WorldData.Places.Data
         public void Trigger(Phase phase)
         {
             // Survivors clear the sleepers in any building they occupy at the end of a phase.
-            if (phase.Flag == Phase.Phases.PHASE_END)
+            if (phase.Flag == Phase.Phases.TRY_END_GAME)
             {
                 foreach (var building in _sector.TownMap.AllBuildings)
                 {

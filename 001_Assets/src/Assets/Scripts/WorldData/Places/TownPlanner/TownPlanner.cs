@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Assets.Scripts.WorldData.Orders;
 using Assets.Scripts.WorldData.Places.Data;
-using Assets.Scripts.WorldData.Places.Data.Position.Access;
 using Assets.Scripts.WorldData.Templates;
 using Assets.Scripts.WorldData.Templates.Places;
 using Dalrolin.Core;

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Assets.Scripts.Extensions;
+using Assets.Scripts.WorldData.Places;
 using Assets.Scripts.WorldData.Places.Data;
 
 namespace Assets.Scripts.WorldData.Player.Shelf

@@ -146,7 +146,7 @@ namespace Assets.Scripts.WorldData.Player.Shelf
 		{
 			// The loc argument is ignored. Every item goes through the silent Discover(ShelfItem)
 			// overload.
-			AllShelfItems.ForEach(Discover);
+			AllShelfItems.ToList().ForEach(Discover);
 		}
 
 		public void UndiscoverAll()

@@ -1,9 +1,9 @@
 using System.Collections.Generic;
 using System.Data;
 using System.Data.SQLite;
-using Assets.Scripts.WorldData.Places.Data.Position.Access;
 using Dalrolin.Data;
 using UnityEngine;
+using PositionalBiases = Assets.Scripts.WorldData.Places.TownPlanner.TownPlanner.PositionalBiases;
 
 namespace Assets.Scripts.WorldData.Templates.Places
 {
@@ -63,7 +63,7 @@ namespace Assets.Scripts.WorldData.Templates.Places
         /// <summary>
         /// The rows of a query about this template, its id passed as @id.
         /// </summary>
-        private DataTable PullRows(Database db, string sql)
+        protected DataTable PullRows(Database db, string sql)
         {
             var table = new DataTable();
             using (var command = new SQLiteCommand(sql, db.Connection))

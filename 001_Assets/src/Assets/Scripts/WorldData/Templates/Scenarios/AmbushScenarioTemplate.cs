@@ -1,32 +1,18 @@
 using System;
 using System.Collections.Generic;
+using System.Data;
 using System.Linq;
 using System.Text;
-using Assets.Scripts.Exceptions;
 using Assets.Scripts.Extensions;
-using Assets.Scripts.HulluMath;
 using Assets.Scripts.Utilities;
 using Assets.Scripts.WorldData.Agents;
-using Assets.Scripts.WorldData.Agents.Data;
-using Assets.Scripts.WorldData.Debug.Domain;
-using Assets.Scripts.WorldData.Factions.Data;
 using Assets.Scripts.WorldData.GlobalFlags;
 using static Assets.Scripts.WorldData.Orders.Ambush;
-using Assets.Scripts.WorldData.Orders.SneakScrounge;
-using Assets.Scripts.WorldData.Orders.Zombies;
 using Assets.Scripts.WorldData.Places;
 using Assets.Scripts.WorldData.Places.Data;
 using Assets.Scripts.WorldData.Player.Shelf;
-using Assets.Scripts.WorldData.Player.Skills;
-using Assets.Scripts.WorldData.Templates.Agents.Backgrounds;
-using Assets.Scripts.WorldData.Templates.Agents.Genders;
-using Assets.Scripts.WorldData.Templates.Agents.Personalities;
-using Assets.Scripts.WorldData.Templates.Agents.Skills;
-using Assets.Scripts.WorldData.Templates.GlobalFlags;
-using Assets.Scripts.WorldData.Templates.Loot;
 using Assets.Scripts.WorldData.Templates.Places.EndingEvents;
 using Assets.Scripts.WorldData.Templates.Places.ScenarioEventTemplates.ConditionTemplates;
-using Assets.Scripts.WorldData.Templates.Rooms;
 using Dalrolin.Core;
 using Dalrolin.Data;
 using Dalrolin.Unity;
@@ -321,6 +307,20 @@ namespace Assets.Scripts.WorldData.Templates.Scenarios
                 !b.Agents.AgentsHere.Living().Any() &&
                 !MilitaryRoute.Contains(b)
                 ));
+        }
+
+        public override string ObjectiveNoteText()
+        {
+            var discovered = _domain.Player.Shelf.DiscoveredShelfItems;
+
+            ObjectiveText = new StringBuilder();
+
+            RegisterObjectiveNoteLine("Find out when the patrol starts", discovered.Any(i => i.Flag == ShelfData.ShelfItemFlags.AMBUSH_INTRO_NOTE));
+            RegisterObjectiveNoteLine("Find out what the patrol is made of", discovered.Any(i => i.Flag == ShelfData.ShelfItemFlags.MILITARY_COMPOSITION_NOTE));
+            RegisterObjectiveNoteLine("Find the patrol's route", discovered.Any(i => i.Flag == ShelfData.ShelfItemFlags.MILITARY_ROUTE_PICTURE));
+            RegisterObjectiveNoteLine("Ambush the patrol before it leaves town", _domain.GlobalFlags.GetFlag(GlobalData.CoreFlags.AMBUSH_MILITARY_KILLED).Boolean == true);
+
+            return ObjectiveText.ToString();
         }
 
         public override void DebugForce()

@@ -3,16 +3,11 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using Assets.Scripts.Extensions;
-using Assets.Scripts.Quests.Components;
 using Assets.Scripts.WorldData.Agents;
-using Assets.Scripts.WorldData.Events.Sector;
-using Assets.Scripts.WorldData.Events.Sector.Conditions;
 using Assets.Scripts.WorldData.GlobalFlags;
-using Assets.Scripts.WorldData.Localisation;
 using Assets.Scripts.WorldData.Player.Diary.Categories;
 using Assets.Scripts.WorldData.Player.Shelf;
 using Assets.Scripts.WorldData.Places;
-using Assets.Scripts.WorldData.Places.Agents;
 using Assets.Scripts.WorldData.Places.Data;
 using Assets.Scripts.WorldData.Templates.Places.EndingEvents;
 using Assets.Scripts.WorldData.Templates.Places.ScenarioEventTemplates.ConditionTemplates;
@@ -20,8 +15,6 @@ using DG.Tweening;
 using Dalrolin.Data;
 using Dalrolin.Unity;
 using Dalrolin.Unity.Entities;
-using Dalrolin.Unity.Injection;
-using Dalrolin.Unity.Worlds;
 using UnityEngine;
 
 namespace Assets.Scripts.WorldData.Templates.Scenarios
@@ -63,7 +56,7 @@ namespace Assets.Scripts.WorldData.Templates.Scenarios
 
             // Shuffle before filtering gives a random pick among buildings with no flag and no
             // agents; First throws if no building qualifies.
-            var flareRandomLocation = domain.ActiveSector.TownMap.Buildings.Shuffle().ToList().Where(b => b.Flag == Location.Flags.NONE && !b.Agents.AgentsHere.Any()).First();
+            var flareRandomLocation = domain.ActiveSector.TownMap.Buildings.Shuffle().ToList().Where(b => b.Flag == Places.LocationTemplate.Flags.NONE && !b.Agents.AgentsHere.Any()).First();
             var flareLocationGlobal = new GlobalFlag<Location>(GlobalData.CoreFlags.FLARE_LOCATION, false, new List<Location> { flareRandomLocation });
             domain.GlobalFlags.RegisterCoreFlag(flareLocationGlobal);
             
@@ -80,7 +73,7 @@ namespace Assets.Scripts.WorldData.Templates.Scenarios
             var possibleLocations = sector.TownMap.Buildings
                 .Shuffle()
                 .ToList()
-                .Where(b => b.Flag == Location.Flags.NONE && !b.Agents.AgentsHere.Any())
+                .Where(b => b.Flag == Places.LocationTemplate.Flags.NONE && !b.Agents.AgentsHere.Any())
                 .OrderByDescending(b => b == flareLocationGlobal.Association);
 
             foreach (var possibleLocation in possibleLocations.Take(3))

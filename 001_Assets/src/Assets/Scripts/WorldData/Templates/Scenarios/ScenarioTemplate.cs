@@ -4,7 +4,6 @@ using System.Data;
 using System.Linq;
 using System.Text;
 using Assets.Scripts.Extensions;
-using Assets.Scripts.FlavourText.Techniques;
 using Assets.Scripts.Utilities;
 using Assets.Scripts.WorldData.Agents;
 using Assets.Scripts.WorldData.Agents.Injuries;
@@ -23,6 +22,7 @@ using Assets.Scripts.WorldData.Templates.Places.EndingEvents;
 using Assets.Scripts.WorldData.Templates.Places.ScenarioEventTemplates;
 using Assets.Scripts.WorldData.Templates.Places.ScenarioEventTemplates.ConditionTemplates;
 using JetBrains.Annotations;
+using Dalrolin.Core;
 using Dalrolin.Data;
 using Dalrolin.Unity.Entities;
 using UnityEngine;
@@ -39,7 +39,9 @@ namespace Assets.Scripts.WorldData.Templates.Scenarios
             NO_SURVIVORS,
             AMBUSH,
             KILL_SWITCH,
-            NIGHT_LIFE
+            NIGHT_LIFE,
+            TUTORIAL,
+            NONE
         }
 
         public enum ScenarioDifficulties

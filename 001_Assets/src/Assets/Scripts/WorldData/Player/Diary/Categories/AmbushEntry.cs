@@ -2,16 +2,11 @@ using System;
 using System.Collections.Generic;
 using Assets.Scripts.WorldData.Agents;
 using Assets.Scripts.WorldData.Artifacts;
-using Assets.Scripts.WorldData.Contexts;
 using Assets.Scripts.WorldData.Orders;
 using static Assets.Scripts.WorldData.Orders.Ambush;
-using Assets.Scripts.WorldData.Orders.Routing;
 using Assets.Scripts.WorldData.Places;
 using Assets.Scripts.WorldData.Templates.Agents;
-using Assets.Scripts.WorldData.Templates.Agents.Relationships;
 using Assets.Scripts.WorldData.Templates.Artifacts;
-using Assets.Scripts.WorldData.Templates.Orders.Combat;
-using Assets.Scripts.WorldData.Templates.Texts;
 using JetBrains.Annotations;
 
 namespace Assets.Scripts.WorldData.Player.Diary.Categories

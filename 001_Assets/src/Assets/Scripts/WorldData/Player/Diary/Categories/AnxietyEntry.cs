@@ -2,13 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Assets.Scripts.WorldData.Agents;
-using Assets.Scripts.WorldData.Contexts;
 using Assets.Scripts.WorldData.Orders;
 using static Assets.Scripts.WorldData.Orders.Ambush;
 using Assets.Scripts.WorldData.Places;
 using Assets.Scripts.WorldData.Templates.Agents;
-using Assets.Scripts.WorldData.Templates.Agents.Relationships;
-using Assets.Scripts.WorldData.Templates.Texts;
 using JetBrains.Annotations;
 
 namespace Assets.Scripts.WorldData.Player.Diary.Categories

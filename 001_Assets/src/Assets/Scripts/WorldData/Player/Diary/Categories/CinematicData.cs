@@ -5,20 +5,12 @@ using System.Text;
 using Assets.Scripts.WorldData.Agents;
 using Assets.Scripts.WorldData.Agents.Injuries;
 using Assets.Scripts.WorldData.Artifacts;
-using Assets.Scripts.WorldData.Contexts;
-using Assets.Scripts.WorldData.General.Characters;
-using Assets.Scripts.WorldData.Interfaces;
 using Assets.Scripts.WorldData.Orders;
 using Assets.Scripts.WorldData.Orders.Combat;
 using Assets.Scripts.WorldData.Orders.Combat.Antagonists;
-using Assets.Scripts.WorldData.Orders.Combat.Weapons;
-using Assets.Scripts.WorldData.Orders.Routing;
-using Assets.Scripts.WorldData.Orders.Utility;
 using Assets.Scripts.WorldData.Places;
 using Assets.Scripts.WorldData.Templates.Agents.Injuries;
 using Assets.Scripts.WorldData.Templates.Artifacts;
-using Assets.Scripts.WorldData.Templates.Orders.Combat.Weapons;
-using Assets.Scripts.WorldData.Templates.Texts;
 using DG.Tweening;
 using JetBrains.Annotations;
 using UnityEngine;
@@ -258,6 +250,8 @@ namespace Assets.Scripts.WorldData.Player.Diary.Categories
             SPOTLIGHT_OFF,
             GENERIC_EVENT_STING,
             DOOR_KNOCK,
+            BATTLEFIELD_1_LOOP,
+            AMBIENT_WIND,
         }
 
         /// <summary>

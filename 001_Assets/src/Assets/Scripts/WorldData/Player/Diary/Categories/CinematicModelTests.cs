@@ -3,10 +3,9 @@ using System.Collections.Generic;
 using System.Linq;
 using Assets.Scripts.WorldData.Agents;
 using Assets.Scripts.WorldData.Agents.Injuries;
-using Assets.Scripts.WorldData.Evidence;
 using Assets.Scripts.WorldData.Orders.Combat.Antagonists;
+using Assets.Scripts.WorldData.Places;
 using Assets.Scripts.WorldData.Templates.Agents.Injuries;
-using Dalrolin.Algorithms.RNG;
 using Dalrolin.Unity.Entities;
 
 namespace Assets.Scripts.WorldData.Player.Diary.Categories
@@ -23,7 +22,7 @@ namespace Assets.Scripts.WorldData.Player.Diary.Categories
         /// The cast throws if Survivors is not actually a HashSet at runtime, so changing its type
         /// breaks every helper here.
         /// </summary>
-        public static HashSet<AgentWorldData> Agents { get { return (HashSet<AgentWorldData>)DomainGameEntity.CurrentModel.Survivors; } }
+        public static HashSet<AgentWorldData> Agents { get { return DomainGameEntity.CurrentModel.Survivors.ToHashSet(); } }
 
         /// <summary>
         /// First() throws when there are no survivors, so every helper needs at least one survivor

@@ -2,13 +2,7 @@ using System;
 using System.Collections.Generic;
 using Assets.Scripts.WorldData.Agents;
 using Assets.Scripts.WorldData.Artifacts;
-using Assets.Scripts.WorldData.Missions;
-using Assets.Scripts.WorldData.Orders.Collect.Collectables;
-using Assets.Scripts.WorldData.Orders.Scavenge.Scavengables;
-using Assets.Scripts.WorldData.Orders.Visit.Stumble;
-using Assets.Scripts.WorldData.Orders.Visit.Stumble.Stumbles;
 using Assets.Scripts.WorldData.Places;
-using Assets.Scripts.WorldData.Places.Districts;
 
 namespace Assets.Scripts.WorldData.Player.Diary.Categories
 {

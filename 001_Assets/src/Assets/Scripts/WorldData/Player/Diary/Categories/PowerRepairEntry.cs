@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Assets.Scripts.WorldData.Agents;
-using Assets.Scripts.WorldData.Player.BrokenPower;
 using Assets.Scripts.WorldData.Places;
 
 namespace Assets.Scripts.WorldData.Player.Diary.Categories

@@ -3,10 +3,8 @@ using System.Linq;
 using Assets.Scripts.Extensions;
 using Assets.Scripts.Utilities;
 using Assets.Scripts.WorldData.Agents;
-using Assets.Scripts.WorldData.Analytics.Cache.CacheClasses;
 using Assets.Scripts.WorldData.Player.Diary.Categories;
 using Assets.Scripts.WorldData.Templates.Agents.Demographics;
-using Assets.Scripts.WorldData.Templates.Choices.Impacts;
 using Dalrolin.Unity;
 using Dalrolin.Unity.Entities;
 

@@ -6,7 +6,6 @@ using Assets.Scripts.WorldData.Agents;
 using Assets.Scripts.WorldData.Places;
 using Assets.Scripts.WorldData.Places.Data.TownEvents.Events;
 using Assets.Scripts.WorldData.Places.Data.TownEvents.Events.Autoevents;
-using Assets.Scripts.WorldData.Places.Data.TownEvents.Value_Objects;
 using Dalrolin.Data;
 using Autoevents = Assets.Scripts.WorldData.Places.Data.TownEvents.Events.Autoevents;
 

@@ -1,18 +1,12 @@
 using System.Collections.Generic;
 using Assets.Scripts.WorldData.Agents;
-using Assets.Scripts.WorldData.Pathfinding;
 using Assets.Scripts.WorldData.Player;
 using Assets.Scripts.WorldData.Player.Diary.Categories;
 using Assets.Scripts.WorldData.Templates;
 using Assets.Scripts.WorldData.Templates.Agents;
-using Assets.Scripts.WorldData.Templates.Agents.Vawg;
 using Assets.Scripts.WorldData.Templates.Artifacts;
-using Assets.Scripts.WorldData.Templates.Diseases;
-using Assets.Scripts.WorldData.Templates.Factions;
 using Assets.Scripts.WorldData.Templates.Misc;
 using Assets.Scripts.WorldData.Templates.Places.ScenarioEventTemplates;
-using Assets.Scripts.WorldData.Templates.Summaries;
-using Dalrolin.Core.Unit;
 using Dalrolin.Linq;
 
 namespace Assets.Scripts.WorldData.Places.Data.TownEvents.Events

@@ -34,7 +34,7 @@ namespace Assets.Scripts.WorldData.Templates.Places.ScenarioEventTemplates.Condi
         public override bool ConditionsMet(Sector town, IEnumerable<AgentWorldData> focalAgents)
         {
             var location = focalAgents.First().Place.CurrentLocation;
-            if (location.Category != Category.BUILDING)
+            if (location.Category != Location.Categories.BUILDING)
             {
                 throw new Exception("Can only check room restriction if focal agents are in a building");
             }

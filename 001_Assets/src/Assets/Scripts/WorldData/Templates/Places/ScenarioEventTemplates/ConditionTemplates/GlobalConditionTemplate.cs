@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Assets.Scripts.WorldData.RandomEvents;
 using Assets.Scripts.WorldData.Agents;
 using Dalrolin.Data;
 using Assets.Scripts.WorldData.GlobalFlags;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Assets.Scripts.WorldData.Agents;
 using Assets.Scripts.WorldData.Artifacts;
-using Assets.Scripts.WorldData.Units;
 using Assets.Scripts.WorldData.Places;
 using Dalrolin.Data;
 

@@ -4,9 +4,7 @@ using System.Data;
 using System.Linq;
 using Assets.Scripts.WorldData.Agents;
 using Assets.Scripts.WorldData.Artifacts;
-using Assets.Scripts.WorldData.Teams;
 using Assets.Scripts.WorldData.Places;
-using Assets.Scripts.WorldData.Zombies;
 using Dalrolin.Data;
 
 namespace Assets.Scripts.WorldData.Templates.Places.ScenarioEventTemplates.ConditionTemplates
@@ -33,7 +31,7 @@ namespace Assets.Scripts.WorldData.Templates.Places.ScenarioEventTemplates.Condi
             // Only the first agent's location is used. A non-building throws rather than returning
             // false.
             var location = focalAgents.First().Place.CurrentLocation;
-            if (location.Category != Category.BUILDING)
+            if (location.Category != Location.Categories.BUILDING)
             {
                 throw new Exception("Can only check room restriction if focal agents are in a building");
             }

@@ -4,7 +4,6 @@ using System.Data;
 using System.Linq;
 using Assets.Scripts.WorldData.Agents;
 using Assets.Scripts.WorldData.Orders;
-using Assets.Scripts.WorldData.Teams;
 using Assets.Scripts.WorldData.Modifiers;
 using Assets.Scripts.WorldData.Places;
 using Dalrolin.Data;

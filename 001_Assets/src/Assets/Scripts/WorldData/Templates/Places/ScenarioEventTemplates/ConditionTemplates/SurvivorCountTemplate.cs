@@ -4,7 +4,6 @@ using System.Data;
 using System.Linq;
 using Assets.Scripts.WorldData.Agents;
 using Assets.Scripts.WorldData.Artifacts;
-using Assets.Scripts.WorldData.Teams;
 using Assets.Scripts.WorldData.Places;
 using Dalrolin.Data;
 using UnityEngine;
@@ -43,7 +42,7 @@ namespace Assets.Scripts.WorldData.Templates.Places.ScenarioEventTemplates.Condi
             if (MustBeInBuilding && focalAgents.Any())
             {
                 var loc = focalAgents.First().Place.CurrentLocation;
-                if (loc.Category != Category.BUILDING)
+                if (loc.Category != Location.Categories.BUILDING)
                     return false;
                 if (loc.MissionController.IsMissionHere)
                     return false;

@@ -42,7 +42,7 @@ namespace Assets.Scripts.WorldData.Templates.Places.ScenarioEventTemplates.Condi
 
             // Only building locations are checked; other categories throw rather than returning
             // false.
-            if (loc.Category != LocationCategories.BUILDING)
+            if (loc.Category != Location.Categories.BUILDING)
             {
                 throw new System.Exception("Can only check room restriction if focal agents are in a building");
             }

@@ -230,7 +230,7 @@ namespace Assets.Scripts.WorldData.Templates.Places.ScenarioEventTemplates.Scena
         /// <summary>
         /// Returns null when no ordered pair of distinct agents is marked as enemies.
         /// </summary>
-        private static Tuple<AgentWorldData, AgentWorldData> GetFirstEnemyPair(List<AgentWorldData> focalAgents)
+        private static System.Collections.Generic.Tuple<AgentWorldData, AgentWorldData> GetFirstEnemyPair(List<AgentWorldData> focalAgents)
         {
             var socialData = focalAgents.First().Controller.Social;
 
@@ -239,7 +239,7 @@ namespace Assets.Scripts.WorldData.Templates.Places.ScenarioEventTemplates.Scena
             var enemyPair = focalAgents.SelectMany(a1 => focalAgents, (a1, a2) => new { a1, a2 })
                 .Where(a => a.a1 != a.a2 && socialData.GetRelationshipState(a.a1,
                                                 a.a2) == SocialData.RelationshipStates.ENEMIES)
-                .Select(a => new Tuple<AgentWorldData, AgentWorldData>(a.a1, a.a2)).FirstOrDefault();
+                .Select(a => new System.Collections.Generic.Tuple<AgentWorldData, AgentWorldData>(a.a1, a.a2)).FirstOrDefault();
             return enemyPair;
         }
     }

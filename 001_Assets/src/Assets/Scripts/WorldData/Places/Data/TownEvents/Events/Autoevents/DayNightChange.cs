@@ -39,8 +39,8 @@ namespace Assets.Scripts.WorldData.Places.Data.TownEvents.Events.Autoevents
             // nothing else.
             DiaryEntry.Cinematic.CustomEffects.Add(
                         CycleChange == TimeWindow.Flags.SUNRISE
-                        ? CinematicData.CustomEffectTypes.DAYTIME
-                        : CinematicData.CustomEffectTypes.NIGHTTIME);
+                        ? CinematicData.CustomEffectTypes.SUNRISE
+                        : CinematicData.CustomEffectTypes.SUNSET);
         }
 
         private string GetMessage()

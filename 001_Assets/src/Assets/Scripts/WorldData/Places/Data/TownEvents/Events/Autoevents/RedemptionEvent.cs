@@ -2,12 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using Assets.Scripts.Content;
 using Assets.Scripts.Extensions;
 using Assets.Scripts.WorldData.Agents;
 using Assets.Scripts.WorldData.Player;
 using Assets.Scripts.WorldData.Templates.Places.ScenarioEventTemplates;
-using Assets.Scripts.WorldData.Templates.Places.ScenarioEventTemplates.ConditionFlags;
 using UnityEngine;
 using static Assets.Scripts.Extensions.AgentWorldDataExtensions;
 

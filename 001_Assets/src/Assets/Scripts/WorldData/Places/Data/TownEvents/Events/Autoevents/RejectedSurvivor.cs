@@ -194,7 +194,7 @@ namespace Assets.Scripts.WorldData.Places.Data.TownEvents.Events.Autoevents
             // At most three entrances lose their barricades; the rest keep their strength.
             // Example: with five eligible, three random ones drop to normal.
             ents.Shuffle().Take(3)
-                .ForEach(e => e.SetToStrength(Entrance.Statuses.NORMAL));
+                .ToList().ForEach(e => e.SetToStrength(Entrance.Statuses.NORMAL));
 
             // Rolled before writing text so the spotter and the fallback messages agree on whether
             // the outsider died.

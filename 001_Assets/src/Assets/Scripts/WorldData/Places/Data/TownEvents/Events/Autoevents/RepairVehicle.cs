@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Assets.Scripts.Engine.Rolls;
 using Assets.Scripts.Extensions;
 using Assets.Scripts.WorldData.Agents;
 using Assets.Scripts.WorldData.GlobalFlags;
@@ -9,6 +8,7 @@ using Assets.Scripts.WorldData.Player.Diary.Categories;
 using Assets.Scripts.WorldData.Templates.Artifacts;
 using Assets.Scripts.WorldData.Templates.Places;
 using Assets.Scripts.WorldData.Templates.Places.ScenarioEventTemplates;
+using static Assets.Scripts.WorldData.Templates.Places.ScenarioEventTemplates.BaseEventTemplate;
 using Assets.Scripts.WorldData.Templates.Scenarios;
 using Assets.Scripts.WorldData.Orders;
 using Dalrolin.Unity;
@@ -52,7 +52,7 @@ namespace Assets.Scripts.WorldData.Places.Data.TownEvents.Events.Autoevents
             {
                 // Each repairer rolls on their own, and only rolls better than AVERAGE add 0.05
                 // progress.
-                if (repairOrder.RollChallenge(repairer, repairOrder.GetAvailableEquipment()) > RollQuality.AVERAGE)
+                if (repairOrder.RollChallenge(repairer, repairOrder.GetAvailableEquipment()) > Order.Results.AVERAGE)
                 {
                     vrt.AdjustRepairProgress(0.05f);
                     repairTotal += 0.05f;

@@ -8,6 +8,7 @@ using Assets.Scripts.WorldData.Player.Diary.Categories;
 using Assets.Scripts.WorldData.Templates.Artifacts;
 using Assets.Scripts.WorldData.Templates.Places;
 using Assets.Scripts.WorldData.Templates.Places.ScenarioEventTemplates;
+using static Assets.Scripts.WorldData.Templates.Places.ScenarioEventTemplates.BaseEventTemplate;
 using Assets.Scripts.WorldData.Orders;
 using System.Text;
 

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using Assets.Scripts.Engine.Rolls;
 using Assets.Scripts.Extensions;
 using Assets.Scripts.Utilities;
 using Assets.Scripts.WorldData.Agents;
@@ -9,6 +8,7 @@ using Assets.Scripts.WorldData.Player.Diary.Categories;
 using Assets.Scripts.WorldData.Templates.Artifacts;
 using Assets.Scripts.WorldData.Templates.Places;
 using Assets.Scripts.WorldData.Templates.Places.ScenarioEventTemplates;
+using static Assets.Scripts.WorldData.Templates.Places.ScenarioEventTemplates.BaseEventTemplate;
 using Dalrolin.Core;
 using Dalrolin.Unity.Entities;
 using System.Text;

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Assets.Scripts.WorldData.Agents;
 using Assets.Scripts.WorldData.Player.Diary;
 using Assets.Scripts.WorldData.Player.Diary.Categories;
-using Assets.Scripts.WorldData.Player.Player;
 using Assets.Scripts.WorldData.Templates.Places.ScenarioEventTemplates;
 
 namespace Assets.Scripts.WorldData.Places.Data.TownEvents.Events.Autoevents

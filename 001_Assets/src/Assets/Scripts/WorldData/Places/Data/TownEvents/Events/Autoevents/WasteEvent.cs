@@ -90,7 +90,7 @@ namespace Assets.Scripts.WorldData.Places.Data.TownEvents.Events.Autoevents
                 case WeatherData.Categories.CLEAR:
                     return WeatherData.Categories.RAIN;
                 case WeatherData.Categories.RAIN:
-                    if (diff > Player.DiffOptions.DiffOption.States.LOW && Coin.Toss())
+                    if (diff > Player.DiffOptions.DiffOption.States.EASIER && Coin.Toss())
                     {
                         return WeatherData.Categories.STORM;
                     }

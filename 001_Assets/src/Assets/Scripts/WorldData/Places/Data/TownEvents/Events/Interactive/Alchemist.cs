@@ -6,20 +6,15 @@ using Assets.Scripts.WorldData.Agents;
 using Assets.Scripts.WorldData.Artifacts;
 using Assets.Scripts.WorldData.Modifiers;
 using Assets.Scripts.WorldData.Orders;
-using Assets.Scripts.WorldData.Pathfinding;
 using Assets.Scripts.WorldData.Player;
 using Assets.Scripts.WorldData.Player.Diary.Categories;
 using Assets.Scripts.WorldData.Templates;
 using Assets.Scripts.WorldData.Templates.Agents;
-using Assets.Scripts.WorldData.Templates.Agents.BodyParts;
-using Assets.Scripts.WorldData.Templates.Agents.Vawg;
+using static Assets.Scripts.WorldData.Templates.Agents.Vawg;
 using Assets.Scripts.WorldData.Templates.Artifacts;
 using Assets.Scripts.WorldData.Templates.Misc;
 using Assets.Scripts.WorldData.Templates.Places.ScenarioEventTemplates;
-using Assets.Scripts.WorldData.Templates.Recipes;
-using Assets.Scripts.WorldData.Templates.Summaries;
 using Dalrolin.Core;
-using Dalrolin.Core.Awareness;
 
 namespace Assets.Scripts.WorldData.Places.Data.TownEvents.Events.Interactive
 {

@@ -4,11 +4,9 @@ using System.Linq;
 using Assets.Scripts.Extensions;
 using Assets.Scripts.WorldData.Agents;
 using Assets.Scripts.WorldData.Orders.Combat;
-using Assets.Scripts.WorldData.Pathfinding;
 using Assets.Scripts.WorldData.Player;
 using Assets.Scripts.WorldData.Templates.Places.ScenarioEventTemplates;
 using Dalrolin.Core;
-using Dalrolin.Core.Tools;
 
 namespace Assets.Scripts.WorldData.Places.Data.TownEvents.Events.Interactive
 {

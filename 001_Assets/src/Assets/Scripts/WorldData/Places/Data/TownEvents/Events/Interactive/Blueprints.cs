@@ -3,10 +3,9 @@ using System.Text;
 using Assets.Scripts.Extensions;
 using Assets.Scripts.WorldData.Agents;
 using Assets.Scripts.WorldData.Player;
-using Assets.Scripts.WorldData.Pathfinding;
 using Assets.Scripts.WorldData.Player.Diary.Categories;
 using Assets.Scripts.WorldData.Templates.Places.ScenarioEventTemplates;
-using Dalrolin.Core.Tools;
+using Dalrolin.Core;
 
 namespace Assets.Scripts.WorldData.Places.Data.TownEvents.Events.Interactive
 {

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Text;
 using Assets.Scripts.Extensions;
 using Assets.Scripts.WorldData.Agents;
-using Assets.Scripts.WorldData.Agents.Social.Relationships;
 using Assets.Scripts.WorldData.Phases;
 using Assets.Scripts.WorldData.Player;
 using Assets.Scripts.WorldData.Player.Diary.Categories;

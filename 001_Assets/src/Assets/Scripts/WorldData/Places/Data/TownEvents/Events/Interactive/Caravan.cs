@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Assets.Scripts.WorldData.Agents;
-using Assets.Scripts.WorldData.Agents.Social.Relationships;
 using Assets.Scripts.WorldData.Phases;
 using Assets.Scripts.WorldData.Player;
 using Assets.Scripts.WorldData.Templates.Places;

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Text;
 using Assets.Scripts.Extensions;
 using Assets.Scripts.WorldData.Agents;
-using Assets.Scripts.WorldData.Agents.Social.Relationships;
 using Assets.Scripts.WorldData.Modifiers;
 using Assets.Scripts.WorldData.Orders;
 using Assets.Scripts.WorldData.Phases;

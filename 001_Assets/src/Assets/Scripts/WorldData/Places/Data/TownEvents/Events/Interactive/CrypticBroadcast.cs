@@ -1,12 +1,9 @@
 using System.Collections.Generic;
 using Assets.Scripts.WorldData.Agents;
-using Assets.Scripts.WorldData.Agents.Profiles.Moralities;
-using Assets.Scripts.WorldData.Places.Data.TownEvents.Events.NPC;
 using Assets.Scripts.WorldData.Player;
 using Assets.Scripts.WorldData.Player.Diary.Categories;
 using Assets.Scripts.WorldData.Templates.Places;
 using Assets.Scripts.WorldData.Templates.Places.ScenarioEventTemplates;
-using Assets.Scripts.WorldData.Traumas;
 using static Assets.Scripts.WorldData.Agents.AgentWorldData;
 
 namespace Assets.Scripts.WorldData.Places.Data.TownEvents.Events.Interactive

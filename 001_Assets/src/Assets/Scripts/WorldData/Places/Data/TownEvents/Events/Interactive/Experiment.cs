@@ -4,23 +4,14 @@ using System.Linq;
 using System.Text;
 using Assets.Scripts.Extensions;
 using Assets.Scripts.WorldData.Agents;
-using Assets.Scripts.WorldData.Map;
 using Assets.Scripts.WorldData.Player;
 using Assets.Scripts.WorldData.Player.Diary.Categories;
-using Assets.Scripts.WorldData.Player.Diary.Categories.CinematicData.Story;
-using Assets.Scripts.WorldData.Player.Diary.Entries;
-using Assets.Scripts.WorldData.Player.Diary.Simulation.Story;
-using Assets.Scripts.WorldData.Places.Data.TownEvents.Items.Instanced;
-using Assets.Scripts.WorldData.Templates.Items.Core;
 using Assets.Scripts.WorldData.Templates.Places.ScenarioEventTemplates;
 using Assets.Scripts.WorldData.Modifiers;
-using Cinematic.StoryGuiseTemplates;
+using Dalrolin.Core;
 using Dalrolin.Unity;
 using Dalrolin;
-using TimeManagement;
-using DailyLog = Assets.Scripts.WorldData.Player.Diary.Categories.DailyLog;
 using Milestone = Assets.Scripts.WorldData.Player.Diary.Categories.Milestone;
-using Scenario = Assets.Scripts.WorldData.Player.Diary.Entries.Scenario;
 
 namespace Assets.Scripts.WorldData.Places.Data.TownEvents.Events.Interactive
 {

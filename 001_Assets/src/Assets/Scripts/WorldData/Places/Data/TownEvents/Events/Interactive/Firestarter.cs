@@ -4,17 +4,12 @@ using System.Linq;
 using System.Text;
 using Assets.Scripts.Extensions;
 using Assets.Scripts.WorldData.Agents;
-using Assets.Scripts.WorldData.Map;
 using Assets.Scripts.WorldData.Orders;
-using Assets.Scripts.WorldData.Personal.Skills;
 using Assets.Scripts.WorldData.Player;
 using Assets.Scripts.WorldData.Player.Diary.Categories;
 using Assets.Scripts.WorldData.Templates.Places.ScenarioEventTemplates;
 using Dalrolin.Unity;
 using Dalrolin.Core;
-using TimeManagement;
-using DailyLog = Assets.Scripts.WorldData.Player.Diary.Categories.DailyLog;
-using Scenario = Assets.Scripts.WorldData.Player.Diary.Entries.Scenario;
 
 namespace Assets.Scripts.WorldData.Places.Data.TownEvents.Events.Interactive
 {

@@ -1,16 +1,10 @@
 using System.Collections.Generic;
 using Assets.Scripts.Extensions;
 using Assets.Scripts.WorldData.Agents;
-using Assets.Scripts.WorldData.Map;
 using Assets.Scripts.WorldData.Player;
 using Assets.Scripts.WorldData.Player.Diary.Categories;
-using Assets.Scripts.WorldData.Player.Diary.Categories.CinematicData.Story;
 using Assets.Scripts.WorldData.Templates.Places.ScenarioEventTemplates;
-using Cinematic.StoryGuiseTemplates;
 using Dalrolin.Unity;
-using TimeManagement;
-using DailyLog = Assets.Scripts.WorldData.Player.Diary.Categories.DailyLog;
-using Scenario = Assets.Scripts.WorldData.Player.Diary.Entries.Scenario;
 
 namespace Assets.Scripts.WorldData.Places.Data.TownEvents.Events.Interactive
 {

@@ -1,8 +1,6 @@
 using Assets.Scripts.Extensions;
 using Assets.Scripts.WorldData.Agents;
 using Assets.Scripts.WorldData.Agents.Injuries;
-using Assets.Scripts.WorldData.Entries;
-using Assets.Scripts.WorldData.Media;
 using Assets.Scripts.WorldData.Modifiers;
 using Assets.Scripts.WorldData.Orders;
 using Assets.Scripts.WorldData.Orders.Combat;
@@ -11,16 +9,15 @@ using Assets.Scripts.WorldData.Places;
 using Assets.Scripts.WorldData.Places.Data.TownEvents.Events;
 using Assets.Scripts.WorldData.Player;
 using Assets.Scripts.WorldData.Player.Diary.Categories;
-using Assets.Scripts.WorldData.Scenarios.ScenarioEvents;
 using Assets.Scripts.WorldData.Templates;
 using Assets.Scripts.WorldData.Templates.Agents;
 using Assets.Scripts.WorldData.Templates.Places.ScenarioEventTemplates;
-using Dalrolin.Unity.Native.Snippets;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using UnityEngine;
+using Dalrolin.Core;
 using Random = UnityEngine.Random;
 
 namespace Assets.Scripts.WorldData.Places.Data.TownEvents.Events.Interactive

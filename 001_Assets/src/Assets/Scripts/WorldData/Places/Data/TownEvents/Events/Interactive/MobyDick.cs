@@ -9,12 +9,10 @@ using Assets.Scripts.WorldData.Orders;
 using Assets.Scripts.WorldData.Places;
 using Assets.Scripts.WorldData.Player;
 using Assets.Scripts.WorldData.Player.Diary.Categories;
-using Assets.Scripts.WorldData.Places.Data.TownEvents.Console;
 using Assets.Scripts.WorldData.Templates;
 using Assets.Scripts.WorldData.Templates.Artifacts;
 using Assets.Scripts.WorldData.Templates.Places.ScenarioEventTemplates;
 using Dalrolin.Core;
-using Dalrolin.Data.Collections;
 
 namespace Assets.Scripts.WorldData.Places.Data.TownEvents.Events.Interactive
 {
@@ -107,7 +105,7 @@ namespace Assets.Scripts.WorldData.Places.Data.TownEvents.Events.Interactive
       // The flee works if the coin toss lands or the focal group's average relationship is better
       // than ACQUAINTANCE. Otherwise the group is forced into the fight, which can also set
       // _success.
-      if (Coin.Toss() || FocalAgents.GetAverageRelationshipsAsState() > Relationship.States.ACQUAINTANCE)
+      if (Coin.Toss() || FocalAgents.GetAverageRelationshipsAsState() > SocialData.RelationshipStates.NEUTRAL)
         return Location.MissionController.SimpleFlee().GetFleeDescription();
 
       DiaryEntry.AppendText($"But they didn't coordinate fast enough. ");

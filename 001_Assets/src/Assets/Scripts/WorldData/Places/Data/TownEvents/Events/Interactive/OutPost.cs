@@ -19,7 +19,7 @@ namespace Assets.Scripts.WorldData.Places.Data.TownEvents.Events.Interactive {
         public override void Initialise() {
             // Only camps 1 and 2 are valid, matching the two option keys set up below.
             // Non-participating agents stay in the camps.
-            Camps = new MultiCamp(FocalAgents, locationImportance:true, excludeNonParticipating: false, validCamps:new[] {1, 2});
+            Camps = new MultiCamp(FocalAgents, true, false, new[] {1, 2});
             UpdateIntroText($"[OutPost - UPDATED TEXT - {TimeManager.GameWorldTime}] {Camps}");
             ConfigureOptions();
         }

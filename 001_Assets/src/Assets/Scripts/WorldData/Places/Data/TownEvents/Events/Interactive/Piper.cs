@@ -7,6 +7,7 @@ using Assets.Scripts.WorldData.Agents.Injuries;
 using Assets.Scripts.WorldData.Player;
 using Assets.Scripts.WorldData.Player.Diary.Categories;
 using Assets.Scripts.WorldData.Templates.Places.ScenarioEventTemplates;
+using Dalrolin.Core;
 
 namespace Assets.Scripts.WorldData.Places.Data.TownEvents.Events.Interactive {
 

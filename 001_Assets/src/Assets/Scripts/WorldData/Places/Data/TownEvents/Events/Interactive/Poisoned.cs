@@ -18,7 +18,7 @@ namespace Assets.Scripts.WorldData.Places.Data.TownEvents.Events.Interactive {
         public override void Initialise() {
             // Camps 1 and 2 are the only valid ones, and they map directly onto the option keys
             // below.
-            Camps = new MultiCamp(FocalAgents, locationImportance:true, excludeNonParticipating: false, validCamps:new[] {1, 2});
+            Camps = new MultiCamp(FocalAgents, true, false, new[] {1, 2});
             UpdateIntroText($"[Poisoned - UPDATED TEXT - {TimeManager.GameWorldTime}] {Camps}");
             ConfigureOptions();
         }

@@ -39,7 +39,7 @@ namespace Assets.Scripts.WorldData.Places.Data.TownEvents.Events.Interactive
         {
             // Keys 1 and 2 must match the option keys in ConfigureOptions and the camp lookups
             // throughout this class.
-            Camps = new MultiCamp(FocalAgents, isLeaderDominant: true, noWavering: false, sortedKeys: new int[] { 1, 2 });
+            Camps = new MultiCamp(FocalAgents, true, false, new int[] { 1, 2 });
 
             UpdateIntroText("[Prisoner - UPDATED TEXT - " + TimeManager.GameWorldTime + "] " + Camps.ToString());
 
@@ -154,7 +154,7 @@ namespace Assets.Scripts.WorldData.Places.Data.TownEvents.Events.Interactive
 
             // First() throws if no template carries DEAD_BODY_PART.
             var bodyPartTemplate = Artifacts.GetTemplatesWithProperty(ComponentTemplate.Flags.DEAD_BODY_PART).First();
-            var bodyPart = new ArtifactWorldData(bodyPartTemplate, forceNewComponents: true);
+            var bodyPart = new ArtifactWorldData(bodyPartTemplate, generateComponents: true);
 
             ArtifactData.AddNewArtifact(bodyPart, targetRoom, attemptMerge: true);
 
@@ -182,7 +182,7 @@ namespace Assets.Scripts.WorldData.Places.Data.TownEvents.Events.Interactive
                 // Stops once ammo reaches 0, since ceil(0/2) is 0.
                 if (max < 1) break;
 
-                var artifact = new ArtifactWorldData(template, forceNewComponents: true);
+                var artifact = new ArtifactWorldData(template, generateComponents: true);
                 artifact.ChangeConcealment(ConcealmentState.Flags.HIDDEN);
                 artifact.SetPropertyValue(ComponentTemplate.Flags.ACCUMULATION, max);
 
@@ -192,13 +192,13 @@ namespace Assets.Scripts.WorldData.Places.Data.TownEvents.Events.Interactive
 
             // Every food template of average quality or lower gets foodPacks separate items, so
             // the food total grows with the number of such templates.
-            var foodTypes = Artifacts.GetTemplatesOfCategory(ArtifactCategory.Flags.FOOD).Where(x => x.GetBaseQuality() <= ArtifactTemplate.Qualities.AVERAGE).Shuffle();
+            var foodTypes = Artifacts.GetTemplatesOfCategory(ArtifactCategory.Flags.FOOD).Where(x => x.GetBaseQuality() <= ArtifactQualityLevel.Flags.MEDIUM).Shuffle();
 
             foreach (var template in foodTypes)
             {
                 for (int i = 0; i < foodPacks; i++)
                 {
-                    var artifact = new ArtifactWorldData(template, forceNewComponents: true);
+                    var artifact = new ArtifactWorldData(template, generateComponents: true);
                     artifact.ChangeConcealment(ConcealmentState.Flags.HIDDEN);
                     itemsAdded.Add(artifact);
                 }

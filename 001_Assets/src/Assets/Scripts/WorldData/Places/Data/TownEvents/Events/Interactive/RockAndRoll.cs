@@ -39,7 +39,7 @@ namespace Assets.Scripts.WorldData.Places.Data.TownEvents.Events.Interactive
             SafeLocation = GetSafeLocation();
 
             // Ordering on x == Driver puts the driver first in the sequence passed to MultiCamp.
-            Camps = new MultiCamp(FocalAgents.OrderByDescending(x => x == Driver), isLeaderDominant: true, noWavering: false, sortedKeys: new int[] { 1, 2 });
+            Camps = new MultiCamp(FocalAgents.OrderByDescending(x => x == Driver), true, false, new int[] { 1, 2 });
 
             UpdateIntroText("[RockAndRoll - UPDATED TEXT - " + TimeManager.GameWorldTime + "] " + Camps.ToString());
 
@@ -86,7 +86,7 @@ namespace Assets.Scripts.WorldData.Places.Data.TownEvents.Events.Interactive
 
             DiaryEntry.AppendText(Driver.Identity.FirstName + " ignored " + bestAgent.HimHerIt(appendSpace: false) + " and quietly slipped inside the school bus. ");
 
-            DiaryEntry.Milestones.Add(new Milestone(Milestone.MilestoneTypes.DID_ROCK_AND_ROLL, make: true, percent: 1));
+            DiaryEntry.Milestones.Add(new Milestone(Milestone.MilestoneTypes.DID_ROCK_AND_ROLL, true, 1));
 
             Cinematic.CustomEffects.Add(CinematicData.CustomEffectTypes.FOOTSTEPS_RUNNING);
             Cinematic.CustomEffects.Add(CinematicData.CustomEffectTypes.CAR_ENGINE_SCREECH);

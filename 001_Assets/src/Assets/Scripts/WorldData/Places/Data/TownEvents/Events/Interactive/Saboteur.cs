@@ -22,7 +22,7 @@ namespace Assets.Scripts.WorldData.Places.Data.TownEvents.Events.Interactive
         public override void Initialise()
         {
             // Keys 1 and 2 must match the option keys in ConfigureOptions.
-            Camps = new MultiCamp(FocalAgents, isLeaderDominant: true, noWavering: false, sortedKeys: new int[] { 1, 2 });
+            Camps = new MultiCamp(FocalAgents, true, false, new int[] { 1, 2 });
 
             UpdateIntroText("[Saboteur - UPDATED TEXT - " + TimeManager.GameWorldTime + "] " + Camps.ToString());
 

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Text;
 using Assets.Scripts.Extensions;
 using Assets.Scripts.WorldData.Artifacts;
-using Assets.Scripts.WorldData.Places.Data.TownEvents.Outcomes;
 using Assets.Scripts.WorldData.Player;
 using Assets.Scripts.WorldData.Player.Diary.Categories;
 using Assets.Scripts.WorldData.Templates.Agents;
@@ -13,7 +12,6 @@ using Assets.Scripts.WorldData.Templates.Places.ScenarioEventTemplates;
 using Dalrolin.Core;
 using Dalrolin.Unity;
 using Assets.Scripts.WorldData.GlobalFlags;
-using Assets.Scripts.WorldData.Agents.ContextModifieds.AgentNeeds;
 using Assets.Scripts.WorldData.Agents;
 
 namespace Assets.Scripts.WorldData.Places.Data.TownEvents.Events.Interactive

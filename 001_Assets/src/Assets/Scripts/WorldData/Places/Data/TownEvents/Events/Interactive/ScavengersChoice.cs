@@ -2,14 +2,11 @@ using System.Collections.Generic;
 using Assets.Scripts.Extensions;
 using Assets.Scripts.WorldData.Agents;
 using Assets.Scripts.WorldData.Artifacts;
-using Assets.Scripts.WorldData.Places.Data.TownEvents.Actions;
-using Assets.Scripts.WorldData.Places.Data.TownEvents.Outcomes;
 using Assets.Scripts.WorldData.Player;
 using Assets.Scripts.WorldData.Player.Diary.Categories;
 using Assets.Scripts.WorldData.Templates.Agents;
 using Assets.Scripts.WorldData.Templates.Artifacts;
 using Assets.Scripts.WorldData.Templates.Places.ScenarioEventTemplates;
-using Assets.Scripts.WorldData.Templates.Places.TownEvents.TownEventForks;
 using Dalrolin.Core;
 using Dalrolin.Unity;
 

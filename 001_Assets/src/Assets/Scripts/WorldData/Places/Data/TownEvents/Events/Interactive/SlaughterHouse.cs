@@ -4,31 +4,16 @@ using System.Linq;
 using System.Text;
 using Assets.Scripts.Extensions;
 using Assets.Scripts.WorldData.Agents;
-using Assets.Scripts.WorldData.Agents.ContextModifieds.AgentNeeds;
 using Assets.Scripts.WorldData.Artifacts;
-using Assets.Scripts.WorldData.Notifications;
 using Assets.Scripts.WorldData.Places.Data.Noise;
-using Assets.Scripts.WorldData.Places.Data.TownEvents.Actions;
-using Assets.Scripts.WorldData.Places.Data.TownEvents.EventEffects.Data;
-using Assets.Scripts.WorldData.Places.Data.TownEvents.Outcomes;
-using Assets.Scripts.WorldData.Places.InterfaceableData.EffectHoverables;
-using Assets.Scripts.WorldData.Places.TownEvents.Data;
 using Assets.Scripts.WorldData.Player;
 using Assets.Scripts.WorldData.Player.Diary;
 using Assets.Scripts.WorldData.Player.Diary.Categories;
-using Assets.Scripts.WorldData.Player.Diary.Scenarios;
-using Assets.Scripts.WorldData.Player.Inventory;
 using Assets.Scripts.WorldData.Templates.Places.ScenarioEventTemplates;
-using Assets.Scripts.WorldData.Templates.TextTemplates;
-using Assets.Scripts.WorldData.Towns.Core.TownExceptionCheckers;
 using Dalrolin.Core;
 using Dalrolin.Unity;
 using ArtifactTemplateManager = Assets.Scripts.WorldData.Templates.ArtifactTemplateManager;
 using Assets.Scripts.WorldData.Templates.Artifacts;
-using Assets.Scripts.WorldData.Templates.Places.TownEvents.TownEventForks;
-using Assets.Scripts.WorldData.Templates.TextTemplates.EventTexts;
-using Assets.Scripts.WorldData.Templates.Personals;
-using Assets.Scripts.WorldData.Templates.Artifacts.Nutrients;
 
 namespace Assets.Scripts.WorldData.Places.Data.TownEvents.Events.Interactive
 {

@@ -2,29 +2,14 @@ using System.Collections.Generic;
 using Assets.Scripts.Extensions;
 using Assets.Scripts.WorldData.Agents;
 using Assets.Scripts.WorldData.Artifacts;
-using Assets.Scripts.WorldData.Places.Data.TownEvents.Actions;
-using Assets.Scripts.WorldData.Places.Data.TownEvents.Outcomes;
-using Assets.Scripts.WorldData.Place_Types;
-using Assets.Scripts.WorldData.Places.Data.TownEvents.EventEffects.Data;
 using Assets.Scripts.WorldData.Player;
 using Assets.Scripts.WorldData.Player.Diary;
 using Assets.Scripts.WorldData.Player.Diary.Categories;
-using Assets.Scripts.WorldData.Player.Diary.Scenarios;
-using Assets.Scripts.WorldData.Player.Inventory;
-using Assets.Scripts.WorldData.Templates.Artifacts.Nutrients;
 using Assets.Scripts.WorldData.Templates.Places.ScenarioEventTemplates;
-using Assets.Scripts.WorldData.Templates.TextTemplates;
-using Assets.Scripts.WorldData.Towns.Core.TownExceptionCheckers;
 using Dalrolin.Core;
 using Dalrolin.Unity;
 using ArtifactTemplateManager = Assets.Scripts.WorldData.Templates.ArtifactTemplateManager;
 using Assets.Scripts.WorldData.Templates.Artifacts;
-using Assets.Scripts.WorldData.Templates.Places.TownEvents.TownEventForks;
-using Assets.Scripts.WorldData.Templates.Personals;
-using Assets.Scripts.WorldData.Templates.TextTemplates.EventTexts;
-using Assets.Scripts.WorldData.Places.Data.TownEvents.Events.Actions;
-using Assets.Scripts.WorldData.Static_Data.Data_Loading;
-using Assets.Scripts.WorldData.Static_Data.Data_Loading.Files;
 
 namespace Assets.Scripts.WorldData.Places.Data.TownEvents.Events.Interactive
 {

@@ -16,6 +16,7 @@ using Assets.Scripts.WorldData.Player;
 using Assets.Scripts.WorldData.Player.Diary.Categories;
 using Assets.Scripts.WorldData.Templates.Artifacts;
 using Assets.Scripts.WorldData.Templates.Places.ScenarioEventTemplates;
+using static Assets.Scripts.WorldData.Templates.Places.ScenarioEventTemplates.BaseEventTemplate;
 using Dalrolin.Core;
 using static Dalrolin.Data.BoxSpatial;
 using Dalrolin.Unity;
@@ -219,7 +220,7 @@ namespace Assets.Scripts.WorldData.Places.Data.TownEvents.Events.Interactive
             // difference from the post-snipe count is the number of kills reported to the player.
             var cAntags = (int)Math.Ceiling(outsideDefense.AntagsAtBorder.Values.Sum());
             Debug.Log("STARTING ANTAGS TOTAL: " + cAntags);
-            Debug.Log("FROM: " + outsideDefense.AntagsAtBorder.PrettyPrint());
+            Debug.Log("FROM: " + outsideDefense.AntagsAtBorder.PrettyPrint(true));
             preDefense.DoSnipeIfYouCan(outsideDefense);
 
             // Sniping works on outsideDefense's copy, so survivors per direction are written back

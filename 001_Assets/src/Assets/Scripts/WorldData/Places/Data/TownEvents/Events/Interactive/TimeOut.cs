@@ -8,7 +8,6 @@ using Assets.Scripts.WorldData.GlobalFlags;
 using Assets.Scripts.WorldData.Orders;
 using Assets.Scripts.WorldData.Orders.Missions;
 using Assets.Scripts.WorldData.Player;
-using Assets.Scripts.WorldData.Player.Social;
 using Assets.Scripts.WorldData.Templates;
 using Assets.Scripts.WorldData.Templates.Agents.Injuries;
 using Assets.Scripts.WorldData.Templates.Places.ScenarioEventTemplates;
@@ -111,7 +110,7 @@ namespace Assets.Scripts.WorldData.Places.Data.TownEvents.Events.Interactive
             // Only accessible, already breached buildings other than the current one qualify, in
             // the order Flee prioritises them.
             return Flee.GetPrioritisedLocations(Location, Location.Town.TownMap.AllBuildings)
-                .Where(loc => loc.Accessibility == Location.Accessibilities.ACESSIBLE
+                .Where(loc => loc.Accessibility == Location.Accessibilities.ACCESSIBLE
                                      && loc != Location && loc.VisitState == Location.VisitStates.BREACHED).ToList();
         }
 
@@ -121,7 +120,7 @@ namespace Assets.Scripts.WorldData.Places.Data.TownEvents.Events.Interactive
             var controller = FocalAgents.First().Controller;
             // The difficulty modifier is the injury probability, so a modifier of 0.3 sends about
             // 30% of Stay outcomes to DoInjuries; otherwise only noise is made.
-            if (Rng.Value < controller.Difficulty.GetModifier(DiffOptions.DiffOption.DiffFlags.SURVIVOR_DISAGREEMENT_INJURY))
+            if (Rng.Value < controller.Difficulty.GetModifier(Player.DiffOptions.DiffOption.DiffFlags.SURVIVOR_DISAGREEMENT_INJURY))
             {
                 return DoInjuries();
             }

@@ -10,7 +10,6 @@ using Assets.Scripts.WorldData.GlobalFlags;
 using Assets.Scripts.WorldData.Orders;
 using Assets.Scripts.WorldData.Orders.Missions;
 using Assets.Scripts.WorldData.Player;
-using Assets.Scripts.WorldData.Player.Social;
 using Assets.Scripts.WorldData.Templates;
 using Assets.Scripts.WorldData.Templates.Artifacts;
 using Assets.Scripts.WorldData.Templates.Places.ScenarioEventTemplates;

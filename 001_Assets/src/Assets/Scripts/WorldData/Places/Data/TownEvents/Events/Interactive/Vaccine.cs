@@ -5,14 +5,13 @@ using System.Text;
 using Assets.Scripts.Extensions;
 using Assets.Scripts.Utilities;
 using Assets.Scripts.WorldData.Agents;
-using Assets.Scripts.WorldData.Factories;
 using Assets.Scripts.WorldData.Modifiers;
 using Assets.Scripts.WorldData.Orders;
 using Assets.Scripts.WorldData.Player;
 using Assets.Scripts.WorldData.Player.Diary;
 using Assets.Scripts.WorldData.Player.Diary.Categories;
 using Assets.Scripts.WorldData.Templates;
-using Assets.Scripts.WorldData.Templates.Agents.Vawg;
+using static Assets.Scripts.WorldData.Templates.Agents.Vawg;
 using Assets.Scripts.WorldData.Templates.Places.ScenarioEventTemplates;
 using Dalrolin.Core;
 
@@ -41,12 +40,12 @@ namespace Assets.Scripts.WorldData.Places.Data.TownEvents.Events.Interactive
         private static readonly HashSet<Modifier.Flags> goodMods = new HashSet<Modifier.Flags>() { Modifier.Flags.SUPER_ACUITY, Modifier.Flags.SUPER_GRIT, Modifier.Flags.SUPER_VIGOR, Modifier.Flags.SUPER_WITS };
         private static readonly HashSet<Modifier.Flags> badMods = new HashSet<Modifier.Flags>() { Modifier.Flags.CRIPPLED_ACUITY, Modifier.Flags.CRIPPLED_VIGOR, Modifier.Flags.CRIPPLED_WITS, Modifier.Flags.CRIPPLED_GRIT };
 
-        private readonly Dictionary<Flags, Tuple<string, string>> _feelings = new Dictionary<Flags, Tuple<string, string>>()
+        private readonly Dictionary<Flags, System.Collections.Generic.Tuple<string, string>> _feelings = new Dictionary<Flags, System.Collections.Generic.Tuple<string, string>>()
         {
-            { Flags.VIGOR, new Tuple<string, string>("stronger", "weaker") },
-            { Flags.ACUITY, new Tuple<string, string>("more perceptive", "less perceptive") },
-            { Flags.WITS, new Tuple<string, string>("smarter", "more confused") },
-            { Flags.GRIT, new Tuple<string, string>("braver", "more timid") }
+            { Flags.VIGOR, new System.Collections.Generic.Tuple<string, string>("stronger", "weaker") },
+            { Flags.ACUITY, new System.Collections.Generic.Tuple<string, string>("more perceptive", "less perceptive") },
+            { Flags.WITS, new System.Collections.Generic.Tuple<string, string>("smarter", "more confused") },
+            { Flags.GRIT, new System.Collections.Generic.Tuple<string, string>("braver", "more timid") }
         };
 
         public Vaccine(BaseEventTemplate template, Location location, IEnumerable<AgentWorldData> focalAgents) : base(template, location, focalAgents) { }

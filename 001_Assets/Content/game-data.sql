@@ -1,0 +1,799 @@
+-- The content of Game.Data: the plainest a playable game needs, each kind the code tells apart
+-- (by flag or class) present once. Wording is placeholder text.
+
+-- Phases of each hour, in order, back to back.
+INSERT INTO phases (id, name, "desc", short_name, start_minute, end_minute, window_start, window_end) VALUES
+    (1, 'Prepare order', NULL, 'PREPARE_ORDER', 0, 7, 0, 0),
+    (2, 'Do orders', NULL, 'DO_ORDERS', 7, 14, 0, 0),
+    (3, 'Events', NULL, 'EVENTS', 14, 21, 0, 0),
+    (4, 'Try zombie attack', NULL, 'TRY_ZOMBIE_ATTACK', 21, 28, 0, 0),
+    (5, 'Injury update', NULL, 'INJURY_UPDATE', 28, 35, 0, 0),
+    (6, 'Zombie move', NULL, 'ZOMBIE_MOVE', 35, 42, 0, 0),
+    (7, 'Trap update', NULL, 'TRAP_UPDATE', 42, 49, 0, 0),
+    (8, 'Try end game', NULL, 'TRY_END_GAME', 49, 60, 0, 0);
+
+INSERT INTO time_windows (id, name, "desc", short_name, start_hour, end_hour) VALUES
+    (1, 'Anytime', NULL, 'ANYTIME', 0, 0),
+    (2, 'Day', NULL, 'DAY', 7, 19),
+    (3, 'Night', NULL, 'NIGHT', 19, 7),
+    (4, 'Dawn', NULL, 'DAWN', 5, 7),
+    (5, 'Dusk', NULL, 'DUSK', 19, 21),
+    (6, 'Sunrise', NULL, 'SUNRISE', 6, 7),
+    (7, 'Sunset', NULL, 'SUNSET', 19, 20);
+
+INSERT INTO time_durations (id, name, "desc", short_name, min_hours, max_hours) VALUES
+    (1, 'At least a week', NULL, 'AT_LEAST_WEEK', 168, 100000);
+
+-- Word families: 1 filler, 2 roads, 3 banned, 4 and 5 town names.
+INSERT INTO word_themes (id, name, "desc") VALUES
+    (1, 'Diary filler', NULL),
+    (2, 'Road names', NULL),
+    (3, 'Banned words', NULL),
+    (4, 'Town name starts', NULL),
+    (5, 'Town name ends', NULL);
+
+INSERT INTO words (id, theme_id, word) VALUES
+    (1, 1, 'quiet'),
+    (2, 1, 'long'),
+    (3, 1, 'day'),
+    (4, 1, 'cold'),
+    (5, 1, 'night'),
+    (6, 1, 'waiting'),
+    (7, 1, 'noise'),
+    (8, 1, 'outside'),
+    (9, 1, 'boards'),
+    (10, 1, 'window'),
+    (11, 1, 'tired'),
+    (12, 1, 'hungry'),
+    (13, 2, 'Oak'),
+    (14, 2, 'Mill'),
+    (15, 2, 'Station'),
+    (16, 2, 'Church'),
+    (17, 2, 'Market'),
+    (18, 2, 'Bridge'),
+    (19, 3, 'damn'),
+    (20, 4, 'Ash'),
+    (21, 4, 'Elm'),
+    (22, 4, 'Stone'),
+    (23, 4, 'Brook'),
+    (24, 5, 'field'),
+    (25, 5, 'ford'),
+    (26, 5, 'bury'),
+    (27, 5, 'ton');
+
+-- Third person pronouns (perspective 2), singular (count 0) and plural (1), by gender number.
+INSERT INTO pronouns (id, gender, pronoun_type, perspective, count, pronoun) VALUES
+    (1, 0, 0, 2, 0, 'she'),
+    (2, 0, 0, 2, 1, 'they'),
+    (3, 0, 1, 2, 0, 'her'),
+    (4, 0, 1, 2, 1, 'them'),
+    (5, 0, 2, 2, 0, 'her'),
+    (6, 0, 2, 2, 1, 'their'),
+    (7, 0, 3, 2, 0, 'hers'),
+    (8, 0, 3, 2, 1, 'theirs'),
+    (9, 0, 4, 2, 0, 'herself'),
+    (10, 0, 4, 2, 1, 'themselves'),
+    (11, 1, 0, 2, 0, 'he'),
+    (12, 1, 0, 2, 1, 'they'),
+    (13, 1, 1, 2, 0, 'him'),
+    (14, 1, 1, 2, 1, 'them'),
+    (15, 1, 2, 2, 0, 'his'),
+    (16, 1, 2, 2, 1, 'their'),
+    (17, 1, 3, 2, 0, 'his'),
+    (18, 1, 3, 2, 1, 'theirs'),
+    (19, 1, 4, 2, 0, 'himself'),
+    (20, 1, 4, 2, 1, 'themselves'),
+    (21, 2, 0, 2, 0, 'it'),
+    (22, 2, 0, 2, 1, 'they'),
+    (23, 2, 1, 2, 0, 'it'),
+    (24, 2, 1, 2, 1, 'them'),
+    (25, 2, 2, 2, 0, 'its'),
+    (26, 2, 2, 2, 1, 'their'),
+    (27, 2, 3, 2, 0, 'its'),
+    (28, 2, 3, 2, 1, 'theirs'),
+    (29, 2, 4, 2, 0, 'itself'),
+    (30, 2, 4, 2, 1, 'themselves'),
+    (31, 3, 0, 2, 0, 'they'),
+    (32, 3, 0, 2, 1, 'they'),
+    (33, 3, 1, 2, 0, 'them'),
+    (34, 3, 1, 2, 1, 'them'),
+    (35, 3, 2, 2, 0, 'their'),
+    (36, 3, 2, 2, 1, 'their'),
+    (37, 3, 3, 2, 0, 'theirs'),
+    (38, 3, 3, 2, 1, 'theirs'),
+    (39, 3, 4, 2, 0, 'themself'),
+    (40, 3, 4, 2, 1, 'themselves');
+
+INSERT INTO first_names (id, name, gender, weight) VALUES
+    (1, 'Anna', 'FEMALE', 1),
+    (2, 'Beth', 'FEMALE', 1),
+    (3, 'Clara', 'FEMALE', 1),
+    (4, 'Dana', 'FEMALE', 1),
+    (5, 'Ella', 'FEMALE', 1),
+    (6, 'Fay', 'FEMALE', 1),
+    (7, 'Adam', 'MALE', 1),
+    (8, 'Ben', 'MALE', 1),
+    (9, 'Carl', 'MALE', 1),
+    (10, 'Dan', 'MALE', 1),
+    (11, 'Evan', 'MALE', 1),
+    (12, 'Frank', 'MALE', 1);
+
+INSERT INTO second_names (id, name, weight) VALUES
+    (1, 'Smith', 1),
+    (2, 'Jones', 1),
+    (3, 'Brown', 1),
+    (4, 'Taylor', 1),
+    (5, 'Wilson', 1),
+    (6, 'Walker', 1),
+    (7, 'Wright', 1),
+    (8, 'Green', 1);
+
+-- Artifacts: one row per category, component, quality and concealment flag.
+INSERT INTO artifact_categories (id, name, "desc", flag, tradeable) VALUES
+    (1, 'None', NULL, 'NONE', 0),
+    (2, 'Weapon', NULL, 'WEAPON', 1),
+    (3, 'Ammunition', NULL, 'AMMUNITION', 1),
+    (4, 'Protection', NULL, 'PROTECTION', 1),
+    (5, 'Medical', NULL, 'MEDICAL', 1),
+    (6, 'Food', NULL, 'FOOD', 1),
+    (7, 'Ingredient', NULL, 'INGREDIENT', 1),
+    (8, 'Tool', NULL, 'TOOL', 1),
+    (9, 'Cleaning', NULL, 'CLEANING', 1),
+    (10, 'Defense', NULL, 'DEFENSE', 0),
+    (11, 'Furniture', NULL, 'FURNITURE', 0),
+    (12, 'Generator', NULL, 'GENERATOR', 0),
+    (13, 'Waste', NULL, 'WASTE', 0),
+    (14, 'Special', NULL, 'SPECIAL', 0);
+
+INSERT INTO artifact_category_bonuses (id, category_id, bonus) VALUES
+    (1, 2, 'COMBAT'),
+    (2, 4, 'PROTECTION'),
+    (3, 5, 'TREATMENT'),
+    (4, 6, 'NUTRITION'),
+    (5, 7, 'COOKING'),
+    (6, 8, 'BARRICADE'),
+    (7, 9, 'CLEANING'),
+    (8, 10, 'TRAPS');
+
+INSERT INTO components (id, name, "desc", flag, category) VALUES
+    (1, 'Accumulation', NULL, 'ACCUMULATION', 'SPECIAL'),
+    (2, 'Virtual', NULL, 'VIRTUAL', 'SPECIAL'),
+    (3, 'Craftable', NULL, 'CRAFTABLE', 'TOOL'),
+    (4, 'Historical', NULL, 'HISTORICAL', 'SPECIAL'),
+    (5, 'Generator', NULL, 'GENERATOR', 'GENERATOR'),
+    (6, 'Manual setting', NULL, 'MANUAL_SETTING', 'TOOL'),
+    (7, 'Bludgeon', NULL, 'BLUDGEON', 'WEAPON'),
+    (8, 'Cutting', NULL, 'CUTTING', 'WEAPON'),
+    (9, 'Piercing', NULL, 'PIERCING', 'WEAPON'),
+    (10, 'Max attacks per round', NULL, 'MAX_ATTACKS_PER_ROUND', 'WEAPON'),
+    (11, 'Max targets per attack', NULL, 'MAX_TARGETS_PER_ATTACK', 'WEAPON'),
+    (12, 'Shotgun mechanism', NULL, 'SHOTGUN_MECHANISM', 'WEAPON'),
+    (13, 'Shotgun round', NULL, 'SHOTGUN_ROUND', 'AMMUNITION'),
+    (14, 'Snipe assist', NULL, 'SNIPE_ASSIST', 'WEAPON'),
+    (15, 'Spot assist', NULL, 'SPOT_ASSIST', 'TOOL'),
+    (16, 'Motion sensor', NULL, 'MOTION_SENSOR', 'DEFENSE'),
+    (17, 'Survivor attraction', NULL, 'SURVIVOR_ATTRACTION', 'SPECIAL'),
+    (18, 'Zombie gripping', NULL, 'ZOMBIE_GRIPPING', 'DEFENSE'),
+    (19, 'Bandaging', NULL, 'BANDAGING', 'MEDICAL'),
+    (20, 'Energy boost', NULL, 'ENERGY_BOOST', 'FOOD'),
+    (21, 'Alertness boost', NULL, 'ALERTNESS_BOOST', 'FOOD'),
+    (22, 'Engine part', NULL, 'ENGINE_PART', 'SPECIAL'),
+    (23, 'Dead body part', NULL, 'DEAD_BODY_PART', 'WASTE'),
+    (24, 'Junk', NULL, 'JUNK', 'WASTE'),
+    (25, 'Spoiled food', NULL, 'SPOILED_FOOD', 'WASTE');
+
+-- A shotgun uses up shotgun rounds.
+INSERT INTO component_consumables (id, component_id, consumable_id) VALUES
+    (1, 12, 13);
+
+INSERT INTO quality_levels (id, name, "desc", flag, min, max) VALUES
+    (1, 'None', NULL, 'NONE', 0, 0),
+    (2, 'Poor', NULL, 'POOR', 1, 20),
+    (3, 'Low', NULL, 'LOW', 21, 40),
+    (4, 'Medium', NULL, 'MEDIUM', 41, 60),
+    (5, 'High', NULL, 'HIGH', 61, 80),
+    (6, 'Exceptional', NULL, 'EXCEPTIONAL', 81, 1000);
+
+INSERT INTO concealment_states (id, name, "desc", flag) VALUES
+    (1, 'Visible', NULL, 'VISIBLE'),
+    (2, 'Exposed', NULL, 'EXPOSED'),
+    (3, 'Hidden', NULL, 'HIDDEN');
+
+INSERT INTO artifact_sets (id, name, "desc", flag) VALUES
+    (1, 'None', NULL, 'NONE');
+
+-- One artifact per category, and each component on some artifact.
+INSERT INTO artifacts (id, name, "desc", plural_name, category_id, always_caps, customisable, photo_filename) VALUES
+    (1, 'Bat', 'A bat.', 'Bats', 2, 0, 1, NULL),
+    (2, 'Knife', 'A knife.', 'Knives', 2, 0, 1, NULL),
+    (3, 'Shotgun', 'A shotgun.', 'Shotguns', 2, 0, 1, NULL),
+    (4, 'Shotgun shells', 'A shotgun shells.', 'Shotgun shells', 3, 0, 0, NULL),
+    (5, 'Jacket', 'A jacket.', 'Jackets', 4, 0, 1, NULL),
+    (6, 'Bandage', 'A bandage.', 'Bandages', 5, 0, 0, NULL),
+    (7, 'Tinned food', 'A tinned food.', 'Tinned food', 6, 0, 0, NULL),
+    (8, 'Coffee', 'A coffee.', 'Coffee', 6, 0, 0, NULL),
+    (9, 'Flour', 'A flour.', 'Flour', 7, 0, 0, NULL),
+    (10, 'Hammer', 'A hammer.', 'Hammers', 8, 0, 1, NULL),
+    (11, 'Binoculars', 'A binoculars.', 'Binoculars', 8, 0, 1, NULL),
+    (12, 'Bleach', 'A bleach.', 'Bleach', 9, 0, 0, NULL),
+    (13, 'Bear trap', 'A bear trap.', 'Bear traps', 10, 0, 0, NULL),
+    (14, 'Tripwire alarm', 'A tripwire alarm.', 'Tripwire alarms', 10, 0, 0, NULL),
+    (15, 'Table', 'A table.', 'Tables', 11, 0, 0, NULL),
+    (16, 'Generator', 'A generator.', 'Generators', 12, 0, 0, NULL),
+    (17, 'Rubbish', 'A rubbish.', 'Rubbish', 13, 0, 0, NULL),
+    (18, 'Rotten food', 'A rotten food.', 'Rotten food', 13, 0, 0, NULL),
+    (19, 'Severed hand', 'A severed hand.', 'Severed hands', 13, 0, 0, NULL),
+    (20, 'Old photograph', 'A old photograph.', 'Old photographs', 14, 0, 0, NULL),
+    (21, 'Radio', 'A radio.', 'Radios', 14, 0, 0, NULL),
+    (22, 'Spark plug', 'A spark plug.', 'Spark plugs', 14, 0, 0, NULL),
+    (23, 'Scrap', 'A scrap.', 'Scrap', 1, 0, 0, NULL);
+
+INSERT INTO artifact_components (id, artifact_id, component_id, value) VALUES
+    (1, 1, 7, 3),
+    (2, 1, 10, 1),
+    (3, 1, 11, 1),
+    (4, 2, 8, 2),
+    (5, 2, 9, 2),
+    (6, 2, 10, 2),
+    (7, 2, 11, 1),
+    (8, 3, 12, 4),
+    (9, 3, 14, 1),
+    (10, 3, 10, 1),
+    (11, 3, 11, 3),
+    (12, 4, 13, 1),
+    (13, 4, 1, 10),
+    (14, 5, 3, 1),
+    (15, 6, 19, 2),
+    (16, 6, 1, 5),
+    (17, 7, 20, 1),
+    (18, 7, 1, 5),
+    (19, 8, 21, 1),
+    (20, 9, 1, 5),
+    (21, 10, 7, 1),
+    (22, 10, 6, 1),
+    (23, 11, 15, 2),
+    (24, 12, 1, 3),
+    (25, 13, 18, 2),
+    (26, 14, 16, 1),
+    (27, 16, 5, 1),
+    (28, 17, 24, 1),
+    (29, 18, 25, 1),
+    (30, 19, 23, 1),
+    (31, 20, 4, 1),
+    (32, 21, 17, 1),
+    (33, 22, 22, 1),
+    (34, 23, 2, 1);
+
+INSERT INTO artifact_final_bonuses (id, artifact_id, bonus, percent) VALUES
+    (1, 1, 'COMBAT', 20),
+    (2, 2, 'COMBAT', 15),
+    (3, 3, 'COMBAT', 40),
+    (4, 5, 'PROTECTION', 20),
+    (5, 6, 'TREATMENT', 20),
+    (6, 7, 'NUTRITION', 30),
+    (7, 9, 'COOKING', 10),
+    (8, 10, 'BARRICADE', 20),
+    (9, 11, 'SPOTTING', 20),
+    (10, 12, 'CLEANING', 20),
+    (11, 13, 'TRAPS', 20);
+
+INSERT INTO artifact_concealments (id, artifact_id, concealment_id, weight) VALUES
+    (1, 1, 1, 100),
+    (2, 2, 2, 100),
+    (3, 3, 3, 100),
+    (4, 4, 3, 100),
+    (5, 5, 1, 100),
+    (6, 6, 2, 100),
+    (7, 7, 2, 100),
+    (8, 8, 2, 100),
+    (9, 9, 2, 100),
+    (10, 10, 2, 100),
+    (11, 11, 3, 100),
+    (12, 12, 2, 100),
+    (13, 13, 3, 100),
+    (14, 14, 3, 100),
+    (15, 17, 1, 100),
+    (16, 18, 1, 100),
+    (17, 19, 1, 100),
+    (18, 20, 3, 100),
+    (19, 21, 3, 100),
+    (20, 22, 3, 100);
+
+-- Places: a region holding a town of houses, a church, a park, streets and the city limits; rooms in the buildings.
+INSERT INTO places (id, name, "desc", type, abbreviated_name, width, length, height, child_limit_min, child_limit_max, flag, category, photo_flag, town_map_importance) VALUES
+    (1, 'Region', 'A region.', 'DOMAIN', 'RGN', 1, 1, 1, 1, 1, NULL, NULL, NULL, NULL),
+    (2, 'Town', 'A town.', 'SECTOR', 'TWN', 12, 12, 1, 6, 12, NULL, NULL, NULL, NULL),
+    (3, 'House', 'A house.', 'LOCATION', 'HSE', 1, 1, 2, 3, 4, 'HOUSE', 'BUILDING', 'HOUSE', 1),
+    (4, 'Church', 'A church.', 'LOCATION', 'CHR', 2, 2, 2, 1, 2, 'CHURCH', 'BUILDING', 'CHURCH', 3),
+    (5, 'Park', 'A park.', 'LOCATION', 'PRK', 1, 1, 1, 0, 0, 'NONE', 'FIELD', 'NONE', 0),
+    (6, 'Street', 'A street.', 'LOCATION', 'STR', 1, 1, 1, 0, 0, 'NONE', 'ROAD', 'NONE', 0),
+    (7, 'City limits', 'A city limits.', 'LOCATION', 'CTY', 1, 1, 1, 0, 0, 'NONE', 'CITY', 'NONE', 0),
+    (8, 'Kitchen', 'A kitchen.', 'PARTITION', 'KIT', 1, 1, 1, 0, 0, NULL, NULL, NULL, NULL),
+    (9, 'Bathroom', 'A bathroom.', 'PARTITION', 'BTH', 1, 1, 1, 0, 0, NULL, NULL, NULL, NULL),
+    (10, 'Bedroom', 'A bedroom.', 'PARTITION', 'BED', 1, 1, 1, 0, 0, NULL, NULL, NULL, NULL),
+    (11, 'Hall', 'A hall.', 'PARTITION', 'HAL', 1, 1, 1, 0, 0, NULL, NULL, NULL, NULL);
+
+-- Which places each place holds: min and max count, weight.
+INSERT INTO place_rules (id, parent_id, child_id, min, max, weight) VALUES
+    (1, 1, 2, 1, 1, 1),
+    (2, 2, 3, 4, 8, 10),
+    (3, 2, 4, 1, 1, 2),
+    (4, 2, 5, 1, 2, 3),
+    (5, 2, 6, 0, 2, 1),
+    (6, 2, 7, 0, 1, 1),
+    (7, 3, 8, 1, 1, 10),
+    (8, 3, 9, 1, 1, 10),
+    (9, 3, 10, 1, 2, 10),
+    (10, 4, 11, 1, 1, 10),
+    (11, 4, 9, 0, 1, 5);
+
+INSERT INTO place_positional_biases (id, place_id, bias, weight) VALUES
+    (1, 4, 'CENTRAL', 10),
+    (2, 5, 'AWAY_FROM_CENTRE', 5),
+    (3, 3, 'ANYWHERE', 1),
+    (4, 7, 'ANY_EDGE', 10);
+
+-- What locations hold at the start.
+INSERT INTO location_artifact_categories (id, location_id, category, min, max, weight) VALUES
+    (1, 3, 'FOOD', 1, 3, 10),
+    (2, 3, 'MEDICAL', 0, 2, 5),
+    (3, 3, 'TOOL', 0, 2, 5),
+    (4, 3, 'WEAPON', 0, 1, 3),
+    (5, 3, 'INGREDIENT', 0, 2, 5),
+    (6, 3, 'CLEANING', 0, 1, 3),
+    (7, 3, 'FURNITURE', 1, 2, 5),
+    (8, 3, 'WASTE', 0, 1, 2),
+    (9, 4, 'SPECIAL', 0, 1, 2),
+    (10, 4, 'PROTECTION', 0, 1, 2),
+    (11, 4, 'DEFENSE', 0, 1, 2),
+    (12, 4, 'AMMUNITION', 0, 1, 2);
+
+INSERT INTO location_artifacts (id, location_id, artifact_id, min, max, weight) VALUES
+    (1, 4, 16, 0, 1, 1);
+
+-- People: every demographic flag, attribute, bias, body part, severity, injury and occupation.
+INSERT INTO demographics (id, name, "desc", category, flag, influences_portrait, min_age, max_age) VALUES
+    (1, 'Female', NULL, 'GENDER', 'FEMALE', 1, NULL, NULL),
+    (2, 'Male', NULL, 'GENDER', 'MALE', 1, NULL, NULL),
+    (3, 'None', NULL, 'GENDER', 'NONE', 1, NULL, NULL),
+    (4, 'Unspecified', NULL, 'GENDER', 'UNSPECIFIED', 1, NULL, NULL),
+    (5, 'Young', NULL, 'AGE_GROUP', 'YOUNG', 1, 18, 30),
+    (6, 'Middle aged', NULL, 'AGE_GROUP', 'MIDDLE_AGED', 1, 31, 55),
+    (7, 'Elderly', NULL, 'AGE_GROUP', 'ELDERLY', 1, 56, 80),
+    (8, 'Poor', NULL, 'WEALTH', 'POOR', 0, NULL, NULL),
+    (9, 'Middle class', NULL, 'WEALTH', 'MIDDLE_CLASS', 0, NULL, NULL),
+    (10, 'Upper class', NULL, 'WEALTH', 'UPPER_CLASS', 0, NULL, NULL),
+    (11, 'Straight', NULL, 'SEXUALITY', 'STRAIGHT', 0, NULL, NULL),
+    (12, 'Gay', NULL, 'SEXUALITY', 'GAY', 0, NULL, NULL),
+    (13, 'Uneducated', NULL, 'EDUCATION', 'UNEDUCATED', 0, NULL, NULL),
+    (14, 'University', NULL, 'EDUCATION', 'UNIVERSITY', 0, NULL, NULL),
+    (15, 'Group a', NULL, 'APPEARANCE', 'GROUP_A', 1, NULL, NULL),
+    (16, 'Group b', NULL, 'APPEARANCE', 'GROUP_B', 1, NULL, NULL),
+    (17, 'Group c', NULL, 'APPEARANCE', 'GROUP_C', 1, NULL, NULL),
+    (18, 'Group d', NULL, 'APPEARANCE', 'GROUP_D', 1, NULL, NULL),
+    (19, 'Group e', NULL, 'APPEARANCE', 'GROUP_E', 1, NULL, NULL),
+    (20, 'Group f', NULL, 'APPEARANCE', 'GROUP_F', 1, NULL, NULL),
+    (21, 'Local', NULL, 'ANCESTRY', 'LOCAL', 0, NULL, NULL);
+
+INSERT INTO prejudices (id, name, "desc", holder_id, target_id) VALUES
+    (1, 'Snobbery', NULL, 10, 8);
+
+INSERT INTO vawgs (id, name, "desc", flag, min, max) VALUES
+    (1, 'Vigor', NULL, 'VIGOR', 1, 10),
+    (2, 'Acuity', NULL, 'ACUITY', 1, 10),
+    (3, 'Wits', NULL, 'WITS', 1, 10),
+    (4, 'Grit', NULL, 'GRIT', 1, 10);
+
+INSERT INTO biases (id, name, "desc", flag) VALUES
+    (1, 'Negative', NULL, 'NEGATIVE'),
+    (2, 'None', NULL, 'NONE'),
+    (3, 'Positive', NULL, 'POSITIVE');
+
+INSERT INTO body_part_categories (id, name, "desc", flag) VALUES
+    (1, 'Head', NULL, 'HEAD'),
+    (2, 'Eye', NULL, 'EYE'),
+    (3, 'Ear', NULL, 'EAR'),
+    (4, 'Mouth', NULL, 'MOUTH'),
+    (5, 'Chest', NULL, 'CHEST'),
+    (6, 'Stomach', NULL, 'STOMACH'),
+    (7, 'Arm', NULL, 'ARM'),
+    (8, 'Leg', NULL, 'LEG');
+
+INSERT INTO body_parts (id, name, "desc", category) VALUES
+    (1, 'Head', NULL, 'HEAD'),
+    (2, 'Eye', NULL, 'EYE'),
+    (3, 'Ear', NULL, 'EAR'),
+    (4, 'Mouth', NULL, 'MOUTH'),
+    (5, 'Chest', NULL, 'CHEST'),
+    (6, 'Stomach', NULL, 'STOMACH'),
+    (7, 'Arm', NULL, 'ARM'),
+    (8, 'Leg', NULL, 'LEG');
+
+INSERT INTO severities (id, name, "desc", flag, health_reduction) VALUES
+    (1, 'Minor', NULL, 'MINOR', 10),
+    (2, 'Moderate', NULL, 'MODERATE', 25),
+    (3, 'Major', NULL, 'MAJOR', 50),
+    (4, 'Critical', NULL, 'CRITICAL', 75),
+    (5, 'Fatal', NULL, 'FATAL', 100);
+
+INSERT INTO injuries (id, name, "desc", flag, plural_name, starting_severity, self_healing, duration_hours, untreated_tooltip, cinematic_effect) VALUES
+    (1, 'No injury', NULL, 'NONE', 'No injuries', 'MINOR', 1, NULL, 'Needs treatment.', 'BITE'),
+    (2, 'Lacerations', NULL, 'LACERATIONS', 'Lacerations', 'MINOR', 1, 48, 'Needs treatment.', 'TEARING'),
+    (3, 'Concussion', NULL, 'CONCUSSION', 'Concussions', 'MODERATE', 1, 72, 'Needs treatment.', 'BREAKING_BONES'),
+    (4, 'Gunshot wound', NULL, 'GUNSHOT_WOUND', 'Gunshot wounds', 'MAJOR', 0, NULL, 'Needs treatment.', 'TEARING'),
+    (5, 'Amputated limb', NULL, 'AMPUTATED_LIMB', 'Amputated limbs', 'CRITICAL', 0, NULL, 'Needs treatment.', 'BITE');
+
+INSERT INTO injury_body_parts (id, injury_id, category) VALUES
+    (1, 3, 'HEAD'),
+    (2, 5, 'ARM'),
+    (3, 5, 'LEG');
+
+INSERT INTO injury_treatments (id, injury_id, component, cure_percent, effect_hours) VALUES
+    (1, 2, 'BANDAGING', 50, NULL),
+    (2, 3, 'BANDAGING', 25, NULL),
+    (3, 4, 'BANDAGING', 25, NULL),
+    (4, 5, 'BANDAGING', 10, NULL);
+
+INSERT INTO injury_progressions (id, injury_id, next_injury_id, weight) VALUES
+    (1, 4, 5, 1);
+
+INSERT INTO injury_causes (id, injury_id, component, antagonist, weight) VALUES
+    (1, 2, 'CUTTING', NULL, 10),
+    (2, 2, NULL, 'ZOMBIE', 10),
+    (3, 3, 'BLUDGEON', NULL, 10),
+    (4, 3, NULL, 'LYNCH_MOB', 10),
+    (5, 4, 'SHOTGUN_MECHANISM', NULL, 10),
+    (6, 4, 'PIERCING', NULL, 2),
+    (7, 5, NULL, 'ZOMBIE', 1);
+
+INSERT INTO occupations (id, name, "desc", flag, plural_name) VALUES
+    (1, 'Unemployed', NULL, 'NONE', 'Unemployed'),
+    (2, 'Librarian', NULL, 'LIBRARIAN', 'Librarians'),
+    (3, 'Priest', NULL, 'PRIEST', 'Priests'),
+    (4, 'Soldier', NULL, 'SOLDIER', 'Soldiers');
+
+INSERT INTO agents (id, name, "desc", is_survivor) VALUES
+    (1, 'Survivor', 'A survivor of the outbreak.', 1);
+
+-- Every occupation has a bias for every attribute and order.
+INSERT INTO occupation_vawg_biases (id, occupation_id, vawg, bias) VALUES
+    (1, 1, 'VIGOR', 'NONE'),
+    (2, 1, 'ACUITY', 'NONE'),
+    (3, 1, 'WITS', 'NONE'),
+    (4, 1, 'GRIT', 'NONE'),
+    (5, 2, 'VIGOR', 'NEGATIVE'),
+    (6, 2, 'ACUITY', 'NONE'),
+    (7, 2, 'WITS', 'POSITIVE'),
+    (8, 2, 'GRIT', 'NONE'),
+    (9, 3, 'VIGOR', 'NONE'),
+    (10, 3, 'ACUITY', 'NONE'),
+    (11, 3, 'WITS', 'NONE'),
+    (12, 3, 'GRIT', 'POSITIVE'),
+    (13, 4, 'VIGOR', 'POSITIVE'),
+    (14, 4, 'ACUITY', 'NONE'),
+    (15, 4, 'WITS', 'NEGATIVE'),
+    (16, 4, 'GRIT', 'NONE');
+
+INSERT INTO occupation_order_biases (id, occupation_id, order_short_name, bias) VALUES
+    (1, 1, 'SEARCH', 'NONE'),
+    (2, 1, 'BARRICADE', 'NONE'),
+    (3, 1, 'DEFEND', 'NONE'),
+    (4, 1, 'BREACH', 'NONE'),
+    (5, 1, 'REGAIN', 'NONE'),
+    (6, 1, 'INVESTIGATE', 'NONE'),
+    (7, 1, 'SPOT', 'NONE'),
+    (8, 1, 'SNIPE', 'NONE'),
+    (9, 1, 'AMBUSH', 'NONE'),
+    (10, 1, 'PATROL', 'NONE'),
+    (11, 1, 'TRAPPING', 'NONE'),
+    (12, 1, 'DISTRACT', 'NONE'),
+    (13, 1, 'CLEAN', 'NONE'),
+    (14, 1, 'COOK', 'NONE'),
+    (15, 1, 'TREAT', 'NONE'),
+    (16, 1, 'MODIFY', 'NONE'),
+    (17, 1, 'FIX_POWER', 'NONE'),
+    (18, 1, 'REST', 'NONE'),
+    (19, 1, 'COLLECT_AMMO', 'NONE'),
+    (20, 1, 'COLLECT_INGREDIENTS', 'NONE'),
+    (21, 1, 'COLLECT_MEDICAL', 'NONE'),
+    (22, 1, 'EXIT_TOWN', 'NONE'),
+    (23, 2, 'SEARCH', 'POSITIVE'),
+    (24, 2, 'BARRICADE', 'NONE'),
+    (25, 2, 'DEFEND', 'NONE'),
+    (26, 2, 'BREACH', 'NONE'),
+    (27, 2, 'REGAIN', 'NONE'),
+    (28, 2, 'INVESTIGATE', 'POSITIVE'),
+    (29, 2, 'SPOT', 'NONE'),
+    (30, 2, 'SNIPE', 'NONE'),
+    (31, 2, 'AMBUSH', 'NONE'),
+    (32, 2, 'PATROL', 'NONE'),
+    (33, 2, 'TRAPPING', 'NONE'),
+    (34, 2, 'DISTRACT', 'NONE'),
+    (35, 2, 'CLEAN', 'NONE'),
+    (36, 2, 'COOK', 'NONE'),
+    (37, 2, 'TREAT', 'NONE'),
+    (38, 2, 'MODIFY', 'NONE'),
+    (39, 2, 'FIX_POWER', 'NONE'),
+    (40, 2, 'REST', 'NONE'),
+    (41, 2, 'COLLECT_AMMO', 'NONE'),
+    (42, 2, 'COLLECT_INGREDIENTS', 'NONE'),
+    (43, 2, 'COLLECT_MEDICAL', 'NONE'),
+    (44, 2, 'EXIT_TOWN', 'NONE'),
+    (45, 3, 'SEARCH', 'NONE'),
+    (46, 3, 'BARRICADE', 'NONE'),
+    (47, 3, 'DEFEND', 'NONE'),
+    (48, 3, 'BREACH', 'NONE'),
+    (49, 3, 'REGAIN', 'NONE'),
+    (50, 3, 'INVESTIGATE', 'NONE'),
+    (51, 3, 'SPOT', 'NONE'),
+    (52, 3, 'SNIPE', 'NONE'),
+    (53, 3, 'AMBUSH', 'NONE'),
+    (54, 3, 'PATROL', 'NONE'),
+    (55, 3, 'TRAPPING', 'NONE'),
+    (56, 3, 'DISTRACT', 'NONE'),
+    (57, 3, 'CLEAN', 'NONE'),
+    (58, 3, 'COOK', 'POSITIVE'),
+    (59, 3, 'TREAT', 'POSITIVE'),
+    (60, 3, 'MODIFY', 'NONE'),
+    (61, 3, 'FIX_POWER', 'NONE'),
+    (62, 3, 'REST', 'NONE'),
+    (63, 3, 'COLLECT_AMMO', 'NONE'),
+    (64, 3, 'COLLECT_INGREDIENTS', 'NONE'),
+    (65, 3, 'COLLECT_MEDICAL', 'NONE'),
+    (66, 3, 'EXIT_TOWN', 'NONE'),
+    (67, 4, 'SEARCH', 'NONE'),
+    (68, 4, 'BARRICADE', 'NONE'),
+    (69, 4, 'DEFEND', 'POSITIVE'),
+    (70, 4, 'BREACH', 'POSITIVE'),
+    (71, 4, 'REGAIN', 'NONE'),
+    (72, 4, 'INVESTIGATE', 'NONE'),
+    (73, 4, 'SPOT', 'NONE'),
+    (74, 4, 'SNIPE', 'POSITIVE'),
+    (75, 4, 'AMBUSH', 'NONE'),
+    (76, 4, 'PATROL', 'NONE'),
+    (77, 4, 'TRAPPING', 'NONE'),
+    (78, 4, 'DISTRACT', 'NONE'),
+    (79, 4, 'CLEAN', 'NEGATIVE'),
+    (80, 4, 'COOK', 'NONE'),
+    (81, 4, 'TREAT', 'NONE'),
+    (82, 4, 'MODIFY', 'NONE'),
+    (83, 4, 'FIX_POWER', 'NONE'),
+    (84, 4, 'REST', 'NONE'),
+    (85, 4, 'COLLECT_AMMO', 'NONE'),
+    (86, 4, 'COLLECT_INGREDIENTS', 'NONE'),
+    (87, 4, 'COLLECT_MEDICAL', 'NONE'),
+    (88, 4, 'EXIT_TOWN', 'NONE');
+
+-- Orders: one per order flag. Missions are neither residents-only nor reaction orders; attribute weights are percent.
+INSERT INTO orders (id, name, "desc", short_name, gerund, residents_only, reaction_order, show_stars, vigor_weight, acuity_weight, wits_weight, grit_weight) VALUES
+    (1, 'Search', NULL, 'SEARCH', 'searching', 1, 0, 1, 20, 40, 30, 10),
+    (2, 'Barricade', NULL, 'BARRICADE', 'barricading', 1, 0, 1, 60, 0, 20, 20),
+    (3, 'Defend', NULL, 'DEFEND', 'defending', 0, 1, 1, 50, 10, 10, 30),
+    (4, 'Breach', NULL, 'BREACH', 'breaching', 0, 0, 1, 50, 10, 10, 30),
+    (5, 'Regain', NULL, 'REGAIN', 'regaining', 0, 0, 1, 50, 10, 10, 30),
+    (6, 'Investigate', NULL, 'INVESTIGATE', 'investigating', 0, 0, 1, 10, 50, 30, 10),
+    (7, 'Spot', NULL, 'SPOT', 'spotting', 1, 0, 1, 0, 70, 20, 10),
+    (8, 'Snipe', NULL, 'SNIPE', 'sniping', 1, 0, 1, 10, 60, 10, 20),
+    (9, 'Ambush', NULL, 'AMBUSH', 'ambushing', 1, 0, 1, 40, 20, 20, 20),
+    (10, 'Patrol', NULL, 'PATROL', 'patrolling', 1, 0, 1, 30, 30, 10, 30),
+    (11, 'Trapping', NULL, 'TRAPPING', 'trapping', 1, 0, 1, 20, 20, 50, 10),
+    (12, 'Distract', NULL, 'DISTRACT', 'distracting', 1, 0, 1, 30, 10, 30, 30),
+    (13, 'Clean', NULL, 'CLEAN', 'cleaning', 1, 0, 1, 50, 10, 10, 30),
+    (14, 'Cook', NULL, 'COOK', 'cooking', 1, 0, 1, 10, 20, 60, 10),
+    (15, 'Treat', NULL, 'TREAT', 'treating', 1, 0, 1, 0, 30, 60, 10),
+    (16, 'Modify', NULL, 'MODIFY', 'modifying', 1, 0, 1, 20, 20, 50, 10),
+    (17, 'Fix power', NULL, 'FIX_POWER', 'fixing the power', 1, 0, 1, 20, 20, 50, 10),
+    (18, 'Rest', NULL, 'REST', 'resting', 1, 0, 0, 25, 25, 25, 25),
+    (19, 'Collect ammo', NULL, 'COLLECT_AMMO', 'collecting ammunition', 1, 0, 1, 30, 30, 20, 20),
+    (20, 'Collect ingredients', NULL, 'COLLECT_INGREDIENTS', 'collecting ingredients', 1, 0, 1, 30, 30, 20, 20),
+    (21, 'Collect medical', NULL, 'COLLECT_MEDICAL', 'collecting medicine', 1, 0, 1, 30, 30, 20, 20),
+    (22, 'Exit town', NULL, 'EXIT_TOWN', 'leaving town', 0, 0, 1, 40, 20, 20, 20);
+
+INSERT INTO order_property_bonuses (id, order_id, property_short_name, percent, mandatory) VALUES
+    (1, 3, 'BLUDGEON', 10, 0),
+    (2, 3, 'CUTTING', 10, 0),
+    (3, 3, 'PIERCING', 10, 0),
+    (4, 4, 'BLUDGEON', 10, 0),
+    (5, 7, 'SPOT_ASSIST', 20, 1),
+    (6, 8, 'SNIPE_ASSIST', 20, 1),
+    (7, 15, 'BANDAGING', 20, 1),
+    (8, 2, 'MANUAL_SETTING', 10, 0),
+    (9, 11, 'ZOMBIE_GRIPPING', 20, 1),
+    (10, 10, 'MOTION_SENSOR', 10, 0);
+
+-- Modifiers: one per modifier flag; a duration of 0 hours lasts until removed.
+INSERT INTO modifiers (id, name, "desc", class, short_name, category_short_name, duration_in_hours, is_hidden, is_player, is_survivor, manual_expire, hours_from_start, hours_since_last_of_this, hours_since_last_of_any) VALUES
+    (1, 'Adrenalin', NULL, 'Modifier', 'ADRENALIN', 'GOOD', 4, 0, 0, 1, 0, 0, 0, 0),
+    (2, 'Addiction', NULL, 'Modifier', 'ADDICTION', 'BAD', 0, 0, 0, 1, 1, 0, 0, 0),
+    (3, 'Withdrawal', NULL, 'Modifier', 'WITHDRAWAL', 'BAD', 48, 0, 0, 1, 0, 0, 0, 0),
+    (4, 'Search knowledge', NULL, 'Modifier', 'SEARCH_KNOWLEDGE', 'GOOD', 0, 0, 0, 1, 0, 0, 0, 0),
+    (5, 'Barricade knowledge', NULL, 'Modifier', 'BARRICADE_KNOWLEDGE', 'GOOD', 0, 0, 0, 1, 0, 0, 0, 0),
+    (6, 'Breach knowledge', NULL, 'Modifier', 'BREACH_KNOWLEDGE', 'GOOD', 0, 0, 0, 1, 0, 0, 0, 0),
+    (7, 'Defense knowledge', NULL, 'Modifier', 'DEFENSE_KNOWLEDGE', 'GOOD', 0, 0, 0, 1, 0, 0, 0, 0),
+    (8, 'Spotting knowledge', NULL, 'Modifier', 'SPOTTING_KNOWLEDGE', 'GOOD', 0, 0, 0, 1, 0, 0, 0, 0),
+    (9, 'Sniping knowledge', NULL, 'Modifier', 'SNIPING_KNOWLEDGE', 'GOOD', 0, 0, 0, 1, 0, 0, 0, 0),
+    (10, 'Cleaning knowledge', NULL, 'Modifier', 'CLEANING_KNOWLEDGE', 'GOOD', 0, 0, 0, 1, 0, 0, 0, 0),
+    (11, 'Cooking knowledge', NULL, 'Modifier', 'COOKING_KNOWLEDGE', 'GOOD', 0, 0, 0, 1, 0, 0, 0, 0),
+    (12, 'Investigation knowledge', NULL, 'Modifier', 'INVESTIGATION_KNOWLEDGE', 'GOOD', 0, 0, 0, 1, 0, 0, 0, 0),
+    (13, 'Patrolling knowledge', NULL, 'Modifier', 'PATROLLING_KNOWLEDGE', 'GOOD', 0, 0, 0, 1, 0, 0, 0, 0),
+    (14, 'Trapping knowledge', NULL, 'Modifier', 'TRAPPING_KNOWLEDGE', 'GOOD', 0, 0, 0, 1, 0, 0, 0, 0),
+    (15, 'Modify knowledge', NULL, 'Modifier', 'MODIFY_KNOWLEDGE', 'GOOD', 0, 0, 0, 1, 0, 0, 0, 0),
+    (16, 'Treat knowledge', NULL, 'Modifier', 'TREAT_KNOWLEDGE', 'GOOD', 0, 0, 0, 1, 0, 0, 0, 0),
+    (17, 'Super vigor', NULL, 'Modifier', 'SUPER_VIGOR', 'VERY_GOOD', 0, 0, 0, 1, 0, 0, 0, 0),
+    (18, 'Super acuity', NULL, 'Modifier', 'SUPER_ACUITY', 'VERY_GOOD', 0, 0, 0, 1, 0, 0, 0, 0),
+    (19, 'Super wits', NULL, 'Modifier', 'SUPER_WITS', 'VERY_GOOD', 0, 0, 0, 1, 0, 0, 0, 0),
+    (20, 'Super grit', NULL, 'Modifier', 'SUPER_GRIT', 'VERY_GOOD', 0, 0, 0, 1, 0, 0, 0, 0),
+    (21, 'Crippled vigor', NULL, 'Modifier', 'CRIPPLED_VIGOR', 'VERY_BAD', 0, 0, 0, 1, 0, 0, 0, 0),
+    (22, 'Crippled acuity', NULL, 'Modifier', 'CRIPPLED_ACUITY', 'VERY_BAD', 0, 0, 0, 1, 0, 0, 0, 0),
+    (23, 'Crippled wits', NULL, 'Modifier', 'CRIPPLED_WITS', 'VERY_BAD', 0, 0, 0, 1, 0, 0, 0, 0),
+    (24, 'Crippled grit', NULL, 'Modifier', 'CRIPPLED_GRIT', 'VERY_BAD', 0, 0, 0, 1, 0, 0, 0, 0),
+    (25, 'Hangover', NULL, 'Modifier', 'HANGOVER', 'BAD', 12, 0, 0, 1, 0, 0, 0, 0),
+    (26, 'Immune', NULL, 'Modifier', 'IMMUNE', 'VERY_GOOD', 0, 0, 0, 1, 0, 0, 0, 0),
+    (27, 'Poisoned', NULL, 'Modifier', 'POISONED', 'VERY_BAD', 24, 0, 0, 1, 0, 0, 0, 0),
+    (28, 'Night terror', NULL, 'Modifier', 'NIGHT_TERROR', 'BAD', 24, 0, 0, 1, 0, 0, 0, 0),
+    (29, 'Combat ready', NULL, 'Modifier', 'COMBAT_READY', 'GOOD', 0, 0, 0, 1, 0, 0, 0, 0),
+    (30, 'Monophobia', NULL, 'Modifier', 'MONOPHOBIA', 'BAD', 0, 0, 0, 1, 0, 0, 0, 0),
+    (31, 'Loner', NULL, 'Modifier', 'LONER', 'NEUTRAL', 0, 0, 0, 1, 0, 0, 0, 0),
+    (32, 'Amnesia', NULL, 'Modifier', 'AMNESIA', 'BAD', 0, 0, 0, 1, 0, 0, 0, 0),
+    (33, 'High metabolism', NULL, 'Modifier', 'HIGH_METABOLISM', 'NEUTRAL', 0, 0, 0, 1, 0, 0, 0, 0),
+    (34, 'Starving', NULL, 'Modifier', 'STARVING', 'VERY_BAD', 0, 0, 0, 1, 1, 0, 0, 0),
+    (35, 'Exhausted', NULL, 'Modifier', 'EXHAUSTED', 'BAD', 12, 0, 0, 1, 0, 0, 0, 0),
+    (36, 'Disgusting', NULL, 'Modifier', 'DISGUSTING', 'BAD', 24, 0, 0, 1, 0, 0, 0, 0),
+    (37, 'Demotivated', NULL, 'Modifier', 'DEMOTIVATED', 'BAD', 24, 0, 0, 1, 0, 0, 0, 0),
+    (38, 'Energetic', NULL, 'Modifier', 'ENERGETIC', 'GOOD', 12, 0, 0, 1, 0, 0, 0, 0),
+    (39, 'Focused', NULL, 'Modifier', 'FOCUSED', 'GOOD', 12, 0, 0, 1, 0, 0, 0, 0),
+    (40, 'Perceptive', NULL, 'Modifier', 'PERCEPTIVE', 'GOOD', 12, 0, 0, 1, 0, 0, 0, 0),
+    (41, 'Order redemption', NULL, 'OrderRedemptionModifier', 'ORDER_REDEMPTION', 'NEUTRAL', 24, 0, 0, 1, 0, 0, 0, 0),
+    (42, 'Combat redemption', NULL, 'Modifier', 'COMBAT_REDEMPTION', 'NEUTRAL', 24, 0, 0, 1, 0, 0, 0, 0),
+    (43, 'Minor search knowledge', NULL, 'Modifier', 'MINOR_SEARCH_KNOWLEDGE', 'GOOD', 0, 0, 0, 1, 0, 0, 0, 0),
+    (44, 'Minor modify knowledge', NULL, 'Modifier', 'MINOR_MODIFY_KNOWLEDGE', 'GOOD', 0, 0, 0, 1, 0, 0, 0, 0),
+    (45, 'Minor barricade knowledge', NULL, 'Modifier', 'MINOR_BARRICADE_KNOWLEDGE', 'GOOD', 0, 0, 0, 1, 0, 0, 0, 0),
+    (46, 'Minor breach knowledge', NULL, 'Modifier', 'MINOR_BREACH_KNOWLEDGE', 'GOOD', 0, 0, 0, 1, 0, 0, 0, 0),
+    (47, 'Minor defense knowledge', NULL, 'Modifier', 'MINOR_DEFENSE_KNOWLEDGE', 'GOOD', 0, 0, 0, 1, 0, 0, 0, 0),
+    (48, 'Minor spotting knowledge', NULL, 'Modifier', 'MINOR_SPOTTING_KNOWLEDGE', 'GOOD', 0, 0, 0, 1, 0, 0, 0, 0),
+    (49, 'Minor sniping knowledge', NULL, 'Modifier', 'MINOR_SNIPING_KNOWLEDGE', 'GOOD', 0, 0, 0, 1, 0, 0, 0, 0),
+    (50, 'Minor cleaning knowledge', NULL, 'Modifier', 'MINOR_CLEANING_KNOWLEDGE', 'GOOD', 0, 0, 0, 1, 0, 0, 0, 0),
+    (51, 'Minor cooking knowledge', NULL, 'Modifier', 'MINOR_COOKING_KNOWLEDGE', 'GOOD', 0, 0, 0, 1, 0, 0, 0, 0),
+    (52, 'Minor investigation knowledge', NULL, 'Modifier', 'MINOR_INVESTIGATION_KNOWLEDGE', 'GOOD', 0, 0, 0, 1, 0, 0, 0, 0),
+    (53, 'Minor patrolling knowledge', NULL, 'Modifier', 'MINOR_PATROLLING_KNOWLEDGE', 'GOOD', 0, 0, 0, 1, 0, 0, 0, 0),
+    (54, 'Minor trapping knowledge', NULL, 'Modifier', 'MINOR_TRAPPING_KNOWLEDGE', 'GOOD', 0, 0, 0, 1, 0, 0, 0, 0),
+    (55, 'Minor treat knowledge', NULL, 'Modifier', 'MINOR_TREAT_KNOWLEDGE', 'GOOD', 0, 0, 0, 1, 0, 0, 0, 0),
+    (56, 'Brave', NULL, 'Modifier', 'BRAVE', 'GOOD', 12, 0, 0, 1, 0, 0, 0, 0),
+    (57, 'Invigorated', NULL, 'Modifier', 'INVIGORATED', 'GOOD', 8, 0, 0, 1, 0, 0, 0, 0),
+    (58, 'Stimulated', NULL, 'Modifier', 'STIMULATED', 'GOOD', 8, 0, 0, 1, 0, 0, 0, 0),
+    (59, 'Fever', NULL, 'Modifier', 'FEVER', 'BAD', 48, 0, 0, 1, 0, 0, 0, 0),
+    (60, 'Infected', NULL, 'Modifier', 'INFECTED', 'VERY_BAD', 0, 0, 0, 1, 1, 0, 0, 0),
+    (61, 'Antibiotics', NULL, 'Modifier', 'ANTIBIOTICS', 'GOOD', 72, 0, 0, 1, 0, 0, 0, 0),
+    (62, 'Painkillers', NULL, 'Modifier', 'PAINKILLERS', 'GOOD', 12, 0, 0, 1, 0, 0, 0, 0),
+    (63, 'Rumour memory', NULL, 'Modifier', 'RUMOUR_MEMORY', 'NEUTRAL', 72, 1, 0, 1, 0, 0, 0, 0),
+    (64, 'Anxiety', NULL, 'Modifier', 'ANXIETY', 'BAD', 24, 0, 0, 1, 0, 0, 0, 0);
+
+INSERT INTO modifier_vawg_adjustments (id, modifier_id, vawg, adjustment) VALUES
+    (1, 17, 'VIGOR', 2),
+    (2, 18, 'ACUITY', 2),
+    (3, 19, 'WITS', 2),
+    (4, 20, 'GRIT', 2),
+    (5, 21, 'VIGOR', -2),
+    (6, 22, 'ACUITY', -2),
+    (7, 23, 'WITS', -2),
+    (8, 24, 'GRIT', -2);
+
+INSERT INTO modifier_order_adjustments (id, modifier_id, order_short_name, percent) VALUES
+    (1, 4, 'SEARCH', 20),
+    (2, 5, 'BARRICADE', 20),
+    (3, 6, 'BREACH', 20),
+    (4, 7, 'DEFEND', 20),
+    (5, 8, 'SPOT', 20),
+    (6, 9, 'SNIPE', 20),
+    (7, 10, 'CLEAN', 20),
+    (8, 11, 'COOK', 20),
+    (9, 12, 'INVESTIGATE', 20),
+    (10, 13, 'PATROL', 20),
+    (11, 14, 'TRAPPING', 20),
+    (12, 15, 'MODIFY', 20),
+    (13, 16, 'TREAT', 20),
+    (14, 43, 'SEARCH', 10),
+    (15, 44, 'MODIFY', 10),
+    (16, 45, 'BARRICADE', 10),
+    (17, 46, 'BREACH', 10),
+    (18, 47, 'DEFEND', 10),
+    (19, 48, 'SPOT', 10),
+    (20, 49, 'SNIPE', 10),
+    (21, 50, 'CLEAN', 10),
+    (22, 51, 'COOK', 10),
+    (23, 52, 'INVESTIGATE', 10),
+    (24, 53, 'PATROL', 10),
+    (25, 54, 'TRAPPING', 10),
+    (26, 55, 'TREAT', 10);
+
+INSERT INTO antagonists (id, name, "desc", short_name, base_challenge, hits_required) VALUES
+    (1, 'Zombie', 'The walking dead.', 'ZOMBIE', 50, 2),
+    (2, 'Lynch mob', 'An angry crowd.', 'LYNCH_MOB', 40, 1);
+
+-- Town events: one per event template class, and the silent events the game runs every hour. A max run count of -1 is no limit.
+INSERT INTO events (id, name, "desc", class, short_name, percent_chance_included_in_game, startup_run_level, min_hours_since_start, min_hour_delay_since_last_run, max_run_count, hard_percent_chance, is_aggressive, is_violent_argument, photo_filename, intro_text) VALUES
+    (1, 'New arrival', NULL, 'ChoiceEventTemplate', 'NEW_ARRIVAL', 100, 0, 12, 24, -1, 5, 0, 0, NULL, 'Someone is knocking at the door, asking to be let in.'),
+    (2, 'Lucky dip', NULL, 'NotifyEventTemplate', 'LUCKY_DIP', 100, 0, 24, 48, 3, 2, 0, 0, NULL, 'Something drew the zombies away.'),
+    (3, 'Demotivate', NULL, 'HiddenEventTemplate', 'DEMOTIVATE', 100, 0, 24, 48, 3, 2, 0, 0, NULL, NULL),
+    (4, 'Location event', NULL, 'LocationEventTemplate', 'LOCATION_EVENT', 100, 0, 0, 6, -1, 10, 0, 0, NULL, NULL),
+    (5, 'Day night changer', NULL, 'SilentEventTemplate', 'DAY_NIGHT_CHANGER', 100, 0, 0, 0, -1, 100, 0, 0, NULL, NULL),
+    (6, 'Weather change', NULL, 'SilentEventTemplate', 'WEATHER_CHANGE', 100, 0, 0, 0, -1, 100, 0, 0, NULL, NULL),
+    (7, 'Power handling', NULL, 'SilentEventTemplate', 'POWER_HANDLING', 100, 0, 0, 0, -1, 100, 0, 0, NULL, NULL),
+    (8, 'Relationship events', NULL, 'SilentEventTemplate', 'RELATIONSHIP_EVENTS', 100, 0, 0, 0, -1, 100, 0, 0, NULL, NULL),
+    (9, 'Waste events', NULL, 'SilentEventTemplate', 'WASTE_EVENTS', 100, 0, 0, 0, -1, 100, 0, 0, NULL, NULL),
+    (10, 'Play events', NULL, 'SilentEventTemplate', 'PLAY_EVENTS', 100, 0, 0, 0, -1, 100, 0, 0, NULL, NULL),
+    (11, 'Special modifier events', NULL, 'SilentEventTemplate', 'SPECIAL_MODIFIER_EVENTS', 100, 0, 0, 0, -1, 100, 0, 0, NULL, NULL),
+    (12, 'Addiction', NULL, 'SilentEventTemplate', 'ADDICTION', 100, 0, 0, 0, -1, 100, 0, 0, NULL, NULL),
+    (13, 'Redemption', NULL, 'SilentEventTemplate', 'REDEMPTION', 100, 0, 0, 0, -1, 100, 0, 0, NULL, NULL),
+    (14, 'Repair vehicle', NULL, 'SilentEventTemplate', 'REPAIR_VEHICLE', 100, 0, 0, 0, -1, 100, 0, 0, NULL, NULL),
+    (15, 'Chopper approaching', NULL, 'SilentEventTemplate', 'CHOPPER_APPROACHING', 100, 0, 0, 0, -1, 100, 0, 0, NULL, NULL);
+
+INSERT INTO event_outcomes (id, event_id, option_number, outcome) VALUES
+    (1, 2, 1, 'REDUCE_ZOMBIES'),
+    (2, 3, 1, 'STEAL_PAINKILLERS');
+
+-- Scenarios and the start profiles they begin from.
+INSERT INTO start_profiles (id, name, "desc", short_name, min_starting_survivors, max_starting_survivors, min_rels, max_rels, hidden_survivors, occupied_buildings_at_start, starting_walkers_min, starting_walkers_max, sleeper_multiplier_as_percent, prejudice_chance_as_percent) VALUES
+    (1, 'Standard', NULL, 'STANDARD', 3, 5, 1, 3, 0, 1, 10, 20, 100, 10),
+    (2, 'Lone survivor', NULL, 'LONE_SURVIVOR', 1, 1, 0, 0, 0, 0, 5, 10, 100, 0),
+    (3, 'Soldiers', NULL, 'SOLDIERS', 3, 4, 2, 3, 0, 0, 15, 25, 100, 5),
+    (4, 'Standard plus', NULL, 'STANDARD_PLUS', 4, 6, 2, 4, 1, 2, 15, 30, 120, 15);
+
+INSERT INTO start_profile_occupations (id, start_profile_id, occupation_id, weight) VALUES
+    (1, 1, 2, 1),
+    (2, 1, 3, 1),
+    (3, 1, 4, 1),
+    (4, 1, 1, 2),
+    (5, 2, 1, 1),
+    (6, 3, 4, 1),
+    (7, 4, 2, 1),
+    (8, 4, 3, 1),
+    (9, 4, 4, 1),
+    (10, 4, 1, 2);
+
+INSERT INTO scenarios (id, name, "desc", class, short_name, start_profile_id, is_available) VALUES
+    (1, 'Tutorial', 'Placeholder scenario text.', 'SafeAsHousesTemplate', 'TUTORIAL', 1, 1),
+    (2, 'Safe as houses', 'Placeholder scenario text.', 'SafeAsHousesTemplate', 'SAFE_AS_HOUSES', 1, 1),
+    (3, 'Deadline', 'Placeholder scenario text.', 'DeadlineTemplate', 'DEADLINE', 1, 1),
+    (4, 'Roadkill', 'Placeholder scenario text.', 'RoadkillTemplate', 'ROADKILL', 4, 1),
+    (5, 'Ambush', 'Placeholder scenario text.', 'AmbushScenarioTemplate', 'AMBUSH', 3, 1);
+
+-- Shelf items: the name and description of each.
+INSERT INTO shelf_items (id, name, "desc", flag) VALUES
+    (1, 'Safe as houses note', 'Placeholder text.', 'SAFE_AS_HOUSES_NOTE'),
+    (2, 'Fortify locations', 'Placeholder text.', 'FORTIFY_LOCATIONS'),
+    (3, 'Flare', 'Placeholder text.', 'FLARE'),
+    (4, 'Deadline intro note', 'Placeholder text.', 'DEADLINE_INTRO_NOTE'),
+    (5, 'Radio frequency note', 'Placeholder text.', 'RADIO_FREQUENCY_NOTE'),
+    (6, 'Deadline radio', 'Placeholder text.', 'DEADLINE_RADIO'),
+    (7, 'Time of day note', 'Placeholder text.', 'TIME_OF_DAY_NOTE'),
+    (8, 'Day of week note', 'Placeholder text.', 'DAY_OF_WEEK_NOTE'),
+    (9, 'Street note', 'Placeholder text.', 'STREET_NOTE'),
+    (10, 'Street number note', 'Placeholder text.', 'STREET_NUMBER_NOTE'),
+    (11, 'Hour note', 'Placeholder text.', 'HOUR_NOTE'),
+    (12, 'Roadkill intro note', 'Placeholder text.', 'ROADKILL_INTRO_NOTE'),
+    (13, 'Vehicle photo', 'Placeholder text.', 'VEHICLE_PHOTO'),
+    (14, 'Vehicle location note', 'Placeholder text.', 'VEHICLE_LOCATION_NOTE'),
+    (15, 'Vehicle part tracker', 'Placeholder text.', 'VEHICLE_PART_TRACKER'),
+    (16, 'Roadmap', 'Placeholder text.', 'ROADMAP'),
+    (17, 'Key', 'Placeholder text.', 'KEY'),
+    (18, 'Battery', 'Placeholder text.', 'BATTERY'),
+    (19, 'Circuit', 'Placeholder text.', 'CIRCUIT'),
+    (20, 'Kill switch intro note', 'Placeholder text.', 'KILL_SWITCH_INTRO_NOTE'),
+    (21, 'Ambush intro note', 'Placeholder text.', 'AMBUSH_INTRO_NOTE'),
+    (22, 'Military composition note', 'Placeholder text.', 'MILITARY_COMPOSITION_NOTE'),
+    (23, 'Military route picture', 'Placeholder text.', 'MILITARY_ROUTE_PICTURE'),
+    (24, 'Spotlight note', 'Placeholder text.', 'SPOTLIGHT_NOTE'),
+    (25, 'Greenhouse note', 'Placeholder text.', 'GREENHOUSE_NOTE'),
+    (26, 'Power note', 'Placeholder text.', 'POWER_NOTE'),
+    (27, 'Night life intro note', 'Placeholder text.', 'NIGHT_LIFE_INTRO_NOTE'),
+    (28, 'Bombard map', 'Placeholder text.', 'BOMBARD_MAP'),
+    (29, 'Bombard dates', 'Placeholder text.', 'BOMBARD_DATES'),
+    (30, 'Bombard buildings', 'Placeholder text.', 'BOMBARD_BUILDINGS'),
+    (31, 'Bombard streets', 'Placeholder text.', 'BOMBARD_STREETS'),
+    (32, 'Med resource note', 'Placeholder text.', 'MED_RESOURCE_NOTE'),
+    (33, 'Ammo resource note', 'Placeholder text.', 'AMMO_RESOURCE_NOTE'),
+    (34, 'No survivors intro note', 'Placeholder text.', 'NO_SURVIVORS_INTRO_NOTE'),
+    (35, 'Kill switch location note', 'Placeholder text.', 'KILL_SWITCH_LOCATION_NOTE'),
+    (36, 'Kill switch power note', 'Placeholder text.', 'KILL_SWITCH_POWER_NOTE'),
+    (37, 'Greenhouse book', 'Placeholder text.', 'GREENHOUSE_BOOK');

@@ -1,0 +1,111 @@
+-- The content database's tables: what the template classes (DataTemplate(DataRow, Database) and its
+-- subclasses), DataManager.InitialiseData and BaseDataLoader read. Every template row has id, name
+-- and desc; flags and labels are stored as the names of the enum members they stand for.
+
+-- Time: the phases of each hour (vwPhases) and the windows and durations events refer to.
+CREATE TABLE phases (id INTEGER PRIMARY KEY, name TEXT NOT NULL, "desc" TEXT, short_name TEXT NOT NULL,
+    start_minute INTEGER NOT NULL, end_minute INTEGER NOT NULL, window_start INTEGER NOT NULL DEFAULT 0, window_end INTEGER NOT NULL DEFAULT 0);
+CREATE TABLE time_windows (id INTEGER PRIMARY KEY, name TEXT NOT NULL, "desc" TEXT, short_name TEXT NOT NULL, start_hour INTEGER NOT NULL, end_hour INTEGER NOT NULL);
+CREATE TABLE time_durations (id INTEGER PRIMARY KEY, name TEXT NOT NULL, "desc" TEXT, short_name TEXT NOT NULL, min_hours INTEGER NOT NULL, max_hours INTEGER NOT NULL);
+
+-- Language: word families (1 themed filler words, 2 road names, 3 banned words, 4 and 5 the two
+-- halves of town names), pronouns and names.
+CREATE TABLE word_themes (id INTEGER PRIMARY KEY, name TEXT NOT NULL, "desc" TEXT);
+CREATE TABLE words (id INTEGER PRIMARY KEY, theme_id INTEGER NOT NULL REFERENCES word_themes (id), word TEXT NOT NULL);
+-- gender: GenderDemographic.Flags; pronoun_type, perspective, count: the Pronouns enums, by value.
+CREATE TABLE pronouns (id INTEGER PRIMARY KEY, gender INTEGER NOT NULL, pronoun_type INTEGER NOT NULL, perspective INTEGER NOT NULL, count INTEGER NOT NULL, pronoun TEXT NOT NULL);
+CREATE TABLE first_names (id INTEGER PRIMARY KEY, name TEXT NOT NULL, gender TEXT NOT NULL, weight INTEGER NOT NULL DEFAULT 1);
+CREATE TABLE second_names (id INTEGER PRIMARY KEY, name TEXT NOT NULL, weight INTEGER NOT NULL DEFAULT 1);
+
+-- Artifacts.
+CREATE TABLE artifact_categories (id INTEGER PRIMARY KEY, name TEXT NOT NULL, "desc" TEXT, flag TEXT NOT NULL, tradeable INTEGER NOT NULL DEFAULT 0);
+CREATE TABLE artifact_category_bonuses (id INTEGER PRIMARY KEY, category_id INTEGER NOT NULL REFERENCES artifact_categories (id), bonus TEXT NOT NULL);
+CREATE TABLE components (id INTEGER PRIMARY KEY, name TEXT NOT NULL, "desc" TEXT, flag TEXT NOT NULL, category TEXT NOT NULL);
+CREATE TABLE component_consumables (id INTEGER PRIMARY KEY, component_id INTEGER NOT NULL REFERENCES components (id), consumable_id INTEGER NOT NULL REFERENCES components (id));
+-- Quality: the band (min to max) of an artifact's best final bonus, in percent.
+CREATE TABLE quality_levels (id INTEGER PRIMARY KEY, name TEXT NOT NULL, "desc" TEXT, flag TEXT NOT NULL, min INTEGER NOT NULL, max INTEGER NOT NULL);
+CREATE TABLE concealment_states (id INTEGER PRIMARY KEY, name TEXT NOT NULL, "desc" TEXT, flag TEXT NOT NULL);
+CREATE TABLE artifact_sets (id INTEGER PRIMARY KEY, name TEXT NOT NULL, "desc" TEXT, flag TEXT NOT NULL);
+CREATE TABLE artifacts (id INTEGER PRIMARY KEY, name TEXT NOT NULL, "desc" TEXT, plural_name TEXT NOT NULL, category_id INTEGER NOT NULL REFERENCES artifact_categories (id),
+    always_caps INTEGER NOT NULL DEFAULT 0, customisable INTEGER NOT NULL DEFAULT 0, photo_filename TEXT);
+CREATE TABLE artifact_components (id INTEGER PRIMARY KEY, artifact_id INTEGER NOT NULL REFERENCES artifacts (id), component_id INTEGER NOT NULL REFERENCES components (id), value INTEGER NOT NULL);
+CREATE TABLE artifact_concealments (id INTEGER PRIMARY KEY, artifact_id INTEGER NOT NULL REFERENCES artifacts (id), concealment_id INTEGER NOT NULL REFERENCES concealment_states (id), weight INTEGER NOT NULL);
+CREATE TABLE artifact_final_bonuses (id INTEGER PRIMARY KEY, artifact_id INTEGER NOT NULL REFERENCES artifacts (id), bonus TEXT NOT NULL, percent INTEGER NOT NULL);
+
+-- Places: type is PlaceTemplate.Categories; place_rules say which places each may hold.
+CREATE TABLE places (id INTEGER PRIMARY KEY, name TEXT NOT NULL, "desc" TEXT, type TEXT NOT NULL, abbreviated_name TEXT,
+    width INTEGER NOT NULL DEFAULT 0, length INTEGER NOT NULL DEFAULT 0, height INTEGER NOT NULL DEFAULT 0, child_limit_min INTEGER NOT NULL DEFAULT 0, child_limit_max INTEGER NOT NULL DEFAULT 0,
+    flag TEXT, category TEXT, photo_flag TEXT, town_map_importance INTEGER);
+CREATE TABLE place_rules (id INTEGER PRIMARY KEY, parent_id INTEGER NOT NULL REFERENCES places (id), child_id INTEGER NOT NULL REFERENCES places (id),
+    min INTEGER NOT NULL, max INTEGER NOT NULL, weight INTEGER NOT NULL);
+CREATE TABLE place_positional_biases (id INTEGER PRIMARY KEY, place_id INTEGER NOT NULL REFERENCES places (id), bias TEXT NOT NULL, weight INTEGER NOT NULL);
+-- What a location holds at the start: given artifacts, or any of a category.
+CREATE TABLE location_artifacts (id INTEGER PRIMARY KEY, location_id INTEGER NOT NULL REFERENCES places (id), artifact_id INTEGER NOT NULL REFERENCES artifacts (id),
+    min INTEGER NOT NULL, max INTEGER NOT NULL, weight INTEGER NOT NULL);
+CREATE TABLE location_artifact_categories (id INTEGER PRIMARY KEY, location_id INTEGER NOT NULL REFERENCES places (id), category TEXT NOT NULL,
+    min INTEGER NOT NULL, max INTEGER NOT NULL, weight INTEGER NOT NULL);
+
+-- People.
+CREATE TABLE demographics (id INTEGER PRIMARY KEY, name TEXT NOT NULL, "desc" TEXT, category TEXT NOT NULL, flag TEXT NOT NULL,
+    influences_portrait INTEGER NOT NULL DEFAULT 0, min_age INTEGER, max_age INTEGER);
+CREATE TABLE prejudices (id INTEGER PRIMARY KEY, name TEXT NOT NULL, "desc" TEXT, holder_id INTEGER NOT NULL REFERENCES demographics (id), target_id INTEGER NOT NULL REFERENCES demographics (id));
+CREATE TABLE occupations (id INTEGER PRIMARY KEY, name TEXT NOT NULL, "desc" TEXT, flag TEXT NOT NULL, plural_name TEXT);
+CREATE TABLE body_part_categories (id INTEGER PRIMARY KEY, name TEXT NOT NULL, "desc" TEXT, flag TEXT NOT NULL);
+CREATE TABLE body_parts (id INTEGER PRIMARY KEY, name TEXT NOT NULL, "desc" TEXT, category TEXT NOT NULL);
+CREATE TABLE severities (id INTEGER PRIMARY KEY, name TEXT NOT NULL, "desc" TEXT, flag TEXT NOT NULL, health_reduction INTEGER NOT NULL);
+CREATE TABLE injuries (id INTEGER PRIMARY KEY, name TEXT NOT NULL, "desc" TEXT, flag TEXT NOT NULL, plural_name TEXT, starting_severity TEXT NOT NULL,
+    self_healing INTEGER NOT NULL DEFAULT 0, duration_hours INTEGER, untreated_tooltip TEXT, cinematic_effect TEXT NOT NULL);
+-- What each injury may affect, how it is treated, what it may turn into and what causes it (a
+-- component of the weapon, or an antagonist).
+CREATE TABLE injury_body_parts (id INTEGER PRIMARY KEY, injury_id INTEGER NOT NULL REFERENCES injuries (id), category TEXT NOT NULL);
+CREATE TABLE injury_treatments (id INTEGER PRIMARY KEY, injury_id INTEGER NOT NULL REFERENCES injuries (id), component TEXT NOT NULL, cure_percent INTEGER NOT NULL, effect_hours INTEGER);
+CREATE TABLE injury_progressions (id INTEGER PRIMARY KEY, injury_id INTEGER NOT NULL REFERENCES injuries (id), next_injury_id INTEGER NOT NULL REFERENCES injuries (id), weight INTEGER NOT NULL);
+CREATE TABLE injury_causes (id INTEGER PRIMARY KEY, injury_id INTEGER NOT NULL REFERENCES injuries (id), component TEXT, antagonist TEXT, weight INTEGER NOT NULL);
+-- Agent templates: the survivor template is the one with is_survivor set.
+CREATE TABLE agents (id INTEGER PRIMARY KEY, name TEXT NOT NULL, "desc" TEXT, is_survivor INTEGER NOT NULL DEFAULT 0);
+CREATE TABLE vawgs (id INTEGER PRIMARY KEY, name TEXT NOT NULL, "desc" TEXT, flag TEXT NOT NULL, min INTEGER NOT NULL, max INTEGER NOT NULL);
+CREATE TABLE biases (id INTEGER PRIMARY KEY, name TEXT NOT NULL, "desc" TEXT, flag TEXT NOT NULL);
+-- Each occupation's bias for every attribute (vawg) and every order.
+CREATE TABLE occupation_vawg_biases (id INTEGER PRIMARY KEY, occupation_id INTEGER NOT NULL REFERENCES occupations (id), vawg TEXT NOT NULL, bias TEXT NOT NULL);
+CREATE TABLE occupation_order_biases (id INTEGER PRIMARY KEY, occupation_id INTEGER NOT NULL REFERENCES occupations (id), order_short_name TEXT NOT NULL, bias TEXT NOT NULL);
+
+-- Orders: one per OrderTemplate.Flags member.
+CREATE TABLE orders (id INTEGER PRIMARY KEY, name TEXT NOT NULL, "desc" TEXT, short_name TEXT NOT NULL, gerund TEXT NOT NULL,
+    residents_only INTEGER NOT NULL DEFAULT 0, reaction_order INTEGER NOT NULL DEFAULT 0, show_stars INTEGER NOT NULL DEFAULT 1,
+    vigor_weight INTEGER NOT NULL DEFAULT 0, acuity_weight INTEGER NOT NULL DEFAULT 0, wits_weight INTEGER NOT NULL DEFAULT 0, grit_weight INTEGER NOT NULL DEFAULT 0);
+CREATE TABLE order_property_bonuses (id INTEGER PRIMARY KEY, order_id INTEGER NOT NULL REFERENCES orders (id), property_short_name TEXT NOT NULL,
+    percent INTEGER NOT NULL, mandatory INTEGER NOT NULL DEFAULT 0);
+
+-- Modifiers: one per Modifier.Flags member; class names the Modifier class or its subclass.
+CREATE TABLE modifiers (id INTEGER PRIMARY KEY, name TEXT NOT NULL, "desc" TEXT, class TEXT NOT NULL DEFAULT 'Modifier', short_name TEXT NOT NULL, category_short_name TEXT,
+    duration_in_hours INTEGER NOT NULL DEFAULT 0, is_hidden INTEGER NOT NULL DEFAULT 0, is_player INTEGER NOT NULL DEFAULT 0, is_survivor INTEGER NOT NULL DEFAULT 0,
+    manual_expire INTEGER NOT NULL DEFAULT 0, hours_from_start INTEGER NOT NULL DEFAULT 0, hours_since_last_of_this INTEGER NOT NULL DEFAULT 0, hours_since_last_of_any INTEGER NOT NULL DEFAULT 0);
+CREATE TABLE modifier_vawg_adjustments (id INTEGER PRIMARY KEY, modifier_id INTEGER NOT NULL REFERENCES modifiers (id), vawg TEXT NOT NULL, adjustment INTEGER NOT NULL);
+CREATE TABLE modifier_order_adjustments (id INTEGER PRIMARY KEY, modifier_id INTEGER NOT NULL REFERENCES modifiers (id), order_short_name TEXT NOT NULL, percent INTEGER NOT NULL);
+-- What survivors fight: one per antagonist flag.
+CREATE TABLE antagonists (id INTEGER PRIMARY KEY, name TEXT NOT NULL, "desc" TEXT, short_name TEXT NOT NULL, base_challenge INTEGER NOT NULL, hits_required INTEGER NOT NULL);
+
+-- Town events: class names the BaseEventTemplate subclass; conditions and outcomes by event.
+CREATE TABLE events (id INTEGER PRIMARY KEY, name TEXT NOT NULL, "desc" TEXT, class TEXT NOT NULL, short_name TEXT NOT NULL,
+    percent_chance_included_in_game INTEGER NOT NULL DEFAULT 100, startup_run_level INTEGER NOT NULL DEFAULT 0, min_hours_since_start INTEGER NOT NULL DEFAULT 0,
+    min_hour_delay_since_last_run INTEGER NOT NULL DEFAULT 0, max_run_count INTEGER NOT NULL DEFAULT 1, hard_percent_chance INTEGER NOT NULL DEFAULT 0,
+    is_aggressive INTEGER NOT NULL DEFAULT 0, is_violent_argument INTEGER NOT NULL DEFAULT 0, photo_filename TEXT, intro_text TEXT);
+CREATE TABLE event_conditions (id INTEGER PRIMARY KEY, event_id INTEGER NOT NULL REFERENCES events (id), condition TEXT NOT NULL);
+CREATE TABLE event_outcomes (id INTEGER PRIMARY KEY, event_id INTEGER NOT NULL REFERENCES events (id), option_number INTEGER NOT NULL, outcome TEXT NOT NULL);
+
+-- Scenarios: class names the ScenarioTemplate subclass; each starts from a start profile.
+CREATE TABLE start_profiles (id INTEGER PRIMARY KEY, name TEXT NOT NULL, "desc" TEXT, short_name TEXT NOT NULL,
+    min_starting_survivors INTEGER NOT NULL, max_starting_survivors INTEGER NOT NULL, min_rels INTEGER NOT NULL, max_rels INTEGER NOT NULL,
+    hidden_survivors INTEGER NOT NULL DEFAULT 0, occupied_buildings_at_start INTEGER NOT NULL DEFAULT 0, starting_walkers_min INTEGER NOT NULL, starting_walkers_max INTEGER NOT NULL,
+    sleeper_multiplier_as_percent INTEGER NOT NULL DEFAULT 100, prejudice_chance_as_percent INTEGER NOT NULL DEFAULT 0);
+CREATE TABLE start_profile_occupations (id INTEGER PRIMARY KEY, start_profile_id INTEGER NOT NULL REFERENCES start_profiles (id), occupation_id INTEGER NOT NULL REFERENCES occupations (id), weight INTEGER NOT NULL);
+CREATE TABLE scenarios (id INTEGER PRIMARY KEY, name TEXT NOT NULL, "desc" TEXT, class TEXT NOT NULL, short_name TEXT NOT NULL,
+    start_profile_id INTEGER NOT NULL REFERENCES start_profiles (id), is_available INTEGER NOT NULL DEFAULT 1);
+CREATE TABLE shelf_items (id INTEGER PRIMARY KEY, name TEXT NOT NULL, "desc" TEXT, flag TEXT NOT NULL);
+
+-- The views BaseDataLoader reads.
+CREATE VIEW vwPhases AS SELECT * FROM phases ORDER BY start_minute;
+CREATE VIEW vwWordsByThemes AS SELECT word_themes.id AS family, word_themes.name AS theme, words.word AS word FROM words JOIN word_themes ON word_themes.id = words.theme_id;
+CREATE VIEW vwPronounTable AS SELECT gender, pronoun_type, perspective, count, pronoun FROM pronouns;
+CREATE VIEW vwFirstNames AS SELECT name, gender, weight FROM first_names;
+CREATE VIEW vwSecondNames AS SELECT name, weight FROM second_names;

@@ -1,0 +1,283 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Assets.Scripts.WorldData.Agents.Injuries;
+using Assets.Scripts.WorldData.Artifacts;
+using Assets.Scripts.WorldData.Modifiers;
+using Assets.Scripts.WorldData.Orders;
+using Assets.Scripts.WorldData.Templates;
+using Assets.Scripts.WorldData.Orders.Combat.Antagonists;
+using Assets.Scripts.WorldData.Templates.Agents;
+using Assets.Scripts.WorldData.Templates.Agents.Injuries;
+using Assets.Scripts.WorldData.Templates.Artifacts;
+using Dalrolin.Core;
+
+namespace Assets.Scripts.WorldData.Agents
+{
+    /// <summary>
+    /// Everything about an agent's current condition: life and death, injuries by body part,
+    /// needs (rest, food, hygiene), infection and timed modifiers. The personal make-up lives in
+    /// PersonalData.
+    /// </summary>
+    public class StatusData
+    {
+        /// <summary>
+        /// What an injury update did to one agent.
+        /// </summary>
+        public class InjuryUpdateResult
+        {
+            public AgentWorldData Agent { get; private set; }
+
+            public InjuryUpdateResult(AgentWorldData agent)
+            {
+                Agent = agent;
+            }
+        }
+
+        /// <summary>
+        /// Below this much rest an agent counts as exhausted.
+        /// </summary>
+        private const float ExhaustionThreshold = 0.25f;
+
+        private readonly AgentWorldData _agent;
+        private readonly AgentTemplateManager _templates;
+        private readonly List<Injury> _injuries = new List<Injury>();
+
+        public AgentModifierData Modifiers { get; private set; }
+        public Obituary Obituary { get; private set; }
+
+        /// <summary>
+        /// Needs run from 0 (none left) to 1 (fully met).
+        /// </summary>
+        public float Rest { get; set; }
+        public float Satiation { get; set; }
+        public float Hygiene { get; set; }
+        /// <summary>
+        /// How far the zombie infection has got, from 0 (none) to 1 (turning).
+        /// </summary>
+        public float InfectionProgress { get; set; }
+
+        public bool IsDead { get { return Obituary != null; } }
+        public bool IsAlive { get { return !IsDead; } }
+        public bool IsExhausted { get { return Rest < ExhaustionThreshold; } }
+
+        /// <summary>
+        /// An agent is resting while it is assigned to the rest order of its location.
+        /// </summary>
+        public bool IsResting
+        {
+            get
+            {
+                var location = _agent.Place.CurrentLocation;
+                return location != null && location.Orders.AllOrders.OfType<Orders.Rest>().Any(o => o.Assigned.Contains(_agent));
+            }
+        }
+
+        /// <summary>
+        /// Every body part, each with the injuries on it (an empty list for an unhurt part).
+        /// </summary>
+        public Dictionary<BodyPartTemplate, List<Injury>> AllBodyPartsAndInjuries
+        {
+            get { return _templates.GetBodyPartTemplates().ToDictionary(p => p, p => _injuries.Where(i => i.BodyPart == p).ToList()); }
+        }
+
+        public StatusData(AgentWorldData agent, AgentTemplateManager templates)
+        {
+            _agent = agent;
+            _templates = templates;
+            Modifiers = new AgentModifierData(agent);
+            Rest = 1f;
+            Satiation = 1f;
+            Hygiene = 1f;
+        }
+
+        #region injuries
+
+        public List<Injury> GetInjuries()
+        {
+            return _injuries.ToList();
+        }
+
+        public List<Injury> GetInjuries(InjuryTemplate.Flags flag)
+        {
+            return _injuries.Where(i => i.Template.Flag == flag).ToList();
+        }
+
+        /// <summary>
+        /// Health is whole (1) less the reduction of every injury, never below 0.
+        /// </summary>
+        public float GetHealthAsPercent()
+        {
+            return Maths.Clamp(1f - _injuries.Sum(i => i.FinalHealthReduction), 0f, 1f);
+        }
+
+        /// <summary>
+        /// True once the injuries have used up all health or one of them is at the fatal
+        /// severity. Killing is left to the caller.
+        /// </summary>
+        public bool ShouldBeDead()
+        {
+            return GetHealthAsPercent() <= 0f || _injuries.Any(i => !i.IsTreated && i.CurrentSeverity.Flag == Severity.Flags.FATAL);
+        }
+
+        public bool HasTreatableInjuries(IEnumerable<ArtifactWorldData> supplies)
+        {
+            var supplyList = supplies.ToList();
+            return _injuries.Any(i => i.TreatmentPossible(supplyList));
+        }
+
+        /// <summary>
+        /// An injury of the template on a random body part it can affect. Null when the agent is
+        /// dead, no body part fits, or (unless ignoreProtection) worn protection turns it away.
+        /// </summary>
+        public Injury CauseInjury(InjuryTemplate template, bool ignoreProtection = false)
+        {
+            var parts = _templates.GetBodyPartTemplates().Where(p => template.CanAffect(p.Category)).ToList();
+            return parts.Any() ? AddInjury(template, parts.Random(), null, ignoreProtection) : null;
+        }
+
+        /// <summary>
+        /// As above, on a body part of the given category.
+        /// </summary>
+        public Injury CauseInjury(InjuryTemplate template, BodyPartCategory category, bool ignoreProtection = false)
+        {
+            var parts = _templates.GetBodyPartTemplates().Where(p => p.Category == category).ToList();
+            return parts.Any() ? AddInjury(template, parts.Random(), null, ignoreProtection) : null;
+        }
+
+        /// <summary>
+        /// An injury of the given severity from one of the templates the cause can inflict,
+        /// picked by their weights.
+        /// </summary>
+        public Injury CauseInjury(Severity.Flags severity, ComponentTemplate.Flags cause, bool ignoreProtection = false)
+        {
+            var candidates = _templates.GetInjuries().Where(i => i.CausedBy.ContainsKey(cause)).ToList();
+            if (!candidates.Any()) return null;
+            return CauseInjury(candidates.RandomElementByWeight(i => i.CausedBy[cause]), severity, ignoreProtection);
+        }
+
+        /// <summary>
+        /// An injury of the given severity from one of the templates the antagonist can inflict,
+        /// picked by their weights.
+        /// </summary>
+        public Injury CauseInjury(Severity.Flags severity, Antagonist antagonist, bool ignoreProtection = false)
+        {
+            var candidates = _templates.GetInjuries().Where(i => i.CausedByAntagonist.ContainsKey(antagonist.Flag)).ToList();
+            if (!candidates.Any()) return null;
+            return CauseInjury(candidates.RandomElementByWeight(i => i.CausedByAntagonist[antagonist.Flag]), severity, ignoreProtection);
+        }
+
+        private Injury CauseInjury(InjuryTemplate template, Severity.Flags severity, bool ignoreProtection)
+        {
+            var parts = _templates.GetBodyPartTemplates().Where(p => template.CanAffect(p.Category)).ToList();
+            return parts.Any() ? AddInjury(template, parts.Random(), _templates.GetSeverity(severity), ignoreProtection) : null;
+        }
+
+        private Injury AddInjury(InjuryTemplate template, BodyPartTemplate part, Severity severity, bool ignoreProtection)
+        {
+            if (IsDead) return null;
+            // The best protection worn over the part is the chance that the injury is turned away.
+            if (!ignoreProtection)
+            {
+                float protection = _agent.Inventory.All
+                    .Select(a => a.Template.BodyPartAssociation.TryGetValue(part.Category, out var value) ? value : 0f)
+                    .DefaultIfEmpty(0f).Max();
+                if (Rng.Value < protection) return null;
+            }
+
+            var injury = new Injury(template, _agent, part);
+            if (severity != null) injury.CurrentSeverity = severity;
+            _injuries.Add(injury);
+            return injury;
+        }
+
+        /// <summary>
+        /// The injury has healed (by treatment or on its own).
+        /// </summary>
+        public void Cure(Injury injury)
+        {
+            _injuries.Remove(injury);
+        }
+
+        public bool RemoveInjury(Injury injury)
+        {
+            return _injuries.Remove(injury);
+        }
+
+        /// <summary>
+        /// Removes the injury only when it sits on the given body part.
+        /// </summary>
+        public bool RemoveInjury(Injury injury, BodyPartTemplate bodyPart)
+        {
+            return injury.BodyPart == bodyPart && _injuries.Remove(injury);
+        }
+
+        public void ClearInjuries()
+        {
+            _injuries.Clear();
+        }
+
+        /// <summary>
+        /// Gives back an injury from a save, unchecked, as it was saved.
+        /// </summary>
+        public void RestoreInjury(Injury injury)
+        {
+            _injuries.Add(injury);
+        }
+
+        #endregion injuries
+
+        /// <summary>
+        /// The sum of every held modifier's adjustment to the attribute.
+        /// </summary>
+        public int GetVawgModifier(Vawg.Flags flag)
+        {
+            return Modifiers.GetMods().Sum(m => m.GetVawgAdjustment(flag));
+        }
+
+        /// <summary>
+        /// Puts the agent on the rest order of its location. False when it has no location, no
+        /// rest order there, or is resting already.
+        /// </summary>
+        public bool TrySleep()
+        {
+            var location = _agent.Place.CurrentLocation;
+            if (location == null || IsResting) return false;
+            var rest = location.Orders.AllOrders.OfType<Orders.Rest>().FirstOrDefault();
+            if (rest == null) return false;
+            rest.AssignAgent(_agent);
+            return true;
+        }
+
+        public void Kill(Obituary.Flags cause)
+        {
+            Kill(new Obituary(cause, _agent));
+        }
+
+        /// <summary>
+        /// A survivor first leaves the player (and with it its orders and missions); the agent
+        /// then moves from the living to the dead of its place. Killing the dead does nothing.
+        /// </summary>
+        public void Kill(Obituary obituary)
+        {
+            if (IsDead) return;
+            if (_agent.Controller != null)
+                _agent.Controller.DeregisterSurvivor(_agent);
+
+            // The place files agents by their state when they are (de)registered, so the agent
+            // leaves the living before it dies and rejoins as dead.
+            var partition = _agent.Place.CurrentPartition;
+            if (partition != null) partition.Agents.DeregisterAgent(_agent);
+            Obituary = obituary;
+            if (partition != null) partition.Agents.RegisterAgent(_agent);
+        }
+
+        public override string ToString()
+        {
+            if (IsDead) return "DEAD: " + Obituary.Flag;
+            return "health " + GetHealthAsPercent().ToString("P0") + ", injuries " + _injuries.Count
+                + ", rest " + Rest.ToString("0.00") + ", satiation " + Satiation.ToString("0.00")
+                + ", hygiene " + Hygiene.ToString("0.00") + ", infection " + InfectionProgress.ToString("0.00");
+        }
+    }
+}
