@@ -299,7 +299,7 @@ INSERT INTO artifact_concealments (id, artifact_id, concealment_id, weight) VALU
     (19, 21, 3, 100),
     (20, 22, 3, 100);
 
--- Places: a region holding a town of houses, a church, a park, streets and the city limits; rooms in the buildings.
+-- Places: a region holding a town of houses, a church, a park and streets; rooms in the buildings.
 INSERT INTO places (id, name, "desc", type, abbreviated_name, width, length, height, child_limit_min, child_limit_max, flag, category, photo_flag, town_map_importance) VALUES
     (1, 'Region', 'A region.', 'DOMAIN', 'RGN', 1, 1, 1, 1, 1, NULL, NULL, NULL, NULL),
     (2, 'Town', 'A town.', 'SECTOR', 'TWN', 12, 12, 1, 6, 12, NULL, NULL, NULL, NULL),
@@ -307,11 +307,10 @@ INSERT INTO places (id, name, "desc", type, abbreviated_name, width, length, hei
     (4, 'Church', 'A church.', 'LOCATION', 'CHR', 2, 2, 2, 1, 2, 'CHURCH', 'BUILDING', 'CHURCH', 3),
     (5, 'Park', 'A park.', 'LOCATION', 'PRK', 1, 1, 1, 0, 0, 'NONE', 'FIELD', 'NONE', 0),
     (6, 'Street', 'A street.', 'LOCATION', 'STR', 1, 1, 1, 0, 0, 'NONE', 'ROAD', 'NONE', 0),
-    (7, 'City limits', 'A city limits.', 'LOCATION', 'CTY', 1, 1, 1, 0, 0, 'NONE', 'CITY', 'NONE', 0),
-    (8, 'Kitchen', 'A kitchen.', 'PARTITION', 'KIT', 1, 1, 1, 0, 0, NULL, NULL, NULL, NULL),
-    (9, 'Bathroom', 'A bathroom.', 'PARTITION', 'BTH', 1, 1, 1, 0, 0, NULL, NULL, NULL, NULL),
-    (10, 'Bedroom', 'A bedroom.', 'PARTITION', 'BED', 1, 1, 1, 0, 0, NULL, NULL, NULL, NULL),
-    (11, 'Hall', 'A hall.', 'PARTITION', 'HAL', 1, 1, 1, 0, 0, NULL, NULL, NULL, NULL);
+    (7, 'Kitchen', 'A kitchen.', 'PARTITION', 'KIT', 1, 1, 1, 0, 0, NULL, NULL, NULL, NULL),
+    (8, 'Bathroom', 'A bathroom.', 'PARTITION', 'BTH', 1, 1, 1, 0, 0, NULL, NULL, NULL, NULL),
+    (9, 'Bedroom', 'A bedroom.', 'PARTITION', 'BED', 1, 1, 1, 0, 0, NULL, NULL, NULL, NULL),
+    (10, 'Hall', 'A hall.', 'PARTITION', 'HAL', 1, 1, 1, 0, 0, NULL, NULL, NULL, NULL);
 
 -- Which places each place holds: min and max count, weight.
 INSERT INTO place_rules (id, parent_id, child_id, min, max, weight) VALUES
@@ -320,18 +319,17 @@ INSERT INTO place_rules (id, parent_id, child_id, min, max, weight) VALUES
     (3, 2, 4, 1, 1, 2),
     (4, 2, 5, 1, 2, 3),
     (5, 2, 6, 0, 2, 1),
-    (6, 2, 7, 0, 1, 1),
+    (6, 3, 7, 1, 1, 10),
     (7, 3, 8, 1, 1, 10),
-    (8, 3, 9, 1, 1, 10),
-    (9, 3, 10, 1, 2, 10),
-    (10, 4, 11, 1, 1, 10),
-    (11, 4, 9, 0, 1, 5);
+    (8, 3, 9, 1, 2, 10),
+    (9, 4, 10, 1, 1, 10),
+    (10, 4, 8, 0, 1, 5);
 
 INSERT INTO place_positional_biases (id, place_id, bias, weight) VALUES
     (1, 4, 'CENTRAL', 10),
     (2, 5, 'AWAY_FROM_CENTRE', 5),
     (3, 3, 'ANYWHERE', 1),
-    (4, 7, 'ANY_EDGE', 10);
+    (4, 6, 'ANY_EDGE', 5);
 
 -- What locations hold at the start.
 INSERT INTO location_artifact_categories (id, location_id, category, min, max, weight) VALUES

@@ -46,6 +46,16 @@ namespace Dalrolin.Core
             return Enum.GetName(value.GetType(), value) ?? value.ToString();
         }
 
+        /// <summary>
+        /// The declared name as a reader sees it: underscores become spaces and a name written in
+        /// capitals is shown in sentence case ("GUNSHOT_WOUND" gives "Gunshot wound", "Best" stays).
+        /// </summary>
+        public static string GetFriendlyName(this Enum value)
+        {
+            var name = GetName(value).Replace('_', ' ');
+            return name.Length > 1 && name.ToUpperInvariant() == name ? name.Substring(0, 1) + name.Substring(1).ToLowerInvariant() : name;
+        }
+
         public static List<T> GetEnumValues<T>() where T : struct, Enum
         {
             return new List<T>((T[])Enum.GetValues(typeof(T)));

@@ -720,14 +720,15 @@ namespace Assets.Scripts.Managers
 
         /// <summary>
         /// Every artifact of the town: those lying in a partition (carried ones lie in their
-        /// carrier's), those held in containers and a mission's cargo.
+        /// carrier's), those held in containers, carried and a mission's cargo.
         /// </summary>
         private static void SaveArtifacts(SQLiteConnection con, Sector sector, Dictionary<object, long> ids)
         {
             HashSet<ArtifactWorldData> saved = new HashSet<ArtifactWorldData>();
             IEnumerable<ArtifactWorldData> placed = sector.Artifacts.ArtifactsHere;
             IEnumerable<ArtifactWorldData> cargo = sector.TownMap.AllLocations.SelectMany(l => l.MissionController.MissionsHere).SelectMany(m => m.Cargo);
-            foreach (ArtifactWorldData artifact in placed.Concat(cargo).ToList())
+            IEnumerable<ArtifactWorldData> carried = sector.Players.ActivePlayer.Survivors.SelectMany(a => a.Inventory.All);
+            foreach (ArtifactWorldData artifact in placed.Concat(cargo).Concat(carried).ToList())
             {
                 SaveArtifact(con, artifact, null, ids, saved);
             }
@@ -788,7 +789,7 @@ namespace Assets.Scripts.Managers
                     "@vigor", personal.GetBaseVawg(Vawg.Flags.VIGOR), "@acuity", personal.GetBaseVawg(Vawg.Flags.ACUITY), "@wits", personal.GetBaseVawg(Vawg.Flags.WITS),
                     "@grit", personal.GetBaseVawg(Vawg.Flags.GRIT), "@rest", status.Rest, "@satiation", status.Satiation, "@hygiene", status.Hygiene, "@infection", status.InfectionProgress,
                     "@place", KnownId(ids, agent.Place.CurrentPartition), "@x", agent.Place.Position.x, "@y", agent.Place.Position.y, "@z", agent.Place.Position.z,
-                    "@survivor", agent.Controller == player, "@primary", SessionId(ids, agent.Inventory.Primary), "@secondary", SessionId(ids, agent.Inventory.Secondary),
+                    "@survivor", agent.Controller == player, "@primary", KnownId(ids, agent.Inventory.Primary), "@secondary", KnownId(ids, agent.Inventory.Secondary),
                     "@obituary", status.IsDead ? status.Obituary.Flag.ToString() : null, "@antagonist", combat != null ? combat.Antag.ToString() : null,
                     "@death", status.IsDead ? (object)status.Obituary.TimeOfDeath.Ticks : null);
                 foreach (Injury injury in status.GetInjuries())
@@ -845,9 +846,9 @@ namespace Assets.Scripts.Managers
                     }
                     if (mission != null)
                     {
-                        foreach (ArtifactWorldData artifact in mission.Cargo)
+                        foreach (ArtifactWorldData artifact in mission.Cargo.Where(a => ids.ContainsKey(a)))
                         {
-                            Execute(con, "INSERT INTO order_cargo (order_id, artifact_id) VALUES (@order, @artifact)", "@order", orderId, "@artifact", SessionId(ids, artifact));
+                            Execute(con, "INSERT INTO order_cargo (order_id, artifact_id) VALUES (@order, @artifact)", "@order", orderId, "@artifact", ids[artifact]);
                         }
                     }
                 }
@@ -1269,12 +1270,12 @@ namespace Assets.Scripts.Managers
                 ArtifactWorldData primary = LoadedArtifact(row, "primary_id");
                 if (primary != null)
                 {
-                    agent.Inventory.Assign(InventoryData.Slots.PRIMARY, primary);
+                    agent.Inventory.RestoreSlot(InventoryData.Slots.PRIMARY, primary);
                 }
                 ArtifactWorldData secondary = LoadedArtifact(row, "secondary_id");
                 if (secondary != null)
                 {
-                    agent.Inventory.Assign(InventoryData.Slots.SECONDARY, secondary);
+                    agent.Inventory.RestoreSlot(InventoryData.Slots.SECONDARY, secondary);
                 }
                 if (!row.IsNull("obituary"))
                 {

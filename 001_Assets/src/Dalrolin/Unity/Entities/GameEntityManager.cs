@@ -424,7 +424,11 @@ namespace Dalrolin.Unity.Entities
 		}
 
 		// Requires Linq
-		public static void RecycleEntities(IEnumerable<GameEntity> source, bool forceDestruction = false)
+		/// <summary>
+		/// With <paramref name="eraseDependencies"/> a source collection that can be changed is
+		/// emptied afterwards, so nothing keeps referring to the recycled entities.
+		/// </summary>
+		public static void RecycleEntities(IEnumerable<GameEntity> source, bool forceDestruction = false, bool eraseDependencies = true)
 		{
 			// Copying first lets the source be a live entity set that RecycleEntity modifies
 			// during the loop.
@@ -433,16 +437,27 @@ namespace Dalrolin.Unity.Entities
 				for (int i = 0; i < list.Count; i++)
 					RecycleEntity(list[i], forceDestruction);
 			}
+			EraseDependencies(source, eraseDependencies);
 		}
 
 
 		// Requires Linq
-		public static void RecycleEntities<TEntity>(IEnumerable<TEntity> source, bool forceDestruction = false) where TEntity : GameEntity
+		public static void RecycleEntities<TEntity>(IEnumerable<TEntity> source, bool forceDestruction = false, bool eraseDependencies = true) where TEntity : GameEntity
 		{
 			using (var list = source.ToPooledList())
 			{
 				for (int i = 0; i < list.Count; i++)
 					RecycleEntity(list[i], forceDestruction);
+			}
+			EraseDependencies(source, eraseDependencies);
+		}
+
+		private static void EraseDependencies<TEntity>(IEnumerable<TEntity> source, bool eraseDependencies)
+		{
+			var collection = source as ICollection<TEntity>;
+			if (eraseDependencies && collection != null && !collection.IsReadOnly)
+			{
+				collection.Clear();
 			}
 		}
 
@@ -460,11 +475,11 @@ namespace Dalrolin.Unity.Entities
 		}
 
 
-		public static T GetNewGameEntityForWorld<T>(Transform parent = null, Vector3 position = default(Vector3), string subTypeName = null) where T : GameEntity
+		public static T GetNewGameEntityForWorld<T>(Transform parent = null, Vector3 localPosition = default(Vector3), string subTypeName = null) where T : GameEntity
 		{
-			return (T)(object)GetNewGameEntityForWorld(typeof(T), parent, position, subTypeName);
+			return (T)(object)GetNewGameEntityForWorld(typeof(T), parent, localPosition, subTypeName);
 		}
-		public static GameEntity GetNewGameEntityForWorld(Type entityType, Transform parent, Vector3 position = default(Vector3), string subTypeName = null)
+		public static GameEntity GetNewGameEntityForWorld(Type entityType, Transform parent, Vector3 localPosition = default(Vector3), string subTypeName = null)
 		{
 			string hierarchyName, prefabName;
 			GenerateInternalNames(entityType, subTypeName, out hierarchyName, out prefabName);
@@ -488,7 +503,7 @@ namespace Dalrolin.Unity.Entities
 				entity.transform.SetParent(parent);
 				// Reuse sets local position, while fresh creation sets world position. The same
 				// argument places the two paths differently when a parent has an offset.
-				entity.transform.localPosition = position;
+				entity.transform.localPosition = localPosition;
 
 				InitialisePrivateMethodCallersForGameEntity();
 				callPrivateReuseMethod(entity);
@@ -541,7 +556,7 @@ namespace Dalrolin.Unity.Entities
 
 			newEntityObject.name = hierarchyName;
 			newEntityObject.transform.SetParent(parent);
-			newEntityObject.transform.position = position;
+			newEntityObject.transform.position = localPosition;
 
 			// RegisterGameEntity important since can occur in logic executed in Awake/OnEnable
 			RegisterGameEntity(newEntity);

@@ -386,9 +386,9 @@ namespace Dalrolin.Unity.GameStates
         /// Change the game state. Do not call every frame. Setting the state to itself does nothing.
         /// </summary>
         /// <param name="gameStateType">Type of the GameState representing the new state.</param>
-        /// <param name="persistCurrentState">Should the currently running state persist on the stack, or should it be removed?</param>
+        /// <param name="preserveActiveGameState">Should the currently running state persist on the stack, or should it be removed?</param>
         /// <param name="keepCurrentStateActive">Should the currently running state remain active? If false the GameObject for the state is disabled.</param>
-        public static bool SetGameState(Type gameStateType, bool persistCurrentState = false, bool keepCurrentStateActive = false)
+        public static bool SetGameState(Type gameStateType, bool preserveActiveGameState = false, bool keepCurrentStateActive = false)
         {
             // Pushing the type that is already on top is rejected before the type is validated.
             if (GetActiveGameStateType() == gameStateType)
@@ -414,15 +414,15 @@ namespace Dalrolin.Unity.GameStates
                 OnGameStateInitialisation(cachedGameState);
             }
 
-            return Instance.PushState(cachedGameState, persistCurrentState, keepCurrentStateActive);
+            return Instance.PushState(cachedGameState, preserveActiveGameState, keepCurrentStateActive);
         }
 
         /// <summary>
         /// Change the game state. Do not call every frame.
         /// </summary>
-        public static bool SetGameState<T>(bool persistCurrentState = false, bool keepCurrentStateActive = false) where T : GameState
+        public static bool SetGameState<T>(bool preserveActiveGameState = false, bool keepCurrentStateActive = false) where T : GameState
         {
-            return SetGameState(typeof(T), persistCurrentState, keepCurrentStateActive);
+            return SetGameState(typeof(T), preserveActiveGameState, keepCurrentStateActive);
         }
 
         /// <summary>
@@ -567,7 +567,8 @@ namespace Dalrolin.Unity.GameStates
         /// <summary>
         /// Go back to the next gamestate in the stack and remove the top one. Useful for popup dialogs kept in the same scene.
         /// </summary>
-        public static void BackUpGameState(bool parent = false, bool raiseReactivationEvent = true)
+        /// <param name="preserveActiveGameState">Should the removed state's root object stay active?</param>
+        public static void BackUpGameState(bool parent = false, bool raiseReactivationEvent = true, bool preserveActiveGameState = false)
         {
             if (Instance.gameStates.Count == 0)
             {
@@ -581,7 +582,7 @@ namespace Dalrolin.Unity.GameStates
                     "\nThis is usually a mistake if done outside of abandon game / restart game, so flagging as soft error.", Debugging.MessageTypes.Warning);
             }
 
-            Instance.PopState(parent, false, raiseReactivationEvent);
+            Instance.PopState(parent, preserveActiveGameState, raiseReactivationEvent);
         }
 
         /// <summary>

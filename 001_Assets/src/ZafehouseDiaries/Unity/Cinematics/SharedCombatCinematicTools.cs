@@ -16,7 +16,7 @@ namespace ZafehouseDiaries.Unity.Cinematics
         public static void UpdateAgentRooms(
             Dictionary<AgentWorldData, Partition> currentAgentRooms,
             Dictionary<Partition, HashSet<AgentWorldData>> newRoomData,
-            HashSet<Partition> fightRooms)
+            HashSet<Partition> fightRooms = null)
         {
             foreach (var kvp in newRoomData)
             {

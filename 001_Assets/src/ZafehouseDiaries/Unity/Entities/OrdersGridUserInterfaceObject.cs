@@ -690,7 +690,7 @@ namespace ZafehouseDiaries.Unity.Entities
                         var nameLc = "somewhere";
                         // Neighbours with no flag are named by their address, and flagged ones by
                         // their lowercase name.
-                        if (border.Value.Flag == Location.Flags.NONE)
+                        if (border.Value.Flag == Assets.Scripts.WorldData.Templates.Places.LocationTemplate.Flags.NONE)
                             nameLc = border.Value.Address;
                         else
                             nameLc = "the " + border.Value.Name.ToLower();

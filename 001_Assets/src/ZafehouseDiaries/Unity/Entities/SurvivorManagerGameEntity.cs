@@ -423,7 +423,7 @@ namespace ZafehouseDiaries.Unity.Entities
                 foreach (var survivor in DomainGameEntity.CurrentModel.Player.Survivors.Where(x => restingSurvivors.Contains(x) && !x.Status.IsResting).Consume())
                 {
                     Location currLoc = survivor.Place.CurrentLocation;
-                    if (currLoc != null && currLoc.Category == Location.Categories.CITY
+                    if (currLoc != null && currLoc.Category == Location.Categories.BUILDING
                         && !currLoc.Orders.AllOrders.Any(x => x.Assigned.Contains(survivor), true)
                         && !currLoc.MissionController.MissionsHere.Any(x => x.Assigned.Contains(survivor), true))
                     {

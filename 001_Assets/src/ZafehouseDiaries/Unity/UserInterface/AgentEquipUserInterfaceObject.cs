@@ -203,7 +203,7 @@ namespace ZafehouseDiaries.Unity.UserInterface
           return false;
         }
         // Exclude settlements, only primary locations can be equipped at.
-        if (agent.Place.CurrentLocation.Category != Location.Categories.Primary) {
+        if (agent.Place.CurrentLocation.Category != Location.Categories.BUILDING) {
           return false;
         }
         // An assigned mission whose status is not None means the survivor is between locations, so

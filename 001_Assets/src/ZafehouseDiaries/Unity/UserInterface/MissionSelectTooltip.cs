@@ -1,4 +1,3 @@
-using Assets.GameEnums;
 using Assets.Scripts.WorldData.Orders;
 using Assets.Scripts.WorldData.Orders.Missions;
 using Dalrolin.Collections.Generic;

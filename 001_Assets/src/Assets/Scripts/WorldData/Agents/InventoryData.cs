@@ -106,6 +106,14 @@ namespace Assets.Scripts.WorldData.Agents
         }
 
         /// <summary>
+        /// Puts an item from a save back in its slot as it was; it stays where it lies.
+        /// </summary>
+        public void RestoreSlot(Slots slot, ArtifactWorldData artifact)
+        {
+            _slots[slot].Add(artifact);
+        }
+
+        /// <summary>
         /// A slot only accepts items with at least one of these final bonuses. CARGO has no entry,
         /// so passing it to FilterItemsForSlot throws KeyNotFoundException.
         /// </summary>

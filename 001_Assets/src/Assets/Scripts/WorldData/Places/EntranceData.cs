@@ -73,7 +73,7 @@ namespace Assets.Scripts.WorldData.Places {
         }
 
         public void SetAllToSecurityLevel(Entrance.Statuses status) {
-            OuterEntrances.ForEach(x => x.SetToStrength(status));
+            OuterEntrances.ToList().ForEach(x => x.SetToStrength(status));
         }
 
         /// <summary>

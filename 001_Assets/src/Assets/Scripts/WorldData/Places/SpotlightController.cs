@@ -11,6 +11,7 @@ using Assets.Scripts.WorldData.Player.Diary;
 using static Assets.Scripts.WorldData.Player.Diary.Categories.CinematicData;
 using Assets.Scripts.WorldData.Player.Diary.Categories;
 using Assets.Scripts.Extensions;
+using Dalrolin.Core;
 using Dalrolin.Unity.Entities;
 
 namespace Assets.Scripts.WorldData.Places

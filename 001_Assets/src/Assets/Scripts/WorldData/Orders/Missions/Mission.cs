@@ -240,6 +240,24 @@ namespace Assets.Scripts.WorldData.Orders.Missions
             _status = Statuses.None;
         }
 
+        /// <summary>
+        /// Puts a mission from a save back where it was on its way; its survivors are already in
+        /// place, so none is moved.
+        /// </summary>
+        public void RestoreTravel(Statuses status, Location location, bool isReturning, List<Location> route, Directions startBorder, int stumbles, DateTime? lastExecution)
+        {
+            Controller.DeregisterMission(this);
+            Controller = location.MissionController;
+            Controller.RegisterMission(this);
+            Location = location;
+            _status = status;
+            IsReturning = isReturning;
+            _route = route;
+            _startBorder = startBorder;
+            _stumbles = stumbles;
+            _lastExecution = lastExecution;
+        }
+
         public abstract string GetRiskText();
 
         /// <summary>

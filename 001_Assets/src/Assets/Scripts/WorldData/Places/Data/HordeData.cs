@@ -5,6 +5,7 @@ using System.Text;
 
 using Assets.Scripts.Utilities;
 
+using Dalrolin.Core;
 using Dalrolin.Data;
 using Dalrolin.Unity;
 
