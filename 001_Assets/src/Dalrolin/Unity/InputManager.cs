@@ -90,7 +90,7 @@ namespace Dalrolin.Unity
             IEnumerable<KeyCode> bound = bindings.TryGetValue(input, out keys) ? keys : (IEnumerable<KeyCode>)defaultBindings[input];
             foreach (var key in bound)
             {
-                if (Input.GetKeyDown(key))
+                if (UnityEngine.Input.GetKeyDown(key))
                 {
                     return true;
                 }

@@ -414,7 +414,7 @@ namespace ZafehouseDiaries.GameStates
             scen.ConfigureCustomConditions(domain);
             scen.GenerateShelfItems(sec.Players.ActivePlayer.Shelf);
 
-            sec.Zombies.AddSleepers(scen.Startup.StartingSleepersMultiplier, addWalkers: true, noStrictlyFar: false);
+            sec.Zombies.AddSleepers(scen.Startup.StartingSleepersMultiplier);
             sec.Zombies.TryAddWalkers(scen.Startup.StartingWalkers);
             sec.Zombies.TryScatterWalkers(scen.Startup.StartingWalkers);
 

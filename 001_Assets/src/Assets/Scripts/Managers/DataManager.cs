@@ -464,7 +464,9 @@ namespace Assets.Scripts.Managers
             "CREATE TABLE rumours (agent_id INTEGER, type TEXT, text TEXT, time INTEGER)",
             "CREATE TABLE relationships (agent_id INTEGER, other_id INTEGER, score INTEGER)",
             "CREATE TABLE hidden_survivors (location_id INTEGER, count INTEGER)",
-            "CREATE TABLE orders (id INTEGER, location_id INTEGER, flag TEXT, destination_id INTEGER, risk TEXT)",
+            "CREATE TABLE orders (id INTEGER, location_id INTEGER, flag TEXT, origin_id INTEGER, destination_id INTEGER, risk TEXT, status TEXT, is_returning INTEGER, start_border TEXT, " +
+                "stumbles INTEGER, speed_counter INTEGER, last_execution INTEGER)",
+            "CREATE TABLE order_route (order_id INTEGER, position INTEGER, location_id INTEGER)",
             "CREATE TABLE order_settings (order_id INTEGER, key INTEGER, value TEXT)",
             "CREATE TABLE order_agents (order_id INTEGER, agent_id INTEGER)",
             "CREATE TABLE order_cargo (order_id INTEGER, artifact_id INTEGER)",
@@ -539,14 +541,13 @@ namespace Assets.Scripts.Managers
             using (Database db = OpenSessionDatabase())
             {
                 SQLiteConnection con = db.Connection;
-                bool complete = db.DatabaseSummary.Tables.ContainsKey("session") && Rows(db, "session").Any();
-                if (backupExisting && complete)
+                if (backupExisting && Rows(db, "session").Any())
                 {
                     File.Copy(SessionPath, SessionPath + ".bak", true);
                 }
                 using (SQLiteTransaction transaction = con.BeginTransaction())
                 {
-                    Execute(con, SessionSchema[0].Replace("CREATE TABLE", "CREATE TABLE IF NOT EXISTS"));
+                    Execute(con, "CREATE TABLE IF NOT EXISTS session (key TEXT PRIMARY KEY, value TEXT)");
                     Execute(con, "DELETE FROM session");
                     foreach (KeyValuePair<string, string> pair in data)
                     {
@@ -833,9 +834,13 @@ namespace Assets.Scripts.Managers
                 {
                     orderId++;
                     Mission mission = order as Mission;
-                    Execute(con, "INSERT INTO orders (id, location_id, flag, destination_id, risk) VALUES (@id, @location, @flag, @destination, @risk)",
-                        "@id", orderId, "@location", ids[location], "@flag", order.Template.Flag.ToString(),
-                        "@destination", mission != null ? KnownId(ids, mission.Destination) : null, "@risk", mission != null ? mission.RiskAversion.ToString() : null);
+                    Execute(con, "INSERT INTO orders (id, location_id, flag, origin_id, destination_id, risk, status, is_returning, start_border, stumbles, speed_counter, last_execution) " +
+                        "VALUES (@id, @location, @flag, @origin, @destination, @risk, @status, @returning, @border, @stumbles, @speed, @execution)",
+                        "@id", orderId, "@location", ids[location], "@flag", order.Template.Flag.ToString(), "@origin", mission != null ? KnownId(ids, mission.Origin) : null,
+                        "@destination", mission != null ? KnownId(ids, mission.Destination) : null, "@risk", mission != null ? mission.RiskAversion.ToString() : null,
+                        "@status", mission != null ? mission.Status.ToString() : null, "@returning", mission != null && mission.IsReturning,
+                        "@border", mission != null ? mission.StartBorder.ToString() : null, "@stumbles", mission != null ? (object)mission.Stumbles : null,
+                        "@speed", mission != null ? (object)mission.SpeedCounter : null, "@execution", mission != null ? Ticks(mission.LastExecution) : null);
                     foreach (KeyValuePair<int, string> setting in order.GetOptionSettings())
                     {
                         Execute(con, "INSERT INTO order_settings (order_id, key, value) VALUES (@order, @key, @value)", "@order", orderId, "@key", setting.Key, "@value", setting.Value);
@@ -846,6 +851,10 @@ namespace Assets.Scripts.Managers
                     }
                     if (mission != null)
                     {
+                        for (int i = 0; i < mission.Route.Count; i++)
+                        {
+                            Execute(con, "INSERT INTO order_route (order_id, position, location_id) VALUES (@order, @position, @location)", "@order", orderId, "@position", i, "@location", ids[mission.Route[i]]);
+                        }
                         foreach (ArtifactWorldData artifact in mission.Cargo.Where(a => ids.ContainsKey(a)))
                         {
                             Execute(con, "INSERT INTO order_cargo (order_id, artifact_id) VALUES (@order, @artifact)", "@order", orderId, "@artifact", ids[artifact]);
@@ -1329,6 +1338,7 @@ namespace Assets.Scripts.Managers
             List<DataRow> settings = LoadRows("order_settings").ToList();
             List<DataRow> agents = LoadRows("order_agents").ToList();
             List<DataRow> cargo = LoadRows("order_cargo").ToList();
+            List<DataRow> routes = LoadRows("order_route").ToList();
             foreach (DataRow row in LoadRows("orders").OrderBy(r => r.GetInt32("id")))
             {
                 int id = row.GetInt32("id");
@@ -1338,8 +1348,13 @@ namespace Assets.Scripts.Managers
                 Mission mission = null;
                 if (!row.IsNull("destination_id"))
                 {
-                    order = mission = location.MissionController.CreateMission(flag, (Location)LoadedPlace(row, "destination_id"), true);
+                    Location origin = (Location)LoadedPlace(row, "origin_id");
+                    order = mission = origin.MissionController.CreateMission(flag, (Location)LoadedPlace(row, "destination_id"), true);
                     mission.RiskAversion = GetFlag<Mission.RiskAversions>(row, "risk");
+                    mission.SpeedCounter = row.GetInt32("speed_counter");
+                    List<Location> route = routes.Where(r => r.GetInt32("order_id") == id).OrderBy(r => r.GetInt32("position")).Select(r => (Location)LoadedPlace(r, "location_id")).ToList();
+                    mission.RestoreTravel(GetFlag<Mission.Statuses>(row, "status"), location, row.GetBool("is_returning"), route, GetFlag<Dalrolin.Data.BoxSpatial.Directions>(row, "start_border"),
+                        row.GetInt32("stumbles"), GetTime(row, "last_execution"));
                 }
                 else
                 {

@@ -428,7 +428,7 @@ namespace Dalrolin.Unity.Entities
 		/// With <paramref name="eraseDependencies"/> a source collection that can be changed is
 		/// emptied afterwards, so nothing keeps referring to the recycled entities.
 		/// </summary>
-		public static void RecycleEntities(IEnumerable<GameEntity> source, bool forceDestruction = false, bool eraseDependencies = true)
+		public static void RecycleEntities(IEnumerable<GameEntity> source, bool forceDestruction = false, bool eraseDependencies = false)
 		{
 			// Copying first lets the source be a live entity set that RecycleEntity modifies
 			// during the loop.
@@ -442,7 +442,7 @@ namespace Dalrolin.Unity.Entities
 
 
 		// Requires Linq
-		public static void RecycleEntities<TEntity>(IEnumerable<TEntity> source, bool forceDestruction = false, bool eraseDependencies = true) where TEntity : GameEntity
+		public static void RecycleEntities<TEntity>(IEnumerable<TEntity> source, bool forceDestruction = false, bool eraseDependencies = false) where TEntity : GameEntity
 		{
 			using (var list = source.ToPooledList())
 			{

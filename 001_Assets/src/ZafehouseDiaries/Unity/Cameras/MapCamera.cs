@@ -23,6 +23,13 @@ namespace ZafehouseDiaries.Unity.Cameras
         private Transform mapAnchor;
 
         private Camera snapshotCamera;
+
+        /// <summary>
+        /// Layers a snapshot can leave out, and the layers of the agent tokens, which a snapshot
+        /// can keep while leaving the rest out.
+        /// </summary>
+        [SerializeField]
+        private LayerMask blackListedObjectLayers, agentLayers;
         /// <summary>
         /// Captured in Start. ResetCamera restores the zoom, and ZoomOnLocation keeps the camera
         /// this far back along its forward axis.
@@ -77,7 +84,7 @@ namespace ZafehouseDiaries.Unity.Cameras
         /// Renders now, but the pixels are read later inside the WorldCamera render-image callback.
         /// The temporary texture is released there, and onComplete receives the result only then.
         /// </summary>
-        public void TakeLocationMapSnapshotAsync(Action<Texture2D> onComplete, LocationWorldControl location, bool transparent, bool squareAspect, Assets.Scripts.WorldData.Player.Diary.Categories.Entry configureFromEntry = null, DiaryEntryUserInterfaceObject.LocationSnapshotReconstructionData reconData = null, int resolution = 1024, bool roomNames = false, bool isFloorPlanSnap = false)
+        public void TakeLocationMapSnapshotAsync(Action<Texture2D> onComplete, LocationWorldControl location, bool transparent = false, bool squareAspect = false, Assets.Scripts.WorldData.Player.Diary.Categories.Entry configureFromEntry = null, DiaryEntryUserInterfaceObject.LocationSnapshotReconstructionData reconData = null, int resolution = 1024, bool roomNames = false, bool isFloorPlanSnap = false, bool useBlackListedObjectLayers = false, bool whiteListAgentsAndBlackListOthers = false)
         {
             // Only affects square snapshots. Non-square sizes come from half the map camera's
             // target texture, which must not be null here.
@@ -143,10 +150,19 @@ namespace ZafehouseDiaries.Unity.Cameras
             location.ShowInternals();
             location.ConfigureFromEntry(configureFromEntry, reconData);
             
+            // Black-listed layers are left out for this render only; agent layers stay in when
+            // white-listed.
+            var cullingMask = snapshotCamera.cullingMask;
+            if (useBlackListedObjectLayers || whiteListAgentsAndBlackListOthers)
+                snapshotCamera.cullingMask &= ~blackListedObjectLayers;
+            if (whiteListAgentsAndBlackListOthers)
+                snapshotCamera.cullingMask |= agentLayers;
+
             // The camera is enabled only for the duration of this one Render call.
             snapshotCamera.enabled = true;
             snapshotCamera.Render();
             snapshotCamera.enabled = false;
+            snapshotCamera.cullingMask = cullingMask;
 
             // Entry configuration is undone only when an entry or reconstruction data was
             // supplied.

@@ -526,13 +526,13 @@ namespace ZafehouseDiaries.Unity.Directors
             }
 
             /// <summary>
-            /// Plays the weapon's sounds <paramref name="count"/> times, one after another; a
+            /// Plays the sounds of the weapon <paramref name="type"/> <paramref name="count"/> times, one after another; a
             /// survivor without a weapon, or one dying, is heard fighting bare-handed.
             /// </summary>
-            public static void PlayCombatSoundsForAgent(AgentWorldData agent, ArtifactWorldData weapon, int count)
+            public static void PlayCombatSoundsForAgent(AgentWorldData agent, ArtifactWorldData type, int count)
             {
-                var sounds = weapon != null && weapon.Template.WeaponSounds.Count > 0
-                    ? weapon.Template.WeaponSounds.Select(x => x.ToString()).ToList()
+                var sounds = type != null && type.Template.WeaponSounds.Count > 0
+                    ? type.Template.WeaponSounds.Select(x => x.ToString()).ToList()
                     : new List<string> { "Melee" };
 
                 var start = Mathf.Max(Time.time, weaponSoundsEndTime);

@@ -262,7 +262,7 @@ namespace ZafehouseDiaries.Unity.Directors
 		public static void ConfigureForEpilogue( Assets.Scripts.WorldData.Templates.Places.EndingEvents.EndingEventTemplate.EndingTypes endType )
 		{
 			// Any weather other than Clear counts as rain for the dimming.
-			bool raining = DomainGameEntity.CurrentModel.ActiveSector.Weather.Currentweather != Assets.Scripts.WorldData.Templates.Places.EnvironmentOptions.WeatherTypes.Clear;
+			bool raining = DomainGameEntity.CurrentModel.ActiveSector.Weather.Currentweather != Assets.Scripts.WorldData.Places.Data.WeatherData.Categories.CLEAR;
 			switch( endType )
 			{
 			case Assets.Scripts.WorldData.Templates.Places.EndingEvents.EndingEventTemplate.EndingTypes.WIN:

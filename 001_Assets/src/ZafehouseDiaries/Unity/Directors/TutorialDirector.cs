@@ -1280,11 +1280,11 @@ namespace ZafehouseDiaries.Unity.Directors
         /// </summary>
         /// <typeparam name="TTutorial">The type of tutorial to configure to show when triggered.</typeparam>
         /// <param name="force">Optional boolean value to ignore <see cref="IsTutorialEnabled"/> status.</param>
-        public static void TriggerTutorial<TTutorial>(bool force = false) where TTutorial : Tutorial, new()
+        public static void TriggerTutorial<TTutorial>(bool forceLock = false) where TTutorial : Tutorial, new()
         {
-            // force skips every gate, including scenario, domain and completed checks. A forced
+            // forceLock skips every gate, including scenario, domain and completed checks. A forced
             // tutorial is not added to completedTutorials and can show again.
-            if (!force)
+            if (!forceLock)
             {
                 if (IsTutorialEnabled == TutorialEnableStates.Disabled)
                 {

@@ -22,6 +22,7 @@ using Dalrolin.Unity.UserInterface;
 using UnityEngine;
 using ZafehouseDiaries.GameStates;
 using ZafehouseDiaries.Unity.UserInterface;
+using ZafehouseDiaries.Unity.Cameras;
 using ZafehouseDiaries.Unity.Directors;
 using Assets.Scripts.WorldData.Agents.Injuries;
 

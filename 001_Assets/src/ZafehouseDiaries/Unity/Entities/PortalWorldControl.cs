@@ -296,7 +296,7 @@ namespace ZafehouseDiaries.Unity.Entities
         }
         HashSet<Sequence> runningTweens = new HashSet<Sequence>();
         public bool IsAnimating => runningTweens.Count > 0;
-        public void PlayAttackAnimation(float durationMod = 1) {
+        public void PlayAttackAnimation(float durationMod = 1, float vibration = 10) {
             Image attackArrow = attackArrows.Where(x => x.enabled == false).Random();
             if (attackArrow == null) {
                 return;
@@ -323,7 +323,7 @@ namespace ZafehouseDiaries.Unity.Entities
             animTime *= durationMod;
             arrowTween.Append(attackArrow.DOFade(1, 0.75f * animTime))
                 .Join(attackArrow.rectTransform.DOAnchorPos(towardsEntrance, 0.75f * animTime))
-                .Append(rectTransform.DOShakeAnchorPos(0.2f, 0.05f, randomness: 90))
+                .Append(rectTransform.DOShakeAnchorPos(0.2f, 0.05f, (int)vibration, randomness: 90))
                 .Append(attackArrow.DOFade(0, 0.5f * animTime))
                 .Join(attackArrow.rectTransform.DOAnchorPos(startArrowPosition, 0.5f * animTime))
                 .SetEase(Ease.OutBack)

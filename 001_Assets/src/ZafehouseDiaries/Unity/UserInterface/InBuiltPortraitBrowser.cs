@@ -329,8 +329,8 @@ namespace ZafehouseDiaries.Unity.UserInterface
                 PortraitDirector.GetPortraits(
                     attributes,
                     false,
-                    noUids: true,
-                    addToList: cachedPortraitResults);
+                    includeBuiltIn: true,
+                    results: cachedPortraitResults);
             }
         }
         

@@ -8,6 +8,7 @@ using Dalrolin.Unity.UserInterface;
 
 using DG.Tweening;
 
+using ZafehouseDiaries.Unity.Cameras;
 using ZafehouseDiaries.Unity.Directors;
 
 namespace ZafehouseDiaries.Unity.UserInterface

@@ -47,7 +47,12 @@ namespace Assets.Scripts.WorldData.Orders.Combat
         /// </summary>
         public Dictionary<AgentWorldData, Dictionary<ArtifactWorldData, int>> WeaponUses { get; private set; }
         public Dictionary<AgentWorldData, List<Injury>> Injuries { get; private set; }
-        public Dictionary<AgentWorldData, Obituary> Deaths { get; private set; }
+
+        /// <summary>
+        /// The survivors killed, each with the wounds it took to bring them down (the cinematics
+        /// play that many combat sounds, up to three).
+        /// </summary>
+        public Dictionary<AgentWorldData, int> Deaths { get; private set; }
 
         /// <summary>
         /// Every weapon's strikes in the fight, for the sounds of its cinematic.
@@ -74,7 +79,7 @@ namespace Assets.Scripts.WorldData.Orders.Combat
             Kills = new Dictionary<AgentWorldData, Dictionary<ArtifactWorldData, int>>();
             WeaponUses = new Dictionary<AgentWorldData, Dictionary<ArtifactWorldData, int>>();
             Injuries = new Dictionary<AgentWorldData, List<Injury>>();
-            Deaths = new Dictionary<AgentWorldData, Obituary>();
+            Deaths = new Dictionary<AgentWorldData, int>();
         }
 
         /// <summary>
@@ -179,7 +184,7 @@ namespace Assets.Scripts.WorldData.Orders.Combat
             {
                 var obituary = new CombatObituary(Antag.Flag, Obituary.Flags.COMBAT, target);
                 target.Status.Kill(obituary);
-                Deaths.Add(target, obituary);
+                Deaths.Add(target, Injuries[target].Count);
             }
         }
 

@@ -85,6 +85,8 @@ namespace Assets.Scripts.WorldData.Orders.Missions
         /// </summary>
         public int SpeedCounter { get; set; }
         public int MaxSpeedCounter { get { return _movesThisPhase; } }
+        public int Stumbles { get { return _stumbles; } }
+        public DateTime? LastExecution { get { return _lastExecution; } }
 
         public Statuses Status { get { return _status; } }
 

@@ -222,6 +222,11 @@ namespace Assets.Scripts.WorldData.Places.Data
             }
         }
         
+        public void TryAddWalkers(MinMaxInt minMax)
+        {
+            TryAddWalkers(minMax, Preferences.BiasLowDensity);
+        }
+
         public void TryAddWalkers(MinMaxInt minMax, bool biasLowDensity)
         {
             TryAddWalkers(minMax.Min, minMax.Max, biasLowDensity);
