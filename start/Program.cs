@@ -26,13 +26,15 @@ public static class Program
         if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("GAME_RESOURCES_PATH")))
             Environment.SetEnvironmentVariable("GAME_RESOURCES_PATH", DefaultResourcesPath());
 
-        // The scene's root object holds the singletons that nothing creates in code; GameStateManager
-        // comes last, as its Awake pushes StartupGameState by name and that state reaches the others.
+        // The scene's root object holds the framework's singletons; GameStateManager comes last, as
+        // its Awake pushes StartupGameState by name and that state reaches the others.
         var root = new GameObject("Game");
+        root.SetActive(false);
         root.AddComponent<Game>();
         root.AddComponent<Events>();
         root.AddComponent<TimeManager>();
         root.AddComponent<GameStateManager>();
+        Scene.Build(root);
 
         var ran = EngineHost.Run(frames);
         Console.WriteLine("Ran " + ran + " frame(s); active game state: " + GameStateManager.GetActiveGameState());

@@ -443,7 +443,7 @@ namespace Assets.Scripts.Managers
         {
             "CREATE TABLE session (key TEXT PRIMARY KEY, value TEXT)",
             "CREATE TABLE sector (id INTEGER, scenario TEXT, town_name TEXT, seed INTEGER, custom_group_id INTEGER, start_time INTEGER, end_time INTEGER, game_time INTEGER, " +
-                "town_centre_x INTEGER, town_centre_y INTEGER, address_horizontal INTEGER, address_vertical INTEGER, survivors_in_town INTEGER, generator_id INTEGER)",
+                "town_centre_x INTEGER, town_centre_y INTEGER, address_horizontal INTEGER, address_vertical INTEGER, survivors_in_town INTEGER, generator_id INTEGER, weather TEXT)",
             "CREATE TABLE difficulty (option TEXT, state TEXT)",
             "CREATE TABLE places (id INTEGER PRIMARY KEY, parent_id INTEGER, kind TEXT, template_id INTEGER, x REAL, y REAL, width REAL, length REAL, height REAL, knowledge REAL, " +
                 "knowledge_time INTEGER, accessibility TEXT, visit_state TEXT, portrait TEXT, on_grid INTEGER, power_broken INTEGER, noise REAL, silent INTEGER, last_breach INTEGER, " +
@@ -462,6 +462,7 @@ namespace Assets.Scripts.Managers
                 "hygiene REAL, infection REAL, place_id INTEGER, x REAL, y REAL, z REAL, survivor INTEGER, primary_id INTEGER, secondary_id INTEGER, obituary TEXT, antagonist TEXT, death_time INTEGER)",
             "CREATE TABLE injuries (agent_id INTEGER, template_id INTEGER, body_part_id INTEGER, start_time INTEGER, severity TEXT, treatment INTEGER, treatment_time INTEGER, self_healed INTEGER)",
             "CREATE TABLE rumours (agent_id INTEGER, type TEXT, text TEXT, time INTEGER)",
+            "CREATE TABLE modifiers (agent_id INTEGER, flag TEXT, start_time INTEGER)",
             "CREATE TABLE relationships (agent_id INTEGER, other_id INTEGER, score INTEGER)",
             "CREATE TABLE hidden_survivors (location_id INTEGER, count INTEGER)",
             "CREATE TABLE orders (id INTEGER, location_id INTEGER, flag TEXT, origin_id INTEGER, destination_id INTEGER, risk TEXT, status TEXT, is_returning INTEGER, start_border TEXT, " +
@@ -691,12 +692,12 @@ namespace Assets.Scripts.Managers
 
             PlayerController player = sector.Players.ActivePlayer;
             Execute(con, "INSERT INTO sector (id, scenario, town_name, seed, custom_group_id, start_time, end_time, game_time, town_centre_x, town_centre_y, address_horizontal, " +
-                "address_vertical, survivors_in_town, generator_id) VALUES (@id, @scenario, @name, @seed, @group, @start, @end, @time, @cx, @cy, @ah, @av, @inTown, @generator)",
+                "address_vertical, survivors_in_town, generator_id, weather) VALUES (@id, @scenario, @name, @seed, @group, @start, @end, @time, @cx, @cy, @ah, @av, @inTown, @generator, @weather)",
                 "@id", ids[sector], "@scenario", sector.Scenario.GetTemplate().Label.ToString(), "@name", sector.TownMap.TownName, "@seed", sector.TownMap.Seed,
                 "@group", sector.CustomGroupId, "@start", sector.Time.StartTime.Ticks, "@end", sector.Time.EndTime.Ticks, "@time", TimeManager.GameWorldTime.Ticks,
                 "@cx", sector.TownMap.TownCentre.X, "@cy", sector.TownMap.TownCentre.Y,
                 "@ah", sector.TownMap.Roads.AddressStartNumbers[LayoutGenerator.Orientations.HORIZONTAL], "@av", sector.TownMap.Roads.AddressStartNumbers[LayoutGenerator.Orientations.VERTICAL],
-                "@inTown", player.SurvivorsInTown, "@generator", KnownId(ids, sector.TownMap.PowerGrid.GeneratorLocation));
+                "@inTown", player.SurvivorsInTown, "@generator", KnownId(ids, sector.TownMap.PowerGrid.GeneratorLocation), "@weather", sector.Weather.Currentweather.ToString());
             foreach (KeyValuePair<DiffOption.DiffFlags, DiffOption> option in player.Difficulty.Settings)
             {
                 Execute(con, "INSERT INTO difficulty (option, state) VALUES (@option, @state)", "@option", option.Key.ToString(), "@state", option.Value.State.ToString());
@@ -805,6 +806,7 @@ namespace Assets.Scripts.Managers
                     Execute(con, "INSERT INTO rumours (agent_id, type, text, time) VALUES (@agent, @type, @text, @time)",
                         "@agent", id, "@type", rumour.Key.FullName, "@text", rumour.Value.Association, "@time", rumour.Value.Timestamp.Ticks);
                 }
+                SaveModifiers(con, status.Modifiers, id);
             }
             foreach (AgentWorldData agent in player.Survivors)
             {
@@ -814,9 +816,23 @@ namespace Assets.Scripts.Managers
                         "@agent", ids[agent], "@other", ids[other], "@score", player.Social.GetRelationship(agent, other));
                 }
             }
+            SaveModifiers(con, player.Modifiers, null);
             foreach (KeyValuePair<Location, int> hidden in player.HiddenSurvivors)
             {
                 Execute(con, "INSERT INTO hidden_survivors (location_id, count) VALUES (@location, @count)", "@location", ids[hidden.Key], "@count", hidden.Value);
+            }
+        }
+
+        /// <summary>
+        /// The modifiers held by an agent, or by the player when the agent id is null, with the
+        /// time each began.
+        /// </summary>
+        private static void SaveModifiers(SQLiteConnection con, ModifierData modifiers, object agentId)
+        {
+            foreach (Modifier modifier in modifiers.GetMods())
+            {
+                Execute(con, "INSERT INTO modifiers (agent_id, flag, start_time) VALUES (@agent, @flag, @time)",
+                    "@agent", agentId, "@flag", modifier.Flag.ToString(), "@time", modifiers.GetModStartTime(modifier.Flag).Ticks);
             }
         }
 
@@ -1115,6 +1131,8 @@ namespace Assets.Scripts.Managers
             roads.InitialiseBuildingAddresses();
 
             sector.Zombies.InitialiseFromSave();
+            // Set before the sleepers come back, so a storm has none to move.
+            sector.Weather.ChangeWeather(GetFlag<WeatherData.Categories>(info, "weather"));
             Location generator = (Location)LoadedPlace(info, "generator_id");
             foreach (DataRow row in LoadRows("places"))
             {
@@ -1218,7 +1236,7 @@ namespace Assets.Scripts.Managers
 
         /// <summary>
         /// Recreates the agents in their partitions: survivors join the player, the dead are
-        /// filed with their obituary. Returns them by their saved id.
+        /// filed with their obituary; then injuries, rumours, modifiers and relationships. Returns them by their saved id.
         /// </summary>
         public Dictionary<long, AgentWorldData> LoadAgents()
         {
@@ -1312,6 +1330,20 @@ namespace Assets.Scripts.Managers
             foreach (DataRow row in LoadRows("rumours"))
             {
                 LoadedAgent(row, "agent_id").Personal.SideloadRumour(row.GetString("type"), row.GetString("text"), row.GetDateTime("time"));
+            }
+            MiscTemplateManager misc = DataTemplates.MiscTemplates;
+            foreach (DataRow row in LoadRows("modifiers"))
+            {
+                AgentWorldData agent = LoadedAgent(row, "agent_id");
+                Modifier modifier = misc.GetModifier(GetFlag<Modifier.Flags>(row, "flag"));
+                if (agent != null)
+                {
+                    agent.Status.Modifiers.AssignModifier(modifier, row.GetDateTime("start_time"));
+                }
+                else
+                {
+                    player.Modifiers.AssignModifier(modifier, row.GetDateTime("start_time"));
+                }
             }
             foreach (DataRow row in LoadRows("relationships"))
             {
