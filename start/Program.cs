@@ -13,12 +13,15 @@ public static class Program
     public static int Main(string[] args)
     {
         var frames = 0;
+        var newGame = false;
         for (var i = 0; i < args.Length; i++)
         {
             if (args[i] == "--frames" && i + 1 < args.Length)
                 frames = int.Parse(args[++i]);
             else if (args[i] == "--editor")
                 EngineHost.IsEditor = true;
+            else if (args[i] == "--new-game")
+                newGame = true;
         }
 
         // Resources.Load reads the content the build makes in 001_Assets/Resources (Data/Game.Data,
@@ -35,6 +38,8 @@ public static class Program
         root.AddComponent<TimeManager>();
         root.AddComponent<GameStateManager>();
         Scene.Build(root);
+        if (newGame)
+            new GameObject("New game").AddComponent<NewGameDriver>();
 
         var ran = EngineHost.Run(frames);
         Console.WriteLine("Ran " + ran + " frame(s); active game state: " + GameStateManager.GetActiveGameState());
