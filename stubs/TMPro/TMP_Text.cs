@@ -381,7 +381,9 @@ namespace TMPro
     {
     }
 
-    /// <summary>TextMesh Pro text in the world: its mesh holds one quad per shown character.</summary>
+    /// <summary>TextMesh Pro text in the world: its mesh holds one quad per shown character, drawn by
+    /// the mesh renderer it brings along.</summary>
+    [RequireComponent(typeof(MeshRenderer))]
     public class TextMeshPro : TMP_Text
     {
         private Mesh m_mesh;

@@ -152,6 +152,7 @@ namespace UnityEngine
             {
                 Component component = (Component)Activator.CreateInstance(componentType, true);
                 component.gameObject = this;
+                Serialisation.InitialiseFields(component);
                 return component;
             }
             finally
