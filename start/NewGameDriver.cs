@@ -1,6 +1,6 @@
-// --new-game: once the main menu is reached, takes the path a player's clicks take (New game, then
-// the Normal difficulty button), waits for the world to be generated and the map to open, ends one
-// turn on the watch, prints a summary of the town and quits.
+// Reports when the main menu is reached. With --new-game it then takes the path a player's clicks
+// take (New game, then the Normal difficulty button), waits for the world to be generated and the
+// map to open, ends one turn on the watch, prints a summary of the town and quits.
 using System;
 using System.Linq;
 using Dalrolin.Unity;
@@ -15,6 +15,8 @@ using ZafehouseDiaries.Unity.UserInterface;
 public class NewGameDriver : MonoBehaviour
 {
     private enum Steps { MainMenu, Difficulty, Generating, Turn, Done }
+
+    public bool NewGame;
 
     private Steps step;
     private DateTime turnStart;
@@ -38,7 +40,12 @@ public class NewGameDriver : MonoBehaviour
             case Steps.MainMenu:
                 if (state is MainMenuGameState && !TransitionManager.AreTransitionsRunning)
                 {
-                    Console.WriteLine("Main menu reached; new game.");
+                    Console.WriteLine("Main menu reached: " + state + ", templates loaded.");
+                    if (!NewGame)
+                    {
+                        step = Steps.Done;
+                        break;
+                    }
                     MainMenuManager.Instance.OnNewGameClick();
                     step = Steps.Difficulty;
                 }

@@ -2,9 +2,6 @@
 // not in the sources, so this creates its root objects and then runs the engine stand-in's frame loop
 // until the game quits or --frames N frames have run.
 using System;
-using System.IO;
-using System.Runtime.CompilerServices;
-using Dalrolin.Unity;
 using Dalrolin.Unity.GameStates;
 using UnityEngine;
 
@@ -24,30 +21,10 @@ public static class Program
                 newGame = true;
         }
 
-        // Resources.Load reads the content the build makes in 001_Assets/Resources (Data/Game.Data,
-        // Data/Custom.Base) unless GAME_RESOURCES_PATH names another folder.
-        if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("GAME_RESOURCES_PATH")))
-            Environment.SetEnvironmentVariable("GAME_RESOURCES_PATH", DefaultResourcesPath());
-
-        // The scene's root object holds the framework's singletons; GameStateManager comes last, as
-        // its Awake pushes StartupGameState by name and that state reaches the others.
-        var root = new GameObject("Game");
-        root.SetActive(false);
-        root.AddComponent<Game>();
-        root.AddComponent<Events>();
-        root.AddComponent<TimeManager>();
-        root.AddComponent<GameStateManager>();
-        Scene.Build(root);
-        if (newGame)
-            new GameObject("New game").AddComponent<NewGameDriver>();
+        Scene.Open(newGame);
 
         var ran = EngineHost.Run(frames);
         Console.WriteLine("Ran " + ran + " frame(s); active game state: " + GameStateManager.GetActiveGameState());
         return 0;
-    }
-
-    private static string DefaultResourcesPath([CallerFilePath] string programFile = "")
-    {
-        return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(programFile), "..", "001_Assets", "Resources"));
     }
 }

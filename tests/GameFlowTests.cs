@@ -30,7 +30,8 @@ public class GameFlowTests : IDisposable
     {
         EngineHost.Reset();
         Calls.Clear();
-        // The scene's manager; its Awake reports that this test assembly has no startup state.
+        // The scene's manager alone: its Awake pushes the startup state, which stops at once without
+        // the scene's other objects.
         new GameObject("Game").AddComponent<GameStateManager>();
     }
 

@@ -299,37 +299,44 @@ INSERT INTO artifact_concealments (id, artifact_id, concealment_id, weight) VALU
     (19, 21, 3, 100),
     (20, 22, 3, 100);
 
--- Places: a region holding a town of houses, a church, a park and streets; rooms in the buildings.
+-- Places: a region holding a town of houses, shops and a church, with fields between them and streets; rooms in the buildings. The code finds "Field", "Open space" (hallways), "Outdoor space" (a field's ground) and "Road" by name.
 INSERT INTO places (id, name, "desc", type, abbreviated_name, width, length, height, child_limit_min, child_limit_max, flag, category, photo_flag, town_map_importance) VALUES
     (1, 'Region', 'A region.', 'DOMAIN', 'RGN', 1, 1, 1, 1, 1, NULL, NULL, NULL, NULL),
-    (2, 'Town', 'A town.', 'SECTOR', 'TWN', 12, 12, 1, 6, 12, NULL, NULL, NULL, NULL),
-    (3, 'House', 'A house.', 'LOCATION', 'HSE', 1, 1, 2, 3, 4, 'HOUSE', 'BUILDING', 'HOUSE', 1),
-    (4, 'Church', 'A church.', 'LOCATION', 'CHR', 2, 2, 2, 1, 2, 'CHURCH', 'BUILDING', 'CHURCH', 3),
-    (5, 'Park', 'A park.', 'LOCATION', 'PRK', 1, 1, 1, 0, 0, 'NONE', 'FIELD', 'NONE', 0),
-    (6, 'Street', 'A street.', 'LOCATION', 'STR', 1, 1, 1, 0, 0, 'NONE', 'ROAD', 'NONE', 0),
+    (2, 'Town', 'A town.', 'SECTOR', 'TWN', 7, 7, 1, 6, 9, NULL, NULL, NULL, NULL),
+    (3, 'House', 'A house.', 'LOCATION', 'HSE', 1, 1, 2, 4, 5, 'HOUSE', 'BUILDING', 'HOUSE', 1),
+    (4, 'Church', 'A church.', 'LOCATION', 'CHR', 2, 2, 2, 2, 3, 'CHURCH', 'BUILDING', 'CHURCH', 3),
+    (5, 'Field', 'A field.', 'LOCATION', 'FLD', 1, 1, 1, 1, 1, 'NONE', 'FIELD', 'NONE', 0),
+    (6, 'Street', 'A street.', 'LOCATION', 'STR', 1, 1, 1, 1, 1, 'NONE', 'ROAD', 'NONE', 0),
     (7, 'Kitchen', 'A kitchen.', 'PARTITION', 'KIT', 1, 1, 1, 0, 0, NULL, NULL, NULL, NULL),
     (8, 'Bathroom', 'A bathroom.', 'PARTITION', 'BTH', 1, 1, 1, 0, 0, NULL, NULL, NULL, NULL),
     (9, 'Bedroom', 'A bedroom.', 'PARTITION', 'BED', 1, 1, 1, 0, 0, NULL, NULL, NULL, NULL),
-    (10, 'Hall', 'A hall.', 'PARTITION', 'HAL', 1, 1, 1, 0, 0, NULL, NULL, NULL, NULL);
+    (10, 'Hall', 'A hall.', 'PARTITION', 'HAL', 2, 1, 1, 0, 0, NULL, NULL, NULL, NULL),
+    (11, 'Open space', 'A open space.', 'PARTITION', 'OPN', 1, 1, 1, 0, 0, NULL, NULL, NULL, NULL),
+    (12, 'Outdoor space', 'A outdoor space.', 'PARTITION', 'OUT', 1, 1, 1, 0, 0, NULL, NULL, NULL, NULL),
+    (13, 'Road', 'A road.', 'PARTITION', 'ROD', 1, 1, 1, 0, 0, NULL, NULL, NULL, NULL),
+    (14, 'Shop', 'A shop.', 'LOCATION', 'SHP', 1, 1, 1, 2, 3, 'NONE', 'BUILDING', 'NONE', 1);
 
--- Which places each place holds: min and max count, weight.
+-- Which places each place holds: min and max count (both 0: no limit), weight.
 INSERT INTO place_rules (id, parent_id, child_id, min, max, weight) VALUES
     (1, 1, 2, 1, 1, 1),
-    (2, 2, 3, 4, 8, 10),
+    (2, 2, 3, 0, 0, 10),
     (3, 2, 4, 1, 1, 2),
-    (4, 2, 5, 1, 2, 3),
-    (5, 2, 6, 0, 2, 1),
-    (6, 3, 7, 1, 1, 10),
-    (7, 3, 8, 1, 1, 10),
-    (8, 3, 9, 1, 2, 10),
-    (9, 4, 10, 1, 1, 10),
-    (10, 4, 8, 0, 1, 5);
+    (4, 2, 5, 0, 0, 0),
+    (5, 3, 7, 1, 1, 10),
+    (6, 3, 8, 1, 1, 10),
+    (7, 3, 9, 1, 2, 10),
+    (8, 4, 10, 1, 1, 10),
+    (9, 4, 8, 0, 1, 5),
+    (10, 5, 12, 1, 1, 0),
+    (11, 2, 14, 0, 0, 10),
+    (12, 14, 10, 1, 1, 10),
+    (13, 14, 8, 0, 1, 5);
 
 INSERT INTO place_positional_biases (id, place_id, bias, weight) VALUES
     (1, 4, 'CENTRAL', 10),
-    (2, 5, 'AWAY_FROM_CENTRE', 5),
-    (3, 3, 'ANYWHERE', 1),
-    (4, 6, 'ANY_EDGE', 5);
+    (2, 3, 'ANYWHERE', 1),
+    (3, 3, 'AWAY_FROM_CENTRE', 1),
+    (4, 3, 'ANY_EDGE', 1);
 
 -- What locations hold at the start.
 INSERT INTO location_artifact_categories (id, location_id, category, min, max, weight) VALUES
@@ -342,6 +349,8 @@ INSERT INTO location_artifact_categories (id, location_id, category, min, max, w
     (7, 3, 'FURNITURE', 1, 2, 5),
     (8, 3, 'WASTE', 0, 1, 2),
     (9, 4, 'SPECIAL', 0, 1, 2),
+    (13, 14, 'FOOD', 1, 2, 10),
+    (14, 14, 'TOOL', 0, 2, 5),
     (10, 4, 'PROTECTION', 0, 1, 2),
     (11, 4, 'DEFENSE', 0, 1, 2),
     (12, 4, 'AMMUNITION', 0, 1, 2);

@@ -1,0 +1,46 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using Xunit;
+
+// The program as its start joins it, run in its own process (the game's singletons and the engine
+// stand-in are process-wide): the scene's objects, then the frame loop.
+public class StartupTests : IDisposable
+{
+    private readonly string dataPath = Path.Combine(Path.GetTempPath(), "game-start-" + Guid.NewGuid().ToString("N"));
+
+    public void Dispose()
+    {
+        if (Directory.Exists(dataPath))
+            Directory.Delete(dataPath, true);
+    }
+
+    private string RunStart(string arguments)
+    {
+        var info = new ProcessStartInfo("dotnet", "\"" + Path.Combine(AppContext.BaseDirectory, "Start.dll") + "\" " + arguments)
+        {
+            RedirectStandardOutput = true,
+            RedirectStandardError = true,
+            UseShellExecute = false,
+        };
+        info.Environment["GAME_PERSISTENT_DATA_PATH"] = dataPath;
+        using (var process = Process.Start(info))
+        {
+            var error = process.StandardError.ReadToEndAsync();
+            var output = process.StandardOutput.ReadToEnd();
+            Assert.True(process.WaitForExit(120000), "the start did not end");
+            return output + error.Result;
+        }
+    }
+
+    [Fact]
+    public void StartupLoadsContentAndUserDataThenShowsTheMainMenu()
+    {
+        var output = RunStart("--frames 30");
+
+        Assert.Contains("Main menu reached: MainMenuGameState", output);
+        Assert.Contains("frame(s); active game state: MainMenuGameState", output);
+        // The user data was written back with this build's version.
+        Assert.NotEmpty(Directory.GetFiles(dataPath));
+    }
+}
