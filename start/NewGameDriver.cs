@@ -1,6 +1,6 @@
 // Reports when the main menu is reached. With --new-game it then takes the path a player's clicks
 // take (New game, then the Normal difficulty button), waits for the world to be generated and the
-// map to open, ends one turn on the watch, prints a summary of the town and quits.
+// domain to be handed over, ends one turn on the watch, prints a summary of the town and quits.
 using System;
 using System.Linq;
 using Dalrolin.Unity;
@@ -20,6 +20,7 @@ public class NewGameDriver : MonoBehaviour
 
     private Steps step;
     private DateTime turnStart;
+    private int framesSinceDomain;
 
     public static string Summary()
     {
@@ -51,21 +52,30 @@ public class NewGameDriver : MonoBehaviour
                 }
                 break;
             case Steps.Difficulty:
-                if (!TransitionManager.AreTransitionsRunning)
+                // Once the scenario selection has turned in, the button starts the fade to black
+                // that hands over to the world generation.
+                if (!TransitionManager.AreTransitionsRunning && !WorldCamera.IsFading)
+                {
                     MainMenuManager.Instance.OnNormalDifficultyButtonClick();
-                if (WorldCamera.IsFading || !(state is MainMenuGameState))
-                    step = Steps.Generating;
+                    if (WorldCamera.IsFading)
+                        step = Steps.Generating;
+                }
                 break;
             case Steps.Generating:
-                if (state is MapWorldGameState && DomainGameEntity.IsDomainLoaded)
+                // The generated domain is handed to its entity at the end of the generation; the
+                // map state follows once the map's screen has its location entities (prefabs).
+                if (DomainGameEntity.IsDomainLoaded && ++framesSinceDomain > 30)
                 {
-                    Console.WriteLine("World generated. " + Summary());
+                    Console.WriteLine("World generated (" + state + "). " + Summary());
                     turnStart = TimeManager.GameWorldTime;
-                    GameEntityManager.Controller<WatchGameEntity>.Instance.EndTurn();
+                    if (!GameEntityManager.Controller<WatchGameEntity>.Instance.EndTurn())
+                        throw new InvalidOperationException("The watch could not end the turn.");
                     step = Steps.Turn;
                 }
                 break;
             case Steps.Turn:
+                // The model has run the turn's phases to the next hour; the watch's hands follow it
+                // while game time runs.
                 if (TimeManager.GameWorldTime > turnStart)
                 {
                     Console.WriteLine("Turn ended. " + Summary());

@@ -275,7 +275,8 @@ INSERT INTO artifact_final_bonuses (id, artifact_id, bonus, percent) VALUES
     (8, 10, 'BARRICADE', 20),
     (9, 11, 'SPOTTING', 20),
     (10, 12, 'CLEANING', 20),
-    (11, 13, 'TRAPS', 20);
+    (11, 13, 'TRAPS', 20),
+    (12, 3, 'SNIPING', 30);
 
 INSERT INTO artifact_concealments (id, artifact_id, concealment_id, weight) VALUES
     (1, 1, 1, 100),
@@ -297,7 +298,10 @@ INSERT INTO artifact_concealments (id, artifact_id, concealment_id, weight) VALU
     (17, 19, 1, 100),
     (18, 20, 3, 100),
     (19, 21, 3, 100),
-    (20, 22, 3, 100);
+    (20, 22, 3, 100),
+    (21, 15, 1, 100),
+    (22, 16, 1, 100),
+    (23, 23, 1, 100);
 
 -- Places: a region holding a town of houses, shops and a church, with fields between them and streets; rooms in the buildings. The code finds "Field", "Open space" (hallways), "Outdoor space" (a field's ground) and "Road" by name.
 INSERT INTO places (id, name, "desc", type, abbreviated_name, width, length, height, child_limit_min, child_limit_max, flag, category, photo_flag, town_map_importance) VALUES
@@ -336,7 +340,8 @@ INSERT INTO place_positional_biases (id, place_id, bias, weight) VALUES
     (1, 4, 'CENTRAL', 10),
     (2, 3, 'ANYWHERE', 1),
     (3, 3, 'AWAY_FROM_CENTRE', 1),
-    (4, 3, 'ANY_EDGE', 1);
+    (4, 3, 'ANY_EDGE', 1),
+    (5, 14, 'ANYWHERE', 1);
 
 -- What locations hold at the start.
 INSERT INTO location_artifact_categories (id, location_id, category, min, max, weight) VALUES
@@ -764,6 +769,17 @@ INSERT INTO scenarios (id, name, "desc", class, short_name, start_profile_id, is
     (3, 'Deadline', 'Placeholder scenario text.', 'DeadlineTemplate', 'DEADLINE', 1, 1),
     (4, 'Roadkill', 'Placeholder scenario text.', 'RoadkillTemplate', 'ROADKILL', 4, 1),
     (5, 'Ambush', 'Placeholder scenario text.', 'AmbushScenarioTemplate', 'AMBUSH', 3, 1);
+
+INSERT INTO survivor_count_conditions (id, name, "desc", flag, at_least_alive, at_most_alive, at_least_dead, at_most_dead) VALUES
+    (1, 'All dead', 'No survivor is left alive.', 'ALL_DEAD', -1, 0, 1, -1);
+
+-- Every scenario is lost when all its survivors are dead.
+INSERT INTO scenario_endings (id, scenario_id, ending, condition) VALUES
+    (1, 1, 'LOSE', 'ALL_DEAD'),
+    (2, 2, 'LOSE', 'ALL_DEAD'),
+    (3, 3, 'LOSE', 'ALL_DEAD'),
+    (4, 4, 'LOSE', 'ALL_DEAD'),
+    (5, 5, 'LOSE', 'ALL_DEAD');
 
 -- Shelf items: the name and description of each.
 INSERT INTO shelf_items (id, name, "desc", flag) VALUES

@@ -29,7 +29,9 @@ using Assets.Scripts.WorldData.Templates.Agents.Injuries;
 using Assets.Scripts.WorldData.Templates.Artifacts;
 using Assets.Scripts.WorldData.Templates.Misc;
 using Assets.Scripts.WorldData.Templates.Places;
+using Assets.Scripts.WorldData.Templates.Places.EndingEvents;
 using Assets.Scripts.WorldData.Templates.Places.ScenarioEventTemplates;
+using Assets.Scripts.WorldData.Templates.Places.ScenarioEventTemplates.ConditionTemplates;
 using Assets.Scripts.WorldData.Templates.Scenarios;
 using Assets.Scripts.WorldData.Timelogs;
 using Dalrolin.Data;
@@ -239,6 +241,11 @@ namespace Assets.Scripts.Managers
                 }
             }
 
+            foreach (DataRow row in Rows(db, "survivor_count_conditions"))
+            {
+                DataTemplates.EventTemplateManager.RegisterCondition(new SurvivorCountTemplate(row.GetString("flag"), row, db));
+            }
+
             foreach (DataRow row in Rows(db, "events"))
             {
                 // Conditions and outcomes named in event_conditions and event_outcomes.
@@ -257,6 +264,11 @@ namespace Assets.Scripts.Managers
             foreach (DataRow row in Rows(db, "scenarios"))
             {
                 scenarios.RegisterScenario(CreateOfClass<ScenarioTemplate>(row, scenarios.GetProfile(row.GetInt32("start_profile_id")), row, db));
+            }
+            foreach (DataRow row in Rows(db, "scenario_endings"))
+            {
+                scenarios.GetScenario(row.GetInt32("scenario_id")).RegisterCondition((EndingEventTemplate.EndingTypes)row.GetEnum(typeof(EndingEventTemplate.EndingTypes), "ending"),
+                    DataTemplates.EventTemplateManager.GetCondition((ConditionTemplate.Flags)row.GetEnum(typeof(ConditionTemplate.Flags), "condition")), false);
             }
             foreach (DataRow row in Rows(db, "shelf_items"))
             {

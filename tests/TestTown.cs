@@ -1,0 +1,162 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Runtime.CompilerServices;
+using Assets.Scripts.Managers;
+using Assets.Scripts.WorldData.Agents;
+using Assets.Scripts.WorldData.Artifacts;
+using Assets.Scripts.WorldData.Places;
+using Assets.Scripts.WorldData.Player;
+using Assets.Scripts.WorldData.Templates.Artifacts;
+using Assets.Scripts.WorldData.Templates.Places;
+using Assets.Scripts.WorldData.Templates.Scenarios;
+using Dalrolin.Core;
+using Dalrolin.Unity;
+using Dalrolin.Unity.Entities;
+using UnityEngine;
+using ZafehouseDiaries.Data;
+using Core = ZafehouseDiaries.Data.Module.Core;
+
+/// <summary>
+/// The game's managers with the shipped content loaded, and a small town built by hand: a 3 x 3
+/// grid with a street down the middle, two buildings of three rooms each (the
+/// survivors' base on the west), fields in the corners. Start and Stop leave no world behind for the next test.
+/// </summary>
+public sealed class TestTown : IDisposable
+{
+    public Domain Domain;
+    public Sector Sector;
+    public PlayerController Player;
+    public Location House, Church, Corner;
+
+    private static readonly string DataPath = Path.Combine(Path.GetTempPath(), "game-tests-" + Environment.ProcessId);
+
+    public static DataManager Data { get { return DataManager.Instance; } }
+
+    public TestTown([CallerFilePath] string thisFile = "")
+    {
+        Stop();
+        try
+        {
+            var root = Path.GetDirectoryName(thisFile);
+            Environment.SetEnvironmentVariable("GAME_RESOURCES_PATH", Path.Combine(root, "..", "001_Assets", "Resources"));
+            Environment.SetEnvironmentVariable("GAME_PERSISTENT_DATA_PATH", DataPath);
+            var game = new GameObject("Game");
+            game.AddComponent<Game>();
+            game.AddComponent<Events>();
+            game.AddComponent<TimeManager>();
+            game.AddComponent<DataManager>();
+            game.AddComponent<GameEntityManager>();
+            EngineHost.Step();
+            Assert(Core.LoadCoreGameModule(), "core module");
+            Assert(Core.LoadCoreCustomModule(true), "custom module");
+            for (var stage = 0; stage < 3; stage++) Assert(Data.InitialiseData(stage), "content stage " + stage);
+            Rng.Seed = 7;
+            Build();
+        }
+        catch
+        {
+            Stop();
+            throw;
+        }
+    }
+
+    private static void Assert(bool ok, string what)
+    {
+        if (!ok) throw new InvalidOperationException("Could not load " + what);
+    }
+
+    private void Build()
+    {
+        var templates = Data.DataTemplates;
+        var places = templates.PlaceTemplates;
+        Domain = new Domain(places.GetDomainTemplates().First());
+        Sector = new Sector(places.GetSectorTemplates().First(), Domain) { TownMap = { Seed = 7 } };
+        Sector.Scenario.AssignScenarioTemplate(templates.ScenarioTemplateManager.GetScenario(ScenarioTemplate.Labels.SAFE_AS_HOUSES));
+        Sector.Scenario.GetTemplate().PrepareForNewGame(Domain);
+        Sector.Events.ConfigureIncludedEvents();
+        Player = new PlayerController(Sector, new DifficultySettings());
+        Sector.Players.RegisterPlayerController(Player, true);
+
+        // The east building is a plain one (no special flag), as the scenario's flare needs.
+        Func<Location.Categories, bool, LocationTemplate> kind = (category, plain) =>
+            places.GetLocationTemplates().OrderBy(t => plain ? t.Flag != LocationTemplate.Flags.NONE : false).First(t => t.Category == category);
+        var grid = new Location[3, 3];
+        for (var x = 0; x < 3; x++)
+            for (var y = 0; y < 3; y++)
+                grid[x, y] = new Location(kind(x == 1 ? Location.Categories.ROAD : y != 1 ? Location.Categories.FIELD : Location.Categories.BUILDING, x == 2), Sector, new Vector3(x, y, 0), Vector3.one);
+        House = grid[0, 1];
+        Church = grid[2, 1];
+        Corner = grid[0, 0];
+        Sector.TownMap.TownCentre = new Point(1, 1);
+        Sector.TownMap.InitialiseLookup(false);
+        for (var x = 0; x < 3; x++)
+            for (var y = 0; y < 3; y++)
+            {
+                if (x < 2) grid[x, y].Hierarchy.RegisterConnection(grid[x + 1, y], true);
+                if (y < 2) grid[x, y].Hierarchy.RegisterConnection(grid[x, y + 1], true);
+            }
+        Sector.TownMap.Roads.RegisterRoad(new Assets.Scripts.WorldData.Places.Data.Road(Assets.Scripts.WorldData.Places.Data.RoadData.RoadTypes.MAIN,
+            new List<Location> { grid[1, 0], grid[1, 1], grid[1, 2] }));
+        foreach (var building in new[] { House, Church })
+        {
+            var rooms = building.Template.ChildRules.Keys.Cast<PartitionTemplate>().ToList();
+            var a = new Partition(rooms[0], building, new Vector3(0, 0, 0), new Vector3(2, 2, 1));
+            var b = new Partition(rooms[1 % rooms.Count], building, new Vector3(2, 0, 0), new Vector3(2, 2, 1));
+            var c = new Partition(rooms[2 % rooms.Count], building, new Vector3(0, 2, 0), new Vector3(2, 2, 1));
+            building.EntranceInfo.AddPortalAndRegisterConnection(a, b, new Vector3(2, 1, 0), new Vector3(2, 1, 0)).SetToStrength(40);
+            building.EntranceInfo.AddPortalAndRegisterConnection(a, c, new Vector3(1, 2, 0), new Vector3(1, 2, 0));
+        }
+        foreach (var location in Sector.TownMap.AllLocations)
+        {
+            if (location.Hierarchy.Children.Any()) location.Borders.SetBorderData();
+            else location.Borders.RefreshBorderLocations();
+        }
+        Sector.TownMap.Roads.InitialiseBuildingAddresses();
+        Sector.Zombies.InitialiseNew();
+        Sector.TownMap.SetTownName("Testville");
+        AgentGroupBuilder.CreateNewGroup(Player, templates.AgentTemplateManager.SurvivorTemplate);
+        TimeManager.GameWorldTime = new DateTime(1985, 5, 5, 6, 0, 1);
+        Sector.Time.StartTime = TimeManager.GameWorldTime;
+        foreach (var survivor in Player.Survivors) survivor.Place.MoveTo(House);
+        foreach (var item in templates.ArtifactTemplates.GetAllTemplates().Cast<ArtifactTemplate>().Take(6))
+            ArtifactData.CreateAndAddNewArtifact(item, 2, Church);
+        Open(Domain, null);
+        var scenario = Sector.Scenario.GetTemplate<ScenarioTemplate>();
+        scenario.InitialiseGlobals();
+        scenario.ConfigureCustomConditions(Domain);
+        scenario.GenerateShelfItems(Player.Shelf);
+    }
+
+    /// <summary>
+    /// Makes the domain the loaded one, as a new game or a load does (session data only from a save).
+    /// </summary>
+    public static void Open(Domain domain, Dictionary<string, string> session)
+    {
+        var entity = GameEntityManager.GetNewGameEntityForWorld<DomainGameEntity>(parent: null);
+        if (session != null)
+        {
+            entity.MarkAsDomainFromSave();
+            entity.SetSessionData(session);
+        }
+        entity.WorldData = domain;
+        entity.FinaliseGeneration();
+    }
+
+    public static void Stop()
+    {
+        if (DomainGameEntity.CurrentDomain != null) DomainGameEntity.UnloadFailedDomain();
+        Assets.Scripts.WorldData.Broadcast.BroadcastRegister.ClearAll();
+        // The start loads the modules itself, and refuses when they are loaded already.
+        Core.UnloadCoreCustomModule();
+        Module.UnloadAllModules();
+        EngineHost.Reset();
+    }
+
+    public void Dispose()
+    {
+        Stop();
+        if (Directory.Exists(DataPath)) Directory.Delete(DataPath, true);
+    }
+}
