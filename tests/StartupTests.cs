@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Text.RegularExpressions;
 using Xunit;
 
 // The program as its start joins it, run in its own process (the game's singletons and the engine
@@ -42,5 +43,22 @@ public class StartupTests : IDisposable
         Assert.Contains("frame(s); active game state: MainMenuGameState", output);
         // The user data was written back with this build's version.
         Assert.NotEmpty(Directory.GetFiles(dataPath));
+    }
+
+    [Fact]
+    public void ANewGameFromTheMenuGeneratesATownAndATurnPasses()
+    {
+        var output = RunStart("--frames 3000 --new-game");
+
+        var summary = new Regex(@"Town: (\d+) locations \((\d+) buildings\), (\d+) items, (\d+) survivors .*; time ([\d-]+ [\d:]+)");
+        var generated = summary.Match(output.Substring(output.IndexOf("World generated", StringComparison.Ordinal)));
+        var turned = summary.Match(output.Substring(output.IndexOf("Turn ended", StringComparison.Ordinal)));
+        Assert.True(generated.Success && turned.Success, output);
+        // The town plan fills every cell of the town, with buildings on some plots.
+        Assert.True(int.Parse(generated.Groups[2].Value) > 0);
+        Assert.True(int.Parse(generated.Groups[3].Value) > 0);
+        Assert.True(int.Parse(generated.Groups[4].Value) > 0);
+        // The turn runs the phases to the next hour.
+        Assert.Equal(DateTime.Parse(generated.Groups[5].Value).AddHours(1), DateTime.Parse(turned.Groups[5].Value));
     }
 }
