@@ -70,22 +70,17 @@ namespace Assets.Scripts.WorldData.Templates.Scenarios
                 switch (kvp.Key)
                 {
                     case ShelfData.ShelfItemFlags.DEADLINE_INTRO_NOTE:
-                        var intro = new ShelfNote(kvp.Key, StartBuilding(shelf), "... evacuation by air for any survivors. The chopper will wait one hour, no longer ... ")
-                        {
-                            DiaryString = (l, discoverers) => discoverers.FirstNames(true) + " found a note about a rescue chopper. They need to find out where and when it will land. "
-                        };
-                        shelf.RegisterShelfItem(intro);
-                        // The intro starts discovered, so the objective is known from the start.
-                        shelf.Discover(intro);
+                        RegisterIntroNote(shelf, kvp.Key, "... evacuation by air for any survivors. The chopper will wait one hour, no longer ... ",
+                            " found a note about a rescue chopper. They need to find out where and when it will land. ");
                         break;
                     case ShelfData.ShelfItemFlags.DAY_OF_WEEK_NOTE:
-                        shelf.RegisterShelfItem(new ShelfNote(kvp.Key, CluePlace(shelf), "... pickup is on " + RescueTime.ToString("dddd d MMMM") + " ... "));
+                        shelf.RegisterShelfItem(new ShelfNote(kvp.Key, CluePlace(shelf, RescueLocation), "... pickup is on " + RescueTime.ToString("dddd d MMMM") + " ... "));
                         break;
                     case ShelfData.ShelfItemFlags.HOUR_NOTE:
-                        shelf.RegisterShelfItem(new ShelfNote(kvp.Key, CluePlace(shelf), "... landing at " + RescueTime.ToString("H:mm") + " sharp ... "));
+                        shelf.RegisterShelfItem(new ShelfNote(kvp.Key, CluePlace(shelf, RescueLocation), "... landing at " + RescueTime.ToString("H:mm") + " sharp ... "));
                         break;
                     case ShelfData.ShelfItemFlags.STREET_NOTE:
-                        shelf.RegisterShelfItem(new ShelfNote(kvp.Key, CluePlace(shelf), "... the landing zone is the " + RescueLocation.NameLowerAndAddress + " ... "));
+                        shelf.RegisterShelfItem(new ShelfNote(kvp.Key, CluePlace(shelf, RescueLocation), "... the landing zone is the " + RescueLocation.NameLowerAndAddress + " ... "));
                         break;
                     default:
                         throw new ArgumentOutOfRangeException();
@@ -93,31 +88,9 @@ namespace Assets.Scripts.WorldData.Templates.Scenarios
             }
         }
 
-        /// <summary>
-        /// The building holding the most survivors, where the group starts.
-        /// </summary>
-        private static Location StartBuilding(ShelfData shelf)
-        {
-            return shelf.Town.TownMap.Buildings.OrderByDescending(b => b.Agents.AgentsHere.Count).First();
-        }
-
-        /// <summary>
-        /// An empty building that holds no other shelf item and isn't the rescue location.
-        /// </summary>
-        private Location CluePlace(ShelfData shelf)
-        {
-            var used = shelf.AllShelfItems.Select(x => x.StartingLocation).ToHashSet();
-            return shelf.Town.TownMap.Buildings.Where(b => !used.Contains(b) && !b.Agents.AgentsHere.Any() && b != RescueLocation).ToList().Random();
-        }
-
         public override EpilogueData GenerateEpilogue(Sector town, EndingEventTemplate.EndingTypes ending)
         {
-            var result = new EpilogueData(town, this, ending);
-            result.GenerateStats();
-            result.SetText(ending == EndingEventTemplate.EndingTypes.WIN ? GetWinText(town) : GetLoseText(town));
-            if (ending == EndingEventTemplate.EndingTypes.WIN)
-                result.Cinematic.CustomEffects.Add(Player.Diary.Categories.CinematicData.CustomEffectTypes.HELICOPTER_OVERHEAD);
-            return result;
+            return GenerateEpilogue(town, ending, Player.Diary.Categories.CinematicData.CustomEffectTypes.HELICOPTER_OVERHEAD);
         }
 
         public override StringBuilder GetWinText(Sector town)

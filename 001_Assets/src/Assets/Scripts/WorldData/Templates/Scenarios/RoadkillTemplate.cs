@@ -82,15 +82,11 @@ namespace Assets.Scripts.WorldData.Templates.Scenarios
                 switch (kvp.Key)
                 {
                     case ShelfData.ShelfItemFlags.ROADKILL_INTRO_NOTE:
-                        var intro = new ShelfNote(kvp.Key, StartBuilding(shelf), "... the car's still in one piece, mostly. Needs parts, and a map to get past the roadblocks ... ")
-                        {
-                            DiaryString = (l, discoverers) => discoverers.FirstNames(true) + " found a note about a vehicle somewhere in town. If they can fix it, they can drive out. "
-                        };
-                        shelf.RegisterShelfItem(intro);
-                        shelf.Discover(intro);
+                        RegisterIntroNote(shelf, kvp.Key, "... the car's still in one piece, mostly. Needs parts, and a map to get past the roadblocks ... ",
+                            " found a note about a vehicle somewhere in town. If they can fix it, they can drive out. ");
                         break;
                     case ShelfData.ShelfItemFlags.VEHICLE_LOCATION_NOTE:
-                        shelf.RegisterShelfItem(new ShelfNote(kvp.Key, CluePlace(shelf), "... left the car at the " + VehicleLocation.NameLowerAndAddress + " ... ")
+                        shelf.RegisterShelfItem(new ShelfNote(kvp.Key, CluePlace(shelf, VehicleLocation), "... left the car at the " + VehicleLocation.NameLowerAndAddress + " ... ")
                         {
                             DiaryString = (l, discoverers) => discoverers.FirstNames(true) + " found out the vehicle is at the " + VehicleLocation.NameLowerAndAddress + ". "
                         });
@@ -102,7 +98,7 @@ namespace Assets.Scripts.WorldData.Templates.Scenarios
                         });
                         break;
                     case ShelfData.ShelfItemFlags.ROADMAP:
-                        shelf.RegisterShelfItem(new ShelfObject(kvp.Key, CluePlace(shelf), "Road map")
+                        shelf.RegisterShelfItem(new ShelfObject(kvp.Key, CluePlace(shelf, VehicleLocation), "Road map")
                         {
                             DiaryString = (l, discoverers) => discoverers.FirstNames(true) + " found a road map. It shows a way out of town. "
                         });
@@ -113,28 +109,9 @@ namespace Assets.Scripts.WorldData.Templates.Scenarios
             }
         }
 
-        private static Location StartBuilding(ShelfData shelf)
-        {
-            return shelf.Town.TownMap.Buildings.OrderByDescending(b => b.Agents.AgentsHere.Count).First();
-        }
-
-        /// <summary>
-        /// An empty building that holds no other shelf item and isn't the vehicle's.
-        /// </summary>
-        private Location CluePlace(ShelfData shelf)
-        {
-            var used = shelf.AllShelfItems.Select(x => x.StartingLocation).ToHashSet();
-            return shelf.Town.TownMap.Buildings.Where(b => !used.Contains(b) && !b.Agents.AgentsHere.Any() && b != VehicleLocation).ToList().Random();
-        }
-
         public override EpilogueData GenerateEpilogue(Sector town, EndingEventTemplate.EndingTypes ending)
         {
-            var result = new EpilogueData(town, this, ending);
-            result.GenerateStats();
-            result.SetText(ending == EndingEventTemplate.EndingTypes.WIN ? GetWinText(town) : GetLoseText(town));
-            if (ending == EndingEventTemplate.EndingTypes.WIN)
-                result.Cinematic.CustomEffects.Add(Player.Diary.Categories.CinematicData.CustomEffectTypes.CAR_ENGINE_DRIVE);
-            return result;
+            return GenerateEpilogue(town, ending, Player.Diary.Categories.CinematicData.CustomEffectTypes.CAR_ENGINE_DRIVE);
         }
 
         public override StringBuilder GetWinText(Sector town)

@@ -215,6 +215,50 @@ namespace Assets.Scripts.WorldData.Templates.Scenarios
         public abstract EpilogueData GenerateEpilogue(Sector town, EndingEventTemplate.EndingTypes ending);
 
         /// <summary>
+        /// The epilogue with its stats and the win or lose text; only a win plays the given effect.
+        /// </summary>
+        protected EpilogueData GenerateEpilogue(Sector town, EndingEventTemplate.EndingTypes ending, CinematicData.CustomEffectTypes winEffect)
+        {
+            var result = new EpilogueData(town, this, ending);
+            result.GenerateStats();
+            result.SetText(ending == EndingEventTemplate.EndingTypes.WIN ? GetWinText(town) : GetLoseText(town));
+            if (ending == EndingEventTemplate.EndingTypes.WIN)
+                result.Cinematic.CustomEffects.Add(winEffect);
+            return result;
+        }
+
+        /// <summary>
+        /// The building holding the most survivors, where the group starts.
+        /// </summary>
+        protected static Location StartBuilding(ShelfData shelf)
+        {
+            return shelf.Town.TownMap.Buildings.OrderByDescending(b => b.Agents.AgentsHere.Count).First();
+        }
+
+        /// <summary>
+        /// The intro note lies in the start building and starts discovered, so the objective is
+        /// known from the start. Its diary line follows the discoverers' first names.
+        /// </summary>
+        protected static void RegisterIntroNote(ShelfData shelf, ShelfData.ShelfItemFlags flag, string text, string diaryText)
+        {
+            var intro = new ShelfNote(flag, StartBuilding(shelf), text)
+            {
+                DiaryString = (l, discoverers) => discoverers.FirstNames(true) + diaryText
+            };
+            shelf.RegisterShelfItem(intro);
+            shelf.Discover(intro);
+        }
+
+        /// <summary>
+        /// An empty building that holds no other shelf item and isn't the objective's location.
+        /// </summary>
+        protected static Location CluePlace(ShelfData shelf, Location objective)
+        {
+            var used = shelf.AllShelfItems.Select(x => x.StartingLocation).ToHashSet();
+            return shelf.Town.TownMap.Buildings.Where(b => !used.Contains(b) && !b.Agents.AgentsHere.Any() && b != objective).ToList().Random();
+        }
+
+        /// <summary>
         /// A forced win only moves world time forward seven days and leaves the ending to the win
         /// condition. A forced loss kills every survivor with a DEBUG obituary.
         /// </summary>
