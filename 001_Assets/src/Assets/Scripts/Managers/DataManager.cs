@@ -1269,21 +1269,11 @@ namespace Assets.Scripts.Managers
                 agent.Identity.CustomPortraitDataFile = row.GetString("custom_portrait_file");
 
                 PersonalData personal = agent.Personal;
-                personal.SetGender(LoadedDemographic<GenderDemographic>(templates, row, "gender_id"));
-                // The age group setter rolls an age, so the saved age is set after it.
-                personal.AgeGroup = LoadedDemographic<AgeDemographic>(templates, row, "age_group_id");
-                personal.Age = row.GetInt32("age");
-                personal.Wealth = LoadedDemographic<WealthDemographic>(templates, row, "wealth_id");
-                personal.Sexuality = LoadedDemographic<SexualityDemographic>(templates, row, "sexuality_id");
-                personal.Education = LoadedDemographic<EducationDemographic>(templates, row, "education_id");
-                personal.Appearance = LoadedDemographic<AppearanceDemographic>(templates, row, "appearance_id");
+                LoadDemographics(templates, personal, row);
                 string occupationSource = row.GetString("occupation_source");
                 personal.Occupation = templates.GetAllOccupations().First(o => o.Id == row.GetInt32("occupation_id") && o.CustomSourceFile == occupationSource);
                 personal.Prejudice = row.IsNull("prejudice_id") ? null : templates.GetPrejudices().First(p => p.Id == row.GetInt32("prejudice_id"));
-                personal.SetBaseVawg(Vawg.Flags.VIGOR, row.GetInt32("vigor"));
-                personal.SetBaseVawg(Vawg.Flags.ACUITY, row.GetInt32("acuity"));
-                personal.SetBaseVawg(Vawg.Flags.WITS, row.GetInt32("wits"));
-                personal.SetBaseVawg(Vawg.Flags.GRIT, row.GetInt32("grit"));
+                LoadBaseVawg(personal, row);
 
                 agent.Status.Rest = GetFloat(row, "rest");
                 agent.Status.Satiation = GetFloat(row, "satiation");
@@ -1366,6 +1356,32 @@ namespace Assets.Scripts.Managers
                 player.HiddenSurvivors[(Location)LoadedPlace(row, "location_id")] = row.GetInt32("count");
             }
             return _loadedAgents.ToDictionary(x => x.Key, x => x.Value);
+        }
+
+        /// <summary>
+        /// Sets the demographics and age kept in a row of agents or custom_agents. The age group
+        /// setter rolls an age, so the saved age is set after it.
+        /// </summary>
+        public static void LoadDemographics(AgentTemplateManager templates, PersonalData personal, DataRow row)
+        {
+            personal.SetGender(LoadedDemographic<GenderDemographic>(templates, row, "gender_id"));
+            personal.AgeGroup = LoadedDemographic<AgeDemographic>(templates, row, "age_group_id");
+            personal.Age = row.GetInt32("age");
+            personal.Wealth = LoadedDemographic<WealthDemographic>(templates, row, "wealth_id");
+            personal.Sexuality = LoadedDemographic<SexualityDemographic>(templates, row, "sexuality_id");
+            personal.Education = LoadedDemographic<EducationDemographic>(templates, row, "education_id");
+            personal.Appearance = LoadedDemographic<AppearanceDemographic>(templates, row, "appearance_id");
+        }
+
+        /// <summary>
+        /// Sets the base attributes kept in a row of agents or custom_agents.
+        /// </summary>
+        public static void LoadBaseVawg(PersonalData personal, DataRow row)
+        {
+            personal.SetBaseVawg(Vawg.Flags.VIGOR, row.GetInt32("vigor"));
+            personal.SetBaseVawg(Vawg.Flags.ACUITY, row.GetInt32("acuity"));
+            personal.SetBaseVawg(Vawg.Flags.WITS, row.GetInt32("wits"));
+            personal.SetBaseVawg(Vawg.Flags.GRIT, row.GetInt32("grit"));
         }
 
         private static T LoadedDemographic<T>(AgentTemplateManager templates, DataRow row, string column) where T : Demographic

@@ -5,7 +5,6 @@ using Assets.Scripts.WorldData.Agents;
 using Assets.Scripts.WorldData.Artifacts;
 using Assets.Scripts.WorldData.Templates;
 using Assets.Scripts.WorldData.Templates.Agents;
-using Assets.Scripts.WorldData.Templates.Agents.Demographics;
 using Assets.Scripts.WorldData.Templates.Artifacts;
 using Dalrolin.Data;
 using Dalrolin.Unity;
@@ -108,8 +107,7 @@ namespace Assets.Scripts.Managers.Data
         }
 
         /// <summary>
-        /// Rebuilds a survivor stored by DataManager.SaveCustomAgent. The age is set after the age
-        /// group, which would roll a new one.
+        /// Rebuilds a survivor stored by DataManager.SaveCustomAgent.
         /// </summary>
         private static AgentWorldData LoadCustomAgent(AgentTemplateManager agents, DataRow row)
         {
@@ -122,33 +120,19 @@ namespace Assets.Scripts.Managers.Data
             agent.PoolAvailability = (AgentWorldData.PoolAvailabilities)row.GetEnum(typeof(AgentWorldData.PoolAvailabilities), "pool_availability");
 
             PersonalData personal = agent.Personal;
-            personal.SetGender(GetDemographic<GenderDemographic>(agents, row, "gender_id"));
-            personal.AgeGroup = GetDemographic<AgeDemographic>(agents, row, "age_group_id");
-            personal.Age = row.GetInt32("age");
-            personal.Wealth = GetDemographic<WealthDemographic>(agents, row, "wealth_id");
-            personal.Sexuality = GetDemographic<SexualityDemographic>(agents, row, "sexuality_id");
-            personal.Education = GetDemographic<EducationDemographic>(agents, row, "education_id");
-            personal.Appearance = GetDemographic<AppearanceDemographic>(agents, row, "appearance_id");
+            DataManager.LoadDemographics(agents, personal, row);
 
             string occupationSource = row.GetString("occupation_source");
             int occupationId = row.GetInt32("occupation_id");
             personal.Occupation = occupationSource == null
                 ? agents.GetOccupation(occupationId)
                 : agents.GetCustomOccupations().First(o => o.CustomSourceFile == occupationSource && o.Id == occupationId);
-            personal.SetBaseVawg(Vawg.Flags.VIGOR, row.GetInt32("vigor"));
-            personal.SetBaseVawg(Vawg.Flags.ACUITY, row.GetInt32("acuity"));
-            personal.SetBaseVawg(Vawg.Flags.WITS, row.GetInt32("wits"));
-            personal.SetBaseVawg(Vawg.Flags.GRIT, row.GetInt32("grit"));
+            DataManager.LoadBaseVawg(personal, row);
             if (row.GetString("prejudice_id") != null)
             {
                 personal.Prejudice = agents.GetPrejudices().First(p => p.Id == row.GetInt32("prejudice_id"));
             }
             return agent;
-        }
-
-        private static T GetDemographic<T>(AgentTemplateManager agents, DataRow row, string column) where T : Demographic
-        {
-            return agents.GetDemographic<T>().First(d => d.Id == row.GetInt32(column));
         }
 
         private static void LoadFlags(Database db, string owner, long ownerId, Dictionary<string, string> flags)

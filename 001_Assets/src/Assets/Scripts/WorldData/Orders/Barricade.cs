@@ -77,32 +77,17 @@ namespace Assets.Scripts.WorldData.Orders
 
         public override bool IsAvailable()
         {
-            if (!base.IsAvailable())
-            {
-                return false;
-            }
-            if (!Unfinished.Any())
-            {
-                WhyUnavailable = "Every entrance is already fortified. ";
-                return false;
-            }
-            return true;
+            return base.IsAvailable() && AvailableIf(Unfinished.Any(), "Every entrance is already fortified. ");
         }
 
         public override void Execute()
         {
-            foreach (var agent in Assigned.Living().ToList())
+            WorkOnNextTarget(() => Unfinished.FirstOrDefault(), (agent, entrance, result) =>
             {
-                var entrance = Unfinished.FirstOrDefault();
-                if (entrance == null)
-                {
-                    return;
-                }
-                var result = RollChallenge(agent, GetAvailableEquipment(), 1f, true);
                 float added = StrengthPerRoll[result];
                 if (added <= 0f)
                 {
-                    continue;
+                    return;
                 }
                 entrance.AdjustStrength(added, Entrance.Statuses.FORTIFIED);
                 var room = entrance.GetInnerRoom();
@@ -112,7 +97,7 @@ namespace Assets.Scripts.WorldData.Orders
                 }
                 RecentlyImproved[room]++;
                 _recentBuilders.Add(agent);
-            }
+            });
         }
 
         public override void Report()
@@ -129,9 +114,7 @@ namespace Assets.Scripts.WorldData.Orders
                 report.Append("Every entrance is now fortified. ");
             }
             var entry = new BarricadeEntry(RecentlyImproved.ToDictionary(x => x.Key, x => x.Value), Location, report.ToString());
-            entry.AppendText(GetBrokenDescription());
-            entry.AppendText(AdjustRelationshipsAndGenerateReport());
-            SendEntryToDiary(entry);
+            SendWorkEntryToDiary(entry);
             ResetOrEnd();
         }
 

@@ -32,38 +32,20 @@ namespace Assets.Scripts.WorldData.Orders
 
         public override bool IsAvailable()
         {
-            if (!base.IsAvailable())
-            {
-                return false;
-            }
-            if (!Broken.Any())
-            {
-                WhyUnavailable = "There is no broken power here to fix. ";
-                return false;
-            }
-            return true;
+            return base.IsAvailable() && AvailableIf(Broken.Any(), "There is no broken power here to fix. ");
         }
 
         public override void Execute()
         {
-            foreach (var agent in Assigned.Living().ToList())
+            WorkOnNextTarget(() => Broken.FirstOrDefault(), (agent, target, result) =>
             {
-                var target = Broken.FirstOrDefault();
-                if (target == null)
+                if (result < Results.GOOD)
                 {
                     return;
                 }
-                if (RollChallenge(agent, GetAvailableEquipment(), 1f, true) < Results.GOOD)
-                {
-                    continue;
-                }
                 target.Power.Repair();
-                if (!_recentRepairs.ContainsKey(agent))
-                {
-                    _recentRepairs.Add(agent, new List<Location>());
-                }
-                _recentRepairs[agent].Add(target);
-            }
+                RecordFor(_recentRepairs, agent, target);
+            });
         }
 
         public override void Report()
@@ -81,9 +63,7 @@ namespace Assets.Scripts.WorldData.Orders
             if (report.Length > 0)
             {
                 var entry = new PowerRepairEntry(Location, report.ToString());
-                entry.AppendText(GetBrokenDescription());
-                entry.AppendText(AdjustRelationshipsAndGenerateReport());
-                SendEntryToDiary(entry);
+                SendWorkEntryToDiary(entry);
             }
             ResetOrEnd();
         }

@@ -114,6 +114,19 @@ namespace Assets.Scripts.WorldData.Orders
         }
 
         /// <summary>
+        /// A subclass's own condition, checked after the base ones: when it fails, WhyUnavailable
+        /// gives the reason.
+        /// </summary>
+        protected bool AvailableIf(bool condition, string whyNot)
+        {
+            if (!condition)
+            {
+                WhyUnavailable = whyNot;
+            }
+            return condition;
+        }
+
+        /// <summary>
         /// Whether the orders phase should execute this order: someone alive is assigned and the
         /// order is still available. Rest is never offered, yet runs for whoever rests.
         /// </summary>
@@ -123,6 +136,23 @@ namespace Assets.Scripts.WorldData.Orders
         }
 
         public abstract void Execute();
+
+        /// <summary>
+        /// Each living survivor in turn rolls, with the equipment at hand and teamwork, at the
+        /// next target; the run stops once there is none left.
+        /// </summary>
+        protected void WorkOnNextTarget<T>(Func<T> nextTarget, Action<AgentWorldData, T, Results> work) where T : class
+        {
+            foreach (var agent in Assigned.Living().ToList())
+            {
+                var target = nextTarget();
+                if (target == null)
+                {
+                    return;
+                }
+                work(agent, target, RollChallenge(agent, GetAvailableEquipment(), 1f, true));
+            }
+        }
 
         /// <summary>
         /// Orders without a diary entry of their own just reset after the orders phase.
@@ -266,11 +296,7 @@ namespace Assets.Scripts.WorldData.Orders
                 }
             }
 
-            if (!Scores.ContainsKey(agent))
-            {
-                Scores.Add(agent, new List<Results>());
-            }
-            Scores[agent].Add(result);
+            RecordFor(Scores, agent, result);
 
             var used = items.Select(i => new { i, bonus = Template.GetBestEquipmentBonus(new[] { i }) })
                 .Where(a => a.bonus > 0).OrderByDescending(a => a.bonus).Select(a => a.i).FirstOrDefault();
@@ -292,6 +318,29 @@ namespace Assets.Scripts.WorldData.Orders
         public void SendEntryToDiary(Entry entry)
         {
             DomainGameEntity.CurrentModel.Diary.RegisterEntry(entry);
+        }
+
+        /// <summary>
+        /// Sends the entry with what broke and how the workers got on added to its text.
+        /// </summary>
+        protected void SendWorkEntryToDiary(Entry entry)
+        {
+            entry.AppendText(GetBrokenDescription());
+            entry.AppendText(AdjustRelationshipsAndGenerateReport());
+            SendEntryToDiary(entry);
+        }
+
+        /// <summary>
+        /// Adds the value to the survivor's collection in the record, starting one when needed.
+        /// </summary>
+        protected static void RecordFor<TCollection, T>(Dictionary<AgentWorldData, TCollection> record, AgentWorldData agent, T value)
+            where TCollection : ICollection<T>, new()
+        {
+            if (!record.ContainsKey(agent))
+            {
+                record.Add(agent, new TCollection());
+            }
+            record[agent].Add(value);
         }
 
         /// <summary>

@@ -80,16 +80,7 @@ namespace Assets.Scripts.WorldData.Orders
 
         public override bool IsAvailable()
         {
-            if (!base.IsAvailable())
-            {
-                return false;
-            }
-            if (!Concealed.Any())
-            {
-                WhyUnavailable = "There is nothing left to find here. ";
-                return false;
-            }
-            return true;
+            return base.IsAvailable() && AvailableIf(Concealed.Any(), "There is nothing left to find here. ");
         }
 
         public override void Execute()
@@ -119,11 +110,7 @@ namespace Assets.Scripts.WorldData.Orders
             foreach (var item in candidates)
             {
                 item.ChangeConcealment(ConcealmentState.Flags.VISIBLE);
-                if (!RecentFinds.ContainsKey(agent))
-                {
-                    RecentFinds.Add(agent, new HashSet<ArtifactWorldData>());
-                }
-                RecentFinds[agent].Add(item);
+                RecordFor(RecentFinds, agent, item);
             }
             return candidates.Any();
         }
@@ -144,9 +131,7 @@ namespace Assets.Scripts.WorldData.Orders
                 report.Append("There is nothing left to find. ");
             }
             var entry = new SearchEntry(discovered, null, Location, report.ToString());
-            entry.AppendText(GetBrokenDescription());
-            entry.AppendText(AdjustRelationshipsAndGenerateReport());
-            SendEntryToDiary(entry);
+            SendWorkEntryToDiary(entry);
             ResetOrEnd();
         }
 

@@ -89,16 +89,7 @@ namespace Assets.Scripts.WorldData.Orders
 
         public override bool IsAvailable()
         {
-            if (!base.IsAvailable())
-            {
-                return false;
-            }
-            if (!_options.Values.Any(s => _altOptions.Values.Any(d => CanTrap(s, d))))
-            {
-                WhyUnavailable = "There is nowhere left to set a trap. ";
-                return false;
-            }
-            return true;
+            return base.IsAvailable() && AvailableIf(_options.Values.Any(s => _altOptions.Values.Any(d => CanTrap(s, d))), "There is nowhere left to set a trap. ");
         }
 
         public override void Execute()
@@ -119,11 +110,7 @@ namespace Assets.Scripts.WorldData.Orders
                 if (TrapSetting == TrapSettings.FIELD)
                 {
                     var trap = new FieldTrap(FieldToTrap(TrapDirection), Location, type, quality);
-                    if (!RecentFieldTraps.ContainsKey(agent))
-                    {
-                        RecentFieldTraps.Add(agent, new List<FieldTrap>());
-                    }
-                    RecentFieldTraps[agent].Add(trap);
+                    RecordFor(RecentFieldTraps, agent, trap);
                 }
                 else
                 {
@@ -151,9 +138,7 @@ namespace Assets.Scripts.WorldData.Orders
                 report.Append(setter.Key.Identity.FirstName + " trapped " + setter.Value + " entrance" + (setter.Value > 1 ? "s" : "") + " on the " + side + " side. ");
             }
             var entry = new TrapEntry(RecentFieldTraps, Location, report.ToString());
-            entry.AppendText(GetBrokenDescription());
-            entry.AppendText(AdjustRelationshipsAndGenerateReport());
-            SendEntryToDiary(entry);
+            SendWorkEntryToDiary(entry);
             ResetOrEnd();
         }
 
