@@ -1,11 +1,13 @@
 // Reports when the main menu is reached. With --new-game it then takes the path a player's clicks
 // take (New game, then the Normal difficulty button), waits for the world to be generated and the
-// domain to be handed over, ends one turn on the watch, prints a summary of the town and quits.
+// starting diary to open, closes it with its close button, and once on the map ends one turn on
+// the watch, prints a summary of the town and quits.
 using System;
 using System.Linq;
 using Dalrolin.Unity;
 using Dalrolin.Unity.Entities;
 using Dalrolin.Unity.GameStates;
+using Dalrolin.Unity.UserInterface;
 using UnityEngine;
 using ZafehouseDiaries.GameStates;
 using ZafehouseDiaries.Unity.Cameras;
@@ -14,13 +16,12 @@ using ZafehouseDiaries.Unity.UserInterface;
 
 public class NewGameDriver : MonoBehaviour
 {
-    private enum Steps { MainMenu, Difficulty, Generating, Turn, Done }
+    private enum Steps { MainMenu, Difficulty, Generating, Diary, Turn, Done }
 
     public bool NewGame;
 
     private Steps step;
     private DateTime turnStart;
-    private int framesSinceDomain;
 
     public static string Summary()
     {
@@ -63,10 +64,23 @@ public class NewGameDriver : MonoBehaviour
                 break;
             case Steps.Generating:
                 // The generated domain is handed to its entity at the end of the generation; the
-                // map state follows once the map's screen has its location entities (prefabs).
-                if (DomainGameEntity.IsDomainLoaded && ++framesSinceDomain > 30)
+                // world state then opens the diary on the starting entry.
+                if (DomainGameEntity.IsDomainLoaded && state is DiaryWorldGameState)
                 {
                     Console.WriteLine("World generated (" + state + "). " + Summary());
+                    step = Steps.Diary;
+                }
+                break;
+            case Steps.Diary:
+                // The diary's close button, until the camera has moved to the map.
+                if (!(state is MapWorldGameState))
+                {
+                    UserInterfaceManager.Controller<DiaryWorldControl>.Instance.OnCloseDiaryButtonClicked(null);
+                    break;
+                }
+                if (!TransitionManager.AreTransitionsRunning)
+                {
+                    Console.WriteLine("Map reached: " + state);
                     turnStart = TimeManager.GameWorldTime;
                     if (!GameEntityManager.Controller<WatchGameEntity>.Instance.EndTurn())
                         throw new InvalidOperationException("The watch could not end the turn.");

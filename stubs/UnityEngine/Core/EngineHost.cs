@@ -16,6 +16,19 @@ namespace UnityEngine
         /// <summary>What Application.isEditor reports; default false.</summary>
         public static bool IsEditor { get; set; }
 
+        /// <summary>
+        /// A prefab that Resources.Load finds at path (folders separated by '/'): an asset outside the
+        /// scene, so what is added to it and its children never wakes; Instantiate makes scene copies.
+        /// </summary>
+        public static GameObject NewPrefab(string path)
+        {
+            GameObject prefab = new GameObject(path.Substring(path.LastIndexOf('/') + 1));
+            prefab.isAsset = true;
+            PlayerLoop.Objects.Remove(prefab);
+            Resources.Prefabs[path] = prefab;
+            return prefab;
+        }
+
         /// <summary>Runs one frame: Time advances, then Start, Update, InvokeRepeating, coroutines, LateUpdate, pending destroys.</summary>
         public static void Step()
         {

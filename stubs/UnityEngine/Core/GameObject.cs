@@ -9,6 +9,8 @@ namespace UnityEngine
     {
         [NonSerialized] internal readonly List<Component> components = new List<Component>();
         [NonSerialized] private bool selfActive = true;
+        // A prefab: an asset outside the scene, never active; its copies are scene objects.
+        [NonSerialized] internal bool isAsset;
 
         public int layer;
 
@@ -55,7 +57,7 @@ namespace UnityEngine
             {
                 for (Transform t = transform; t != null; t = t.parentTransform)
                 {
-                    if (!t.gameObject.selfActive)
+                    if (!t.gameObject.selfActive || t.gameObject.isAsset)
                     {
                         return false;
                     }

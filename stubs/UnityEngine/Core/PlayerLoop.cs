@@ -463,6 +463,12 @@ namespace UnityEngine
             Behaviours.Remove(behaviour);
         }
 
+        /// <summary>Destroy was called on the behaviour or its object without a delay: it gets no more updates.</summary>
+        private static bool IsBeingDestroyed(MonoBehaviour behaviour)
+        {
+            return pendingDestroys.Exists(p => float.IsNegativeInfinity(p.Value) && (p.Key == behaviour || p.Key == behaviour.gameObject));
+        }
+
         internal static void Step()
         {
             Time.Advance(EngineHost.FrameTime);
@@ -477,7 +483,7 @@ namespace UnityEngine
             }
             foreach (MonoBehaviour behaviour in snapshot)
             {
-                if (behaviour.enableCalled && behaviour.startCalled && !behaviour.destroyed)
+                if (behaviour.enableCalled && behaviour.startCalled && !behaviour.destroyed && !IsBeingDestroyed(behaviour))
                 {
                     Send(behaviour, "Update");
                 }
@@ -526,6 +532,7 @@ namespace UnityEngine
             coroutines.Clear();
             invocations.Clear();
             pendingDestroys.Clear();
+            Resources.Prefabs.Clear();
             QuitRequested = false;
             quitSent = false;
             Time.Reset();

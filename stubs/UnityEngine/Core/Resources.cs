@@ -1,6 +1,7 @@
 // Stands in for the Unity engine's Resources and TextAsset: assets are files under the folder named
-// by GAME_RESOURCES_PATH, each loaded as a TextAsset named after the file without its extension.
-// With no such folder nothing is found.
+// by GAME_RESOURCES_PATH, each loaded as a TextAsset named after the file without its extension,
+// and the prefabs the host made (EngineHost.NewPrefab), found first by their path.
+// With no such folder and no such prefab nothing is found.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -45,6 +46,7 @@ namespace UnityEngine
     public static class Resources
     {
         private static readonly Dictionary<string, TextAsset> loaded = new Dictionary<string, TextAsset>(StringComparer.Ordinal);
+        internal static readonly Dictionary<string, GameObject> Prefabs = new Dictionary<string, GameObject>(StringComparer.Ordinal);
 
         private static string Root
         {
@@ -75,6 +77,11 @@ namespace UnityEngine
         /// <summary>The asset at path (folders separated by '/', no extension), or null.</summary>
         public static Object Load(string path)
         {
+            GameObject prefab;
+            if (Prefabs.TryGetValue(path, out prefab) && !prefab.destroyed)
+            {
+                return prefab;
+            }
             string root = Root;
             if (root == null)
             {
