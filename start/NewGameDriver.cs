@@ -1,7 +1,9 @@
 // Reports when the main menu is reached. With --new-game it then takes the path a player's clicks
 // take (New game, then the Normal difficulty button), waits for the world to be generated and the
 // starting diary to open, closes it with its close button, and once on the map ends one turn on
-// the watch, prints a summary of the town and quits.
+// the watch, prints a summary of the town and quits; with --save it first saves through the pause
+// menu. With --continue it loads the saved game from the main menu's Continue instead, and quits
+// once on the map.
 using System;
 using System.Linq;
 using Dalrolin.Unity;
@@ -16,9 +18,12 @@ using ZafehouseDiaries.Unity.UserInterface;
 
 public class NewGameDriver : MonoBehaviour
 {
-    private enum Steps { MainMenu, Difficulty, Generating, Diary, Turn, Done }
+    private enum Steps { MainMenu, Difficulty, Generating, Diary, Turn, PauseMenu, Saving, Done }
 
     public bool NewGame;
+    // After the turn, save through the pause menu and go on playing; or continue the saved game
+    // from the main menu instead of a new game.
+    public bool Save, Continue;
 
     private Steps step;
     private DateTime turnStart;
@@ -27,7 +32,7 @@ public class NewGameDriver : MonoBehaviour
     {
         var sector = DomainGameEntity.CurrentModel.ActiveSector;
         var locations = sector.TownMap.AllLocations.ToList();
-        return "Town: " + locations.Count + " locations (" + sector.TownMap.Buildings.Count() + " buildings), "
+        return "Town " + sector.TownMap.TownName + ": " + locations.Count + " locations (" + sector.TownMap.Buildings.Count() + " buildings), "
             + locations.Sum(l => l.Artifacts.ArtifactsHere.Count) + " items, "
             + DomainGameEntity.CurrentModel.Player.Survivors.Count() + " survivors ("
             + string.Join(", ", DomainGameEntity.CurrentModel.Player.Survivors.Select(a => a.Identity.FullName)) + "); time "
@@ -43,13 +48,18 @@ public class NewGameDriver : MonoBehaviour
                 if (state is MainMenuGameState && !TransitionManager.AreTransitionsRunning)
                 {
                     Console.WriteLine("Main menu reached: " + state + ", templates loaded.");
-                    if (!NewGame)
+                    if (Continue)
                     {
-                        step = Steps.Done;
-                        break;
+                        MainMenuManager.Instance.OnContinueGameClick();
+                        step = Steps.Generating;
                     }
-                    MainMenuManager.Instance.OnNewGameClick();
-                    step = Steps.Difficulty;
+                    else if (NewGame)
+                    {
+                        MainMenuManager.Instance.OnNewGameClick();
+                        step = Steps.Difficulty;
+                    }
+                    else
+                        step = Steps.Done;
                 }
                 break;
             case Steps.Difficulty:
@@ -67,7 +77,7 @@ public class NewGameDriver : MonoBehaviour
                 // world state then opens the diary on the starting entry.
                 if (DomainGameEntity.IsDomainLoaded && state is DiaryWorldGameState)
                 {
-                    Console.WriteLine("World generated (" + state + "). " + Summary());
+                    Console.WriteLine((Continue ? "Game loaded (" : "World generated (") + state + "). " + Summary());
                     step = Steps.Diary;
                 }
                 break;
@@ -81,6 +91,12 @@ public class NewGameDriver : MonoBehaviour
                 if (!TransitionManager.AreTransitionsRunning)
                 {
                     Console.WriteLine("Map reached: " + state);
+                    if (Continue)
+                    {
+                        step = Steps.Done;
+                        Application.Quit();
+                        break;
+                    }
                     turnStart = TimeManager.GameWorldTime;
                     if (!GameEntityManager.Controller<WatchGameEntity>.Instance.EndTurn())
                         throw new InvalidOperationException("The watch could not end the turn.");
@@ -93,6 +109,23 @@ public class NewGameDriver : MonoBehaviour
                 if (TimeManager.GameWorldTime > turnStart)
                 {
                     Console.WriteLine("Turn ended. " + Summary());
+                    step = Save ? Steps.PauseMenu : Steps.Done;
+                    if (!Save)
+                        Application.Quit();
+                }
+                break;
+            case Steps.PauseMenu:
+                // The pause menu opens from the map; its save button writes the session and
+                // play goes on.
+                if (state is MapWorldGameState && MainMenuManager.TryShowGameInProgressMenu())
+                    step = Steps.Saving;
+                break;
+            case Steps.Saving:
+                if (state is MainMenuGameState && !TransitionManager.AreTransitionsRunning && !DomainGameEntity.IsSaveInProgress)
+                    MainMenuManager.Instance.OnSaveAndContinueClick();
+                else if (state is MapWorldGameState && !DomainGameEntity.IsSaveInProgress)
+                {
+                    Console.WriteLine("Saved and continued (" + state + "). " + Summary());
                     step = Steps.Done;
                     Application.Quit();
                 }

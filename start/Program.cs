@@ -11,6 +11,8 @@ public static class Program
     {
         var frames = 0;
         var newGame = false;
+        var save = false;
+        var continueGame = false;
         for (var i = 0; i < args.Length; i++)
         {
             if (args[i] == "--frames" && i + 1 < args.Length)
@@ -19,9 +21,13 @@ public static class Program
                 EngineHost.IsEditor = true;
             else if (args[i] == "--new-game")
                 newGame = true;
+            else if (args[i] == "--save")
+                save = true;
+            else if (args[i] == "--continue")
+                continueGame = true;
         }
 
-        Scene.Open(newGame);
+        Scene.Open(newGame, save, continueGame);
 
         var ran = EngineHost.Run(frames);
         Console.WriteLine("Ran " + ran + " frame(s); active game state: " + GameStateManager.GetActiveGameState());

@@ -18,7 +18,8 @@ public class StartupTests : IDisposable
 
     private string RunStart(string arguments)
     {
-        var info = new ProcessStartInfo("dotnet", "\"" + Path.Combine(AppContext.BaseDirectory, "Start.dll") + "\" " + arguments)
+        // Through the shell, so that the log and the exceptions come in the order they were written.
+        var info = new ProcessStartInfo("/bin/sh", "-c \"exec dotnet '" + Path.Combine(AppContext.BaseDirectory, "Start.dll") + "' " + arguments + " 2>&1\"")
         {
             RedirectStandardOutput = true,
             RedirectStandardError = true,
@@ -50,7 +51,7 @@ public class StartupTests : IDisposable
     {
         var output = RunStart("--frames 3000 --new-game");
 
-        var summary = new Regex(@"Town: (\d+) locations \((\d+) buildings\), (\d+) items, (\d+) survivors .*; time ([\d-]+ [\d:]+)");
+        var summary = new Regex(@"Town [^:]*: (\d+) locations \((\d+) buildings\), (\d+) items, (\d+) survivors .*; time ([\d-]+ [\d:]+)");
         var generated = summary.Match(output.Substring(output.IndexOf("World generated", StringComparison.Ordinal)));
         var turned = summary.Match(output.Substring(output.IndexOf("Turn ended", StringComparison.Ordinal)));
         Assert.True(generated.Success && turned.Success, output);
@@ -58,7 +59,22 @@ public class StartupTests : IDisposable
         Assert.True(int.Parse(generated.Groups[2].Value) > 0);
         Assert.True(int.Parse(generated.Groups[3].Value) > 0);
         Assert.True(int.Parse(generated.Groups[4].Value) > 0);
-        // The turn runs the phases to the next hour.
+        // The turn runs the phases to the next hour, on the map the starting diary closed onto.
         Assert.Equal(DateTime.Parse(generated.Groups[5].Value).AddHours(1), DateTime.Parse(turned.Groups[5].Value));
+        Assert.Contains("Map reached: MapWorldGameState", output);
+        Assert.Contains("frame(s); active game state: MapWorldGameState", output);
+        Assert.DoesNotContain("Exception", output.Substring(output.IndexOf("Main menu reached", StringComparison.Ordinal)));
+    }
+
+    [Fact]
+    public void SavingFromThePauseMenuAndContinuingFromTheMainMenuReloadsTheTown()
+    {
+        var saved = Regex.Match(RunStart("--frames 3000 --new-game --save"), "Saved and continued \\(MapWorldGameState.*\\)\\. (Town .*)");
+        Assert.True(saved.Success);
+        Assert.True(File.Exists(Path.Combine(dataPath, "Session.db")));
+
+        var output = RunStart("--frames 3000 --continue");
+        Assert.Contains("Game loaded (DiaryWorldGameState [Parent] [Nodeless]). " + saved.Groups[1].Value.Trim(), output);
+        Assert.Contains("frame(s); active game state: MapWorldGameState", output);
     }
 }
