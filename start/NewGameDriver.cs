@@ -24,6 +24,8 @@ public class NewGameDriver : MonoBehaviour
     // After the turn, save through the pause menu and go on playing; or continue the saved game
     // from the main menu instead of a new game.
     public bool Save, Continue;
+    // A job (start/Jobs) that takes over once on the map: a player's steps in play.
+    public MonoBehaviour Job;
 
     private Steps step;
     private DateTime turnStart;
@@ -91,6 +93,12 @@ public class NewGameDriver : MonoBehaviour
                 if (!TransitionManager.AreTransitionsRunning)
                 {
                     Console.WriteLine("Map reached: " + state);
+                    if (Job != null)
+                    {
+                        Job.enabled = true;
+                        step = Steps.Done;
+                        break;
+                    }
                     if (Continue)
                     {
                         step = Steps.Done;

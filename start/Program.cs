@@ -13,6 +13,7 @@ public static class Program
         var newGame = false;
         var save = false;
         var continueGame = false;
+        string job = null;
         for (var i = 0; i < args.Length; i++)
         {
             if (args[i] == "--frames" && i + 1 < args.Length)
@@ -25,9 +26,11 @@ public static class Program
                 save = true;
             else if (args[i] == "--continue")
                 continueGame = true;
+            else if (args[i] == "--job" && i + 1 < args.Length)
+                job = args[++i];
         }
 
-        Scene.Open(newGame, save, continueGame);
+        Scene.Open(newGame, save, continueGame, job);
 
         var ran = EngineHost.Run(frames);
         Console.WriteLine("Ran " + ran + " frame(s); active game state: " + GameStateManager.GetActiveGameState());
