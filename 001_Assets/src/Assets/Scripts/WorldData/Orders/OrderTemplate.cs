@@ -28,8 +28,11 @@ namespace Assets.Scripts.WorldData.Orders
             BARRICADE,
             DEFEND,
             BREACH,
-            REGAIN,
             INVESTIGATE,
+            /// <summary>
+            /// The mission a survivor dropped on a building nobody holds asks for: an investigation.
+            /// </summary>
+            REGAIN = INVESTIGATE,
             SPOT,
             SNIPE,
             AMBUSH,
