@@ -57,6 +57,18 @@ namespace Assets.Scripts.WorldData.Templates.Agents.Rumours
             // Backed by a HashSet, so registering the same option instance twice keeps one copy.
             _rumourOptions.Add(option);
         }
+        /// <summary>
+        /// Registers the options a kind of rumour is told with, each set to its first setting
+        /// until the player picks another.
+        /// </summary>
+        protected void RegisterRumourOptions(params RumourOption[] options)
+        {
+            foreach (var option in options)
+            {
+                option.SelectByKey(option.GetSettings().First());
+                RegisterRumourOption(option);
+            }
+        }
         public List<TRumourOption> GetRumourOptions<TRumourOption>() where TRumourOption : RumourOption
         {
             return _rumourOptions.Where(o => o is TRumourOption).Cast<TRumourOption>().ToList();
@@ -156,7 +168,22 @@ namespace Assets.Scripts.WorldData.Templates.Agents.Rumours
             Debugging.Log(sb.ToString(), Debugging.MessageTypes.Default);
         }
 
+        /// <summary>
+        /// The listeners' occupations as target settings, named in the plural.
+        /// </summary>
+        protected Dictionary<string, Occupation> GetOccupationSettings()
+        {
+            return OtherAgents.Select(a => a.Personal.Occupation).Distinct().ToDictionary(o => o.PluralName);
+        }
+
         #region Demographic to string
+        /// <summary>
+        /// The demographics of one kind as target settings, named as the rumour's text names them.
+        /// </summary>
+        protected Dictionary<string, Demographic> GetDemographicSettings<TDemographic>() where TDemographic : Demographic
+        {
+            return DataTemplates.AgentTemplateManager.GetDemographic<TDemographic>().ToDictionary(d => ParseDemogToString(d), d => (Demographic)d);
+        }
         /// <summary>
         /// Dispatch by runtime type; any other demographic, including ancestry, throws.
         /// </summary>

@@ -24,7 +24,7 @@ namespace Assets.Scripts.WorldData.Templates.Agents.Rumours
         public virtual string GetEmbeddedString()
         {
             // Format is {[symbol][selectedKey][setting1|setting2|...]}.
-            return "{[" + OptionSymbol + "][" + SelectedKey + "][" + GetSettings().JoinAsString("|") + "]}";
+            return "{[" + OptionSymbol + "][" + SelectedKey + "][" + GetSettings().JoinAsString("|", false) + "]}";
         }
     }
 }
