@@ -1,55 +1,33 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Text.RegularExpressions;
 using Xunit;
 
-// The program as its start joins it, run in its own process (the game's singletons and the engine
-// stand-in are process-wide): the scene's objects, then the frame loop.
+// The program from its start: the main menu, a new game to the map, save and continue.
 public class StartupTests : IDisposable
 {
-    private readonly string dataPath = Path.Combine(Path.GetTempPath(), "game-start-" + Guid.NewGuid().ToString("N"));
+    private readonly StartProcess start = new StartProcess();
 
     public void Dispose()
     {
-        if (Directory.Exists(dataPath))
-            Directory.Delete(dataPath, true);
-    }
-
-    private string RunStart(string arguments)
-    {
-        // Through the shell, so that the log and the exceptions come in the order they were written.
-        var info = new ProcessStartInfo("/bin/sh", "-c \"exec dotnet '" + Path.Combine(AppContext.BaseDirectory, "Start.dll") + "' " + arguments + " 2>&1\"")
-        {
-            RedirectStandardOutput = true,
-            RedirectStandardError = true,
-            UseShellExecute = false,
-        };
-        info.Environment["GAME_PERSISTENT_DATA_PATH"] = dataPath;
-        using (var process = Process.Start(info))
-        {
-            var error = process.StandardError.ReadToEndAsync();
-            var output = process.StandardOutput.ReadToEnd();
-            Assert.True(process.WaitForExit(120000), "the start did not end");
-            return output + error.Result;
-        }
+        start.Dispose();
     }
 
     [Fact]
     public void StartupLoadsContentAndUserDataThenShowsTheMainMenu()
     {
-        var output = RunStart("--frames 30");
+        var output = start.Run("--frames 30");
 
         Assert.Contains("Main menu reached: MainMenuGameState", output);
         Assert.Contains("frame(s); active game state: MainMenuGameState", output);
         // The user data was written back with this build's version.
-        Assert.NotEmpty(Directory.GetFiles(dataPath));
+        Assert.NotEmpty(Directory.GetFiles(start.DataPath));
     }
 
     [Fact]
     public void ANewGameFromTheMenuGeneratesATownAndATurnPasses()
     {
-        var output = RunStart("--frames 3000 --new-game");
+        var output = start.Run("--frames 3000 --new-game");
 
         var summary = new Regex(@"Town [^:]*: (\d+) locations \((\d+) buildings\), (\d+) items, (\d+) survivors .*; time ([\d-]+ [\d:]+)");
         var generated = summary.Match(output.Substring(output.IndexOf("World generated", StringComparison.Ordinal)));
@@ -69,11 +47,11 @@ public class StartupTests : IDisposable
     [Fact]
     public void SavingFromThePauseMenuAndContinuingFromTheMainMenuReloadsTheTown()
     {
-        var saved = Regex.Match(RunStart("--frames 3000 --new-game --save"), "Saved and continued \\(MapWorldGameState.*\\)\\. (Town .*)");
+        var saved = Regex.Match(start.Run("--frames 3000 --new-game --save"), "Saved and continued \\(MapWorldGameState.*\\)\\. (Town .*)");
         Assert.True(saved.Success);
-        Assert.True(File.Exists(Path.Combine(dataPath, "Session.db")));
+        Assert.True(File.Exists(Path.Combine(start.DataPath, "Session.db")));
 
-        var output = RunStart("--frames 3000 --continue");
+        var output = start.Run("--frames 3000 --continue");
         Assert.Contains("Game loaded (DiaryWorldGameState [Parent] [Nodeless]). " + saved.Groups[1].Value.Trim(), output);
         Assert.Contains("frame(s); active game state: MapWorldGameState", output);
     }
