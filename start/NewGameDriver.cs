@@ -24,7 +24,8 @@ public class NewGameDriver : MonoBehaviour
     // After the turn, save through the pause menu and go on playing; or continue the saved game
     // from the main menu instead of a new game.
     public bool Save, Continue;
-    // A job (start/Jobs) that takes over once on the map: a player's steps in play.
+    // A job (start/Jobs) that takes over once on the map, or at the main menu without a game: a
+    // player's steps.
     public MonoBehaviour Job;
 
     private Steps step;
@@ -61,7 +62,12 @@ public class NewGameDriver : MonoBehaviour
                         step = Steps.Difficulty;
                     }
                     else
+                    {
+                        // A job without a game starts from the main menu.
+                        if (Job != null)
+                            Job.enabled = true;
                         step = Steps.Done;
+                    }
                 }
                 break;
             case Steps.Difficulty:
