@@ -19,9 +19,10 @@ using ZafehouseDiaries.Data;
 using Core = ZafehouseDiaries.Data.Module.Core;
 
 /// <summary>
-/// The game's managers with the shipped content loaded, and a small town built by hand: a 3 x 3
-/// grid with a street down the middle, two buildings of three rooms each (the
-/// survivors' base on the west), fields in the corners. Start and Stop leave no world behind for the next test.
+/// The game's managers with the shipped content loaded, and a small town built by hand: a 5 x 3
+/// grid with a street down the middle, two buildings of three rooms each (the survivors' base on
+/// the west) on odd plots as the town planner places them, with open ground on every side, fields
+/// all around. Start and Stop leave no world behind for the next test.
 /// </summary>
 public sealed class TestTown : IDisposable
 {
@@ -82,23 +83,23 @@ public sealed class TestTown : IDisposable
         // The east building is a plain one (no special flag), as the scenario's flare needs.
         Func<Location.Categories, bool, LocationTemplate> kind = (category, plain) =>
             places.GetLocationTemplates().OrderBy(t => plain ? t.Flag != LocationTemplate.Flags.NONE : false).First(t => t.Category == category);
-        var grid = new Location[3, 3];
-        for (var x = 0; x < 3; x++)
+        var grid = new Location[5, 3];
+        for (var x = 0; x < 5; x++)
             for (var y = 0; y < 3; y++)
-                grid[x, y] = new Location(kind(x == 1 ? Location.Categories.ROAD : y != 1 ? Location.Categories.FIELD : Location.Categories.BUILDING, x == 2), Sector, new Vector3(x, y, 0), Vector3.one);
-        House = grid[0, 1];
-        Church = grid[2, 1];
+                grid[x, y] = new Location(kind(x == 2 ? Location.Categories.ROAD : x % 2 == 0 || y != 1 ? Location.Categories.FIELD : Location.Categories.BUILDING, x == 3), Sector, new Vector3(x, y, 0), Vector3.one);
+        House = grid[1, 1];
+        Church = grid[3, 1];
         Corner = grid[0, 0];
-        Sector.TownMap.TownCentre = new Point(1, 1);
+        Sector.TownMap.TownCentre = new Point(2, 1);
         Sector.TownMap.InitialiseLookup(false);
-        for (var x = 0; x < 3; x++)
+        for (var x = 0; x < 5; x++)
             for (var y = 0; y < 3; y++)
             {
-                if (x < 2) grid[x, y].Hierarchy.RegisterConnection(grid[x + 1, y], true);
+                if (x < 4) grid[x, y].Hierarchy.RegisterConnection(grid[x + 1, y], true);
                 if (y < 2) grid[x, y].Hierarchy.RegisterConnection(grid[x, y + 1], true);
             }
         Sector.TownMap.Roads.RegisterRoad(new Assets.Scripts.WorldData.Places.Data.Road(Assets.Scripts.WorldData.Places.Data.RoadData.RoadTypes.MAIN,
-            new List<Location> { grid[1, 0], grid[1, 1], grid[1, 2] }));
+            new List<Location> { grid[2, 0], grid[2, 1], grid[2, 2] }));
         foreach (var building in new[] { House, Church })
         {
             var rooms = building.Template.ChildRules.Keys.Cast<PartitionTemplate>().ToList();

@@ -1,12 +1,16 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Text;
 using Assets.Scripts.Extensions;
+using Assets.Scripts.Utilities;
 using Assets.Scripts.WorldData.Agents;
 using Assets.Scripts.WorldData.Agents.Injuries;
 using Assets.Scripts.WorldData.Artifacts;
 using Assets.Scripts.WorldData.Orders.Combat.Antagonists;
+using Assets.Scripts.WorldData.Orders.Missions;
 using Assets.Scripts.WorldData.Places;
+using Assets.Scripts.WorldData.Player.Diary.Categories;
 using static Dalrolin.Data.BoxSpatial;
 
 namespace Assets.Scripts.WorldData.Orders.Combat
@@ -190,6 +194,55 @@ namespace Assets.Scripts.WorldData.Orders.Combat
         public virtual void TakeSnapshot()
         {
             RegisterMoment(new Snapshot(Location, InsideAntags, null, AntagsAtBorder));
+        }
+
+        /// <summary>
+        /// How each entrance fared: broken through, defended by a survivor, or holding; the
+        /// attackers are named as given ("The mob").
+        /// </summary>
+        public string GenerateBreachReport(string attackers)
+        {
+            var sb = new StringBuilder();
+            var breached = Breaches.SelectMany(b => b.BreachedEntrances.Keys).Distinct().ToList();
+            var defended = Breaches.SelectMany(b => b.DefendedEntrances).ToList();
+            int held = Breaches.SelectMany(b => b.StandStrongEntrances).Distinct().Count();
+            if (breached.Any())
+            {
+                sb.Append(attackers + " broke in through " + breached.Count + " entrance" + (breached.Count > 1 ? "s" : "") + ", into the "
+                          + breached.Select(e => e.GetInnerRoom().Template.Name.ToLower()).Distinct().JoinAsString(",", "and") + ". ");
+            }
+            if (defended.Any())
+            {
+                sb.Append(defended.Select(d => d.Value).Distinct().FirstNames() + " fought them back at the door. ");
+            }
+            if (held > 0)
+            {
+                sb.Append(held + " entrance" + (held > 1 ? "s" : "") + " held against them. ");
+            }
+            return sb.ToString();
+        }
+
+        /// <summary>
+        /// The fights inside, one after the other; empty when there were none.
+        /// </summary>
+        public string GenerateRoomFightReport()
+        {
+            return string.Concat(Fights.Select(f => f.ToString()));
+        }
+
+        /// <summary>
+        /// What a cinematic of the fight shows: the survivors' wounds and deaths, and the sounds of
+        /// the weapons they used.
+        /// </summary>
+        public CinematicData GetCinematic()
+        {
+            var cinematic = new CinematicData
+            {
+                Injuries = Breach.GetInjuryCinematics(TotalInjuries),
+                Deaths = TotalDeaths.Keys.Select(a => a.Status.Obituary).ToHashSet()
+            };
+            cinematic.ParseWeaponItemUseToSounds(WeaponsUsedByAgents.Values.SelectMany(w => w).GroupBy(w => w.Key).ToDictionary(g => g.Key, g => g.Sum(w => w.Value)));
+            return cinematic;
         }
 
         public override string ToString()

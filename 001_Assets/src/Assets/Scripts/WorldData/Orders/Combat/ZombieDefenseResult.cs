@@ -1,5 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Text;
+using Assets.Scripts.Extensions;
 using Assets.Scripts.WorldData.Orders.Combat.Antagonists;
 using Assets.Scripts.WorldData.Places;
 
@@ -44,6 +46,23 @@ namespace Assets.Scripts.WorldData.Orders.Combat
                     TotalZsThroughBreach.Add(entrance, 0);
                 }
             }
+        }
+
+        /// <summary>
+        /// The attack as the diary tells it: the entrances, the fights inside, and whether anyone
+        /// inside was left alive.
+        /// </summary>
+        public string GenerateReport()
+        {
+            var sb = new StringBuilder();
+            sb.AppendLine("Zombies attacked the " + Location.NameLowerAndAddress + ". ");
+            sb.Append(GenerateBreachReport("The zombies"));
+            sb.Append(GenerateRoomFightReport());
+            if (!Location.Agents.AgentsHere.Living().Any())
+            {
+                sb.Append("The zombies killed everyone inside the " + Location.Name.ToLower() + ". ");
+            }
+            return sb.ToString();
         }
     }
 }

@@ -264,13 +264,7 @@ namespace Assets.Scripts.WorldData.Orders.Missions
 
             var entry = new MissionBreachEntry(Result, Destination, RiskAversion, sb.ToString(), null, Result.AgentsInvolved);
             entry.PrependText(Disruptor.Text);
-            var cinematic = new CinematicData
-            {
-                Injuries = GetInjuryCinematics(Result.TotalInjuries),
-                Deaths = Result.TotalDeaths.Keys.Select(a => a.Status.Obituary).ToHashSet()
-            };
-            cinematic.ParseWeaponItemUseToSounds(Result.Fights.SelectMany(f => f.AllWeaponsUsed).GroupBy(w => w.Key).ToDictionary(g => g.Key, g => g.Sum(w => w.Value)));
-            entry.AttachCinematicData(cinematic);
+            entry.AttachCinematicData(Result.GetCinematic());
             SendEntryToDiary(entry);
         }
 

@@ -1032,6 +1032,19 @@ namespace Assets.Scripts.WorldData.Places.Data
                 }
             }
 
+            if (phase.Flag == Phase.Phases.TRY_ZOMBIE_ATTACK)
+            {
+                // Nothing attacks while no survivors are in town.
+                if (!_sector.Players.ActivePlayer.SurvivorsInTown)
+                    return;
+
+                // The walkers at the borders of every building with survivors inside try to get in.
+                foreach (var building in _sector.TownMap.AllBuildings.Where((b) => b.Agents.AgentsHere.Living().Any()).ToList())
+                {
+                    building.Combat.TryZombieAttack();
+                }
+            }
+
             if (phase.Flag == Phase.Phases.ZOMBIE_MOVE)
             {
                 // Nothing moves, spawns or decays while no survivors are in town.

@@ -1,0 +1,61 @@
+using System;
+using System.Linq;
+using Assets.Scripts.Managers;
+using Assets.Scripts.WorldData.Agents;
+using Assets.Scripts.WorldData.Agents.Injuries;
+using Assets.Scripts.WorldData.Artifacts;
+using Assets.Scripts.WorldData.Modifiers;
+using Assets.Scripts.WorldData.Orders;
+using Assets.Scripts.WorldData.Phases;
+using Assets.Scripts.WorldData.Places;
+using Assets.Scripts.WorldData.Places.Data;
+using Assets.Scripts.WorldData.Player.Diary.Categories;
+using Assets.Scripts.WorldData.Templates.Agents;
+using Assets.Scripts.WorldData.Templates.Agents.Injuries;
+using Xunit;
+using static Dalrolin.Data.BoxSpatial;
+
+// The rules the phases of each hour run in a small town.
+public class HourlyRuleTests
+{
+    private static PhaseManager Phases { get { return DataManager.Instance.PhaseManager; } }
+
+    [Fact]
+    public void WalkersAtTheSurvivorsBuildingBreakInAndFightThemInTheAttackPhase()
+    {
+        using (var town = new TestTown())
+        {
+            // A yard east of the house, and an unbarricaded window into it from the east room.
+            var rooms = town.House.Hierarchy.Children.Cast<Partition>().ToList();
+            var yard = new Partition(TestTown.Data.DataTemplates.PlaceTemplates.GetPartitionTemplates().First(t => t.Name == "Outdoor space"),
+                town.House, new UnityEngine.Vector3(5, 0, 0), new UnityEngine.Vector3(1, 2, 1));
+            var window = (ExternalEntrance)town.House.EntranceInfo.AddPortalAndRegisterConnection(rooms[1], yard, new UnityEngine.Vector3(3, 1, 0), new UnityEngine.Vector3(5, 1, 0));
+            window.SetToStrength(0);
+            town.House.Borders.SetBorderData();
+            // Everyone waits in the west room, away from the window.
+            foreach (var survivor in town.Player.Survivors)
+                town.House.Combat.ZombieDefensePlan.SetAgentStartRoom(survivor, rooms[0]);
+            var armed = town.Player.Survivors.First();
+            armed.Inventory.Assign(InventoryData.Slots.PRIMARY, town.Church.Artifacts.ArtifactsHere.First(i => i.HasFinalBonus(ArtifactWorldData.FinalBonuses.COMBAT) && !i.RequiresConsumable()));
+            town.Sector.Zombies.SetWalkerCountAtBorderLocation(town.House, Directions.EAST, 30);
+
+            Phases.ProcessToPhase(Phase.Phases.TRY_ZOMBIE_ATTACK);
+
+            var result = town.House.Combat.LastOrActiveZombieDefenseResult;
+            Assert.NotNull(result);
+            var entry = Assert.Single(town.Player.Diary.Entries.OfType<ZombieDefenseEntry>());
+            Assert.Same(result, entry.Result);
+            Assert.Contains(window, result.Breaches.SelectMany(b => b.BreachedEntrances.Keys));
+            Assert.True(result.TotalZsThroughBreach[window] > 0);
+            Assert.Equal(30 - result.TotalZsThroughBreach[window], town.Sector.Zombies.GetWalkersHere(town.House.Borders.BorderLocations[Directions.EAST]));
+            // The zombies found the survivors in the west room.
+            Assert.Contains(result.Fights, f => f.Room == rooms[0]);
+            // What the armed survivor killed counts as defence kills.
+            var kills = result.Fights.Where(f => f.Kills.ContainsKey(armed)).Sum(f => f.Kills[armed].Values.Sum());
+            Assert.True(kills > 0);
+            Assert.Equal(kills, town.Sector.Zombies.GetKillsByType(armed, ZombieData.ZombieKillTypes.DEFEND));
+            Assert.Contains("Zombies attacked the house", entry.Text);
+            Assert.Equal(result.TotalDeaths.Count, entry.Cinematic.Deaths.Count);
+        }
+    }
+}
