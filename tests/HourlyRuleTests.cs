@@ -58,4 +58,38 @@ public class HourlyRuleTests
             Assert.Equal(result.TotalDeaths.Count, entry.Cinematic.Deaths.Count);
         }
     }
+
+    [Fact]
+    public void AFieldTrapSetByTheTrappingOrderCatchesTheWalkersOnItsGround()
+    {
+        using (var town = new TestTown())
+        {
+            var street = town.House.Borders.BorderLocations[Directions.EAST];
+            var order = town.House.Orders.AllOrders.OfType<TrapOrder>().First();
+            order.TrapSetting = TrapOrder.TrapSettings.FIELD;
+            order.TrapDirection = Directions.EAST;
+            foreach (var survivor in town.Player.Survivors)
+                foreach (Vawg.Flags v in Enum.GetValues(typeof(Vawg.Flags)))
+                    survivor.Personal.SetBaseVawg(v, int.MaxValue);
+            order.AssignAgents(town.Player.Survivors.Take(1));
+            Phases.ProcessToPhase(Phase.Phases.EVENTS);
+            var trap = street.Traps.FieldTrap;
+            Assert.NotNull(trap);
+
+            // The trap update comes in an even hour, when every trap works.
+            town.Sector.Zombies.SetWalkerCount(street, 30);
+            Phases.ProcessToPhase(Phase.Phases.ZOMBIE_MOVE);
+            var walkers = town.Sector.Zombies.GetWalkersHere(street);
+            Phases.ProcessToPhase(Phase.Phases.TRAP_UPDATE);
+
+            var entry = Assert.Single(town.Player.Diary.Entries.OfType<TrapFiredEntry>());
+            Assert.Equal(street, entry.TrapLocation);
+            Assert.Equal(town.House, entry.Location);
+            // Each walker there tried the trap once while it lasted; the caught are gone, and so is a
+            // spent trap.
+            Assert.True(town.Sector.Zombies.GetWalkersHere(street) < walkers);
+            Assert.Equal(new[] { CinematicData.CustomEffectTypes.TRAP_FIRING_HIT }, entry.Cinematic.CustomEffects);
+            Assert.Equal(trap.Uses > 0, street.Traps.FieldTrap == trap);
+        }
+    }
 }
