@@ -9,6 +9,7 @@ using Assets.Scripts.WorldData.Orders;
 using Assets.Scripts.WorldData.Phases;
 using Assets.Scripts.WorldData.Places;
 using Assets.Scripts.WorldData.Places.Data;
+using Assets.Scripts.WorldData.Player;
 using Assets.Scripts.WorldData.Player.Diary.Categories;
 using Assets.Scripts.WorldData.Templates.Agents;
 using Assets.Scripts.WorldData.Templates.Agents.Injuries;
@@ -90,6 +91,69 @@ public class HourlyRuleTests
             Assert.True(town.Sector.Zombies.GetWalkersHere(street) < walkers);
             Assert.Equal(new[] { CinematicData.CustomEffectTypes.TRAP_FIRING_HIT }, entry.Cinematic.CustomEffects);
             Assert.Equal(trap.Uses > 0, street.Traps.FieldTrap == trap);
+        }
+    }
+
+    [Fact]
+    public void InjuriesHealWorsenOrKillHourByHourUnlessTreatedAndTheInfectedTurn()
+    {
+        using (var town = new TestTown())
+        {
+            var injuries = town.Sector.Scenario.Data.AgentTemplateManager;
+            var survivors = town.Player.Survivors.ToList();
+            var (hurt, treated, infected, dying) = (survivors[0], survivors[1], survivors[2], survivors[3]);
+            hurt.Personal.SetBaseVawg(Vawg.Flags.VIGOR, int.MinValue);
+            treated.Personal.SetBaseVawg(Vawg.Flags.VIGOR, int.MinValue);
+            // Three days ago: lacerations (healed by now), gunshot wounds (past the time they may
+            // get worse), one of them bandaged, a fatal one, and an infection (run its course).
+            var now = TimeManager.GameWorldTime;
+            TimeManager.GameWorldTime = now.AddDays(-3);
+            var cut = hurt.Status.CauseInjury(injuries.GetInjury(InjuryTemplate.Flags.LACERATIONS), true);
+            var shot = hurt.Status.CauseInjury(injuries.GetInjury(InjuryTemplate.Flags.GUNSHOT_WOUND), true);
+            var bandaged = treated.Status.CauseInjury(injuries.GetInjury(InjuryTemplate.Flags.GUNSHOT_WOUND), true);
+            bandaged.ApplyTreatment(bandaged.Template.Treatments.First());
+            dying.Status.CauseInjury(injuries.GetInjury(InjuryTemplate.Flags.GUNSHOT_WOUND), true).CurrentSeverity = injuries.GetSeverity(Severity.Flags.FATAL);
+            infected.Status.Modifiers.AssignModifier(Modifier.Flags.INFECTED);
+            TimeManager.GameWorldTime = now;
+
+            Phases.ProcessToPhase(Phase.Phases.INJURY_UPDATE);
+            var first = town.Player.Diary.Entries.OfType<InjuryUpdateEntry>().First();
+            Assert.Equal(new[] { hurt, dying }, first.Updates.Select(u => u.Agent));
+            Assert.Equal(new[] { cut }, first.Updates[0].Healed);
+            Assert.True(first.Updates[1].Died);
+            Assert.Equal(Obituary.Flags.INJURIES, dying.Status.Obituary.Flag);
+            Assert.DoesNotContain(cut, hurt.Status.GetInjuries());
+            Assert.Equal(town.House, first.Location);
+            var turn = Assert.Single(town.Player.Diary.Entries.OfType<ZombieTurnEntry>());
+            Assert.Same(infected, turn.Infected);
+            Assert.Equal(Obituary.Flags.TURNED, infected.Status.Obituary.Flag);
+
+            for (var hour = 0; hour < 6; hour++)
+                Phases.ProcessToPhase(Phase.Phases.INJURY_UPDATE);
+            var course = town.Player.Diary.Entries.OfType<InjuryUpdateEntry>().SelectMany(e => e.Updates).Where(u => u.Agent == hurt).ToList();
+            Assert.Contains(course, u => u.Worsened.Contains(shot) || u.Progressed.ContainsKey(shot));
+            // The treated wound stays as it was.
+            Assert.Equal(new[] { bandaged }, treated.Status.GetInjuries());
+            Assert.Equal(Severity.Flags.MAJOR, bandaged.CurrentSeverity.Flag);
+        }
+    }
+
+    [Fact]
+    public void ARedemptionMetByDefenceKillsIsToldAndEnds()
+    {
+        using (var town = new TestTown())
+        {
+            var survivors = town.Player.Survivors.ToList();
+            var redemption = new DefendRedemptionTracker(town.Player, survivors[0], survivors[1], 2);
+            town.Player.Social.ActiveRedemptions.Add(redemption);
+            town.Sector.Zombies.LogKill(survivors[1], ZombieData.ZombieKillTypes.DEFEND, 2);
+
+            Phases.ProcessToPhase(Phase.Phases.INJURY_UPDATE);
+
+            var entry = Assert.Single(town.Player.Diary.Entries.OfType<RedemptionEntry>());
+            Assert.Same(survivors[0], entry.Prejudiced);
+            Assert.Contains(survivors[1], entry.Redeemed);
+            Assert.Empty(town.Player.Social.ActiveRedemptions);
         }
     }
 }

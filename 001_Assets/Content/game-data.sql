@@ -432,7 +432,7 @@ INSERT INTO injuries (id, name, "desc", flag, plural_name, starting_severity, se
     (1, 'No injury', NULL, 'NONE', 'No injuries', 'MINOR', 1, NULL, 'Needs treatment.', 'BITE'),
     (2, 'Lacerations', NULL, 'LACERATIONS', 'Lacerations', 'MINOR', 1, 48, 'Needs treatment.', 'TEARING'),
     (3, 'Concussion', NULL, 'CONCUSSION', 'Concussions', 'MODERATE', 1, 72, 'Needs treatment.', 'BREAKING_BONES'),
-    (4, 'Gunshot wound', NULL, 'GUNSHOT_WOUND', 'Gunshot wounds', 'MAJOR', 0, NULL, 'Needs treatment.', 'TEARING'),
+    (4, 'Gunshot wound', NULL, 'GUNSHOT_WOUND', 'Gunshot wounds', 'MAJOR', 0, 24, 'Needs treatment.', 'TEARING'),
     (5, 'Amputated limb', NULL, 'AMPUTATED_LIMB', 'Amputated limbs', 'CRITICAL', 0, NULL, 'Needs treatment.', 'BITE');
 
 INSERT INTO injury_body_parts (id, injury_id, category) VALUES
@@ -447,7 +447,8 @@ INSERT INTO injury_treatments (id, injury_id, component, cure_percent, effect_ho
     (4, 5, 'BANDAGING', 10, NULL);
 
 INSERT INTO injury_progressions (id, injury_id, next_injury_id, weight) VALUES
-    (1, 4, 5, 1);
+    (1, 4, 5, 1),
+    (2, 4, 4, 1);
 
 INSERT INTO injury_causes (id, injury_id, component, antagonist, weight) VALUES
     (1, 2, 'CUTTING', NULL, 10),
@@ -674,7 +675,7 @@ INSERT INTO modifiers (id, name, "desc", class, short_name, category_short_name,
     (57, 'Invigorated', NULL, 'Modifier', 'INVIGORATED', 'GOOD', 8, 0, 0, 1, 0, 0, 0, 0),
     (58, 'Stimulated', NULL, 'Modifier', 'STIMULATED', 'GOOD', 8, 0, 0, 1, 0, 0, 0, 0),
     (59, 'Fever', NULL, 'Modifier', 'FEVER', 'BAD', 48, 0, 0, 1, 0, 0, 0, 0),
-    (60, 'Infected', NULL, 'Modifier', 'INFECTED', 'VERY_BAD', 0, 0, 0, 1, 1, 0, 0, 0),
+    (60, 'Infected', NULL, 'Modifier', 'INFECTED', 'VERY_BAD', 48, 0, 0, 1, 1, 0, 0, 0),
     (61, 'Antibiotics', NULL, 'Modifier', 'ANTIBIOTICS', 'GOOD', 72, 0, 0, 1, 0, 0, 0, 0),
     (62, 'Painkillers', NULL, 'Modifier', 'PAINKILLERS', 'GOOD', 12, 0, 0, 1, 0, 0, 0, 0),
     (63, 'Rumour memory', NULL, 'Modifier', 'RUMOUR_MEMORY', 'NEUTRAL', 72, 1, 0, 1, 0, 0, 0, 0),

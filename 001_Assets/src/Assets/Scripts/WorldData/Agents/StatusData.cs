@@ -1,6 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Text;
+using Assets.Scripts.Extensions;
+using Assets.Scripts.Utilities;
 using Assets.Scripts.WorldData.Agents.Injuries;
 using Assets.Scripts.WorldData.Artifacts;
 using Assets.Scripts.WorldData.Modifiers;
@@ -28,9 +31,48 @@ namespace Assets.Scripts.WorldData.Agents
         {
             public AgentWorldData Agent { get; private set; }
 
+            /// <summary>
+            /// Injuries whose treatment wore off, that healed on their own, that got worse where
+            /// they are, and that turned into another injury (with the new one).
+            /// </summary>
+            public readonly List<Injury> TreatmentsWornOff = new List<Injury>();
+            public readonly List<Injury> Healed = new List<Injury>();
+            public readonly List<Injury> Worsened = new List<Injury>();
+            public readonly Dictionary<Injury, Injury> Progressed = new Dictionary<Injury, Injury>();
+
+            /// <summary>
+            /// Set when the injuries killed the agent in this update.
+            /// </summary>
+            public bool Died { get; internal set; }
+
+            public bool HasChanged
+            {
+                get { return TreatmentsWornOff.Any() || Healed.Any() || Worsened.Any() || Progressed.Any() || Died; }
+            }
+
             public InjuryUpdateResult(AgentWorldData agent)
             {
                 Agent = agent;
+            }
+
+            /// <summary>
+            /// The update as the diary tells it, one sentence a change.
+            /// </summary>
+            public override string ToString()
+            {
+                var name = Agent.Identity.FirstName + "'s ";
+                var sb = new StringBuilder();
+                foreach (var injury in TreatmentsWornOff)
+                    sb.Append("The treatment of " + name + injury.Name.ToLower() + " wore off. ");
+                foreach (var injury in Healed)
+                    sb.Append(name + injury.Name.ToLower() + " healed. ");
+                foreach (var injury in Worsened)
+                    sb.Append(name + injury.Name.ToLower() + " got worse (" + injury.CurrentSeverity.Name.ToLower() + "). ");
+                foreach (var injury in Progressed)
+                    sb.Append(name + injury.Key.Name.ToLower() + " became " + injury.Value.Name.AorAn().ToLower() + ". ");
+                if (Died)
+                    sb.Append(Agent.Identity.FirstName + " died of " + Agent.HisHerIts() + " injuries. ");
+                return sb.ToString();
             }
         }
 
@@ -212,6 +254,35 @@ namespace Assets.Scripts.WorldData.Agents
             return injury.BodyPart == bodyPart && _injuries.Remove(injury);
         }
 
+        /// <summary>
+        /// An hour of the injuries' course: a timed treatment may wear off, an untreated injury
+        /// may heal on its own, or, once its time is up, get worse or turn into another. Injuries
+        /// that are too much kill the agent.
+        /// </summary>
+        public InjuryUpdateResult UpdateInjuries()
+        {
+            var result = new InjuryUpdateResult(_agent);
+            foreach (var injury in GetInjuries())
+            {
+                if (injury.TryExpireTreatment(out _))
+                    result.TreatmentsWornOff.Add(injury);
+
+                Injury next;
+                if (injury.TrySelfHeal())
+                    result.Healed.Add(injury);
+                else if (injury.TryIncreaseSeverity(out _))
+                    result.Worsened.Add(injury);
+                else if (injury.TryProgressToNew(out next))
+                    result.Progressed.Add(injury, next);
+            }
+            if (ShouldBeDead())
+            {
+                Kill(Obituary.Flags.INJURIES);
+                result.Died = true;
+            }
+            return result;
+        }
+
         public void ClearInjuries()
         {
             _injuries.Clear();
@@ -246,6 +317,27 @@ namespace Assets.Scripts.WorldData.Agents
             var rest = location.Orders.AllOrders.OfType<Orders.Rest>().FirstOrDefault();
             if (rest == null) return false;
             rest.AssignAgent(_agent);
+            return true;
+        }
+
+        /// <summary>
+        /// While infected the infection runs the course of the infected modifier, which is never
+        /// expired with the others: once it has run out the modifier goes and the agent turns.
+        /// True when the agent turned.
+        /// </summary>
+        public bool TryTurn()
+        {
+            if (IsDead || !Modifiers.HasMod(Modifier.Flags.INFECTED))
+                return false;
+
+            var infection = Modifiers.GetMods().First(m => m.Flag == Modifier.Flags.INFECTED);
+            InfectionProgress = infection.Duration == null ? 0f
+                : Maths.Clamp((float)(Modifiers.GetModDuration(Modifier.Flags.INFECTED).TotalHours / infection.Duration.Value.TotalHours), 0f, 1f);
+            if (!Modifiers.HasModExpired(Modifier.Flags.INFECTED))
+                return false;
+
+            Modifiers.UnassignModifier(Modifier.Flags.INFECTED);
+            Kill(Obituary.Flags.TURNED);
             return true;
         }
 

@@ -106,6 +106,11 @@ namespace Assets.Scripts.WorldData.Modifiers
         /// </summary>
         private readonly TimeSpan? _expiry;
 
+        /// <summary>
+        /// How long the modifier lasts; null for one that never runs out.
+        /// </summary>
+        public TimeSpan? Duration { get { return _expiry; } }
+
         private readonly Dictionary<Occupation, float> OccupationChancePerHour = new Dictionary<Occupation, float>();
         private readonly Dictionary<PlaceTemplate, float> PlaceChancePerHour = new Dictionary<PlaceTemplate, float>();
         private readonly Dictionary<Modifier, float> OtherModChancePerHour = new Dictionary<Modifier, float>();

@@ -3,11 +3,15 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Assets.Scripts.Extensions;
+using Assets.Scripts.Managers;
 using Assets.Scripts.WorldData.Agents;
+using Assets.Scripts.WorldData.Broadcast;
 using Assets.Scripts.WorldData.GlobalFlags;
 using Assets.Scripts.WorldData.Orders;
 using Assets.Scripts.WorldData.Orders.Missions;
+using Assets.Scripts.WorldData.Phases;
 using Assets.Scripts.WorldData.Player.Diary;
+using Assets.Scripts.WorldData.Player.Diary.Categories;
 using Assets.Scripts.WorldData.Player.Commands;
 using Assets.Scripts.WorldData.Player.Shelf;
 using Assets.Scripts.WorldData.Places;
@@ -23,7 +27,7 @@ namespace Assets.Scripts.WorldData.Player
     /// Holds the player's survivors (at most five), the hidden survivors waiting in town buildings,
     /// and the per-player data objects built around them.
     /// </summary>
-    public class PlayerController
+    public class PlayerController : IWorldListener
     {
         public SocialData Social;
         public DiaryData Diary;
@@ -80,6 +84,41 @@ namespace Assets.Scripts.WorldData.Player
             // The sector is assigned after the sub-objects are built, so their constructors must
             // not reach CurrentSector.
             _sector = sector;
+            Singleton<DataManager>.Instance.PhaseManager.Listeners.Subscribe(this, UpdateSurvivors, x => x.Flag == Phase.Phases.INJURY_UPDATE);
+        }
+
+        /// <summary>
+        /// Each injury update while the survivors are in town: their injuries run an hour of their
+        /// course (the changes at one location make one diary entry), the infected whose infection
+        /// has run out turn, and the redemptions that are over end.
+        /// </summary>
+        private void UpdateSurvivors(Phase phase)
+        {
+            if (!SurvivorsInTown)
+                return;
+
+            foreach (var here in _survivors.GroupBy(s => s.Place.CurrentLocation).ToList())
+            {
+                var updates = here.ToList().Select(s => s.Status.UpdateInjuries()).Where(u => u.HasChanged).ToList();
+                if (updates.Any())
+                {
+                    Diary.RegisterEntry(new InjuryUpdateEntry(updates, here.Key, string.Concat(updates.Select(u => u.ToString())), null,
+                        updates.Select(u => u.Agent).ToHashSet()));
+                }
+            }
+
+            foreach (var survivor in _survivors.ToList())
+            {
+                var location = survivor.Place.CurrentLocation;
+                if (!survivor.Status.TryTurn())
+                    continue;
+                var entry = new ZombieTurnEntry(survivor, location, survivor.Identity.FirstName + "'s infection had run its course. " + survivor.HeSheIt(true) + " turned into a zombie. ",
+                    null, new HashSet<AgentWorldData> { survivor });
+                entry.AttachCinematicData(new CinematicData { CustomEffects = { CinematicData.CustomEffectTypes.ZOMBIE_TURN_SURPRISE }, Deaths = { survivor.Status.Obituary } });
+                Diary.RegisterEntry(entry);
+            }
+
+            Social.EndMetRedemptions();
         }
 
         public float GetDifficulty(DiffOption.DiffFlags flag)

@@ -6,6 +6,7 @@ using Assets.Scripts.Extensions;
 using Assets.Scripts.WorldData.Agents;
 using Assets.Scripts.WorldData.Orders;
 using Assets.Scripts.WorldData.Player.BalanceOptions;
+using Assets.Scripts.WorldData.Player.Diary.Categories;
 using Assets.Scripts.WorldData.Templates.Agents.Rumours;
 using Dalrolin.Core;
 
@@ -424,6 +425,28 @@ namespace Assets.Scripts.WorldData.Player
                 : (RedemptionTracker) new DefendRedemptionTracker(_controller, prejudiced, target, RedemptionDefendKills);
             ActiveRedemptions.Add(tracker);
             return tracker;
+        }
+
+        /// <summary>
+        /// Ends the redemptions that are met (or no longer possible); those with something to tell
+        /// go to the diary.
+        /// </summary>
+        public void EndMetRedemptions()
+        {
+            foreach (var tracker in ActiveRedemptions.ToList())
+            {
+                string result;
+                if (!tracker.IsMet(out result))
+                    continue;
+                ActiveRedemptions.Remove(tracker);
+                // A target who died leaves nothing to tell.
+                if (result == string.Empty)
+                    continue;
+                var entry = new RedemptionEntry(tracker.Prejudiced, tracker.AllRedeemed, tracker.Target.Place.CurrentLocation, result, null,
+                    new HashSet<AgentWorldData>(tracker.AllRedeemed));
+                entry.AttachCinematicData(new CinematicData { CustomEffects = { CinematicData.CustomEffectTypes.REDEMPTION_END } });
+                _controller.Diary.RegisterEntry(entry);
+            }
         }
 
         #endregion redemption
