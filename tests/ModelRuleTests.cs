@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Assets.Scripts.Utilities;
 using Assets.Scripts.WorldData.Agents;
 using Assets.Scripts.WorldData.Agents.Injuries;
 using Assets.Scripts.WorldData.Artifacts;
@@ -8,6 +9,7 @@ using Assets.Scripts.WorldData.Orders;
 using Assets.Scripts.WorldData.Orders.Combat;
 using Assets.Scripts.WorldData.Orders.Combat.Antagonists;
 using Assets.Scripts.WorldData.Places;
+using Assets.Scripts.WorldData.Player;
 using Assets.Scripts.WorldData.Player.BalanceOptions;
 using Assets.Scripts.WorldData.Templates.Agents;
 using Assets.Scripts.WorldData.Timelogs;
@@ -168,6 +170,24 @@ public class ModelRuleTests
             Assert.Contains("killed in the", fight.ToString());
             // Survivors elsewhere took no part.
             Assert.All(town.Player.Survivors, s => Assert.DoesNotContain(s, fight.Fighters));
+        }
+    }
+
+    [Fact]
+    public void AGroupOfFourLeavesANewcomerAnOccupationAndABioReadsItsPrejudice()
+    {
+        using (var town = new TestTown())
+        {
+            // Four is the most a group can be when someone knocks; the newcomer needs an
+            // occupation none of them holds.
+            var templates = TestTown.Data.DataTemplates.AgentTemplateManager;
+            var player = new PlayerController(town.Sector, new DifficultySettings());
+            AgentGroupBuilder.CreateNewGroup(player, templates.SurvivorTemplate, 4);
+            Assert.NotNull(player.CreateHiddenSurvivor().Personal.Occupation);
+
+            var snob = player.Survivors.First();
+            snob.Personal.Prejudice = templates.GetPrejudices().First();
+            Assert.Contains(" " + snob.Personal.Prejudice.Desc.FirstCharacterToLowerCase(), snob.Personal.Dossier.GetBio());
         }
     }
 }

@@ -332,7 +332,7 @@ INSERT INTO place_rules (id, parent_id, child_id, min, max, weight) VALUES
     (8, 4, 10, 1, 1, 10),
     (9, 4, 8, 0, 1, 5),
     (10, 5, 12, 1, 1, 0),
-    (11, 2, 14, 0, 0, 10),
+    (11, 2, 14, 2, 0, 10),
     (12, 14, 10, 1, 1, 10),
     (13, 14, 8, 0, 1, 5);
 
@@ -388,7 +388,7 @@ INSERT INTO demographics (id, name, "desc", category, flag, influences_portrait,
     (21, 'Local', NULL, 'ANCESTRY', 'LOCAL', 0, NULL, NULL);
 
 INSERT INTO prejudices (id, name, "desc", holder_id, target_id) VALUES
-    (1, 'Snobbery', NULL, 10, 8);
+    (1, 'Snobbery', 'Looks down on the poor', 10, 8);
 
 INSERT INTO vawgs (id, name, "desc", flag, min, max) VALUES
     (1, 'Vigor', NULL, 'VIGOR', 1, 10),
@@ -462,7 +462,8 @@ INSERT INTO occupations (id, name, "desc", flag, plural_name) VALUES
     (1, 'Unemployed', NULL, 'NONE', 'Unemployed'),
     (2, 'Librarian', NULL, 'LIBRARIAN', 'Librarians'),
     (3, 'Priest', NULL, 'PRIEST', 'Priests'),
-    (4, 'Soldier', NULL, 'SOLDIER', 'Soldiers');
+    (4, 'Soldier', NULL, 'SOLDIER', 'Soldiers'),
+    (5, 'Teacher', NULL, 'NONE', 'Teachers');
 
 INSERT INTO agents (id, name, "desc", is_survivor) VALUES
     (1, 'Survivor', 'A survivor of the outbreak.', 1);
@@ -484,7 +485,11 @@ INSERT INTO occupation_vawg_biases (id, occupation_id, vawg, bias) VALUES
     (13, 4, 'VIGOR', 'POSITIVE'),
     (14, 4, 'ACUITY', 'NONE'),
     (15, 4, 'WITS', 'NEGATIVE'),
-    (16, 4, 'GRIT', 'NONE');
+    (16, 4, 'GRIT', 'NONE'),
+    (17, 5, 'VIGOR', 'NONE'),
+    (18, 5, 'ACUITY', 'NONE'),
+    (19, 5, 'WITS', 'NONE'),
+    (20, 5, 'GRIT', 'NONE');
 
 INSERT INTO occupation_order_biases (id, occupation_id, order_short_name, bias) VALUES
     (1, 1, 'SEARCH', 'NONE'),
@@ -574,7 +579,29 @@ INSERT INTO occupation_order_biases (id, occupation_id, order_short_name, bias) 
     (85, 4, 'COLLECT_AMMO', 'NONE'),
     (86, 4, 'COLLECT_INGREDIENTS', 'NONE'),
     (87, 4, 'COLLECT_MEDICAL', 'NONE'),
-    (88, 4, 'EXIT_TOWN', 'NONE');
+    (88, 4, 'EXIT_TOWN', 'NONE'),
+    (89, 5, 'SEARCH', 'NONE'),
+    (90, 5, 'BARRICADE', 'NONE'),
+    (91, 5, 'DEFEND', 'NONE'),
+    (92, 5, 'BREACH', 'NONE'),
+    (93, 5, 'REGAIN', 'NONE'),
+    (94, 5, 'INVESTIGATE', 'NONE'),
+    (95, 5, 'SPOT', 'NONE'),
+    (96, 5, 'SNIPE', 'NONE'),
+    (97, 5, 'AMBUSH', 'NONE'),
+    (98, 5, 'PATROL', 'NONE'),
+    (99, 5, 'TRAPPING', 'NONE'),
+    (100, 5, 'DISTRACT', 'NONE'),
+    (101, 5, 'CLEAN', 'NONE'),
+    (102, 5, 'COOK', 'NONE'),
+    (103, 5, 'TREAT', 'NONE'),
+    (104, 5, 'MODIFY', 'NONE'),
+    (105, 5, 'FIX_POWER', 'NONE'),
+    (106, 5, 'REST', 'NONE'),
+    (107, 5, 'COLLECT_AMMO', 'NONE'),
+    (108, 5, 'COLLECT_INGREDIENTS', 'NONE'),
+    (109, 5, 'COLLECT_MEDICAL', 'NONE'),
+    (110, 5, 'EXIT_TOWN', 'NONE');
 
 -- Orders: one per order flag. Missions are neither residents-only nor reaction orders; attribute weights are percent.
 INSERT INTO orders (id, name, "desc", short_name, gerund, residents_only, reaction_order, show_stars, vigor_weight, acuity_weight, wits_weight, grit_weight) VALUES
@@ -747,9 +774,9 @@ INSERT INTO event_outcomes (id, event_id, option_number, outcome) VALUES
 -- Scenarios and the start profiles they begin from.
 INSERT INTO start_profiles (id, name, "desc", short_name, min_starting_survivors, max_starting_survivors, min_rels, max_rels, hidden_survivors, occupied_buildings_at_start, starting_walkers_min, starting_walkers_max, sleeper_multiplier_as_percent, prejudice_chance_as_percent) VALUES
     (1, 'Standard', NULL, 'STANDARD', 3, 5, 1, 3, 0, 1, 10, 20, 100, 10),
-    (2, 'Lone survivor', NULL, 'LONE_SURVIVOR', 1, 1, 0, 0, 0, 0, 5, 10, 100, 0),
-    (3, 'Soldiers', NULL, 'SOLDIERS', 3, 4, 2, 3, 0, 0, 15, 25, 100, 5),
-    (4, 'Standard plus', NULL, 'STANDARD_PLUS', 4, 6, 2, 4, 1, 2, 15, 30, 120, 15);
+    (2, 'Lone survivor', NULL, 'LONE_SURVIVOR', 1, 1, 0, 0, 0, 1, 5, 10, 100, 0),
+    (3, 'Soldiers', NULL, 'SOLDIERS', 3, 4, 2, 3, 0, 1, 15, 25, 100, 5),
+    (4, 'Standard plus', NULL, 'STANDARD_PLUS', 4, 5, 2, 4, 1, 2, 15, 30, 120, 15);
 
 INSERT INTO start_profile_occupations (id, start_profile_id, occupation_id, weight) VALUES
     (1, 1, 2, 1),
