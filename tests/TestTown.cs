@@ -7,6 +7,7 @@ using Assets.Scripts.Managers;
 using Assets.Scripts.WorldData.Agents;
 using Assets.Scripts.WorldData.Artifacts;
 using Assets.Scripts.WorldData.Places;
+using Assets.Scripts.WorldData.Places.TownPlanner;
 using Assets.Scripts.WorldData.Player;
 using Assets.Scripts.WorldData.Templates.Artifacts;
 using Assets.Scripts.WorldData.Templates.Places;
@@ -21,7 +22,9 @@ using Core = ZafehouseDiaries.Data.Module.Core;
 /// <summary>
 /// The game's managers with the shipped content loaded, and a small town built by hand: a 3 x 3
 /// grid with a street down the middle, two buildings of three rooms each (the
-/// survivors' base on the west), fields in the corners. Start and Stop leave no world behind for the next test.
+/// survivors' base on the west), fields in the corners. With <c>generate</c> the town is made as a
+/// new game makes it instead (House: the survivors' base, Church: the church). Start and Stop leave
+/// no world behind for the next test.
 /// </summary>
 public sealed class TestTown : IDisposable
 {
@@ -34,7 +37,7 @@ public sealed class TestTown : IDisposable
 
     public static DataManager Data { get { return DataManager.Instance; } }
 
-    public TestTown([CallerFilePath] string thisFile = "")
+    public TestTown(bool generate = false, [CallerFilePath] string thisFile = "")
     {
         Stop();
         try
@@ -53,7 +56,7 @@ public sealed class TestTown : IDisposable
             Assert(Core.LoadCoreCustomModule(true), "custom module");
             for (var stage = 0; stage < 3; stage++) Assert(Data.InitialiseData(stage), "content stage " + stage);
             Rng.Seed = 7;
-            Build();
+            if (generate) Generate(); else Build();
         }
         catch
         {
@@ -67,17 +70,53 @@ public sealed class TestTown : IDisposable
         if (!ok) throw new InvalidOperationException("Could not load " + what);
     }
 
-    private void Build()
+    private void Begin()
     {
         var templates = Data.DataTemplates;
-        var places = templates.PlaceTemplates;
-        Domain = new Domain(places.GetDomainTemplates().First());
-        Sector = new Sector(places.GetSectorTemplates().First(), Domain) { TownMap = { Seed = 7 } };
+        Domain = new Domain(templates.PlaceTemplates.GetDomainTemplates().First());
+        Sector = new Sector(templates.PlaceTemplates.GetSectorTemplates().First(), Domain) { TownMap = { Seed = 7 } };
         Sector.Scenario.AssignScenarioTemplate(templates.ScenarioTemplateManager.GetScenario(ScenarioTemplate.Labels.SAFE_AS_HOUSES));
         Sector.Scenario.GetTemplate().PrepareForNewGame(Domain);
         Sector.Events.ConfigureIncludedEvents();
         Player = new PlayerController(Sector, new DifficultySettings());
         Sector.Players.RegisterPlayerController(Player, true);
+    }
+
+    /// <summary>
+    /// The model's steps of WorldGenerationGameState.DoWorldGeneration: the town planned, laid out
+    /// and furnished, its zombies, the group at its start with the scenario's notes and sleepers.
+    /// </summary>
+    private void Generate()
+    {
+        var templates = Data.DataTemplates;
+        Begin();
+        new TownPlanner(Sector, templates).Generate();
+        foreach (Location location in Sector.Hierarchy.Children) LayoutGenerator.SimpleGenerate(location, templates);
+        ArtifactDistributor.DistributeByRule(Sector, templates);
+        ArtifactDistributor.DistributeByCategoryRule(Sector);
+        ArtifactDistributor.Cleanup(Sector);
+        foreach (var building in Sector.TownMap.Buildings) building.GenerateComplexLayout();
+        Sector.TownMap.Roads.InitialiseBuildingAddresses();
+        Sector.Zombies.InitialiseNew();
+        Sector.TownMap.SetTownName("Testville");
+        AgentGroupBuilder.CreateNewGroup(Player, templates.AgentTemplateManager.SurvivorTemplate);
+        StartClock();
+        AgentGroupBuilder.AddToSector(Player, Sector.TownMap.Buildings.ToHashSet());
+        House = Player.Survivors.First().Place.CurrentLocation;
+        Church = Sector.TownMap.Buildings.First(b => b.Flag == LocationTemplate.Flags.CHURCH);
+        var scenario = StartScenario();
+        Sector.Zombies.AddSleepers(scenario.Startup.StartingSleepersMultiplier);
+        Sector.Zombies.TryAddWalkers(scenario.Startup.StartingWalkers);
+        House.VisitState = Location.VisitStates.BREACHED;
+        House.Knowledge.SetKnowledge(1.0f, TimeManager.GameWorldTime);
+        Open(Domain, null);
+    }
+
+    private void Build()
+    {
+        var templates = Data.DataTemplates;
+        var places = templates.PlaceTemplates;
+        Begin();
 
         // The east building is a plain one (no special flag), as the scenario's flare needs.
         Func<Location.Categories, bool, LocationTemplate> kind = (category, plain) =>
@@ -117,16 +156,30 @@ public sealed class TestTown : IDisposable
         Sector.Zombies.InitialiseNew();
         Sector.TownMap.SetTownName("Testville");
         AgentGroupBuilder.CreateNewGroup(Player, templates.AgentTemplateManager.SurvivorTemplate);
-        TimeManager.GameWorldTime = new DateTime(1985, 5, 5, 6, 0, 1);
-        Sector.Time.StartTime = TimeManager.GameWorldTime;
+        StartClock();
         foreach (var survivor in Player.Survivors) survivor.Place.MoveTo(House);
         foreach (var item in templates.ArtifactTemplates.GetAllTemplates().Cast<ArtifactTemplate>().Take(6))
             ArtifactData.CreateAndAddNewArtifact(item, 2, Church);
         Open(Domain, null);
+        StartScenario();
+    }
+
+    private void StartClock()
+    {
+        TimeManager.GameWorldTime = new DateTime(1985, 5, 5, 6, 0, 1);
+        Sector.Time.StartTime = TimeManager.GameWorldTime;
+    }
+
+    /// <summary>
+    /// The scenario's start: its places, conditions and shelf notes.
+    /// </summary>
+    private ScenarioTemplate StartScenario()
+    {
         var scenario = Sector.Scenario.GetTemplate<ScenarioTemplate>();
         scenario.InitialiseGlobals();
         scenario.ConfigureCustomConditions(Domain);
         scenario.GenerateShelfItems(Player.Shelf);
+        return scenario;
     }
 
     /// <summary>

@@ -1,5 +1,6 @@
 using System;
 using Dalrolin.Unity;
+using Dalrolin.Unity.GameStates;
 using UnityEngine;
 
 /// <summary>
@@ -35,15 +36,26 @@ public class TimeManager : Singleton<TimeManager>, ITimeProvider
 		get { return paused; }
 	}
 
+	/// <summary>
+	/// Stops time until play goes on (see <see cref="Update"/>): a load or a new game pauses it,
+	/// and so does the world's hand-over, so that the frame it takes isn't counted.
+	/// </summary>
 	public static void PauseTime()
 	{
 		paused = true;
 	}
 
+	/// <summary>
+	/// A pause holds while the game isn't being played (loading, menus: an
+	/// <see cref="INonPlayableGameState"/> on top); the first frame with a playable state on top
+	/// lets time run again, counting from the next frame.
+	/// </summary>
 	private void Update()
 	{
 		if (!paused)
 			time += UnityEngine.Time.deltaTime;
+		else if (!(GameStateManager.GetActiveGameState() is INonPlayableGameState))
+			paused = false;
 	}
 
 	float ITimeProvider.GetTime()
