@@ -1,12 +1,20 @@
 // Reports when the main menu is reached. With --new-game it then takes the path a player's clicks
-// take (New game, then the Normal difficulty button), waits for the world to be generated and the
-// domain to be handed over, ends one turn on the watch, prints a summary of the town and quits.
+// take (New game, the scenario carousel's next banner until --scenario shows, then the Easy,
+// Normal or Hard button of --difficulty, or for "custom" the carousel's start button with the
+// difficulty options set to mixed states, as the customisation screen's selectors set them),
+// waits for the world to be generated and the domain to be handed over, ends one turn on the
+// watch, prints a summary of the town and quits.
 using System;
 using System.Linq;
+using System.Reflection;
+using Assets.Scripts.WorldData.Player.DiffOptions;
+using Assets.Scripts.WorldData.Templates.Scenarios;
 using Dalrolin.Unity;
 using Dalrolin.Unity.Entities;
 using Dalrolin.Unity.GameStates;
 using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
 using ZafehouseDiaries.GameStates;
 using ZafehouseDiaries.Unity.Cameras;
 using ZafehouseDiaries.Unity.Entities;
@@ -14,9 +22,11 @@ using ZafehouseDiaries.Unity.UserInterface;
 
 public class NewGameDriver : MonoBehaviour
 {
-    private enum Steps { MainMenu, Difficulty, Generating, Turn, Done }
+    private enum Steps { MainMenu, Scenario, Difficulty, Generating, Turn, Done }
 
     public bool NewGame;
+    public static ScenarioTemplate.Labels Scenario = ScenarioTemplate.Labels.SAFE_AS_HOUSES;
+    public static string Difficulty = "normal";
 
     private Steps step;
     private DateTime turnStart;
@@ -48,7 +58,27 @@ public class NewGameDriver : MonoBehaviour
                         break;
                     }
                     MainMenuManager.Instance.OnNewGameClick();
-                    step = Steps.Difficulty;
+                    step = Steps.Scenario;
+                }
+                break;
+            case Steps.Scenario:
+                // The carousel turns one banner a click (a click while it turns is ignored).
+                if (!TransitionManager.AreTransitionsRunning)
+                {
+                    if (MenuField<ScenarioTemplate.Labels>("currentScenario") != Scenario)
+                        MainMenuManager.Instance.OnScenarionSelectionMouseDown(Click(MenuField<Image>("nextScenarioButton").gameObject));
+                    else
+                    {
+                        if (Difficulty == "custom")
+                        {
+                            MainMenuManager.Instance.SetAllOptionsDefault();
+                            var states = (DiffOption.States[])Enum.GetValues(typeof(DiffOption.States));
+                            var options = MenuField<MainMenuManager.ScenarioCustomisationMenu>("scenarioCustomisationMenu").CurrentDifficultySettings.Options.Values.ToList();
+                            for (var i = 0; i < options.Count; i++)
+                                options[i].State = states[i % states.Length];
+                        }
+                        step = Steps.Difficulty;
+                    }
                 }
                 break;
             case Steps.Difficulty:
@@ -56,7 +86,14 @@ public class NewGameDriver : MonoBehaviour
                 // that hands over to the world generation.
                 if (!TransitionManager.AreTransitionsRunning && !WorldCamera.IsFading)
                 {
-                    MainMenuManager.Instance.OnNormalDifficultyButtonClick();
+                    if (Difficulty == "easy")
+                        MainMenuManager.Instance.OnEasyDifficultyButtonClick();
+                    else if (Difficulty == "hard")
+                        MainMenuManager.Instance.OnHardDifficultyButtonClick();
+                    else if (Difficulty == "custom")
+                        MainMenuManager.Instance.OnScenarioStartGameClick();
+                    else
+                        MainMenuManager.Instance.OnNormalDifficultyButtonClick();
                     if (WorldCamera.IsFading)
                         step = Steps.Generating;
                 }
@@ -66,7 +103,8 @@ public class NewGameDriver : MonoBehaviour
                 // map state follows once the map's screen has its location entities (prefabs).
                 if (DomainGameEntity.IsDomainLoaded && ++framesSinceDomain > 30)
                 {
-                    Console.WriteLine("World generated (" + state + "). " + Summary());
+                    Console.WriteLine("World generated (" + state + ", " + DomainGameEntity.CurrentModel.ActiveSector.Scenario.GetTemplate().Label + ", difficulty "
+                        + string.Join("/", DomainGameEntity.CurrentModel.Player.Difficulty.Settings.Values.Select(o => o.State).Distinct().OrderBy(x => x)) + "). " + Summary());
                     turnStart = TimeManager.GameWorldTime;
                     if (!GameEntityManager.Controller<WatchGameEntity>.Instance.EndTurn())
                         throw new InvalidOperationException("The watch could not end the turn.");
@@ -84,5 +122,15 @@ public class NewGameDriver : MonoBehaviour
                 }
                 break;
         }
+    }
+
+    private static T MenuField<T>(string name)
+    {
+        return (T)typeof(MainMenuManager).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(MainMenuManager.Instance);
+    }
+
+    private static PointerEventData Click(GameObject target)
+    {
+        return new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left, pointerEnter = target };
     }
 }

@@ -2,6 +2,7 @@
 // not in the sources, so this creates its root objects and then runs the engine stand-in's frame loop
 // until the game quits or --frames N frames have run.
 using System;
+using Assets.Scripts.WorldData.Templates.Scenarios;
 using Dalrolin.Unity.GameStates;
 using UnityEngine;
 
@@ -19,6 +20,10 @@ public static class Program
                 EngineHost.IsEditor = true;
             else if (args[i] == "--new-game")
                 newGame = true;
+            else if (args[i] == "--scenario" && i + 1 < args.Length)
+                NewGameDriver.Scenario = (ScenarioTemplate.Labels)Enum.Parse(typeof(ScenarioTemplate.Labels), args[++i]);
+            else if (args[i] == "--difficulty" && i + 1 < args.Length)
+                NewGameDriver.Difficulty = args[++i];
         }
 
         Scene.Open(newGame);

@@ -1,7 +1,9 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Text.RegularExpressions;
+using System.Threading.Tasks;
 using Xunit;
 
 // The program as its start joins it, run in its own process (the game's singletons and the engine
@@ -16,7 +18,7 @@ public class StartupTests : IDisposable
             Directory.Delete(dataPath, true);
     }
 
-    private string RunStart(string arguments)
+    private string RunStart(string arguments, string data = null)
     {
         var info = new ProcessStartInfo("dotnet", "\"" + Path.Combine(AppContext.BaseDirectory, "Start.dll") + "\" " + arguments)
         {
@@ -24,7 +26,7 @@ public class StartupTests : IDisposable
             RedirectStandardError = true,
             UseShellExecute = false,
         };
-        info.Environment["GAME_PERSISTENT_DATA_PATH"] = dataPath;
+        info.Environment["GAME_PERSISTENT_DATA_PATH"] = data ?? dataPath;
         using (var process = Process.Start(info))
         {
             var error = process.StandardError.ReadToEndAsync();
@@ -60,5 +62,26 @@ public class StartupTests : IDisposable
         Assert.True(int.Parse(generated.Groups[4].Value) > 0);
         // The turn runs the phases to the next hour.
         Assert.Equal(DateTime.Parse(generated.Groups[5].Value).AddHours(1), DateTime.Parse(turned.Groups[5].Value));
+    }
+
+    [Fact]
+    public void EveryScenarioGeneratesItsTownOnEasyHardAndCustomDifficulties()
+    {
+        // Each case twice, as each generation draws its town anew. A custom difficulty is started
+        // from Safe as houses: the other scenarios first warn that the tutorial wasn't played.
+        var cases = new[] { "TUTORIAL", "SAFE_AS_HOUSES", "DEADLINE", "AMBUSH", "ROADKILL" }
+            .SelectMany(s => new[] { s + " easy EASIER", s + " hard HARDER" }).Append("SAFE_AS_HOUSES custom OFF/EASIER/DEFAULT/HARDER")
+            .SelectMany(c => new[] { c.Split(' '), c.Split(' ') }).ToList();
+        var outputs = new string[cases.Count];
+        Parallel.For(0, cases.Count, i => outputs[i] = RunStart("--frames 3000 --new-game --scenario " + cases[i][0] + " --difficulty " + cases[i][1], Path.Combine(dataPath, i.ToString())));
+
+        for (var i = 0; i < cases.Count; i++)
+        {
+            var generated = Regex.Match(outputs[i], @"World generated \(.*, (\w+), difficulty ([\w/]+)\)\. Town: .*, (\d+) survivors");
+            Assert.True(generated.Success && outputs[i].Contains("Turn ended"), string.Join(" ", cases[i]) + ":\n" + outputs[i]);
+            Assert.Equal(cases[i][0], generated.Groups[1].Value);
+            Assert.Equal(cases[i][2], generated.Groups[2].Value);
+            Assert.InRange(int.Parse(generated.Groups[3].Value), 1, 5);
+        }
     }
 }
