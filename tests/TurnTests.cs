@@ -77,4 +77,24 @@ public class TurnTests : IWorldListener
             Assert.Single(entries.OfType<PostEventEntry>());
         }
     }
+
+    [Fact]
+    public void FromTheStartTwoOrdersAreGivenAndThreeTurnsEndOneAfterAnother()
+    {
+        using var start = new StartProcess();
+        var output = start.Run("--frames 4000 --new-game --job Turns");
+
+        Assert.Contains("Orders: SEARCH True, BARRICADE True, FIX_POWER False", output);
+        // Each turn the watch's clock follows the model to the next hour.
+        var turns = System.Text.RegularExpressions.Regex.Matches(output, @"Turn (\d) ended: model (\d\d):00, watch (\d\d):00; diary: (.*)");
+        Assert.Equal(3, turns.Count);
+        for (var i = 1; i < 3; i++)
+        {
+            Assert.Equal(turns[i].Groups[2].Value, turns[i].Groups[3].Value);
+            Assert.Equal(int.Parse(turns[i - 1].Groups[2].Value) + 1, int.Parse(turns[i].Groups[2].Value));
+        }
+        Assert.Contains("SearchEntry", turns[0].Groups[4].Value);
+        Assert.Contains("BarricadeEntry", turns[0].Groups[4].Value);
+        Assert.DoesNotContain("Exception", output.Substring(output.IndexOf("Map reached", System.StringComparison.Ordinal)));
+    }
 }
