@@ -19,9 +19,11 @@ using ZafehouseDiaries.Data;
 using Core = ZafehouseDiaries.Data.Module.Core;
 
 /// <summary>
-/// The game's managers with the shipped content loaded, and a small town built by hand: a 3 x 3
-/// grid with a street down the middle, two buildings of three rooms each (the
-/// survivors' base on the west), fields in the corners. Start and Stop leave no world behind for the next test.
+/// The game's managers with the shipped content loaded, and a small town built by hand: a 5 x 3
+/// grid with a street down the middle, two buildings of three rooms each beside it (the
+/// survivors' base on the west), fields around. Start and Stop leave no world behind for the next test.
+/// The scene callback makes the scene objects a test needs, before their Start and the town; the
+/// scenario is Safe as houses unless another is given.
 /// </summary>
 public sealed class TestTown : IDisposable
 {
@@ -34,7 +36,7 @@ public sealed class TestTown : IDisposable
 
     public static DataManager Data { get { return DataManager.Instance; } }
 
-    public TestTown([CallerFilePath] string thisFile = "")
+    public TestTown(Action scene = null, ScenarioTemplate.Labels scenario = ScenarioTemplate.Labels.SAFE_AS_HOUSES, [CallerFilePath] string thisFile = "")
     {
         Stop();
         try
@@ -48,12 +50,13 @@ public sealed class TestTown : IDisposable
             game.AddComponent<TimeManager>();
             game.AddComponent<DataManager>();
             game.AddComponent<GameEntityManager>();
+            scene?.Invoke();
             EngineHost.Step();
             Assert(Core.LoadCoreGameModule(), "core module");
             Assert(Core.LoadCoreCustomModule(true), "custom module");
             for (var stage = 0; stage < 3; stage++) Assert(Data.InitialiseData(stage), "content stage " + stage);
             Rng.Seed = 7;
-            Build();
+            Build(scenario);
         }
         catch
         {
@@ -67,13 +70,13 @@ public sealed class TestTown : IDisposable
         if (!ok) throw new InvalidOperationException("Could not load " + what);
     }
 
-    private void Build()
+    private void Build(ScenarioTemplate.Labels scenario)
     {
         var templates = Data.DataTemplates;
         var places = templates.PlaceTemplates;
         Domain = new Domain(places.GetDomainTemplates().First());
         Sector = new Sector(places.GetSectorTemplates().First(), Domain) { TownMap = { Seed = 7 } };
-        Sector.Scenario.AssignScenarioTemplate(templates.ScenarioTemplateManager.GetScenario(ScenarioTemplate.Labels.SAFE_AS_HOUSES));
+        Sector.Scenario.AssignScenarioTemplate(templates.ScenarioTemplateManager.GetScenario(scenario));
         Sector.Scenario.GetTemplate().PrepareForNewGame(Domain);
         Sector.Events.ConfigureIncludedEvents();
         Player = new PlayerController(Sector, new DifficultySettings());
@@ -82,23 +85,24 @@ public sealed class TestTown : IDisposable
         // The east building is a plain one (no special flag), as the scenario's flare needs.
         Func<Location.Categories, bool, LocationTemplate> kind = (category, plain) =>
             places.GetLocationTemplates().OrderBy(t => plain ? t.Flag != LocationTemplate.Flags.NONE : false).First(t => t.Category == category);
-        var grid = new Location[3, 3];
-        for (var x = 0; x < 3; x++)
+        // The buildings stand inside the town, off its edge, where zombies walk in.
+        var grid = new Location[5, 3];
+        for (var x = 0; x < 5; x++)
             for (var y = 0; y < 3; y++)
-                grid[x, y] = new Location(kind(x == 1 ? Location.Categories.ROAD : y != 1 ? Location.Categories.FIELD : Location.Categories.BUILDING, x == 2), Sector, new Vector3(x, y, 0), Vector3.one);
-        House = grid[0, 1];
-        Church = grid[2, 1];
+                grid[x, y] = new Location(kind(x == 2 ? Location.Categories.ROAD : y != 1 || x % 4 == 0 ? Location.Categories.FIELD : Location.Categories.BUILDING, x == 3), Sector, new Vector3(x, y, 0), Vector3.one);
+        House = grid[1, 1];
+        Church = grid[3, 1];
         Corner = grid[0, 0];
-        Sector.TownMap.TownCentre = new Point(1, 1);
+        Sector.TownMap.TownCentre = new Point(2, 1);
         Sector.TownMap.InitialiseLookup(false);
-        for (var x = 0; x < 3; x++)
+        for (var x = 0; x < 5; x++)
             for (var y = 0; y < 3; y++)
             {
-                if (x < 2) grid[x, y].Hierarchy.RegisterConnection(grid[x + 1, y], true);
+                if (x < 4) grid[x, y].Hierarchy.RegisterConnection(grid[x + 1, y], true);
                 if (y < 2) grid[x, y].Hierarchy.RegisterConnection(grid[x, y + 1], true);
             }
         Sector.TownMap.Roads.RegisterRoad(new Assets.Scripts.WorldData.Places.Data.Road(Assets.Scripts.WorldData.Places.Data.RoadData.RoadTypes.MAIN,
-            new List<Location> { grid[1, 0], grid[1, 1], grid[1, 2] }));
+            new List<Location> { grid[2, 0], grid[2, 1], grid[2, 2] }));
         foreach (var building in new[] { House, Church })
         {
             var rooms = building.Template.ChildRules.Keys.Cast<PartitionTemplate>().ToList();
@@ -123,10 +127,10 @@ public sealed class TestTown : IDisposable
         foreach (var item in templates.ArtifactTemplates.GetAllTemplates().Cast<ArtifactTemplate>().Take(6))
             ArtifactData.CreateAndAddNewArtifact(item, 2, Church);
         Open(Domain, null);
-        var scenario = Sector.Scenario.GetTemplate<ScenarioTemplate>();
-        scenario.InitialiseGlobals();
-        scenario.ConfigureCustomConditions(Domain);
-        scenario.GenerateShelfItems(Player.Shelf);
+        var template = Sector.Scenario.GetTemplate<ScenarioTemplate>();
+        template.InitialiseGlobals();
+        template.ConfigureCustomConditions(Domain);
+        template.GenerateShelfItems(Player.Shelf);
     }
 
     /// <summary>

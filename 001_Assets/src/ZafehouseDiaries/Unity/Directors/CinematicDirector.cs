@@ -1,8 +1,12 @@
+using System;
+using System.Collections;
 using System.Collections.Generic;
 using Assets.Scripts.WorldData.Agents;
 using Assets.Scripts.WorldData.Artifacts;
+using Assets.Scripts.WorldData.Broadcast;
 using Assets.Scripts.WorldData.Places;
 using Assets.Scripts.WorldData.Places.Data.TownEvents.Events;
+using Assets.Scripts.WorldData.Places.Data.TownEvents.Events.Interactive;
 using Assets.Scripts.WorldData.Player.Diary.Categories;
 using DG.Tweening;
 using Dalrolin.Core;
@@ -10,9 +14,12 @@ using Dalrolin.Linq;
 using Dalrolin.Unity;
 using Dalrolin.Unity.Audio;
 using Dalrolin.Unity.Entities;
+using Dalrolin.Unity.GameStates;
 using TMPro;
 using UnityEngine;
+using ZafehouseDiaries.GameStates;
 using ZafehouseDiaries.Unity.Cameras;
+using ZafehouseDiaries.Unity.Cinematics;
 using ZafehouseDiaries.Unity.Entities;
 
 namespace ZafehouseDiaries.Unity.Directors
@@ -20,9 +27,12 @@ namespace ZafehouseDiaries.Unity.Directors
     /// <summary>
     /// Stings, music and the spotlight that go with the game's set pieces, the sources the
     /// cinematics read their input from, and the shared steps the combat cinematics are built of
-    /// (<see cref="Tools"/>).
+    /// (<see cref="Tools"/>). It plays the scene's cinematics (one of each type, on objects under
+    /// this one): a breach or a defence in the diary, a dilemma of the town's events and a shelf
+    /// item found are each played once the watch's clock reaches the time they happened at. The
+    /// clock waits while they play, in the cinematic game state over the view they interrupt.
     /// </summary>
-    public class CinematicDirector : Singleton<CinematicDirector>
+    public class CinematicDirector : Singleton<CinematicDirector>, IWorldListener
     {
         /// <summary>
         /// What a cinematic is played from: a diary entry, an event, a shelf item.
@@ -70,8 +80,35 @@ namespace ZafehouseDiaries.Unity.Directors
             public ZafehouseDiaries.Unity.Entities.ShelfItemGameEntity ShelfItem { get; private set; }
         }
 
+        /// <summary>
+        /// A source waiting for the watch's clock to reach the time it happened at, and the type of
+        /// the cinematic that plays it.
+        /// </summary>
+        private class PendingCinematic
+        {
+            public readonly CinematicBase.CinematicTypes Type;
+            public readonly ICinematicSource Source;
+            public readonly DateTime Time;
+
+            public PendingCinematic(CinematicBase.CinematicTypes type, ICinematicSource source, DateTime time)
+            {
+                Type = type;
+                Source = source;
+                Time = time;
+            }
+        }
+
         [CacheComponent]
         private SoundEmitter sfxEmitter;
+
+        /// <summary>
+        /// In the order the model made them, which is the order of their times.
+        /// </summary>
+        private readonly Queue<PendingCinematic> pendingCinematics = new Queue<PendingCinematic>();
+
+        private CinematicBase runningCinematic;
+
+        private IEnumerator cinematicCoroutine;
 
         /// <summary>
         /// A zombie marker on the cinematic map; Tools makes and removes the copies.
@@ -93,6 +130,148 @@ namespace ZafehouseDiaries.Unity.Directors
         /// </summary>
         [SerializeField]
         private Light spotlight;
+
+        private void Start()
+        {
+            WatchGameEntity.OnWatchTimeAccelerationProgressChanged.AddListener(OnWatchProgressChanged);
+
+            DomainGameEntity.OnPostDomainLoad.AddListener(OnDomainLoad);
+            DomainGameEntity.OnPreDomainUnload.AddListener(OnDomainUnload);
+        }
+
+        private void OnDomainLoad()
+        {
+            DomainGameEntity.CurrentModel.Player.Diary.Listeners.Subscribe(this, OnDiaryEntry);
+            DomainGameEntity.CurrentModel.Player.CurrentSector.Events.Listeners.Subscribe(this, OnTownEvent);
+        }
+
+        private void OnDomainUnload()
+        {
+            pendingCinematics.Clear();
+
+            DomainGameEntity.CurrentModel.Player.Diary.UnsubscribeListener(this);
+            DomainGameEntity.CurrentModel.Player.CurrentSector.Events.UnsubscribeListener(this);
+        }
+
+        /// <summary>
+        /// Breaches and defences are replayed from their entries; a shelf item found is turned to
+        /// on the shelf, when the shelf holds an object for it.
+        /// </summary>
+        private void OnDiaryEntry(Entry entry)
+        {
+            switch (entry)
+            {
+                case MissionBreachEntry _:
+                    pendingCinematics.Enqueue(new PendingCinematic(CinematicBase.CinematicTypes.Breach, new EntryCinematic(entry), entry.Timestamp));
+                    break;
+                case ZombieDefenseEntry _:
+                    pendingCinematics.Enqueue(new PendingCinematic(CinematicBase.CinematicTypes.Defend, new EntryCinematic(entry), entry.Timestamp));
+                    break;
+                case ShelfDiscoverEntry discovery:
+                    var shelfItem = GameEntityManager.GetEntitiesOfType<ShelfItemGameEntity>().FirstOrDefault(x => x.ShelfItem != null && x.ShelfItem == discovery.Item);
+                    if (shelfItem != null)
+                    {
+                        pendingCinematics.Enqueue(new PendingCinematic(CinematicBase.CinematicTypes.ShelfItem, new ShelfItemCinematic(shelfItem), entry.Timestamp));
+                    }
+                    break;
+            }
+        }
+
+        /// <summary>
+        /// The model waits for every interactive event. A dilemma waits for the player's choice in
+        /// its cinematic; a notice has no choice, so it runs once the model's phases are done, and
+        /// the phases go on. New arrivals have a director of their own.
+        /// </summary>
+        private void OnTownEvent(InteractiveEvent townEvent)
+        {
+            if (townEvent is NewArrival)
+            {
+                return;
+            }
+
+            var dilemma = townEvent as ChoiceEvent;
+            if (dilemma == null)
+            {
+                Events.ScheduleActionForNextUpdateFrame(() => townEvent.Execute());
+                return;
+            }
+
+            pendingCinematics.Enqueue(new PendingCinematic(CinematicBase.CinematicTypes.Dilemma, new EventCinematic(dilemma), TimeManager.GameWorldTime));
+        }
+
+        private void OnWatchProgressChanged(WatchGameEntity.WatchAccelerationData watchData)
+        {
+            if (cinematicCoroutine != null || pendingCinematics.Count == 0 || pendingCinematics.Peek().Time > watchData.Time)
+            {
+                return;
+            }
+
+            WatchGameEntity.PauseTimeAcceleration();
+            RestartCoroutine(ref cinematicCoroutine, PlayCinematics(watchData.Time));
+        }
+
+        /// <summary>
+        /// Plays, one after another, every cinematic whose time the clock has reached, then returns
+        /// to the game state they interrupted and lets the clock run on.
+        /// </summary>
+        private IEnumerator PlayCinematics(DateTime time)
+        {
+            GameStateManager.SetGameState<CinematicGameState>(true);
+
+            while (pendingCinematics.Count > 0 && pendingCinematics.Peek().Time <= time)
+            {
+                var pending = pendingCinematics.Dequeue();
+                runningCinematic = GetComponentsInChildren<CinematicBase>(true).FirstOrDefault(x => x.CinematicType == pending.Type);
+                runningCinematic.CinematicSource = pending.Source;
+                runningCinematic.InitialiseCinematic();
+                runningCinematic.gameObject.Activate();
+
+                // A cinematic may turn the desk camera (the shelf discovery does); it is put back.
+                var cameraTransform = WorldCamera.Instance.transform;
+                var cameraPosition = cameraTransform.position;
+                var cameraRotation = cameraTransform.rotation;
+
+                yield return runningCinematic.RunCinematic();
+
+                cameraTransform.position = cameraPosition;
+                cameraTransform.rotation = cameraRotation;
+                PutAwayRunningCinematic();
+            }
+
+            cinematicCoroutine = null;
+            EndCinematics();
+        }
+
+        private void PutAwayRunningCinematic()
+        {
+            runningCinematic.gameObject.Deactivate();
+            runningCinematic.CinematicSource = null;
+            runningCinematic = null;
+        }
+
+        private void EndCinematics()
+        {
+            GameStateManager.BackUpGameState();
+            WatchGameEntity.ResumeTimeAcceleration();
+        }
+
+        /// <summary>
+        /// Stops the cinematic playing, if it allows it (a dilemma waits for its choice); the
+        /// others due play on the clock's next minute.
+        /// </summary>
+        public static bool CancelCinematic()
+        {
+            var instance = Instance;
+            if (instance.runningCinematic == null || !instance.runningCinematic.CancelCinematic())
+            {
+                return false;
+            }
+
+            instance.StopAndNullCoroutine(ref instance.cinematicCoroutine);
+            instance.PutAwayRunningCinematic();
+            instance.EndCinematics();
+            return true;
+        }
 
         public static void PlayIntroSting()
         {

@@ -1,6 +1,7 @@
 using System;
 using Assets.Scripts.Managers;
 using Assets.Scripts.WorldData.Broadcast;
+using Assets.Scripts.WorldData.Player.Diary.Categories;
 using Assets.Scripts.WorldData.Templates;
 using Assets.Scripts.WorldData.Templates.Places.EndingEvents;
 using Assets.Scripts.WorldData.Templates.Scenarios;
@@ -63,6 +64,12 @@ namespace Assets.Scripts.WorldData.Places.Data
 
             Epilogue = _template.GenerateEpilogue(this._sector, _ending.EndingType);
             Epilogue.DumpEpilogue();            
+
+            // The diary's last word on a lost game.
+            if (_ending.EndingType == EndingEventTemplate.EndingTypes.LOSE)
+            {
+                _sector.Players.ActivePlayer.Diary.RegisterEntry(new LoseEntry(Epilogue.Cinematic.FocalLocation, Epilogue.Text.ToString()));
+            }
             
             // Broadcast dereferences _ending, so it is only valid after an ending has been chosen.
             this.Broadcast();

@@ -8,9 +8,10 @@ using Assets.Scripts.WorldData.Templates.Places.ScenarioEventTemplates.Condition
 namespace Assets.Scripts.WorldData.Templates.Places.EndingEvents
 {
     /// <summary>
-    /// One ending of a scenario (win or lose) and the conditions that must all hold for it.
-    /// Conditions from the content data stay across games; custom ones, registered by the scenario
-    /// for one game, are cleared on reset.
+    /// One ending of a scenario (win or lose) and its conditions: a win needs them all to hold
+    /// together; a loss comes of any one of them (every survivor dead, or a scenario's own
+    /// deadline passing). Conditions from the content data stay across games; custom ones,
+    /// registered by the scenario for one game, are cleared on reset.
     /// </summary>
     public class EndingEventTemplate
     {
@@ -54,19 +55,25 @@ namespace Assets.Scripts.WorldData.Templates.Places.EndingEvents
         }
 
         /// <summary>
-        /// True when every condition holds for the town's agents. In a scenario with an exit
-        /// location the final (phase) check of a win also needs the survivors to have left town
-        /// through it; the exit order asks without that, to know whether leaving is possible yet.
-        /// With no condition at all the game cannot end.
+        /// True when the conditions hold for the town's agents, the living and the dead (an ending
+        /// may count the dead, as the lose ending does). In a scenario with an exit location the
+        /// final (phase) check of a win also needs the survivors to have left town through it; the
+        /// exit order asks without that, to know whether leaving is possible yet. With no
+        /// condition at all the game cannot end.
         /// </summary>
         public bool CanEndGame(Sector town, bool isFinalCheck)
         {
-            if (!IsValid() || !_conditions.Concat(_customConditions).All(c => c.ConditionsMet(town, town.Agents.AgentsHere)))
+            if (!IsValid() || !AreMet(_conditions.Concat(_customConditions).Select(c => c.ConditionsMet(town, town.Agents.LivingAndDead))))
                 return false;
 
             return !(isFinalCheck && EndingType == EndingTypes.WIN
                      && town.Globals.FlagExists(GlobalData.CoreFlags.EXIT_LOCATION)
                      && town.Players.ActivePlayer.SurvivorsInTown);
+        }
+
+        private bool AreMet(IEnumerable<bool> results)
+        {
+            return EndingType == EndingTypes.WIN ? results.All(x => x) : results.Any(x => x);
         }
 
         /// <summary>
@@ -76,16 +83,17 @@ namespace Assets.Scripts.WorldData.Templates.Places.EndingEvents
         {
             var sb = new StringBuilder();
             sb.AppendLine("ENDING: " + EndingType);
-            bool allMet = IsValid();
+            var results = new List<bool>();
             foreach (var condition in _conditions.Concat(_customConditions))
             {
-                bool met = condition.ConditionsMet(town, town.Agents.AgentsHere);
-                allMet &= met;
+                bool met = condition.ConditionsMet(town, town.Agents.LivingAndDead);
+                results.Add(met);
                 sb.AppendLine((_customConditions.Contains(condition) ? " - CUSTOM " : " - ") + condition + ": " + (met ? "MET" : "NOT MET"));
             }
-            sb.AppendLine("CAN END: " + allMet);
+            bool canEnd = IsValid() && AreMet(results);
+            sb.AppendLine("CAN END: " + canEnd);
             report = sb.ToString();
-            return allMet;
+            return canEnd;
         }
     }
 }

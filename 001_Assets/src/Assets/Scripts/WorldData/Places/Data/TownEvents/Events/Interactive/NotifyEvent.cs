@@ -1,7 +1,10 @@
 using System.Collections.Generic;
+using Assets.Scripts.Managers;
 using Assets.Scripts.WorldData.Agents;
+using Assets.Scripts.WorldData.Phases;
 using Assets.Scripts.WorldData.Player.Diary;
 using Assets.Scripts.WorldData.Templates.Places.ScenarioEventTemplates;
+using Dalrolin.Unity;
 
 namespace Assets.Scripts.WorldData.Places.Data.TownEvents.Events.Interactive {
     /// <summary>
@@ -18,7 +21,8 @@ namespace Assets.Scripts.WorldData.Places.Data.TownEvents.Events.Interactive {
 
         /// <summary>
         /// Order matters. The entry is initialised before outcome text is appended, and registered
-        /// with the diary before the run is logged.
+        /// with the diary before the run is logged. As after a dilemma's choice, the phases the
+        /// event held up then go on.
         /// </summary>
         public override void Execute(int option = 1) {
             InitialiseEntry();
@@ -30,6 +34,8 @@ namespace Assets.Scripts.WorldData.Places.Data.TownEvents.Events.Interactive {
             }
             Diary.RegisterEntry(DiaryEntry);
             Events.LogEventRun(this, TimeManager.GameWorldTime);
+            Singleton<DataManager>.Instance.PhaseManager.IsPaused = false;
+            Singleton<DataManager>.Instance.PhaseManager.ProcessToPhase(Phase.Phases.PREPARE_ORDER);
         }
     }
 }
