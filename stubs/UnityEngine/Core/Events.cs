@@ -45,10 +45,13 @@ namespace UnityEngine.Events
             }
         }
 
-        /// <summary>The listeners at the time of the call, so listeners may add or remove listeners.</summary>
+        /// <summary>
+        /// The listeners at the time of the call, so listeners may add or remove listeners; as in
+        /// the engine, a listener on a destroyed object is not called.
+        /// </summary>
         internal Delegate[] Calls()
         {
-            return listeners.ToArray();
+            return listeners.FindAll(x => !(x.Target is UnityEngine.Object target) || target).ToArray();
         }
     }
 
