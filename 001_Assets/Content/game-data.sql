@@ -724,25 +724,142 @@ INSERT INTO antagonists (id, name, "desc", short_name, base_challenge, hits_requ
 
 -- Town events: one per event template class, and the silent events the game runs every hour. A max run count of -1 is no limit.
 INSERT INTO events (id, name, "desc", class, short_name, percent_chance_included_in_game, startup_run_level, min_hours_since_start, min_hour_delay_since_last_run, max_run_count, hard_percent_chance, is_aggressive, is_violent_argument, photo_filename, intro_text) VALUES
-    (1, 'New arrival', NULL, 'ChoiceEventTemplate', 'NEW_ARRIVAL', 100, 0, 12, 24, -1, 5, 0, 0, NULL, 'Someone is knocking at the door, asking to be let in.'),
-    (2, 'Lucky dip', NULL, 'NotifyEventTemplate', 'LUCKY_DIP', 100, 0, 24, 48, 3, 2, 0, 0, NULL, 'Something drew the zombies away.'),
+    (1, 'New arrival', NULL, 'ChoiceEventTemplate', 'NEW_ARRIVAL', 100, 1, 12, 24, -1, 5, 0, 0, NULL, 'Someone is knocking at the door, asking to be let in.'),
+    (2, 'Lucky dip', NULL, 'NotifyEventTemplate', 'LUCKY_DIP', 100, 1, 24, 48, 3, 2, 0, 0, NULL, 'Something drew the zombies away.'),
     (3, 'Demotivate', NULL, 'HiddenEventTemplate', 'DEMOTIVATE', 100, 0, 24, 48, 3, 2, 0, 0, NULL, NULL),
     (4, 'Location event', NULL, 'LocationEventTemplate', 'LOCATION_EVENT', 100, 0, 0, 6, -1, 10, 0, 0, NULL, NULL),
     (5, 'Day night changer', NULL, 'SilentEventTemplate', 'DAY_NIGHT_CHANGER', 100, 0, 0, 0, -1, 100, 0, 0, NULL, NULL),
-    (6, 'Weather change', NULL, 'SilentEventTemplate', 'WEATHER_CHANGE', 100, 0, 0, 0, -1, 100, 0, 0, NULL, NULL),
+    (6, 'Weather change', NULL, 'SilentEventTemplate', 'WEATHER_CHANGE', 100, 0, 0, 6, -1, 10, 0, 0, NULL, NULL),
     (7, 'Power handling', NULL, 'SilentEventTemplate', 'POWER_HANDLING', 100, 0, 0, 0, -1, 100, 0, 0, NULL, NULL),
-    (8, 'Relationship events', NULL, 'SilentEventTemplate', 'RELATIONSHIP_EVENTS', 100, 0, 0, 0, -1, 100, 0, 0, NULL, NULL),
+    (8, 'Relationship events', NULL, 'SilentEventTemplate', 'RELATIONSHIP_EVENTS', 100, 0, 0, 12, -1, 5, 0, 0, NULL, NULL),
     (9, 'Waste events', NULL, 'SilentEventTemplate', 'WASTE_EVENTS', 100, 0, 0, 0, -1, 100, 0, 0, NULL, NULL),
     (10, 'Play events', NULL, 'SilentEventTemplate', 'PLAY_EVENTS', 100, 0, 0, 0, -1, 100, 0, 0, NULL, NULL),
     (11, 'Special modifier events', NULL, 'SilentEventTemplate', 'SPECIAL_MODIFIER_EVENTS', 100, 0, 0, 0, -1, 100, 0, 0, NULL, NULL),
     (12, 'Addiction', NULL, 'SilentEventTemplate', 'ADDICTION', 100, 0, 0, 0, -1, 100, 0, 0, NULL, NULL),
     (13, 'Redemption', NULL, 'SilentEventTemplate', 'REDEMPTION', 100, 0, 0, 0, -1, 100, 0, 0, NULL, NULL),
     (14, 'Repair vehicle', NULL, 'SilentEventTemplate', 'REPAIR_VEHICLE', 100, 0, 0, 0, -1, 100, 0, 0, NULL, NULL),
-    (15, 'Chopper approaching', NULL, 'SilentEventTemplate', 'CHOPPER_APPROACHING', 100, 0, 0, 0, -1, 100, 0, 0, NULL, NULL);
+    (15, 'Chopper approaching', NULL, 'SilentEventTemplate', 'CHOPPER_APPROACHING', 100, 0, 0, 0, -1, 100, 0, 0, NULL, NULL),
+    (16, 'Piper', NULL, 'ChoiceEventTemplate', 'PIPER', 100, 1, 12, 24, 1, 1, 0, 0, NULL, 'Placeholder event text.'),
+    (17, 'Bathroom', NULL, 'ChoiceEventTemplate', 'BATHROOM', 100, 1, 12, 24, 1, 1, 0, 0, NULL, 'Placeholder event text.'),
+    (18, 'Painkiller', NULL, 'ChoiceEventTemplate', 'PAINKILLER', 100, 1, 12, 24, 1, 1, 0, 0, NULL, 'Placeholder event text.'),
+    (19, 'Blueprints', NULL, 'ChoiceEventTemplate', 'BLUEPRINTS', 100, 1, 12, 24, 1, 1, 0, 0, NULL, 'Placeholder event text.'),
+    (20, 'Trader', NULL, 'ChoiceEventTemplate', 'TRADER', 100, 1, 12, 24, 1, 1, 0, 0, NULL, 'Placeholder event text.'),
+    (21, 'Infected', NULL, 'ChoiceEventTemplate', 'INFECTED', 100, 1, 12, 24, 1, 1, 0, 0, NULL, 'Placeholder event text.'),
+    (22, 'Hidden knowledge', NULL, 'ChoiceEventTemplate', 'HIDDEN_KNOWLEDGE', 100, 1, 12, 24, 1, 1, 0, 0, NULL, 'Placeholder event text.'),
+    (23, 'Mystery cargo', NULL, 'ChoiceEventTemplate', 'MYSTERY_CARGO', 100, 1, 12, 24, 1, 1, 0, 0, NULL, 'Placeholder event text.'),
+    (24, 'Incredible machine', NULL, 'ChoiceEventTemplate', 'INCREDIBLE_MACHINE', 100, 1, 12, 24, 1, 1, 0, 0, NULL, 'Placeholder event text.'),
+    (25, 'Good samaritan', NULL, 'ChoiceEventTemplate', 'GOOD_SAMARITAN', 100, 1, 12, 24, 1, 1, 0, 0, NULL, 'Placeholder event text.'),
+    (26, 'Fire starter', NULL, 'ChoiceEventTemplate', 'FIRE_STARTER', 100, 1, 12, 24, 1, 1, 0, 0, NULL, 'Placeholder event text.'),
+    (27, 'The alchemist', NULL, 'ChoiceEventTemplate', 'THE_ALCHEMIST', 100, 1, 12, 24, 1, 1, 0, 0, NULL, 'Placeholder event text.'),
+    (28, 'Vaccine', NULL, 'ChoiceEventTemplate', 'VACCINE', 100, 1, 12, 24, 1, 1, 0, 0, NULL, 'Placeholder event text.'),
+    (29, 'Rock and roll', NULL, 'ChoiceEventTemplate', 'ROCK_AND_ROLL', 100, 1, 12, 24, 1, 1, 0, 0, NULL, 'Placeholder event text.'),
+    (30, 'Weapon vault', NULL, 'ChoiceEventTemplate', 'WEAPON_VAULT', 100, 1, 12, 24, 1, 1, 0, 0, NULL, 'Placeholder event text.'),
+    (31, 'The fog', NULL, 'ChoiceEventTemplate', 'THE_FOG', 100, 1, 12, 24, 1, 1, 0, 0, NULL, 'Placeholder event text.'),
+    (32, 'Slaughterhouse', NULL, 'ChoiceEventTemplate', 'SLAUGHTERHOUSE', 100, 1, 12, 24, 1, 1, 0, 0, NULL, 'Placeholder event text.'),
+    (33, 'Hangover', NULL, 'ChoiceEventTemplate', 'HANGOVER', 100, 1, 12, 24, 1, 1, 0, 0, NULL, 'Placeholder event text.'),
+    (34, 'Cold storage', NULL, 'ChoiceEventTemplate', 'COLD_STORAGE', 100, 1, 12, 24, 1, 1, 0, 0, NULL, 'Placeholder event text.'),
+    (35, 'Prisoner', NULL, 'ChoiceEventTemplate', 'PRISONER', 100, 1, 12, 24, 1, 1, 0, 0, NULL, 'Placeholder event text.'),
+    (36, 'Experiment', NULL, 'ChoiceEventTemplate', 'EXPERIMENT', 100, 1, 12, 24, 1, 1, 0, 0, NULL, 'Placeholder event text.'),
+    (37, 'Caravan', NULL, 'ChoiceEventTemplate', 'CARAVAN', 100, 1, 12, 24, 1, 1, 0, 0, NULL, 'Placeholder event text.'),
+    (38, 'Girl scout', NULL, 'ChoiceEventTemplate', 'GIRL_SCOUT', 100, 1, 12, 24, 1, 1, 0, 0, NULL, 'Placeholder event text.'),
+    (39, 'The family', NULL, 'ChoiceEventTemplate', 'THE_FAMILY', 100, 1, 12, 24, 1, 1, 0, 0, NULL, 'Placeholder event text.'),
+    (40, 'Lynch mob', NULL, 'ChoiceEventTemplate', 'LYNCH_MOB', 100, 1, 12, 24, 1, 1, 0, 0, NULL, 'Placeholder event text.'),
+    (41, 'Hunter', NULL, 'ChoiceEventTemplate', 'HUNTER', 100, 1, 12, 24, 1, 1, 0, 0, NULL, 'Placeholder event text.'),
+    (42, 'Moby dick', NULL, 'ChoiceEventTemplate', 'MOBY_DICK', 100, 1, 12, 24, 1, 1, 0, 0, NULL, 'Placeholder event text.'),
+    (43, 'Outpost', NULL, 'ChoiceEventTemplate', 'OUTPOST', 100, 1, 12, 24, 1, 1, 0, 0, NULL, 'Placeholder event text.'),
+    (44, 'Poisoned', NULL, 'ChoiceEventTemplate', 'POISONED', 100, 1, 12, 24, 1, 1, 0, 0, NULL, 'Placeholder event text.'),
+    (45, 'Scavengers choice', NULL, 'ChoiceEventTemplate', 'SCAVENGERS_CHOICE', 100, 1, 12, 24, 1, 1, 0, 0, NULL, 'Placeholder event text.'),
+    (46, 'Time out', NULL, 'ChoiceEventTemplate', 'TIME_OUT', 100, 1, 12, 24, 1, 1, 0, 0, NULL, 'Placeholder event text.'),
+    (47, 'The forgotten', NULL, 'ChoiceEventTemplate', 'THE_FORGOTTEN', 100, 1, 12, 24, 1, 1, 0, 0, NULL, 'Placeholder event text.'),
+    (48, 'Cryptic broadcast', NULL, 'ChoiceEventTemplate', 'CRYPTIC_BROADCAST', 100, 1, 12, 24, 1, 1, 0, 0, NULL, 'Placeholder event text.'),
+    (49, 'Bombard', NULL, 'ChoiceEventTemplate', 'BOMBARD', 100, 1, 12, 24, 1, 1, 0, 0, NULL, 'Placeholder event text.'),
+    (50, 'Saboteur', NULL, 'ChoiceEventTemplate', 'SABOTEUR', 100, 1, 12, 24, 1, 1, 0, 0, NULL, 'Placeholder event text.'),
+    (51, 'Espionage', NULL, 'ChoiceEventTemplate', 'ESPIONAGE', 100, 1, 12, 24, 1, 1, 0, 0, NULL, 'Placeholder event text.'),
+    (52, 'School events', NULL, 'SilentEventTemplate', 'SCHOOL_EVENTS', 100, 0, 0, 0, -1, 100, 0, 0, NULL, NULL),
+    (53, 'Scavengers swap', NULL, 'SilentEventTemplate', 'SCAVENGERS_SWAP', 100, 0, 0, 0, -1, 100, 0, 0, NULL, NULL),
+    (54, 'Samaritan help', NULL, 'SilentEventTemplate', 'SAMARITAN_HELP', 100, 0, 0, 0, -1, 100, 0, 0, NULL, NULL),
+    (55, 'Rejected survivor', NULL, 'SilentEventTemplate', 'REJECTED_SURVIVOR', 100, 0, 0, 0, -1, 100, 0, 0, NULL, NULL);
 
 INSERT INTO event_outcomes (id, event_id, option_number, outcome) VALUES
     (1, 2, 1, 'REDUCE_ZOMBIES'),
     (2, 3, 1, 'STEAL_PAINKILLERS');
+
+-- An event runs in a time window it names (the day-night change at sunrise and sunset, the others
+-- at any hour), for the survivors a survivor count names (the living). Not here, so never run: the
+-- events whose own situation (a school, a hospital, an addict, a prejudiced pair, an earlier event,
+-- the scenario's vehicle or chopper, ...) has no condition in the content yet, those the events
+-- phase never runs, and the new arrival while a full group or one without a free occupation stops
+-- it. An interactive event (run level 1) ends the hour's events.
+INSERT INTO event_conditions (id, event_id, condition) VALUES
+    (1, 2, 'ANYTIME'),
+    (2, 2, 'AT_LEAST_ONE'),
+    (3, 4, 'ANYTIME'),
+    (4, 4, 'AT_LEAST_ONE'),
+    (5, 5, 'SUNRISE'),
+    (6, 5, 'SUNSET'),
+    (7, 5, 'AT_LEAST_ONE'),
+    (8, 6, 'ANYTIME'),
+    (9, 6, 'AT_LEAST_ONE'),
+    (10, 8, 'ANYTIME'),
+    (11, 8, 'AT_LEAST_ONE'),
+    (12, 16, 'ANYTIME'),
+    (13, 16, 'AT_LEAST_ONE'),
+    (14, 18, 'ANYTIME'),
+    (15, 18, 'AT_LEAST_ONE'),
+    (16, 19, 'ANYTIME'),
+    (17, 19, 'AT_LEAST_ONE'),
+    (18, 22, 'ANYTIME'),
+    (19, 22, 'AT_LEAST_ONE'),
+    (20, 23, 'ANYTIME'),
+    (21, 23, 'AT_LEAST_ONE'),
+    (22, 24, 'ANYTIME'),
+    (23, 24, 'AT_LEAST_ONE'),
+    (24, 27, 'ANYTIME'),
+    (25, 27, 'AT_LEAST_ONE'),
+    (26, 28, 'ANYTIME'),
+    (27, 28, 'AT_LEAST_ONE'),
+    (28, 30, 'ANYTIME'),
+    (29, 30, 'AT_LEAST_ONE'),
+    (30, 31, 'ANYTIME'),
+    (31, 31, 'AT_LEAST_ONE'),
+    (32, 32, 'ANYTIME'),
+    (33, 32, 'AT_LEAST_ONE'),
+    (34, 33, 'ANYTIME'),
+    (35, 33, 'AT_LEAST_ONE'),
+    (36, 34, 'ANYTIME'),
+    (37, 34, 'AT_LEAST_ONE'),
+    (38, 35, 'ANYTIME'),
+    (39, 35, 'AT_LEAST_ONE'),
+    (40, 37, 'ANYTIME'),
+    (41, 37, 'AT_LEAST_ONE'),
+    (42, 38, 'ANYTIME'),
+    (43, 38, 'AT_LEAST_ONE'),
+    (44, 39, 'ANYTIME'),
+    (45, 39, 'AT_LEAST_ONE'),
+    (46, 41, 'ANYTIME'),
+    (47, 41, 'AT_LEAST_ONE'),
+    (48, 43, 'ANYTIME'),
+    (49, 43, 'AT_LEAST_ONE'),
+    (50, 44, 'ANYTIME'),
+    (51, 44, 'AT_LEAST_ONE'),
+    (52, 45, 'ANYTIME'),
+    (53, 45, 'AT_LEAST_ONE'),
+    (54, 47, 'ANYTIME'),
+    (55, 47, 'AT_LEAST_ONE'),
+    (56, 48, 'ANYTIME'),
+    (57, 48, 'AT_LEAST_ONE'),
+    (58, 49, 'ANYTIME'),
+    (59, 49, 'AT_LEAST_ONE'),
+    (60, 50, 'ANYTIME'),
+    (61, 50, 'AT_LEAST_ONE'),
+    (62, 51, 'ANYTIME'),
+    (63, 51, 'AT_LEAST_ONE');
+
+-- Where the location event's modifiers are picked up: a percent chance per hour, by place.
+INSERT INTO modifier_place_chances (id, modifier_id, place_id, percent_per_hour) VALUES
+    (1, 4, 3, 10),
+    (2, 11, 14, 10),
+    (3, 20, 4, 10);
 
 -- Scenarios and the start profiles they begin from.
 INSERT INTO start_profiles (id, name, "desc", short_name, min_starting_survivors, max_starting_survivors, min_rels, max_rels, hidden_survivors, occupied_buildings_at_start, starting_walkers_min, starting_walkers_max, sleeper_multiplier_as_percent, prejudice_chance_as_percent) VALUES
@@ -771,7 +888,8 @@ INSERT INTO scenarios (id, name, "desc", class, short_name, start_profile_id, is
     (5, 'Ambush', 'Placeholder scenario text.', 'AmbushScenarioTemplate', 'AMBUSH', 3, 1);
 
 INSERT INTO survivor_count_conditions (id, name, "desc", flag, at_least_alive, at_most_alive, at_least_dead, at_most_dead) VALUES
-    (1, 'All dead', 'No survivor is left alive.', 'ALL_DEAD', -1, 0, 1, -1);
+    (1, 'All dead', 'No survivor is left alive.', 'ALL_DEAD', -1, 0, 1, -1),
+    (2, 'At least one', 'A survivor is alive.', 'AT_LEAST_ONE', 1, -1, -1, -1);
 
 -- Every scenario is lost when all its survivors are dead.
 INSERT INTO scenario_endings (id, scenario_id, ending, condition) VALUES

@@ -82,6 +82,8 @@ CREATE TABLE modifiers (id INTEGER PRIMARY KEY, name TEXT NOT NULL, "desc" TEXT,
     manual_expire INTEGER NOT NULL DEFAULT 0, hours_from_start INTEGER NOT NULL DEFAULT 0, hours_since_last_of_this INTEGER NOT NULL DEFAULT 0, hours_since_last_of_any INTEGER NOT NULL DEFAULT 0);
 CREATE TABLE modifier_vawg_adjustments (id INTEGER PRIMARY KEY, modifier_id INTEGER NOT NULL REFERENCES modifiers (id), vawg TEXT NOT NULL, adjustment INTEGER NOT NULL);
 CREATE TABLE modifier_order_adjustments (id INTEGER PRIMARY KEY, modifier_id INTEGER NOT NULL REFERENCES modifiers (id), order_short_name TEXT NOT NULL, percent INTEGER NOT NULL);
+-- The chance per hour (as a percent) of picking a modifier up in a place of the kind.
+CREATE TABLE modifier_place_chances (id INTEGER PRIMARY KEY, modifier_id INTEGER NOT NULL REFERENCES modifiers (id), place_id INTEGER NOT NULL REFERENCES places (id), percent_per_hour INTEGER NOT NULL);
 -- What survivors fight: one per antagonist flag.
 CREATE TABLE antagonists (id INTEGER PRIMARY KEY, name TEXT NOT NULL, "desc" TEXT, short_name TEXT NOT NULL, base_challenge INTEGER NOT NULL, hits_required INTEGER NOT NULL);
 

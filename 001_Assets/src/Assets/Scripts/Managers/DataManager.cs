@@ -148,7 +148,13 @@ namespace Assets.Scripts.Managers
         {
             MiscTemplateManager misc = DataTemplates.MiscTemplates;
             foreach (DataRow row in Rows(db, "biases")) misc.RegisterTemplate(new Bias(row, db));
-            foreach (DataRow row in Rows(db, "time_windows")) misc.RegisterTimeWindow(new TimeWindow(row, db));
+            foreach (DataRow row in Rows(db, "time_windows"))
+            {
+                // Each window is also the condition an event names to run in it.
+                TimeWindow window = new TimeWindow(row, db);
+                misc.RegisterTimeWindow(window);
+                DataTemplates.EventTemplateManager.RegisterCondition(new TimeWindowTemplate(window, row.GetString("short_name"), row, db));
+            }
             foreach (DataRow row in Rows(db, "time_durations")) misc.RegisterTimeDuration(new TimeDuration(row, db));
             foreach (DataRow row in Rows(db, "antagonists")) misc.RegisterAntagonist(new Antagonist(row, db));
             foreach (DataRow row in Rows(db, "modifiers"))
@@ -221,6 +227,10 @@ namespace Assets.Scripts.Managers
             foreach (DataRow row in Rows(db, "modifier_order_adjustments"))
             {
                 misc.GetModifier(row.GetInt32("modifier_id")).RegisterOrderAdjustment(orders.GetOrderTemplate(OrderFlag(row, "order_short_name")), row.GetAsPercent("percent"));
+            }
+            foreach (DataRow row in Rows(db, "modifier_place_chances"))
+            {
+                misc.GetModifier(row.GetInt32("modifier_id")).RegisterPlaceCondition((PlaceTemplate)DataTemplates.PlaceTemplates.GetTemplateByID(row.GetInt32("place_id")), row.GetAsPercent("percent_per_hour"));
             }
             foreach (DataRow row in Rows(db, "injury_body_parts")) agents.GetInjury(row.GetInt32("injury_id")).RegisterBodyPartCategory(agents.GetBodyPartCategory(BodyPartFlag(row, "category")));
             foreach (DataRow row in Rows(db, "injury_treatments")) agents.GetInjury(row.GetInt32("injury_id")).RegisterTreatment(new InjuryTreatment(row));

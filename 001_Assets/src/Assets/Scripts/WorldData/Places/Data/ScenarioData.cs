@@ -62,11 +62,13 @@ namespace Assets.Scripts.WorldData.Places.Data
             _sector.Time.EndTime = TimeManager.GameWorldTime;
             Dalrolin.Unity.Debugging.Log("Ending game at " + _sector.Time.EndTime);
 
+            // The diary's last word on a lost game, written when the game is first lost.
+            var lost = Epilogue == null && _ending.EndingType == EndingEventTemplate.EndingTypes.LOSE;
+
             Epilogue = _template.GenerateEpilogue(this._sector, _ending.EndingType);
             Epilogue.DumpEpilogue();            
 
-            // The diary's last word on a lost game.
-            if (_ending.EndingType == EndingEventTemplate.EndingTypes.LOSE)
+            if (lost)
             {
                 _sector.Players.ActivePlayer.Diary.RegisterEntry(new LoseEntry(Epilogue.Cinematic.FocalLocation, Epilogue.Text.ToString()));
             }

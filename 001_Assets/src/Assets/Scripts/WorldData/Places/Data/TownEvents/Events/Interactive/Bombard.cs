@@ -121,7 +121,7 @@ namespace Assets.Scripts.WorldData.Places.Data.TownEvents.Events.Interactive
 
         public string IgnoreIt()
         {
-            return Camps.Leaders[2].Identity + " destroyed the radio. The bombardment will continue. ";
+            return Camps.Leaders[2].Identity.FirstName + " destroyed the radio. The bombardment will continue. ";
         }
 
         private string AngryAtDoIt()

@@ -1,0 +1,64 @@
+using System.Linq;
+using Assets.Scripts.WorldData.Broadcast;
+using Assets.Scripts.WorldData.Modifiers;
+using Assets.Scripts.WorldData.Places.Data.TownEvents.Events;
+using Assets.Scripts.WorldData.Places.Data.TownEvents.Events.Interactive;
+using Assets.Scripts.WorldData.Player.Diary.Categories;
+using Assets.Scripts.WorldData.Templates.Places.ScenarioEventTemplates;
+using UnityEngine;
+using Xunit;
+using ZafehouseDiaries.Unity.Directors;
+
+// Town events through the hour's events phase, with the debug queue the code has to pick one.
+public class TownEventTests
+{
+    private class Screen : IWorldListener { }
+
+    private static void Queue(TestTown town, BaseEventTemplate.Labels label)
+    {
+        town.Sector.Events.QueuedDebugDilemma = TestTown.Data.DataTemplates.EventTemplateManager.GetEventTemplate<InteractiveEventTemplate>(label);
+    }
+
+    [Fact]
+    public void ADilemmaHoldsTheHourUntilItsChoiceWhichTheModelAndTheDiaryKeep()
+    {
+        using (var town = new TestTown())
+        {
+            InteractiveEvent shown = null;
+            town.Sector.Events.Listeners.Subscribe(new Screen(), e => shown = e);
+            Queue(town, BaseEventTemplate.Labels.HANGOVER);
+            var hour = TimeManager.GameWorldTime;
+            town.Player.Commands.EndTurn();
+
+            var dilemma = Assert.IsType<Hangover>(shown);
+            Assert.True(TestTown.Data.PhaseManager.IsPaused);
+            Assert.Equal(hour.AddMinutes(14), TimeManager.GameWorldTime);
+
+            // The first option, as the dilemma's screen passes a click on it.
+            dilemma.Execute(1);
+            Assert.False(TestTown.Data.PhaseManager.IsPaused);
+            Assert.Equal(hour.AddHours(1), TimeManager.GameWorldTime);
+            Assert.All(dilemma.FocalAgents, a => Assert.True(a.Status.Modifiers.HasMod(Modifier.Flags.HANGOVER)));
+            Assert.Contains(town.Player.Diary.Entries, e => e == dilemma.DiaryEntry);
+            Assert.Contains("booze", dilemma.DiaryEntry.Text);
+        }
+    }
+
+    [Fact]
+    public void ANoticeIsWrittenToTheDiaryAndTheHourGoesOn()
+    {
+        using (var town = new TestTown(() => new GameObject("Cinematics").AddComponent<CinematicDirector>()))
+        {
+            Queue(town, BaseEventTemplate.Labels.LUCKY_DIP);
+            var hour = TimeManager.GameWorldTime;
+            town.Player.Commands.EndTurn();
+            Assert.True(TestTown.Data.PhaseManager.IsPaused);
+
+            EngineHost.Step();
+            Assert.False(TestTown.Data.PhaseManager.IsPaused);
+            Assert.Equal(hour.AddHours(1), TimeManager.GameWorldTime);
+            var notice = town.Player.Diary.Entries.OfType<PostEventEntry>().Single();
+            Assert.IsType<NotifyEvent>(notice.AssociatedEvent);
+        }
+    }
+}
