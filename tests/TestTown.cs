@@ -23,8 +23,9 @@ using Core = ZafehouseDiaries.Data.Module.Core;
 /// The game's managers with the shipped content loaded, and a small town built by hand: a 5 x 5
 /// grid with a street down the middle, two buildings of three rooms each beside it (the
 /// survivors' base on the west), fields around them. With <c>generate</c> the town is made as a
-/// new game makes it instead (House: the survivors' base, Church: the church). Start and Stop leave
-/// no world behind for the next test.
+/// new game makes it instead (House: the survivors' base, Church: the church). The scene callback
+/// makes the scene objects a test needs, before their Start and the town; the scenario is Safe as
+/// houses unless another is given. Start and Stop leave no world behind for the next test.
 /// </summary>
 public sealed class TestTown : IDisposable
 {
@@ -37,7 +38,7 @@ public sealed class TestTown : IDisposable
 
     public static DataManager Data { get { return DataManager.Instance; } }
 
-    public TestTown(bool generate = false, [CallerFilePath] string thisFile = "")
+    public TestTown(Action scene = null, ScenarioTemplate.Labels scenario = ScenarioTemplate.Labels.SAFE_AS_HOUSES, bool generate = false, [CallerFilePath] string thisFile = "")
     {
         Stop();
         try
@@ -51,12 +52,13 @@ public sealed class TestTown : IDisposable
             game.AddComponent<TimeManager>();
             game.AddComponent<DataManager>();
             game.AddComponent<GameEntityManager>();
+            scene?.Invoke();
             EngineHost.Step();
             Assert(Core.LoadCoreGameModule(), "core module");
             Assert(Core.LoadCoreCustomModule(true), "custom module");
             for (var stage = 0; stage < 3; stage++) Assert(Data.InitialiseData(stage), "content stage " + stage);
             Rng.Seed = 7;
-            if (generate) Generate(); else Build();
+            if (generate) Generate(scenario); else Build(scenario);
         }
         catch
         {
@@ -70,12 +72,12 @@ public sealed class TestTown : IDisposable
         if (!ok) throw new InvalidOperationException("Could not load " + what);
     }
 
-    private void Begin()
+    private void Begin(ScenarioTemplate.Labels scenario)
     {
         var templates = Data.DataTemplates;
         Domain = new Domain(templates.PlaceTemplates.GetDomainTemplates().First());
         Sector = new Sector(templates.PlaceTemplates.GetSectorTemplates().First(), Domain) { TownMap = { Seed = 7 } };
-        Sector.Scenario.AssignScenarioTemplate(templates.ScenarioTemplateManager.GetScenario(ScenarioTemplate.Labels.SAFE_AS_HOUSES));
+        Sector.Scenario.AssignScenarioTemplate(templates.ScenarioTemplateManager.GetScenario(scenario));
         Sector.Scenario.GetTemplate().PrepareForNewGame(Domain);
         Sector.Events.ConfigureIncludedEvents();
         Player = new PlayerController(Sector, new DifficultySettings());
@@ -86,10 +88,10 @@ public sealed class TestTown : IDisposable
     /// The model's steps of WorldGenerationGameState.DoWorldGeneration: the town planned, laid out
     /// and furnished, its zombies, the group at its start with the scenario's notes and sleepers.
     /// </summary>
-    private void Generate()
+    private void Generate(ScenarioTemplate.Labels scenario)
     {
         var templates = Data.DataTemplates;
-        Begin();
+        Begin(scenario);
         new TownPlanner(Sector, templates).Generate();
         foreach (Location location in Sector.Hierarchy.Children) LayoutGenerator.SimpleGenerate(location, templates);
         ArtifactDistributor.DistributeByRule(Sector, templates);
@@ -104,19 +106,19 @@ public sealed class TestTown : IDisposable
         AgentGroupBuilder.AddToSector(Player, Sector.TownMap.Buildings.ToHashSet());
         House = Player.Survivors.First().Place.CurrentLocation;
         Church = Sector.TownMap.Buildings.First(b => b.Flag == LocationTemplate.Flags.CHURCH);
-        var scenario = StartScenario();
-        Sector.Zombies.AddSleepers(scenario.Startup.StartingSleepersMultiplier);
-        Sector.Zombies.TryAddWalkers(scenario.Startup.StartingWalkers);
+        var start = StartScenario();
+        Sector.Zombies.AddSleepers(start.Startup.StartingSleepersMultiplier);
+        Sector.Zombies.TryAddWalkers(start.Startup.StartingWalkers);
         House.VisitState = Location.VisitStates.BREACHED;
         House.Knowledge.SetKnowledge(1.0f, TimeManager.GameWorldTime);
         Open(Domain, null);
     }
 
-    private void Build()
+    private void Build(ScenarioTemplate.Labels scenario)
     {
         var templates = Data.DataTemplates;
         var places = templates.PlaceTemplates;
-        Begin();
+        Begin(scenario);
 
         // The east building is a plain one (no special flag), as the scenario's flare needs.
         Func<Location.Categories, bool, LocationTemplate> kind = (category, plain) =>

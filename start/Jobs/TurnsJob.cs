@@ -16,7 +16,7 @@ public class TurnsJob : MonoBehaviour
     {
         var survivors = DomainGameEntity.CurrentModel.Player.Survivors.ToList();
         var home = survivors[0].Place.CurrentLocation;
-        Console.WriteLine("Orders: SEARCH " + SurvivorManagerGameEntity.Orders.AssignAgentToOrder(OrderTemplate.Flags.SEARCH, home, survivors[0])
+        Console.WriteLine(survivors.Count + " survivors at " + home.Address + "; orders: SEARCH " + SurvivorManagerGameEntity.Orders.AssignAgentToOrder(OrderTemplate.Flags.SEARCH, home, survivors[0])
             + ", BARRICADE " + SurvivorManagerGameEntity.Orders.AssignAgentToOrder(OrderTemplate.Flags.BARRICADE, home, survivors[1])
             + ", FIX_POWER " + SurvivorManagerGameEntity.Orders.AssignAgentToOrder(OrderTemplate.Flags.FIX_POWER, home, survivors[0]));
     }
@@ -27,7 +27,7 @@ public class TurnsJob : MonoBehaviour
             return;
         if (turns > 0)
             Console.WriteLine("Turn " + turns + " ended: model " + TimeManager.GameWorldTime.ToString("HH:mm") + ", watch " + WatchGameEntity.CurrentTime.ToString("HH:mm")
-                + "; diary: " + string.Join(", ", DomainGameEntity.CurrentModel.Player.Diary.Entries.GroupBy(e => e.GetType().Name).Select(g => g.Key + " x" + g.Count())));
+                + "; alive " + DomainGameEntity.CurrentModel.Player.Survivors.Count(a => a.Status.IsAlive) + "/" + DomainGameEntity.CurrentModel.Player.Survivors.Count() + "; diary: " + string.Join(", ", DomainGameEntity.CurrentModel.Player.Diary.Entries.GroupBy(e => e.GetType().Name).Select(g => g.Key + " x" + g.Count())));
         if (turns++ == 3)
         {
             Application.Quit();

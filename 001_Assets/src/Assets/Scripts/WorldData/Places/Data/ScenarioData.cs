@@ -1,6 +1,7 @@
 using System;
 using Assets.Scripts.Managers;
 using Assets.Scripts.WorldData.Broadcast;
+using Assets.Scripts.WorldData.Player.Diary.Categories;
 using Assets.Scripts.WorldData.Templates;
 using Assets.Scripts.WorldData.Templates.Places.EndingEvents;
 using Assets.Scripts.WorldData.Templates.Scenarios;
@@ -61,8 +62,16 @@ namespace Assets.Scripts.WorldData.Places.Data
             _sector.Time.EndTime = TimeManager.GameWorldTime;
             Dalrolin.Unity.Debugging.Log("Ending game at " + _sector.Time.EndTime);
 
+            // The diary's last word on a lost game, written when the game is first lost.
+            var lost = Epilogue == null && _ending.EndingType == EndingEventTemplate.EndingTypes.LOSE;
+
             Epilogue = _template.GenerateEpilogue(this._sector, _ending.EndingType);
             Epilogue.DumpEpilogue();            
+
+            if (lost)
+            {
+                _sector.Players.ActivePlayer.Diary.RegisterEntry(new LoseEntry(Epilogue.Cinematic.FocalLocation, Epilogue.Text.ToString()));
+            }
             
             // Broadcast dereferences _ending, so it is only valid after an ending has been chosen.
             this.Broadcast();
