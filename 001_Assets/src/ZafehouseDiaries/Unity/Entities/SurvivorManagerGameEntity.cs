@@ -77,6 +77,7 @@ namespace ZafehouseDiaries.Unity.Entities
         protected override void OnDomainLoad()
         {
             base.OnDomainLoad();
+            PerformSurvivorUpdate();
             Orders.UpdateAgentRestingStates();
         }
 
