@@ -1,6 +1,9 @@
+using Assets.Scripts.WorldData.Places;
+using Dalrolin.Unity;
 using Dalrolin.Unity.GameStates;
 using Dalrolin.Unity.UserInterface;
 using UnityEngine;
+using ZafehouseDiaries.Unity.Entities;
 using ZafehouseDiaries.Unity.UserInterface;
 
 namespace ZafehouseDiaries.GameStates
@@ -12,6 +15,21 @@ namespace ZafehouseDiaries.GameStates
     public class DefensePlanWorldGameState : GameState, IChildGameState, INodelessGameState
     {
         #region Methods
+
+        /// <summary>
+        /// Opens over the location map, for the location open on it when survivors hold it, the
+        /// way order details open over the map.
+        /// </summary>
+        public static bool TryShowDefensePlan(Location location)
+        {
+            if (!GameStateManager.IsGameStateActive<LocationMapWorldGameState>() || TransitionManager.AreTransitionsRunning)
+                return false;
+
+            if (MapWorldControl.SelectedLocation?.Entity.WorldData != location || location.Agents.AgentsHere.Count == 0)
+                return false;
+
+            return GameStateManager.SetGameState<DefensePlanWorldGameState>(true, false);
+        }
 
         #region Gamestate management
 

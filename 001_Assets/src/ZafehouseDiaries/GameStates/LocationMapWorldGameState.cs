@@ -1,4 +1,5 @@
 using ZafehouseDiaries.Unity.Cameras;
+using ZafehouseDiaries.Unity.Entities;
 using Dalrolin.Unity;
 using Dalrolin.Unity.GameStates;
 using Dalrolin.Unity.UserInterface;
@@ -13,6 +14,25 @@ namespace ZafehouseDiaries.GameStates
     public class LocationMapWorldGameState : GameState, INodelessGameState
     {
         #region Methods
+
+        /// <summary>
+        /// Opens the location's floor plan in place of the town map, the way the mission planner
+        /// opens its destination: behind a cross-fade the map camera zooms on the location (with
+        /// its default bounds), the state changes and the location shows its rooms.
+        /// </summary>
+        public static bool TryShowLocationMap(LocationWorldControl location)
+        {
+            if (!GameStateManager.IsGameStateActive<MapWorldGameState>() || TransitionManager.AreTransitionsRunning)
+                return false;
+
+            WorldCamera.PostProcess.DoCrossFade(() =>
+            {
+                MapCamera.ZoomOnLocation(location);
+                GameStateManager.SetGameState<LocationMapWorldGameState>();
+                location.ShowInternals();
+            });
+            return true;
+        }
 
         #region Gamestate management
 

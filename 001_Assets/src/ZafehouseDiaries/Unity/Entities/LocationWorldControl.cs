@@ -1309,6 +1309,8 @@ namespace ZafehouseDiaries.Unity.Entities
             if (inputState.LeftMouseButton)
             {
                 UserInterfaceManager.PlayInterfaceClick();
+                // A click on the selected location opens its location map.
+                if (MapWorldControl.SelectedLocation == this && LocationMapWorldGameState.TryShowLocationMap(this)) { return; }
                 TrySelectLocation(true);
             }
         }

@@ -623,6 +623,9 @@ namespace ZafehouseDiaries.Unity.Entities
                 return;
 
             Entity.OutputDebugString();
+            // On the location map of the survivors' building, a click on a room opens its defence
+            // plan.
+            DefensePlanWorldGameState.TryShowDefensePlan(Entity.WorldData.Hierarchy.Parent as Location);
         }
 
         protected override void OnUserInterfaceObjectMouseEnter()
