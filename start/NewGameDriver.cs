@@ -1,16 +1,23 @@
 // Reports when the main menu is reached. With --new-game it then takes the path a player's clicks
-// take (New game, then the Normal difficulty button), waits for the world to be generated and the
-// starting diary to open, closes it with its close button, and once on the map ends one turn on
+// take (New game, the scenario carousel's next banner until --scenario shows, then the Easy, Normal
+// or Hard button of --difficulty, or for "custom" the customisation screen, where each difficulty
+// selector of the page gets a button of its own, and its start button), waits for the world to be
+// generated and the starting diary to open, closes it with its close button, and once on the map ends one turn on
 // the watch, prints a summary of the town and quits; with --save it first saves through the pause
 // menu. With --continue it loads the saved game from the main menu's Continue instead, and quits
 // once on the map.
 using System;
+using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
+using Assets.Scripts.WorldData.Templates.Scenarios;
 using Dalrolin.Unity;
 using Dalrolin.Unity.Entities;
 using Dalrolin.Unity.GameStates;
 using Dalrolin.Unity.UserInterface;
 using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
 using ZafehouseDiaries.GameStates;
 using ZafehouseDiaries.Unity.Cameras;
 using ZafehouseDiaries.Unity.Entities;
@@ -18,7 +25,7 @@ using ZafehouseDiaries.Unity.UserInterface;
 
 public class NewGameDriver : MonoBehaviour
 {
-    private enum Steps { MainMenu, Difficulty, Generating, Diary, Turn, PauseMenu, Saving, Done }
+    private enum Steps { MainMenu, Scenario, Customise, Difficulty, Generating, Diary, Turn, PauseMenu, Saving, Done }
 
     public bool NewGame;
     // After the turn, save through the pause menu and go on playing; or continue the saved game
@@ -27,6 +34,8 @@ public class NewGameDriver : MonoBehaviour
     // A job (start/Jobs) that takes over once on the map, or at the main menu without a game: a
     // player's steps.
     public MonoBehaviour Job;
+    public static ScenarioTemplate.Labels Scenario = ScenarioTemplate.Labels.SAFE_AS_HOUSES;
+    public static string Difficulty = "normal";
 
     private Steps step;
     private DateTime turnStart;
@@ -59,7 +68,7 @@ public class NewGameDriver : MonoBehaviour
                     else if (NewGame)
                     {
                         MainMenuManager.Instance.OnNewGameClick();
-                        step = Steps.Difficulty;
+                        step = Steps.Scenario;
                     }
                     else
                     {
@@ -70,12 +79,47 @@ public class NewGameDriver : MonoBehaviour
                     }
                 }
                 break;
+            case Steps.Scenario:
+                // The carousel turns one banner a click (a click while it turns is ignored).
+                if (!TransitionManager.AreTransitionsRunning)
+                {
+                    if (MenuField<ScenarioTemplate.Labels>(MainMenuManager.Instance, "currentScenario") != Scenario)
+                        MainMenuManager.Instance.OnScenarionSelectionMouseDown(Click(MenuField<Image>(MainMenuManager.Instance, "nextScenarioButton").gameObject));
+                    else if (Difficulty == "custom")
+                    {
+                        MainMenuManager.Instance.OnCustomiseScenarioClick(Click(null));
+                        step = Steps.Customise;
+                    }
+                    else
+                        step = Steps.Difficulty;
+                }
+                break;
+            case Steps.Customise:
+                // Each selector of the page sets its option to a state of its own.
+                if (!TransitionManager.AreTransitionsRunning)
+                {
+                    var selectors = MenuField<List<DifficultyOptionSelector>>(MenuField<object>(MainMenuManager.Instance, "scenarioCustomisationMenu"), "diffSelectors");
+                    for (var i = 0; i < selectors.Count; i++)
+                    {
+                        var button = MenuField<List<Image>>(selectors[i], "optionButtons")[i % 4];
+                        button.GetComponent<UnityUIMouseInputHandler>().OnMouseButtonDown.Invoke(Click(button.gameObject));
+                    }
+                    step = Steps.Difficulty;
+                }
+                break;
             case Steps.Difficulty:
                 // Once the scenario selection has turned in, the button starts the fade to black
                 // that hands over to the world generation.
                 if (!TransitionManager.AreTransitionsRunning && !WorldCamera.IsFading)
                 {
-                    MainMenuManager.Instance.OnNormalDifficultyButtonClick();
+                    if (Difficulty == "easy")
+                        MainMenuManager.Instance.OnEasyDifficultyButtonClick();
+                    else if (Difficulty == "hard")
+                        MainMenuManager.Instance.OnHardDifficultyButtonClick();
+                    else if (Difficulty == "custom")
+                        MainMenuManager.Instance.OnScenarioStartGameClick();
+                    else
+                        MainMenuManager.Instance.OnNormalDifficultyButtonClick();
                     if (WorldCamera.IsFading)
                         step = Steps.Generating;
                 }
@@ -85,7 +129,8 @@ public class NewGameDriver : MonoBehaviour
                 // world state then opens the diary on the starting entry.
                 if (DomainGameEntity.IsDomainLoaded && state is DiaryWorldGameState)
                 {
-                    Console.WriteLine((Continue ? "Game loaded (" : "World generated (") + state + "). " + Summary());
+                    Console.WriteLine((Continue ? "Game loaded (" : "World generated (") + state + ", " + DomainGameEntity.CurrentModel.ActiveSector.Scenario.GetTemplate().Label + ", difficulty "
+                        + string.Join("/", DomainGameEntity.CurrentModel.Player.Difficulty.Settings.Values.Select(o => o.State).Distinct().OrderBy(x => x)) + "). " + Summary());
                     step = Steps.Diary;
                 }
                 break;
@@ -145,5 +190,15 @@ public class NewGameDriver : MonoBehaviour
                 }
                 break;
         }
+    }
+
+    private static T MenuField<T>(object owner, string name)
+    {
+        return (T)owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(owner);
+    }
+
+    private static PointerEventData Click(GameObject target)
+    {
+        return new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left, pointerEnter = target };
     }
 }
