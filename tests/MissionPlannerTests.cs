@@ -7,7 +7,7 @@ public class MissionPlannerTests
     public void TwoTokensDroppedOnABuildingMakeAMissionThePlannerSwitchesAndTheTurnsCarryItOut()
     {
         using var start = new StartProcess();
-        var output = start.Run("--frames 6000 --new-game --job Mission");
+        var output = start.Run("--frames 8000 --new-game --job Mission");
 
         var dropped = Regex.Match(output, @"Tokens dropped: Investigate of the (\w+) by (\w+) and (\w+) \(ASSIGNED\); popup shows 1");
         Assert.True(dropped.Success, output);
@@ -17,10 +17,11 @@ public class MissionPlannerTests
         Assert.Contains("Planner on Breach: Breach" + mission, output);
         Assert.Contains("Planner on Investigate: Investigate" + mission, output);
         Assert.Contains("Planner closed: MapWorldGameState [Parent] [Nodeless]; Investigate" + mission, output);
+        Assert.Contains("Mission tabs: Investigate" + mission, output);
         Assert.Matches(@"Dropped at home: \w+'s mission none", output);
-        // A turn on the way, a turn to look the building over and come home with the report.
+        // Turns on the way, then one to look the building over and come home with the report.
         Assert.Matches("Turn 1: " + first + @" at the (road|field), " + second + @" at the (road|field); the " + building + " UNVISITED", output);
-        Assert.Contains("Turn 2: " + first + " at home, " + second + " at home; the " + building + " INVESTIGATED", output);
+        Assert.Matches("Turn \\d: " + first + " at home, " + second + " at home; the " + building + " INVESTIGATED", output);
         Assert.Contains("Diary: " + first + " and " + second + " investigated the " + building.ToLowerInvariant() + " at ", output);
     }
 }

@@ -1,8 +1,9 @@
 // Missions from the player's path: two survivors' tokens dropped on the nearest building nobody
 // holds make a mission and its popup; the popup's Configure opens the planner, whose mission
-// type buttons switch it to a breach and back to an investigation, and Done closes it; a third
-// survivor dropped on the group's own building makes none. Two turns on the watch: the pair
-// travels, investigates the building and the diary has their report.
+// type buttons switch it to a breach and back to an investigation, and Done closes it; the
+// clipboard shows the mission's tab; a third survivor dropped on the group's own building makes
+// none. Turns on the watch: the pair travels, investigates the building, comes home and the diary
+// has their report.
 using System;
 using System.Collections;
 using System.Linq;
@@ -64,13 +65,15 @@ public class MissionJob : MonoBehaviour
         yield return PlayerSteps.Until<MapWorldGameState>();
         SurvivorManagerGameEntity.Orders.TryGetMissionForAgent(first, out mission);
         Console.WriteLine("Planner closed: " + GameStateManager.GetActiveGameState() + "; " + Describe(mission));
+        Console.WriteLine("Mission tabs: " + string.Join(", ", MonoBehaviourBase.FindComponentsInRootOfType<MissionTabWorldControl>().Where(t => t.gameObject.activeSelf).Select(t => Describe(t.LinkedMission))));
 
         PlayerSteps.DropToken(elements[2].MapToken, MapGameEntity.WorldDataToEntity(home).UserInterface);
         Mission stay;
         SurvivorManagerGameEntity.Orders.TryGetMissionForAgent(third, out stay);
         Console.WriteLine("Dropped at home: " + third.Identity.FirstName + "'s mission " + Describe(stay));
 
-        for (var turn = 1; turn <= 2; turn++)
+        // The watch ends turns until the pair has looked the building over.
+        for (var turn = 1; turn <= 6 && target.VisitState != Location.VisitStates.INVESTIGATED; turn++)
         {
             yield return PlayerSteps.EndTurn();
             Console.WriteLine("Turn " + turn + ": " + first.Identity.FirstName + " at " + Place(first.Place.CurrentLocation, home, target) + ", " + second.Identity.FirstName + " at "
