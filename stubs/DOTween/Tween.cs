@@ -16,7 +16,7 @@ namespace DG.Tweening
         internal object target;
         public float timeScale = 1f;
 
-        internal TweenCallback onUpdate, onComplete;
+        internal TweenCallback onUpdate, onComplete, onKill;
         internal float delay, elapsedDelay, duration;
         internal int loops = 1;
         internal LoopType loopType;
@@ -109,11 +109,13 @@ namespace DG.Tweening
             return EaseManager.Evaluate(ease, pos, duration);
         }
 
+        /// <summary>Ends the tween for good; its kill callback runs, as it does after its completion.</summary>
         internal virtual void DoKill()
         {
             active = false;
             isPlaying = false;
             DOTween.Remove(this);
+            onKill?.Invoke();
         }
     }
 

@@ -779,10 +779,14 @@ namespace ZafehouseDiaries.Unity.Directors
                 return tokenAlphas.TryGetValue(token, out alpha) ? alpha : 1f;
             }
 
+            /// <summary>
+            /// The tween counts until it is killed: once complete, or with its marker destroyed
+            /// (a spare one, or the map cleared); its own completion callback is kept.
+            /// </summary>
             private static void Track(HashSet<Tween> running, Tween tween)
             {
                 running.Add(tween);
-                tween.OnComplete(() => running.Remove(tween));
+                tween.OnKill(() => running.Remove(tween));
             }
         }
     }
