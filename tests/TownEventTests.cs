@@ -45,6 +45,24 @@ public class TownEventTests
     }
 
     [Fact]
+    public void ANewcomerKnocksWhileTheHouseIsNotFull()
+    {
+        using (var town = new TestTown())
+        {
+            var arrival = TestTown.Data.DataTemplates.EventTemplateManager.GetEventTemplate<InteractiveEventTemplate>(BaseEventTemplate.Labels.NEW_ARRIVAL);
+            TimeManager.GameWorldTime = TimeManager.GameWorldTime.AddDays(1);
+            while (town.Player.Survivors.Count < 5)
+            {
+                Assert.True(arrival.CanEventRun(town.Sector, out _, 0f));
+                var newcomer = town.Player.CreateHiddenSurvivor();
+                town.Player.RegisterSurvivor(newcomer);
+                newcomer.Place.MoveTo(town.House);
+            }
+            Assert.False(arrival.CanEventRun(town.Sector, out _, 0f));
+        }
+    }
+
+    [Fact]
     public void ANoticeIsWrittenToTheDiaryAndTheHourGoesOn()
     {
         using (var town = new TestTown(() => new GameObject("Cinematics").AddComponent<CinematicDirector>()))

@@ -811,9 +811,10 @@ INSERT INTO event_outcomes (id, event_id, option_number, outcome) VALUES
 -- at any hour), for the survivors a survivor count names (the living; a pair for the relationship
 -- events). Not here, so never run: the
 -- events whose own situation (a school, a hospital, an addict, a prejudiced pair, an earlier event,
--- the scenario's vehicle or chopper, ...) has no condition in the content yet, those the events
--- phase never runs, and the new arrival while a full group or one without a free occupation stops
--- it. An interactive event (run level 1) ends the hour's events.
+-- the scenario's vehicle or chopper, ...) has no condition in the content yet, and those the events
+-- phase never runs. The new arrival comes while the house is not full (a group of four at most
+-- leaves the newcomer a place and an occupation). An interactive event (run level 1) ends the
+-- hour's events.
 INSERT INTO event_conditions (id, event_id, condition) VALUES
     (1, 2, 'ANYTIME'),
     (2, 2, 'AT_LEAST_ONE'),
@@ -877,7 +878,9 @@ INSERT INTO event_conditions (id, event_id, condition) VALUES
     (60, 50, 'ANYTIME'),
     (61, 50, 'AT_LEAST_ONE'),
     (62, 51, 'ANYTIME'),
-    (63, 51, 'AT_LEAST_ONE');
+    (63, 51, 'AT_LEAST_ONE'),
+    (64, 1, 'ANYTIME'),
+    (65, 1, 'FULL_HOUSE');
 
 -- Where the location event's modifiers are picked up: a percent chance per hour, by place.
 INSERT INTO modifier_place_chances (id, modifier_id, place_id, percent_per_hour) VALUES
@@ -914,7 +917,8 @@ INSERT INTO scenarios (id, name, "desc", class, short_name, start_profile_id, is
 INSERT INTO survivor_count_conditions (id, name, "desc", flag, at_least_alive, at_most_alive, at_least_dead, at_most_dead) VALUES
     (1, 'All dead', 'No survivor is left alive.', 'ALL_DEAD', -1, 0, 1, -1),
     (2, 'At least one', 'A survivor is alive.', 'AT_LEAST_ONE', 1, -1, -1, -1),
-    (3, 'At least two', 'Two survivors are alive.', 'AT_LEAST_TWO', 2, -1, -1, -1);
+    (3, 'At least two', 'Two survivors are alive.', 'AT_LEAST_TWO', 2, -1, -1, -1),
+    (4, 'Not a full house', 'One to four survivors are alive.', 'FULL_HOUSE', 1, 4, -1, -1);
 
 -- Every scenario is lost when all its survivors are dead.
 INSERT INTO scenario_endings (id, scenario_id, ending, condition) VALUES
