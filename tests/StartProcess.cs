@@ -17,6 +17,19 @@ public sealed class StartProcess : IDisposable
             Directory.Delete(DataPath, true);
     }
 
+    /// <summary>
+    /// Runs the start with the arguments, and plays again (three games at most) while the game
+    /// played asks for another: the dice of an attack in the first hours can leave nobody, or
+    /// bring no attack at all.
+    /// </summary>
+    public string Run(string arguments, Func<string, bool> playAgain)
+    {
+        var output = Run(arguments);
+        for (var game = 1; game < 3 && playAgain(output); game++)
+            output = Run(arguments);
+        return output;
+    }
+
     /// <summary>Runs the start with the arguments; its log and exceptions in the order written.</summary>
     public string Run(string arguments)
     {

@@ -84,9 +84,7 @@ public class TurnTests : IWorldListener
         // An attack in the first hours can leave nobody to give orders to (the dice of the
         // defence); such a game is played again.
         using var start = new StartProcess();
-        var output = "";
-        for (var game = 0; game < 3 && (game == 0 || output.Contains("LoseEntry")); game++)
-            output = start.Run("--frames 4000 --new-game --job Turns");
+        var output = start.Run("--frames 4000 --new-game --job Turns", o => o.Contains("LoseEntry"));
 
         Assert.Contains("orders: SEARCH True, BARRICADE True, FIX_POWER False", output);
         // Each turn the watch's clock follows the model to the next hour.

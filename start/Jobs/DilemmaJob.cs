@@ -1,0 +1,89 @@
+// A dilemma and a notice on the map: a dilemma (the events' debug queue, in the hour's events
+// phase) plays its cinematic once the watch reaches its minute, which shows its choices; the first
+// option is picked through its text's input handler, the outcome reaches the model and the diary,
+// and the turn ends. Then a notice is shown in its hour and the next turn ends too.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Assets.Scripts.WorldData.Modifiers;
+using Assets.Scripts.WorldData.Places.Data.TownEvents.Events;
+using Assets.Scripts.WorldData.Places.Data.TownEvents.Events.Interactive;
+using Assets.Scripts.WorldData.Player.Diary.Categories;
+using Assets.Scripts.WorldData.Templates.Places.ScenarioEventTemplates;
+using Dalrolin.Unity.Entities;
+using Dalrolin.Unity.GameStates;
+using Dalrolin.Unity.UserInterface;
+using TMPro;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using ZafehouseDiaries.Unity.Cinematics;
+using ZafehouseDiaries.Unity.Directors;
+using ZafehouseDiaries.Unity.Entities;
+
+public class DilemmaJob : MonoBehaviour
+{
+    private int step;
+
+    private static T Field<T>(string name)
+    {
+        return (T)typeof(DilemmaManager).GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(DilemmaManager.Instance);
+    }
+
+    /// <summary>
+    /// Clicks the option text at the position among those shown, once the dilemma's intro has put
+    /// them in place; the text clicked, or null while there is none to click.
+    /// </summary>
+    public static string Choose(int position)
+    {
+        if (!DilemmaManager.IsDilemmaResolving || Field<List<DG.Tweening.Tween>>("activeTweens").Count > 0)
+            return null;
+        var option = Field<List<DilemmaManager.OptionBundle>>("optionBundles").SelectMany(b => b.OptionTextMeshes).Where(t => t.gameObject.activeInHierarchy).ElementAt(position);
+        option.GetComponent<UnityUIMouseInputHandler>().OnMouseButtonDown.Invoke(new PointerEventData(EventSystem.current) { pointerEnter = option.gameObject, button = PointerEventData.InputButton.Left });
+        return option.text;
+    }
+
+    private static InteractiveEvent Playing()
+    {
+        var source = CinematicDirector.Instance.GetComponentsInChildren<CinematicBase>().Select(c => c.CinematicSource).OfType<CinematicDirector.EventCinematic>().FirstOrDefault();
+        return source?.Event;
+    }
+
+    private void Update()
+    {
+        switch (step)
+        {
+            case 0:
+            case 2:
+            case 3:
+                if (!NewArrivalJob.IsTurnOver())
+                    break;
+                if (step > 0)
+                    Console.WriteLine("Turn ended: " + NewArrivalJob.Report());
+                if (step == 3)
+                {
+                    var notice = DomainGameEntity.CurrentModel.Player.Diary.Entries.OfType<PostEventEntry>().Last(e => e.AssociatedEvent is NotifyEvent);
+                    Console.WriteLine("Notice " + notice.AssociatedEvent.Template.Label + " in the diary at " + notice.Timestamp.ToString("HH:mm") + ": " + notice.Text.Trim());
+                    Application.Quit();
+                    enabled = false;
+                    break;
+                }
+                NewArrivalJob.Queue(step == 0 ? BaseEventTemplate.Labels.HANGOVER : BaseEventTemplate.Labels.LUCKY_DIP);
+                if (!GameEntityManager.Controller<WatchGameEntity>.Instance.EndTurn())
+                    Console.WriteLine("The watch refused the turn at " + TimeManager.GameWorldTime.ToString("HH:mm"));
+                step++;
+                break;
+            case 1:
+                var dilemma = (ChoiceEvent)Playing();
+                var shown = GameStateManager.GetActiveGameState() + " over " + GameStateManager.GetPreviousGameState() + " (watch " + WatchGameEntity.TimeAccelerationState + " at " + WatchGameEntity.CurrentTime.ToString("HH:mm")
+                    + "), title '" + Field<TextMeshProUGUI>("dilemmaTitle").text + "', options " + string.Join(" ", Field<List<DilemmaManager.OptionBundle>>("optionBundles").SelectMany(b => b.OptionTextMeshes).Where(t => t.gameObject.activeInHierarchy).Select(t => t.text));
+                var chosen = Choose(0);
+                if (chosen == null)
+                    break;
+                Console.WriteLine("Dilemma " + dilemma.Template.Label + " shown in " + shown + "; chose " + chosen + ": resolving " + DilemmaManager.IsDilemmaResolving + ", hung over "
+                    + string.Join(", ", dilemma.FocalAgents.Select(a => a.Identity.FirstName + " " + a.Status.Modifiers.HasMod(Modifier.Flags.HANGOVER))) + "; diary: " + dilemma.DiaryEntry.Text.Replace("\n", " ").Trim()
+                    + " (in the diary " + DomainGameEntity.CurrentModel.Player.Diary.Entries.Contains(dilemma.DiaryEntry) + ")");
+                step++;
+                break;
+        }
+    }
+}

@@ -1,0 +1,28 @@
+using System.Text.RegularExpressions;
+using Xunit;
+
+public class NewArrivalTests
+{
+    [Fact]
+    public void FromTheStartANewcomerIsLetInAndASecondTurnedAwayAndTheTurnsGoOn()
+    {
+        using var start = new StartProcess();
+        var output = start.Run("--frames 4000 --new-game --job NewArrival", o => o.Contains("LoseEntry"));
+
+        // Each knocks in a turn of its own: the watch stops at the minute, the table shows the
+        // newcomer's photo with the group's and the text; the button decides.
+        var arrivals = Regex.Matches(output, @"Newcomer (\w+) shown in NewArrivalWorldGameState .*\(watch Paused at \d\d:14\), photos \1 and [1-4]: '\1, .* wants to join the group\..*'; (accepted|turned away): in the group (\w+)");
+        Assert.Equal(2, arrivals.Count);
+        Assert.Equal(new[] { "accepted", "True" }, new[] { arrivals[0].Groups[2].Value, arrivals[0].Groups[3].Value });
+        Assert.Equal(new[] { "turned away", "False" }, new[] { arrivals[1].Groups[2].Value, arrivals[1].Groups[3].Value });
+        // After each the turn ends at the hour, and the next turn follows.
+        var turns = Regex.Matches(output, @"(Turn ended|Done): model (\d\d):00, watch \2:00");
+        Assert.Equal(4, turns.Count);
+        var done = output.Substring(output.IndexOf("Done:"));
+        Assert.Matches(@"group: [^;]*\b" + arrivals[0].Groups[1].Value + @"\b", done);
+        Assert.DoesNotMatch(@"group: [^;]*\b" + arrivals[1].Groups[1].Value + @"\b", done);
+        Assert.Contains(arrivals[0].Groups[1].Value + " was let in and joined the group.", done);
+        Assert.Contains(arrivals[1].Groups[1].Value + " was turned away.", done);
+        Assert.DoesNotContain("Exception", output.Substring(output.IndexOf("Map reached")));
+    }
+}
