@@ -49,7 +49,8 @@ public class StartupTests : IDisposable
     [Fact]
     public void SavingFromThePauseMenuAndContinuingFromTheMainMenuReloadsTheTown()
     {
-        var saved = Regex.Match(start.Run("--frames 3000 --new-game --save"), "Saved and continued \\(MapWorldGameState.*\\)\\. (Town .*)");
+        // A game lost in its first turn (the dice of an attack) has nothing to save: it is played again.
+        var saved = Regex.Match(start.Run("--frames 3000 --new-game --save", o => o.Contains("active game state: GameOverGameState")), "Saved and continued \\(MapWorldGameState.*\\)\\. (Town .*)");
         Assert.True(saved.Success);
         Assert.True(File.Exists(Path.Combine(start.DataPath, "Session.db")));
 

@@ -1,0 +1,84 @@
+// The end of a game on the map. In Deadline everyone goes to the landing zone and the scenario's
+// own hook brings the chopper's hour (its end condition met); in the other scenarios every survivor
+// dies (StatusData.Kill). A turn later the hour's last phase ends the game: once the watch has
+// caught up, the epilogue plays in the game-over state line by line, the challenge score is kept,
+// and the epilogue's main menu button goes back to the main menu. A dilemma on the way is answered
+// with its first option, a newcomer turned away.
+using System;
+using System.Linq;
+using Assets.Scripts.WorldData.Agents.Injuries;
+using Assets.Scripts.WorldData.Templates.Scenarios;
+using Dalrolin.Unity;
+using Dalrolin.Unity.Entities;
+using Dalrolin.Unity.GameStates;
+using TMPro;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using ZafehouseDiaries.GameStates;
+using ZafehouseDiaries.Unity.Directors;
+using ZafehouseDiaries.Unity.Entities;
+
+public class GameOverJob : MonoBehaviour
+{
+    private int step;
+    private string line;
+    private float lineShown;
+
+    private void Update()
+    {
+        var model = DomainGameEntity.IsDomainLoaded ? DomainGameEntity.CurrentModel : null;
+        switch (step)
+        {
+            case 0:
+                var deadline = model.ActiveSector.Scenario.GetTemplate<DeadlineTemplate>();
+                if (deadline != null)
+                {
+                    foreach (var survivor in model.Player.Survivors)
+                        survivor.Place.MoveTo(deadline.RescueLocation);
+                    model.ActiveSector.Scenario.ForceWin();
+                    Console.WriteLine("Everyone at the " + deadline.RescueLocation.Name.ToLower() + " at " + TimeManager.GameWorldTime.ToString("ddd HH:mm") + ", the chopper's hour");
+                }
+                else
+                {
+                    foreach (var survivor in model.Player.Survivors.ToList())
+                        survivor.Status.Kill(Obituary.Flags.DEBUG);
+                    Console.WriteLine("Every survivor dead: " + string.Join(", ", model.ActiveSector.Agents.LivingAndDead.Select(a => a.Identity.FirstName + " " + a.Status.IsDead)));
+                }
+                Console.WriteLine("Turn ended " + GameEntityManager.Controller<WatchGameEntity>.Instance.EndTurn() + "; game over: " + GameOverManager.GameOverState);
+                step++;
+                break;
+            case 1:
+                CinematicJob.AnswerEvents();
+                if (!GameStateManager.IsGameStateActive<GameOverGameState>())
+                    break;
+                var label = model.ActiveSector.Scenario.GetTemplate().Label;
+                Console.WriteLine("Game over in " + GameStateManager.GetActiveGameState() + " (" + GameOverManager.GameOverState + "): " + GameOverManager.EndGameData.EndingType + ", epilogue " + model.ActiveSector.Scenario.Epilogue.Ending
+                    + ", diary's last " + model.Player.Diary.Entries.Last().GetType().Name + "; challenge score " + ChallengeDirector.GetScoreForScenario(label) + ", star " + ChallengeDirector.WasStarAwardedForScenario(label));
+                step++;
+                break;
+            case 2:
+                // The lines fade in one after another; the player waits for the last, then leaves.
+                var text = (TextMeshProUGUI)typeof(GameOverManager).GetField("epilogueText", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(GameOverManager.Instance);
+                if (text.text != line)
+                {
+                    line = text.text;
+                    lineShown = Time.time;
+                    Console.WriteLine("Epilogue: " + line.Trim());
+                }
+                else if (Time.time - lineShown > 6f)
+                {
+                    GameOverManager.Instance.OnMainMenuClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left });
+                    step++;
+                }
+                break;
+            case 3:
+                if (!GameStateManager.IsGameStateActive<MainMenuGameState>() || TransitionManager.AreTransitionsRunning)
+                    break;
+                Console.WriteLine("Main menu reached: " + GameStateManager.GetActiveGameState() + ", game over " + GameOverManager.GameOverState + ", domain loaded " + DomainGameEntity.IsDomainLoaded
+                    + "; challenge data saved: " + (DomainGameEntity.GetUserGameStateData("ChallengeData") ?? "none").Replace("\n", " "));
+                Application.Quit();
+                enabled = false;
+                break;
+        }
+    }
+}
