@@ -16,7 +16,7 @@ namespace DG.Tweening
         internal object target;
         public float timeScale = 1f;
 
-        internal TweenCallback onUpdate, onComplete;
+        internal TweenCallback onUpdate, onComplete, onKill;
         internal float delay, elapsedDelay, duration;
         internal int loops = 1;
         internal LoopType loopType;
@@ -114,6 +114,7 @@ namespace DG.Tweening
             active = false;
             isPlaying = false;
             DOTween.Remove(this);
+            onKill?.Invoke();
         }
     }
 

@@ -52,6 +52,14 @@ namespace DG.Tweening
             return t;
         }
 
+        /// <summary>Called once the tween is killed: after it completes (auto-kill), by Kill, or when its target is destroyed.</summary>
+        public static T OnKill<T>(this T t, TweenCallback action) where T : Tween
+        {
+            if (t != null && t.active)
+                t.onKill = action;
+            return t;
+        }
+
         public static T OnUpdate<T>(this T t, TweenCallback action) where T : Tween
         {
             if (t != null && t.active)

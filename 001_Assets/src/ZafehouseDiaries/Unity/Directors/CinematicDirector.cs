@@ -779,10 +779,14 @@ namespace ZafehouseDiaries.Unity.Directors
                 return tokenAlphas.TryGetValue(token, out alpha) ? alpha : 1f;
             }
 
+            /// <summary>
+            /// Until the tween is over: completed, or killed with the marker or token it moves
+            /// (its own completion callback stays).
+            /// </summary>
             private static void Track(HashSet<Tween> running, Tween tween)
             {
                 running.Add(tween);
-                tween.OnComplete(() => running.Remove(tween));
+                tween.OnKill(() => running.Remove(tween));
             }
         }
     }
