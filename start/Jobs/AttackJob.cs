@@ -1,0 +1,80 @@
+// A zombie attack on the survivors' building, as a player lives it: turns end on the watch until the
+// walkers at the building break in during the attack phase (at most MaxTurns turns); each attack's
+// defence result is printed from its diary entry (breaches, zombies through, room fights with their
+// injuries and deaths) beside the result kept on the location, and the defence cinematic that plays
+// the entry while the watch passes its time.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Assets.Scripts.WorldData.Places;
+using Assets.Scripts.WorldData.Player.Diary.Categories;
+using Dalrolin.Unity.Entities;
+using Dalrolin.Unity.GameStates;
+using UnityEngine;
+using ZafehouseDiaries.GameStates;
+using ZafehouseDiaries.Unity.Cinematics;
+using ZafehouseDiaries.Unity.Directors;
+using ZafehouseDiaries.Unity.Entities;
+
+public class AttackJob : MonoBehaviour
+{
+    private const int MaxTurns = 24;
+
+    private Location home;
+    private int turns;
+    private int entriesSeen;
+    private readonly HashSet<ZombieDefenseEntry> played = new HashSet<ZombieDefenseEntry>();
+
+    private void OnEnable()
+    {
+        home = DomainGameEntity.CurrentModel.Player.Survivors.First().Place.CurrentLocation;
+        Console.WriteLine(DomainGameEntity.CurrentModel.Player.Survivors.Count() + " survivors at " + home.Address);
+    }
+
+    private void Update()
+    {
+        // The defence cinematic plays an attack while the watch passes its time.
+        var defence = CinematicDirector.Instance.GetComponentsInChildren<CinematicBase>(true).First(c => c.CinematicType == CinematicBase.CinematicTypes.Defend);
+        if (defence.gameObject.activeSelf && GameStateManager.IsGameStateActive<CinematicGameState>()
+            && (defence.CinematicSource as CinematicDirector.EntryCinematic)?.Entry is ZombieDefenseEntry playing && played.Add(playing))
+            Console.WriteLine("Defence cinematic playing the attack of " + playing.Timestamp.ToString("HH:mm") + " on " + playing.Location.Address);
+
+        if (WatchGameEntity.TimeAccelerationState != WatchGameEntity.TimeAccelerationStates.NotAccelerating || !(GameStateManager.GetActiveGameState() is MapWorldGameState))
+            return;
+        var player = DomainGameEntity.CurrentModel.Player;
+        var attacks = player.Diary.Entries.Skip(entriesSeen).OfType<ZombieDefenseEntry>().ToList();
+        entriesSeen = player.Diary.Entries.Count();
+        foreach (var attack in attacks)
+            Report(attack);
+
+        if (attacks.Any(a => a.Result.Fights.Any(f => f.Injuries.Any() || f.Deaths.Any())))
+            Finish("Attack job done.");
+        else if (!player.Survivors.Any(a => a.Status.IsAlive))
+            Finish("The group was lost.");
+        else if (turns++ == MaxTurns)
+            Finish("No attack broke in within " + MaxTurns + " turns.");
+        else if (!GameEntityManager.Controller<WatchGameEntity>.Instance.EndTurn())
+            Console.WriteLine("The watch refused the turn at " + TimeManager.GameWorldTime.ToString("HH:mm"));
+    }
+
+    private void Report(ZombieDefenseEntry attack)
+    {
+        var result = attack.Result;
+        var injuries = result.TotalInjuries.Where(i => i.Value.Any()).ToList();
+        Console.WriteLine("Attack at " + attack.Timestamp.ToString("HH:mm") + " on " + attack.Location.Address + ": breached " + result.Breaches.Sum(b => b.BreachedEntrances.Count)
+            + ", held " + result.Breaches.Sum(b => b.StandStrongEntrances.Count + b.DefendedEntrances.Count) + ", zombies in " + result.TotalZsThroughBreach.Values.Sum()
+            + ", fights " + result.Fights.Count + ", injured " + injuries.Count + ", dead " + result.TotalDeaths.Count
+            + "; the location's latest " + (result == home.Combat.LastOrActiveZombieDefenseResult)
+            + "; wounds carried " + injuries.All(i => i.Key.Status.IsDead || i.Value.All(w => i.Key.Status.GetInjuries().Contains(w) || w.SelfHealed))
+            + "; dead killed " + result.TotalDeaths.Keys.All(a => a.Status.IsDead)
+            + "; cinematic played " + played.Contains(attack));
+        Console.WriteLine("Diary: " + attack.Text.Replace("\n", " "));
+    }
+
+    private void Finish(string message)
+    {
+        Console.WriteLine(message);
+        Application.Quit();
+        enabled = false;
+    }
+}
