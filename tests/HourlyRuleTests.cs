@@ -11,6 +11,7 @@ using Assets.Scripts.WorldData.Places;
 using Assets.Scripts.WorldData.Places.Data;
 using Assets.Scripts.WorldData.Player;
 using Assets.Scripts.WorldData.Player.Diary.Categories;
+using Assets.Scripts.WorldData.Player.DiffOptions;
 using Assets.Scripts.WorldData.Templates.Agents;
 using Assets.Scripts.WorldData.Templates.Agents.Injuries;
 using Xunit;
@@ -57,6 +58,21 @@ public class HourlyRuleTests
             Assert.Equal(kills, town.Sector.Zombies.GetKillsByType(armed, ZombieData.ZombieKillTypes.DEFEND));
             Assert.Contains("Zombies attacked the house", entry.Text);
             Assert.Equal(result.TotalDeaths.Count, entry.Cinematic.Deaths.Count);
+        }
+    }
+
+    [Fact]
+    public void WithTheAttackRateOffTheWalkersAtTheBuildingNeverTry()
+    {
+        using (var town = new TestTown())
+        {
+            town.Player.Difficulty.Settings[DiffOption.DiffFlags.ZOMBIE_ATTACK_FREQUENCY].State = DiffOption.States.OFF;
+            town.Sector.Zombies.SetWalkerCountAtBorderLocation(town.House, Directions.EAST, 30);
+
+            Phases.ProcessToPhase(Phase.Phases.TRY_ZOMBIE_ATTACK);
+
+            Assert.Null(town.House.Combat.LastOrActiveZombieDefenseResult);
+            Assert.Empty(town.Player.Diary.Entries.OfType<ZombieDefenseEntry>());
         }
     }
 

@@ -1038,9 +1038,14 @@ namespace Assets.Scripts.WorldData.Places.Data
                 if (!_sector.Players.ActivePlayer.SurvivorsInTown)
                     return;
 
-                // The walkers at the borders of every building with survivors inside try to get in.
+                // The walkers at the borders of every building with survivors inside try to get in,
+                // as often as the difficulty's attack rate says: its value is the chance they try
+                // this hour (off, -1: never).
+                float attackRate = _sector.Players.ActivePlayer.GetDifficulty(DiffOption.DiffFlags.ZOMBIE_ATTACK_FREQUENCY);
                 foreach (var building in _sector.TownMap.AllBuildings.Where((b) => b.Agents.AgentsHere.Living().Any()).ToList())
                 {
+                    if (Rng.Value > attackRate)
+                        continue;
                     building.Combat.TryZombieAttack();
                 }
             }
