@@ -26,6 +26,9 @@ namespace UnityEngine.UI
         /// <summary>Lays out the outermost layout group at or above rect (the engine does it at the end of the frame).</summary>
         public static void MarkLayoutForRebuild(RectTransform rect)
         {
+            // As the engine: no rect, nothing to lay out.
+            if (rect == null)
+                return;
             // The rect itself when it is a group, otherwise its parent; then up while the parents are groups.
             Transform start = Group(rect) != null ? rect : rect.parent;
             VerticalLayoutGroup root = null;
