@@ -16,12 +16,11 @@ using ZafehouseDiaries.Unity.Cinematics;
 using ZafehouseDiaries.Unity.Directors;
 using ZafehouseDiaries.Unity.Entities;
 
-public class AttackJob : MonoBehaviour
+public class AttackJob : TurnPlayer
 {
     private const int MaxTurns = 24;
 
     private Location home;
-    private int turns;
     private int entriesSeen;
     private readonly HashSet<ZombieDefenseEntry> played = new HashSet<ZombieDefenseEntry>();
 
@@ -39,7 +38,7 @@ public class AttackJob : MonoBehaviour
             && (defence.CinematicSource as CinematicDirector.EntryCinematic)?.Entry is ZombieDefenseEntry playing && played.Add(playing))
             Console.WriteLine("Defence cinematic playing the attack of " + playing.Timestamp.ToString("HH:mm") + " on " + playing.Location.Address);
 
-        if (WatchGameEntity.TimeAccelerationState != WatchGameEntity.TimeAccelerationStates.NotAccelerating || !(GameStateManager.GetActiveGameState() is MapWorldGameState))
+        if (!TurnOver)
             return;
         var player = DomainGameEntity.CurrentModel.Player;
         var attacks = player.Diary.Entries.Skip(entriesSeen).OfType<ZombieDefenseEntry>().ToList();
@@ -47,14 +46,7 @@ public class AttackJob : MonoBehaviour
         foreach (var attack in attacks)
             Report(attack);
 
-        if (attacks.Any(a => a.Result.Fights.Any(f => f.Injuries.Any() || f.Deaths.Any())))
-            Finish("Attack job done.");
-        else if (!player.Survivors.Any(a => a.Status.IsAlive))
-            Finish("The group was lost.");
-        else if (turns++ == MaxTurns)
-            Finish("No attack broke in within " + MaxTurns + " turns.");
-        else if (!GameEntityManager.Controller<WatchGameEntity>.Instance.EndTurn())
-            Console.WriteLine("The watch refused the turn at " + TimeManager.GameWorldTime.ToString("HH:mm"));
+        NextTurn(attacks.Any(a => a.Result.Fights.Any(f => f.Injuries.Any() || f.Deaths.Any())), "Attack job done.", "No attack broke in", MaxTurns);
     }
 
     private void Report(ZombieDefenseEntry attack)
@@ -69,12 +61,5 @@ public class AttackJob : MonoBehaviour
             + "; dead killed " + result.TotalDeaths.Keys.All(a => a.Status.IsDead)
             + "; cinematic played " + played.Contains(attack));
         Console.WriteLine("Diary: " + attack.Text.Replace("\n", " "));
-    }
-
-    private void Finish(string message)
-    {
-        Console.WriteLine(message);
-        Application.Quit();
-        enabled = false;
     }
 }

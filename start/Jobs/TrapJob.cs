@@ -13,19 +13,16 @@ using Assets.Scripts.WorldData.Phases;
 using Assets.Scripts.WorldData.Places;
 using Assets.Scripts.WorldData.Player.Diary.Categories;
 using Dalrolin.Unity.Entities;
-using Dalrolin.Unity.GameStates;
 using UnityEngine;
-using ZafehouseDiaries.GameStates;
 using ZafehouseDiaries.Unity.Entities;
 
-public class TrapJob : MonoBehaviour, IWorldListener
+public class TrapJob : TurnPlayer, IWorldListener
 {
     private const int MaxTurns = 24;
 
     private Location home;
     private Location ground;
     private TrapOrder order;
-    private int turns;
     private int entriesSeen;
     private int walkersAtTrapUpdate;
 
@@ -57,7 +54,7 @@ public class TrapJob : MonoBehaviour, IWorldListener
 
     private void Update()
     {
-        if (WatchGameEntity.TimeAccelerationState != WatchGameEntity.TimeAccelerationStates.NotAccelerating || !(GameStateManager.GetActiveGameState() is MapWorldGameState))
+        if (!TurnOver)
             return;
         var player = DomainGameEntity.CurrentModel.Player;
         var entries = player.Diary.Entries.Skip(entriesSeen).ToList();
@@ -71,20 +68,6 @@ public class TrapJob : MonoBehaviour, IWorldListener
                 + " Walkers on its ground " + walkersAtTrapUpdate + ", after " + DomainGameEntity.CurrentModel.ActiveSector.Zombies.GetWalkersHere(ground)
                 + "; uses left " + (ground.Traps.FieldTrap?.Uses ?? 0) + "; effect " + string.Join(",", entry.Cinematic.CustomEffects));
 
-        if (fired.Any())
-            Finish("Trap job done.");
-        else if (!player.Survivors.Any(a => a.Status.IsAlive))
-            Finish("The group was lost.");
-        else if (turns++ == MaxTurns)
-            Finish("No trap fired within " + MaxTurns + " turns.");
-        else if (!GameEntityManager.Controller<WatchGameEntity>.Instance.EndTurn())
-            Console.WriteLine("The watch refused the turn at " + TimeManager.GameWorldTime.ToString("HH:mm"));
-    }
-
-    private void Finish(string message)
-    {
-        Console.WriteLine(message);
-        Application.Quit();
-        enabled = false;
+        NextTurn(fired.Any(), "Trap job done.", "No trap fired", MaxTurns);
     }
 }
