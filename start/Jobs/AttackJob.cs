@@ -32,6 +32,8 @@ public class AttackJob : TurnPlayer
 
     private void Update()
     {
+        if (AnsweringDilemma())
+            return;
         // The defence cinematic plays an attack while the watch passes its time.
         var defence = CinematicDirector.Instance.GetComponentsInChildren<CinematicBase>(true).First(c => c.CinematicType == CinematicBase.CinematicTypes.Defend);
         if (defence.gameObject.activeSelf && GameStateManager.IsGameStateActive<CinematicGameState>()

@@ -14,11 +14,7 @@ using Assets.Scripts.WorldData.Orders;
 using Assets.Scripts.WorldData.Places;
 using Assets.Scripts.WorldData.Player.Diary.Categories;
 using Dalrolin.Unity.Entities;
-using Dalrolin.Unity.UserInterface;
-using TMPro;
 using UnityEngine;
-using UnityEngine.EventSystems;
-using ZafehouseDiaries.Unity.Cinematics;
 using ZafehouseDiaries.Unity.Entities;
 
 public class InjuryJob : TurnPlayer
@@ -27,7 +23,6 @@ public class InjuryJob : TurnPlayer
 
     private Location home;
     private int entriesSeen;
-    private float dilemmaShown;
     // Each survivor's wounds at the end of the last turn, and the wounds treated so far.
     private readonly Dictionary<AgentWorldData, List<Injury>> wounds = new Dictionary<AgentWorldData, List<Injury>>();
     private readonly HashSet<Injury> treated = new HashSet<Injury>();
@@ -42,11 +37,8 @@ public class InjuryJob : TurnPlayer
 
     private void Update()
     {
-        if (DilemmaManager.IsDilemmaResolving)
-        {
-            AnswerDilemma();
+        if (AnsweringDilemma())
             return;
-        }
         if (!TurnOver)
             return;
         var player = DomainGameEntity.CurrentModel.Player;
@@ -104,21 +96,5 @@ public class InjuryJob : TurnPlayer
     {
         return injury.Agent.Identity.FirstName + "'s " + injury.Name.ToLower() + " (" + injury.CurrentSeverity.Name.ToLower() + ", self-healing " + injury.Template.IsSelfHealing
             + ", " + (injury.Template.Duration?.TotalHours.ToString() ?? "no") + " hours)";
-    }
-
-    /// <summary>
-    /// A dilemma waits for its choice: once shown, the first option of its bundles is clicked.
-    /// </summary>
-    private void AnswerDilemma()
-    {
-        if ((dilemmaShown += Time.deltaTime) < 2f)
-            return;
-        dilemmaShown = 0f;
-        var bundles = (List<DilemmaManager.OptionBundle>)typeof(DilemmaManager).GetField("optionBundles", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(DilemmaManager.Instance);
-        var option = bundles.Where(b => b.Enabled).SelectMany(b => b.OptionTextMeshes).FirstOrDefault(t => t.gameObject.activeSelf && !string.IsNullOrEmpty(t.text));
-        if (option == null)
-            return;
-        Console.WriteLine("Dilemma: chose " + option.text);
-        option.GetComponent<UnityUIMouseInputHandler>().OnMouseButtonDown.Invoke(new PointerEventData(null) { pointerEnter = option.gameObject, button = PointerEventData.InputButton.Left });
     }
 }

@@ -54,6 +54,8 @@ public class TrapJob : TurnPlayer, IWorldListener
 
     private void Update()
     {
+        if (AnsweringDilemma())
+            return;
         if (!TurnOver)
             return;
         var player = DomainGameEntity.CurrentModel.Player;

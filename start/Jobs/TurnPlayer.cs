@@ -1,17 +1,22 @@
 // What the jobs that play turns until a rule happens share: a turn is over once the watch has caught
 // up and the map is back; then the job ends when its rule happened, the group was lost or its turns
-// ran out, or the next turn ends on the watch.
+// ran out, or the next turn ends on the watch; a dilemma on the way is answered with its first choice.
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using Dalrolin.Unity.Entities;
 using Dalrolin.Unity.GameStates;
+using Dalrolin.Unity.UserInterface;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using ZafehouseDiaries.GameStates;
+using ZafehouseDiaries.Unity.Cinematics;
 using ZafehouseDiaries.Unity.Entities;
 
 public abstract class TurnPlayer : MonoBehaviour
 {
     private int turns;
+    private float dilemmaShown;
 
     protected static bool TurnOver
     {
@@ -28,6 +33,26 @@ public abstract class TurnPlayer : MonoBehaviour
             Finish(notHappened + " within " + maxTurns + " turns.");
         else if (!GameEntityManager.Controller<WatchGameEntity>.Instance.EndTurn())
             Console.WriteLine("The watch refused the turn at " + TimeManager.GameWorldTime.ToString("HH:mm"));
+    }
+
+    /// <summary>
+    /// A dilemma waits for its choice: once shown, the first option of its bundles is clicked.
+    /// True while a dilemma waits.
+    /// </summary>
+    protected bool AnsweringDilemma()
+    {
+        if (!DilemmaManager.IsDilemmaResolving)
+            return false;
+        if ((dilemmaShown += Time.deltaTime) < 2f)
+            return true;
+        dilemmaShown = 0f;
+        var bundles = (List<DilemmaManager.OptionBundle>)typeof(DilemmaManager).GetField("optionBundles", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(DilemmaManager.Instance);
+        var option = bundles.Where(b => b.Enabled).SelectMany(b => b.OptionTextMeshes).FirstOrDefault(t => t.gameObject.activeSelf && !string.IsNullOrEmpty(t.text));
+        if (option == null)
+            return true;
+        Console.WriteLine("Dilemma: chose " + option.text);
+        option.GetComponent<UnityUIMouseInputHandler>().OnMouseButtonDown.Invoke(new PointerEventData(null) { pointerEnter = option.gameObject, button = PointerEventData.InputButton.Left });
+        return true;
     }
 
     private void Finish(string message)
