@@ -29,6 +29,12 @@ namespace UnityEngine
             return prefab;
         }
 
+        /// <summary>Presses the key (or mouse button, KeyCode.Mouse0 onwards): it is down for the whole next frame.</summary>
+        public static void Press(KeyCode key)
+        {
+            Input.Press(key);
+        }
+
         /// <summary>Runs one frame: Time advances, then Start, Update, InvokeRepeating, coroutines, LateUpdate, pending destroys.</summary>
         public static void Step()
         {

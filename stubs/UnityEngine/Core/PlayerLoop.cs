@@ -472,6 +472,7 @@ namespace UnityEngine
         internal static void Step()
         {
             Time.Advance(EngineHost.FrameTime);
+            Input.NextFrame();
             MonoBehaviour[] snapshot = Behaviours.ToArray();
             foreach (MonoBehaviour behaviour in snapshot)
             {

@@ -13,7 +13,7 @@ namespace Dalrolin.Unity.UserInterface
     /// the mouse only while the active game state is one of its valid states, and routes material
     /// changes through a shared MaterialPropertyBlock so the material asset is not edited.
     /// </summary>
-    public abstract class UserInterfaceObject : MonoBehaviourBase
+    public abstract class UserInterfaceObject : MonoBehaviourBase, IUnityUpdate, IUnityLateUpdate
     {
         /// <summary>
         /// The maximum amount of material properites this script will manage at a time. 
