@@ -815,3 +815,23 @@ INSERT INTO shelf_items (id, name, "desc", flag) VALUES
     (35, 'Kill switch location note', 'Placeholder text.', 'KILL_SWITCH_LOCATION_NOTE'),
     (36, 'Kill switch power note', 'Placeholder text.', 'KILL_SWITCH_POWER_NOTE'),
     (37, 'Greenhouse book', 'Placeholder text.', 'GREENHOUSE_BOOK');
+
+-- The shelf items of each scenario.
+INSERT INTO scenario_shelf_items (id, scenario_id, flag, is_note) VALUES
+    (1, 1, 'SAFE_AS_HOUSES_NOTE', 1),
+    (2, 1, 'FORTIFY_LOCATIONS', 1),
+    (3, 1, 'FLARE', 0),
+    (4, 2, 'SAFE_AS_HOUSES_NOTE', 1),
+    (5, 2, 'FORTIFY_LOCATIONS', 1),
+    (6, 2, 'FLARE', 0),
+    (7, 3, 'DEADLINE_INTRO_NOTE', 1),
+    (8, 3, 'DAY_OF_WEEK_NOTE', 1),
+    (9, 3, 'HOUR_NOTE', 1),
+    (10, 3, 'STREET_NOTE', 1),
+    (11, 4, 'ROADKILL_INTRO_NOTE', 1),
+    (12, 4, 'VEHICLE_LOCATION_NOTE', 1),
+    (13, 4, 'VEHICLE_PART_TRACKER', 1),
+    (14, 4, 'ROADMAP', 0),
+    (15, 5, 'AMBUSH_INTRO_NOTE', 1),
+    (16, 5, 'MILITARY_COMPOSITION_NOTE', 1),
+    (17, 5, 'MILITARY_ROUTE_PICTURE', 1);

@@ -102,6 +102,9 @@ CREATE TABLE start_profile_occupations (id INTEGER PRIMARY KEY, start_profile_id
 CREATE TABLE scenarios (id INTEGER PRIMARY KEY, name TEXT NOT NULL, "desc" TEXT, class TEXT NOT NULL, short_name TEXT NOT NULL,
     start_profile_id INTEGER NOT NULL REFERENCES start_profiles (id), is_available INTEGER NOT NULL DEFAULT 1);
 CREATE TABLE shelf_items (id INTEGER PRIMARY KEY, name TEXT NOT NULL, "desc" TEXT, flag TEXT NOT NULL);
+-- The shelf items each scenario's class generates (flag a ShelfData.ShelfItemFlags name), each a
+-- note or an object.
+CREATE TABLE scenario_shelf_items (id INTEGER PRIMARY KEY, scenario_id INTEGER NOT NULL REFERENCES scenarios (id), flag TEXT NOT NULL, is_note INTEGER NOT NULL);
 -- Conditions on the number of living and dead survivors (a bound below 0 is off), registered by flag.
 CREATE TABLE survivor_count_conditions (id INTEGER PRIMARY KEY, name TEXT NOT NULL, "desc" TEXT, flag TEXT NOT NULL, applies_to_same_location INTEGER NOT NULL DEFAULT 0,
     at_least_alive INTEGER NOT NULL DEFAULT -1, at_most_alive INTEGER NOT NULL DEFAULT -1, at_least_dead INTEGER NOT NULL DEFAULT -1, at_most_dead INTEGER NOT NULL DEFAULT -1);

@@ -6,7 +6,8 @@ using UnityEngine;
 namespace ZafehouseDiaries.GameStates
 {
     /// <summary>
-    /// Gamestate for reading the diary, entered by moving the world camera to the diary. The
+    /// Gamestate for reading the diary, entered by moving the world camera to the diary: the diary
+    /// comes out of its hole on the desk when the state starts and goes back when it ends. The
     /// diary control turns the pages itself; the keys here close the diary.
     /// </summary>
     public class DiaryWorldGameState : GameState, INodelessGameState
@@ -20,6 +21,8 @@ namespace ZafehouseDiaries.GameStates
         /// </summary>
         public override void OnGameStateActivation()
         {
+            UserInterfaceManager.Controller<DiaryWorldControl>.Instance.MoveDiaryOut();
+
             UserInterfaceManager.AddToKeyQueue(KeyCode.Escape, CloseDiary);
             UserInterfaceManager.AddToKeyQueue(KeyCode.Tab, CloseDiary);
             UserInterfaceManager.AddToKeyQueue(KeyCode.S, CloseDiary);
@@ -32,6 +35,8 @@ namespace ZafehouseDiaries.GameStates
             UserInterfaceManager.RemoveFromKeyQueue(KeyCode.Tab, CloseDiary);
             UserInterfaceManager.RemoveFromKeyQueue(KeyCode.S, CloseDiary);
             UserInterfaceManager.RemoveFromKeyQueue(KeyCode.DownArrow, CloseDiary);
+
+            UserInterfaceManager.Controller<DiaryWorldControl>.Instance.MoveDiaryIn();
         }
 
         /// <summary>

@@ -274,6 +274,10 @@ namespace Assets.Scripts.Managers
             {
                 scenarios.RegisterShelfItemNameAndDesc((ShelfData.ShelfItemFlags)row.GetEnum(typeof(ShelfData.ShelfItemFlags), "flag"), row.GetString("name"), row.GetString("desc"));
             }
+            foreach (DataRow row in Rows(db, "scenario_shelf_items"))
+            {
+                scenarios.GetScenario(row.GetInt32("scenario_id")).AssociateShelfItem((ShelfData.ShelfItemFlags)row.GetEnum(typeof(ShelfData.ShelfItemFlags), "flag"), row.GetBool("is_note"));
+            }
 
             ArtifactTemplate Artifact(DataRow row)
             {
