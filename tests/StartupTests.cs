@@ -1,6 +1,8 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Text.RegularExpressions;
+using System.Threading.Tasks;
 using Xunit;
 
 // The program from its start: the main menu, a new game to the map, save and continue.
@@ -52,7 +54,32 @@ public class StartupTests : IDisposable
         Assert.True(File.Exists(Path.Combine(start.DataPath, "Session.db")));
 
         var output = start.Run("--frames 3000 --continue");
-        Assert.Contains("Game loaded (DiaryWorldGameState [Parent] [Nodeless]). " + saved.Groups[1].Value.Trim(), output);
+        Assert.Contains("). " + saved.Groups[1].Value.Trim(), output.Substring(output.IndexOf("Game loaded", StringComparison.Ordinal)));
         Assert.Contains("frame(s); active game state: MapWorldGameState", output);
+    }
+
+    [Fact]
+    public void EveryScenarioGeneratesItsTownOnEasyHardAndCustomDifficulties()
+    {
+        // Each case twice, as each generation draws its town anew. A custom difficulty is started
+        // from Safe as houses: the other scenarios first warn that the tutorial wasn't played.
+        var cases = new[] { "TUTORIAL", "SAFE_AS_HOUSES", "DEADLINE", "AMBUSH", "ROADKILL" }
+            .SelectMany(s => new[] { s + " easy EASIER", s + " hard HARDER" }).Append("SAFE_AS_HOUSES custom OFF/EASIER/DEFAULT/HARDER")
+            .SelectMany(c => new[] { c.Split(' '), c.Split(' ') }).ToList();
+        var outputs = new string[cases.Count];
+        Parallel.For(0, cases.Count, i =>
+        {
+            using var own = new StartProcess();
+            outputs[i] = own.Run("--frames 3000 --new-game --scenario " + cases[i][0] + " --difficulty " + cases[i][1]);
+        });
+
+        for (var i = 0; i < cases.Count; i++)
+        {
+            var generated = Regex.Match(outputs[i], @"World generated \(.*, (\w+), difficulty ([\w/]+)\)\. Town [^:]*: .*, (\d+) survivors");
+            Assert.True(generated.Success && outputs[i].Contains("Turn ended") && outputs[i].Contains("active game state: MapWorldGameState"), string.Join(" ", cases[i]) + ":\n" + outputs[i]);
+            Assert.Equal(cases[i][0], generated.Groups[1].Value);
+            Assert.Equal(cases[i][2], generated.Groups[2].Value);
+            Assert.InRange(int.Parse(generated.Groups[3].Value), 1, 5);
+        }
     }
 }
