@@ -1,9 +1,10 @@
 // The tutorial in play. With the tutorial on (as a new user has it), the messages that open a Safe
-// as houses game are read in the order they come and each is clicked away; then the game is
-// abandoned from the pause menu and the tutorial is ticked off on the new game's scenario
-// selection, which the user data keeps. With it off, the map is watched for a while and no
-// message comes.
+// as houses game are read in the order they come and each is clicked away (a right click, which
+// draws no lasso on the map); then the game is abandoned from the pause menu and the tutorial is
+// ticked off on the new game's scenario selection, which the user data keeps. With it off, the map
+// is watched for a while and no message comes.
 using System;
+using System.Collections;
 using Dalrolin.Unity;
 using Dalrolin.Unity.Entities;
 using Dalrolin.Unity.GameStates;
@@ -16,87 +17,68 @@ using ZafehouseDiaries.Unity.UserInterface;
 
 public class TutorialJob : MonoBehaviour
 {
-    private enum Steps { Start, Reading, Pausing, Abandoning, Confirming, MainMenu, ScenarioSelection, Watching }
-
-    private Steps step;
-    private int frames, messages;
-    private string shown;
-
-    private void Update()
+    private void Start()
     {
-        var state = GameStateManager.GetActiveGameState();
-        var settled = !TransitionManager.AreTransitionsRunning && !WorldCamera.IsFading;
-        frames++;
-        switch (step)
+        StartCoroutine(Play());
+    }
+
+    /// <summary>Until no transition or fade runs.</summary>
+    private static IEnumerator Settled()
+    {
+        while (TransitionManager.AreTransitionsRunning || WorldCamera.IsFading)
+            yield return null;
+    }
+
+    private IEnumerator Play()
+    {
+        Console.WriteLine("Tutorial " + TutorialDirector.IsTutorialEnabled + " in " + DomainGameEntity.CurrentModel.ActiveSector.Scenario.GetTemplate().Label);
+        var messages = 0;
+        if (TutorialDirector.IsTutorialEnabled == TutorialDirector.TutorialEnableStates.Disabled)
         {
-            case Steps.Start:
-                Console.WriteLine("Tutorial " + TutorialDirector.IsTutorialEnabled + " in " + DomainGameEntity.CurrentModel.ActiveSector.Scenario.GetTemplate().Label);
-                step = TutorialDirector.IsTutorialEnabled == TutorialDirector.TutorialEnableStates.Disabled ? Steps.Watching : Steps.Reading;
-                frames = 0;
-                break;
-            case Steps.Reading:
-                // Each message is read once it is on the screen, then clicked away (a right click,
-                // which draws no lasso on the map); the next may follow at once or a moment later.
-                if (TutorialDirector.IsTutorialMessageVisible)
-                {
-                    var title = JobSteps.Text(TutorialDirector.Instance, "messageTitle");
-                    if (title != shown)
-                    {
-                        shown = title;
-                        messages++;
-                        Console.WriteLine("Tutorial message " + messages + ": " + title + " - " + JobSteps.Text(TutorialDirector.Instance, "messageText").Split('\n')[0]);
-                    }
-                    EngineHost.Press(KeyCode.Mouse1);
-                    frames = 0;
-                }
-                else if (frames > 180)
-                {
-                    Console.WriteLine("Tutorial messages read and dismissed: " + messages);
-                    step = Steps.Pausing;
-                }
-                break;
-            case Steps.Pausing:
-                if (MainMenuManager.TryShowGameInProgressMenu())
-                    step = Steps.Abandoning;
-                break;
-            case Steps.Abandoning:
-                if (state is MainMenuGameState && settled)
-                {
-                    MainMenuManager.Instance.OnAbandonGameClick();
-                    step = Steps.Confirming;
-                }
-                break;
-            case Steps.Confirming:
-                if (settled)
-                {
-                    MainMenuManager.Instance.OnConfirmationYesMouseDown(JobSteps.LeftClick());
-                    step = Steps.MainMenu;
-                }
-                break;
-            case Steps.MainMenu:
-                if (state is MainMenuGameState && !DomainGameEntity.IsDomainLoaded && settled && !UserInterfaceManager.IsKeyOverrideProcessingDelayed)
-                {
-                    MainMenuManager.Instance.OnNewGameClick();
-                    step = Steps.ScenarioSelection;
-                }
-                break;
-            case Steps.ScenarioSelection:
-                if (settled)
-                {
-                    MainMenuManager.Instance.OnDisableTutorialCheckboxMouseDown(JobSteps.LeftClick());
-                    Console.WriteLine("Tutorial ticked off on the scenario selection: " + TutorialDirector.IsTutorialEnabled);
-                    Application.Quit();
-                }
-                break;
-            case Steps.Watching:
+            for (var frame = 0; frame < 600; frame++)
+            {
                 if (TutorialDirector.IsTutorialMessageVisible)
                     messages++;
-                if (frames > 600)
-                {
-                    Console.WriteLine("Frames with a tutorial message while the tutorial is off: " + messages);
-                    Application.Quit();
-                }
-                break;
+                yield return null;
+            }
+            Console.WriteLine("Frames with a tutorial message while the tutorial is off: " + messages);
+            Application.Quit();
+            yield break;
         }
+
+        // Each message is read once it is on the screen; the next may follow at once or a moment
+        // after.
+        string shown = null;
+        for (var quiet = 0; quiet < 180; quiet++)
+        {
+            if (TutorialDirector.IsTutorialMessageVisible)
+            {
+                var title = PlayerSteps.Text(TutorialDirector.Instance, "messageTitle");
+                if (title != shown)
+                {
+                    shown = title;
+                    Console.WriteLine("Tutorial message " + ++messages + ": " + title + " - " + PlayerSteps.Text(TutorialDirector.Instance, "messageText").Split('\n')[0]);
+                }
+                EngineHost.Press(KeyCode.Mouse1);
+                quiet = 0;
+            }
+            yield return null;
+        }
+        Console.WriteLine("Tutorial messages read and dismissed: " + messages);
+
+        while (!MainMenuManager.TryShowGameInProgressMenu())
+            yield return null;
+        yield return PlayerSteps.Until<MainMenuGameState>();
+        MainMenuManager.Instance.OnAbandonGameClick();
+        yield return Settled();
+        MainMenuManager.Instance.OnConfirmationYesMouseDown(PlayerSteps.LeftClick(null));
+        while (DomainGameEntity.IsDomainLoaded || UserInterfaceManager.IsKeyOverrideProcessingDelayed)
+            yield return null;
+        yield return Settled();
+        MainMenuManager.Instance.OnNewGameClick();
+        yield return Settled();
+        MainMenuManager.Instance.OnDisableTutorialCheckboxMouseDown(PlayerSteps.LeftClick(null));
+        Console.WriteLine("Tutorial ticked off on the scenario selection: " + TutorialDirector.IsTutorialEnabled);
+        Application.Quit();
     }
 }
