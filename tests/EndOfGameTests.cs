@@ -53,7 +53,8 @@ public class EndOfGameTests : IDisposable
     [Fact]
     public void TheDeadlineIsWonByEveryoneAtTheRescueWhenTheChopperComes()
     {
-        using (var town = new TestTown(GameOverScene, ScenarioTemplate.Labels.DEADLINE))
+        // The deadline's clue notes lie in free buildings, as a town made for a new game has.
+        using (var town = new TestTown(GameOverScene, ScenarioTemplate.Labels.DEADLINE, generate: true))
         {
             var deadline = town.Sector.Scenario.GetTemplate<DeadlineTemplate>();
             TimeManager.GameWorldTime = deadline.RescueTime;
@@ -70,7 +71,7 @@ public class EndOfGameTests : IDisposable
     [Fact]
     public void TheDeadlineIsLostAnHourAfterTheChopperCameWhoeverLives()
     {
-        using (var town = new TestTown(GameOverScene, ScenarioTemplate.Labels.DEADLINE))
+        using (var town = new TestTown(GameOverScene, ScenarioTemplate.Labels.DEADLINE, generate: true))
         {
             TimeManager.GameWorldTime = town.Sector.Scenario.GetTemplate<DeadlineTemplate>().RescueTime.AddHours(1);
             EndHour();
