@@ -21,7 +21,6 @@ public class AttackJob : TurnPlayer
     private const int MaxTurns = 24;
 
     private Location home;
-    private int entriesSeen;
     private readonly HashSet<ZombieDefenseEntry> played = new HashSet<ZombieDefenseEntry>();
 
     private void OnEnable()
@@ -42,9 +41,7 @@ public class AttackJob : TurnPlayer
 
         if (!TurnOver)
             return;
-        var player = DomainGameEntity.CurrentModel.Player;
-        var attacks = player.Diary.Entries.Skip(entriesSeen).OfType<ZombieDefenseEntry>().ToList();
-        entriesSeen = player.Diary.Entries.Count();
+        var attacks = NewEntries().OfType<ZombieDefenseEntry>().ToList();
         foreach (var attack in attacks)
             Report(attack);
 

@@ -22,7 +22,6 @@ public class InjuryJob : TurnPlayer
     private const int MaxTurns = 48;
 
     private Location home;
-    private int entriesSeen;
     // Each survivor's wounds at the end of the last turn, and the wounds treated so far.
     private readonly Dictionary<AgentWorldData, List<Injury>> wounds = new Dictionary<AgentWorldData, List<Injury>>();
     private readonly HashSet<Injury> treated = new HashSet<Injury>();
@@ -42,8 +41,7 @@ public class InjuryJob : TurnPlayer
         if (!TurnOver)
             return;
         var player = DomainGameEntity.CurrentModel.Player;
-        var entries = player.Diary.Entries.Skip(entriesSeen).ToList();
-        entriesSeen += entries.Count;
+        var entries = NewEntries();
         var updates = entries.OfType<InjuryUpdateEntry>().SelectMany(e => e.Updates).ToList();
         foreach (var entry in entries.OfType<InjuryUpdateEntry>())
             Console.WriteLine("Injury update at " + entry.Timestamp.ToString("HH:mm") + " for " + entry.Location.Address + ": " + entry.Text.Trim());

@@ -23,7 +23,6 @@ public class TrapJob : TurnPlayer, IWorldListener
     private Location home;
     private Location ground;
     private TrapOrder order;
-    private int entriesSeen;
     private int walkersAtTrapUpdate;
 
     private void OnEnable()
@@ -58,9 +57,7 @@ public class TrapJob : TurnPlayer, IWorldListener
             return;
         if (!TurnOver)
             return;
-        var player = DomainGameEntity.CurrentModel.Player;
-        var entries = player.Diary.Entries.Skip(entriesSeen).ToList();
-        entriesSeen += entries.Count;
+        var entries = NewEntries();
         foreach (var set in entries.OfType<TrapEntry>())
             Console.WriteLine("Trap set at " + set.Timestamp.ToString("HH:mm") + ": " + set.Text.Trim() + " On " + ground.Name + " " + ground.Address + ": " + ground.Traps.FieldTrap?.Name
                 + ", uses " + ground.Traps.FieldTrap?.Uses + (ground.Traps.FieldTrap?.EvenHourOnly == true ? ", even hours only" : ""));

@@ -17,6 +17,7 @@ public abstract class TurnPlayer : MonoBehaviour
 {
     private int turns;
     private float dilemmaShown;
+    private int entriesSeen;
 
     protected static bool TurnOver
     {
@@ -33,6 +34,14 @@ public abstract class TurnPlayer : MonoBehaviour
             Finish(notHappened + " within " + maxTurns + " turns.");
         else if (!GameEntityManager.Controller<WatchGameEntity>.Instance.EndTurn())
             Console.WriteLine("The watch refused the turn at " + TimeManager.GameWorldTime.ToString("HH:mm"));
+    }
+
+    /// <summary>The diary's entries written since the last call.</summary>
+    protected List<Assets.Scripts.WorldData.Player.Diary.Categories.Entry> NewEntries()
+    {
+        var entries = DomainGameEntity.CurrentModel.Player.Diary.Entries.Skip(entriesSeen).ToList();
+        entriesSeen += entries.Count;
+        return entries;
     }
 
     /// <summary>
