@@ -15,11 +15,11 @@ public class TrapTests
 
         var side = Regex.Match(output, @"Trap settings: \w+ will set traps in the open ground to the (\w+)\. ");
         Assert.True(side.Success);
-        var set = Regex.Match(output, @"Trap set at \d\d:07: \w+ set [\w ]+ to the " + side.Groups[1].Value + @"\. On \w+ [\w ]+\((\d+,\d+)\): ");
+        var set = Regex.Match(output, @"Trap set at \d\d:07: \w+ set [\w ]+ to the " + side.Groups[1].Value + @"\. On \w+ (.+?): ");
         Assert.True(set.Success);
-        // It fired on the ground it was laid on, for the building that laid it: each walker caught
-        // is gone from that ground.
-        var fired = Regex.Match(output, @"Trap fired at \d\d:42 on .*\((\d+,\d+)\) for (.*): The [\w ]+ went off\. (It caught (\d+) zombies?\.|The zombies got through unharmed\.).* Walkers on its ground (\d+), after (\d+); uses left \d; effect (\w+)");
+        // It fired on the ground it was laid on (a field or a street, by its address), for the
+        // building that laid it: each walker caught is gone from that ground.
+        var fired = Regex.Match(output, @"Trap fired at \d\d:42 on (.+?) for (.*): The [\w ]+ went off\. (It caught (\d+) zombies?\.|The zombies got through unharmed\.).* Walkers on its ground (\d+), after (\d+); uses left \d; effect (\w+)");
         Assert.True(fired.Success);
         Assert.Equal(set.Groups[1].Value, fired.Groups[1].Value);
         Assert.Contains(" survivors at " + fired.Groups[2].Value + ";", output);
