@@ -1,9 +1,11 @@
 using System;
+using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
 
 // The diary in play after a new game (start/Jobs/DiaryJob.cs): it comes out of its hole with the
-// map's key and goes back with its own, showing the start's entries, its pages turned by its keys.
+// map's key and goes back with its own, showing the start's entries; once turns have filled a second spread,
+// its keys turn to it and back (a game whose group is lost first is played again).
 public class DiaryJobTests : IDisposable
 {
     private readonly StartProcess start = new StartProcess();
@@ -14,21 +16,17 @@ public class DiaryJobTests : IDisposable
     }
 
     [Fact]
-    public void TheDiaryOpensOnTheEntriesSoFarTurnsOnlyToASpreadItHasAndCloses()
+    public void TheDiaryOpensOnTheEntriesSoFarTurnsToTheSpreadTheTurnsFilledAndBackAndCloses()
     {
-        var output = start.Run("--frames 10000 --new-game --job Diary");
+        var output = start.Run("--frames 100000 --new-game --job Diary", played => !played.Contains("Page forward"));
 
-        var open = Regex.Match(output, @"Diary open \(DiaryWorldGameState.*\) with (\d+) page\(s\); the spread shows: (.*)");
-        Assert.True(open.Success, output);
-        // The starting entry and the note the survivors found where they start.
-        Assert.Contains("made it to", open.Groups[2].Value);
-        Assert.Contains("discovered a note", open.Groups[2].Value);
-        // Forward turns only where a spread follows; back returns to the first.
+        Assert.Matches(@"Diary open after 0 turn\(s\) \(DiaryWorldGameState.*\) with 1 page\(s\); the spread shows: .*made it to", output);
+        var last = Regex.Matches(output, @"Diary open after \d+ turn\(s\) .* with (\d+) page\(s\); (.*)").Last();
+        Assert.True(int.Parse(last.Groups[1].Value) > 2, output);
         var forward = Regex.Match(output, "Page forward: (.*)").Groups[1].Value;
-        var back = Regex.Match(output, "Page back: (.*)").Groups[1].Value;
-        Assert.Equal(int.Parse(open.Groups[1].Value) > 2, forward != "the spread shows: " + open.Groups[2].Value);
-        Assert.Equal("the spread shows: " + open.Groups[2].Value, back);
-        Assert.Contains("Diary closed (MapWorldGameState", output);
+        Assert.NotEqual(last.Groups[2].Value, forward);
+        Assert.Equal(last.Groups[2].Value, Regex.Match(output, "Page back: (.*)").Groups[1].Value);
+        Assert.EndsWith("Diary closed (MapWorldGameState [Parent] [Nodeless]).", output.Substring(0, output.IndexOf("Ran ", StringComparison.Ordinal)).Trim());
         Assert.DoesNotContain("Exception", output.Substring(output.IndexOf("Map reached", StringComparison.Ordinal)));
     }
 }

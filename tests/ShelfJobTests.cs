@@ -4,7 +4,8 @@ using System.Text.RegularExpressions;
 using Xunit;
 
 // The shelf in play after a new game (start/Jobs/ShelfJob.cs): the scenario's items, one looked
-// at, and the calendar moved a month.
+// at, and the calendar moved a month; then an item of the survivors' supplies looked at in the item
+// detail state.
 public class ShelfJobTests : IDisposable
 {
     private readonly StartProcess start = new StartProcess();
@@ -15,7 +16,7 @@ public class ShelfJobTests : IDisposable
     }
 
     [Fact]
-    public void TheShelfHoldsTheScenariosItemsAndTheCalendarMovesAMonth()
+    public void TheShelfHoldsTheScenariosItemsTheCalendarMovesAMonthAndASupplyIsLookedAt()
     {
         var output = start.Run("--frames 10000 --new-game --job Shelf");
 
@@ -28,7 +29,9 @@ public class ShelfJobTests : IDisposable
         var month = Regex.Match(output, "Calendar open on (.*)").Groups[1].Value;
         var next = Regex.Match(output, "Calendar moved a month on, to (.*)").Groups[1].Value;
         Assert.Equal(DateTime.ParseExact(month, "MMMM", CultureInfo.InvariantCulture).AddMonths(1).Month, DateTime.ParseExact(next, "MMMM", CultureInfo.InvariantCulture).Month);
-        Assert.Contains("Back on the map (MapWorldGameState", output);
+        Assert.Matches(@"Item page open \(ItemDetailWorldGameState.*\): .*<link=""0"">\d+x <#440000>(.*)</color>", output);
+        Assert.Equal(Regex.Match(output, @"<link=""0"">\d+x <#440000>(.*?)</color>").Groups[1].Value, Regex.Match(output, "Looking at an item: (.*), weight").Groups[1].Value);
+        Assert.EndsWith("Back on the map (MapWorldGameState [Parent] [Nodeless]).", output.Substring(0, output.IndexOf("Ran ", StringComparison.Ordinal)).Trim());
         Assert.DoesNotContain("Exception", output.Substring(output.IndexOf("Map reached", StringComparison.Ordinal)));
     }
 }

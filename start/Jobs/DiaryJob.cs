@@ -1,9 +1,11 @@
 // The diary in play after a new game: once the tutorial's messages are clicked away, the map's key
-// opens the diary, the entries on the spread it lies open at are read, the diary's keys turn a
-// page forward and back (where a spread follows) and the diary state's key closes it.
+// opens the diary, the entries on the spread it lies open at are read and the diary state's key
+// closes it; turns with the survivors barricading their building follow until the diary has a
+// second spread, which its keys turn to and back from.
 using System;
 using System.Collections;
 using System.Linq;
+using Assets.Scripts.WorldData.Orders;
 using Dalrolin.Unity.Entities;
 using Dalrolin.Unity.GameStates;
 using Dalrolin.Unity.UserInterface;
@@ -43,27 +45,48 @@ public class DiaryJob : MonoBehaviour
 
     private IEnumerator Play()
     {
-        yield return PlayerSteps.TutorialMessagesDismissed();
+        // The survivors keep barricading their building, so every turn writes.
+        var survivors = DomainGameEntity.CurrentModel.Player.Survivors.ToList();
+        var home = survivors[0].Place.CurrentLocation;
+        foreach (var survivor in survivors)
+            SurvivorManagerGameEntity.Orders.AssignAgentToOrder(OrderTemplate.Flags.BARRICADE, home, survivor);
+        for (var turn = 0; ; turn++)
+        {
+            yield return PlayerSteps.TutorialMessagesDismissed();
 
-        // The map's key for the diary.
-        yield return PlayerSteps.Press(KeyCode.W);
-        yield return PlayerSteps.Until<DiaryWorldGameState>();
-        while (Diary.IsDiaryInHole || Diary.IsBusy)
-            yield return null;
-        Console.WriteLine("Diary open (" + GameStateManager.GetActiveGameState() + ") with " + Diary.CurrentLayoutData.Pages.Count + " page(s); " + Spread());
+            // The map's key for the diary.
+            yield return PlayerSteps.Press(KeyCode.W);
+            yield return PlayerSteps.Until<DiaryWorldGameState>();
+            while (Diary.IsDiaryInHole || Diary.IsBusy)
+                yield return null;
+            var pages = Diary.CurrentLayoutData.Pages.Count;
+            Console.WriteLine("Diary open after " + turn + " turn(s) (" + GameStateManager.GetActiveGameState() + ") with " + pages + " page(s); " + Spread());
 
-        // The diary's keys for the next and the previous spread (the basic inputs Right and Left).
-        yield return Turn(KeyCode.D);
-        Console.WriteLine("Page forward: " + Spread());
-        yield return Turn(KeyCode.A);
-        Console.WriteLine("Page back: " + Spread());
+            // Once a spread follows the first: the diary's keys for the previous and the next
+            // spread (the basic inputs Right and Left).
+            if (pages > 2 || turn == 30)
+            {
+                yield return Turn(KeyCode.D);
+                Console.WriteLine("Page forward: " + Spread());
+                yield return Turn(KeyCode.A);
+                Console.WriteLine("Page back: " + Spread());
+            }
 
-        // The diary state's key for closing.
-        yield return PlayerSteps.Press(KeyCode.S);
-        yield return PlayerSteps.Until<MapWorldGameState>();
-        while (!Diary.IsDiaryInHole)
-            yield return null;
-        Console.WriteLine("Diary closed (" + GameStateManager.GetActiveGameState() + ").");
+            // The diary state's key for closing.
+            yield return PlayerSteps.Press(KeyCode.S);
+            yield return PlayerSteps.Until<MapWorldGameState>();
+            while (!Diary.IsDiaryInHole)
+                yield return null;
+            Console.WriteLine("Diary closed (" + GameStateManager.GetActiveGameState() + ").");
+            if (pages > 2 || turn == 30)
+                break;
+            yield return PlayerSteps.EndTurn();
+            if (!survivors.Any(s => s.Status.IsAlive))
+            {
+                Console.WriteLine("The group was lost.");
+                break;
+            }
+        }
         Application.Quit();
     }
 }

@@ -6,9 +6,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Dalrolin.Unity.Entities;
 using Dalrolin.Unity.GameStates;
-using Dalrolin.Unity.UserInterface;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using ZafehouseDiaries.GameStates;
 using ZafehouseDiaries.Unity.Cinematics;
 using ZafehouseDiaries.Unity.Entities;
@@ -55,12 +53,7 @@ public abstract class TurnPlayer : MonoBehaviour
         if ((dilemmaShown += Time.deltaTime) < 2f)
             return true;
         dilemmaShown = 0f;
-        var bundles = (List<DilemmaManager.OptionBundle>)typeof(DilemmaManager).GetField("optionBundles", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(DilemmaManager.Instance);
-        var option = bundles.Where(b => b.Enabled).SelectMany(b => b.OptionTextMeshes).FirstOrDefault(t => t.gameObject.activeSelf && !string.IsNullOrEmpty(t.text));
-        if (option == null)
-            return true;
-        Console.WriteLine("Dilemma: chose " + option.text);
-        option.GetComponent<UnityUIMouseInputHandler>().OnMouseButtonDown.Invoke(new PointerEventData(null) { pointerEnter = option.gameObject, button = PointerEventData.InputButton.Left });
+        PlayerSteps.ChooseFirstOption();
         return true;
     }
 
