@@ -1,6 +1,11 @@
 using System;
+using System.Linq;
 using System.Text.RegularExpressions;
+using Assets.Scripts.WorldData.Agents;
+using Assets.Scripts.WorldData.Artifacts;
+using UnityEngine;
 using Xunit;
+using ZafehouseDiaries.Unity.Entities;
 
 public class DossierTests
 {
@@ -22,5 +27,21 @@ public class DossierTests
         Assert.Contains("Ammunition for the weapon slot: refused; weapon Shotgun", output);
         Assert.Matches(@"Dossier equipment: Shotgun \(from \w+, who has none\), Jacket; weapon ratings Combat, Snipe", output);
         Assert.Contains("Dossier closed: MapWorldGameState [Parent] [Nodeless], relationship lines 0", output);
+    }
+
+    [Fact]
+    public void AClickOnAnEquippedItemsLinkEmptiesItsSlot()
+    {
+        // Its key queue only: no pointer here.
+        using (var town = new TestTown(() => new GameObject("User interface").AddComponent<Dalrolin.Unity.UserInterface.UserInterfaceManager>().enabled = false))
+        {
+            var survivor = town.Player.Survivors.First();
+            var weapon = town.Church.Artifacts.ArtifactsHere.First(i => i.HasFinalBonus(ArtifactWorldData.FinalBonuses.COMBAT));
+            survivor.Inventory.Assign(InventoryData.Slots.PRIMARY, weapon);
+
+            Assert.True(MissionPlanningWorldControl.HandleAgentEquipping(new MissionPlanningWorldControl.ItemLinkData(survivor, weapon, InventoryData.Slots.PRIMARY)));
+            Assert.Null(survivor.Inventory.Primary);
+            Assert.False(MissionPlanningWorldControl.IsEquipModeActive);
+        }
     }
 }

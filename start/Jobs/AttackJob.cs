@@ -31,7 +31,7 @@ public class AttackJob : TurnPlayer
 
     private void Update()
     {
-        if (AnsweringDilemma())
+        if (AnsweringWhatWaits())
             return;
         // The defence cinematic plays an attack while the watch passes its time.
         var defence = CinematicDirector.Instance.GetComponentsInChildren<CinematicBase>(true).First(c => c.CinematicType == CinematicBase.CinematicTypes.Defend);

@@ -36,7 +36,7 @@ public class InjuryJob : TurnPlayer
 
     private void Update()
     {
-        if (AnsweringDilemma())
+        if (AnsweringWhatWaits())
             return;
         if (!TurnOver)
             return;

@@ -53,7 +53,7 @@ public class TrapJob : TurnPlayer, IWorldListener
 
     private void Update()
     {
-        if (AnsweringDilemma())
+        if (AnsweringWhatWaits())
             return;
         if (!TurnOver)
             return;

@@ -1,6 +1,7 @@
 // What the jobs that play turns until a rule happens share: a turn is over once the watch has caught
 // up and the map is back; then the job ends when its rule happened, the group was lost or its turns
-// ran out, or the next turn ends on the watch; a dilemma on the way is answered with its first choice.
+// ran out, or the next turn ends on the watch; a dilemma on the way is answered with its first choice,
+// a newcomer turned away and a diary that opens closed.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -8,7 +9,6 @@ using Dalrolin.Unity.Entities;
 using Dalrolin.Unity.GameStates;
 using UnityEngine;
 using ZafehouseDiaries.GameStates;
-using ZafehouseDiaries.Unity.Cinematics;
 using ZafehouseDiaries.Unity.Entities;
 
 public abstract class TurnPlayer : MonoBehaviour
@@ -42,19 +42,10 @@ public abstract class TurnPlayer : MonoBehaviour
         return entries;
     }
 
-    /// <summary>
-    /// A dilemma waits for its choice: once shown, the first option of its bundles is clicked.
-    /// True while a dilemma waits.
-    /// </summary>
-    protected bool AnsweringDilemma()
+    /// <summary>What holds play on the way is answered (PlayerSteps); true while something waits.</summary>
+    protected bool AnsweringWhatWaits()
     {
-        if (!DilemmaManager.IsDilemmaResolving)
-            return false;
-        if ((dilemmaShown += Time.deltaTime) < 2f)
-            return true;
-        dilemmaShown = 0f;
-        PlayerSteps.ChooseFirstOption();
-        return true;
+        return PlayerSteps.AnsweringWhatWaits(ref dilemmaShown);
     }
 
     private void Finish(string message)

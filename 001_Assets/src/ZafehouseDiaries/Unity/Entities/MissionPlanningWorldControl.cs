@@ -679,11 +679,9 @@ namespace ZafehouseDiaries.Unity.Entities {
 				CancelEquipMode();
 				return true;
 			} else if (itemData.IsEquipLink) {
-				// Cancelling first clears activeEquipModeData, so the branch below reads the slot
-				// after it has been set to null.
 				CancelEquipMode();
 				if (itemData.KeyArtifact != null) {
-					var tempSlot = activeEquipModeData.Slot;
+					var tempSlot = itemData.EquipSlot;
 					SurvivorManagerGameEntity.Equipment.UnassignItemFromAgent(itemData.KeyAgent, tempSlot);
 				} else {
 					activeEquipModeData = new EquipModeData(itemData.KeyAgent, itemData.EquipSlot);
