@@ -79,4 +79,25 @@ public class TownEventTests
             Assert.IsType<NotifyEvent>(notice.AssociatedEvent);
         }
     }
+
+    [Fact]
+    public void EveryChoiceThatCanRunSetsUpForTheSmallestGroupItsSurvivorCountAllows()
+    {
+        using (var town = new TestTown(generate: true))
+        {
+            // The events with a time window run; a choice between camps needs the survivors to
+            // form them, which its survivor count must ask for (the camps are drawn at random, so
+            // each is set up ten times).
+            foreach (var template in TestTown.Data.DataTemplates.EventTemplateManager.GetAllEventTemplates().OfType<ChoiceEventTemplate>().Where(t => t.TimeWindows.Any()))
+            {
+                var group = Enumerable.Range(1, town.Player.Survivors.Count()).Select(n => town.Player.Survivors.Take(n).ToList())
+                    .First(g => template.SurvivorSnapshot.ConditionsMet(town.Sector, g));
+                for (var time = 0; time < 10; time++)
+                {
+                    var exception = Record.Exception(() => template.InitialiseEvent(template, null, group));
+                    Assert.True(exception == null, template.Label + " with " + group.Count + ": " + exception);
+                }
+            }
+        }
+    }
 }

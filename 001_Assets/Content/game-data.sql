@@ -809,7 +809,8 @@ INSERT INTO event_outcomes (id, event_id, option_number, outcome) VALUES
 
 -- An event runs in a time window it names (the day-night change at sunrise and sunset, the others
 -- at any hour), for the survivors a survivor count names (the living; a pair for the relationship
--- events). Not here, so never run: the
+-- events and for the choices between two survivors' camps, three where the choice splits the others
+-- into two camps around one). Not here, so never run: the
 -- events whose own situation (a school, a hospital, an addict, a prejudiced pair, an earlier event,
 -- the scenario's vehicle or chopper, ...) has no condition in the content yet, and those the events
 -- phase never runs. The new arrival comes while the house is not full (a group of four at most
@@ -828,33 +829,33 @@ INSERT INTO event_conditions (id, event_id, condition) VALUES
     (10, 8, 'ANYTIME'),
     (11, 8, 'AT_LEAST_TWO'),
     (12, 16, 'ANYTIME'),
-    (13, 16, 'AT_LEAST_ONE'),
+    (13, 16, 'AT_LEAST_THREE'),
     (14, 18, 'ANYTIME'),
-    (15, 18, 'AT_LEAST_ONE'),
+    (15, 18, 'AT_LEAST_THREE'),
     (16, 19, 'ANYTIME'),
-    (17, 19, 'AT_LEAST_ONE'),
+    (17, 19, 'AT_LEAST_THREE'),
     (18, 22, 'ANYTIME'),
-    (19, 22, 'AT_LEAST_ONE'),
+    (19, 22, 'AT_LEAST_TWO'),
     (20, 23, 'ANYTIME'),
-    (21, 23, 'AT_LEAST_ONE'),
+    (21, 23, 'AT_LEAST_TWO'),
     (22, 24, 'ANYTIME'),
-    (23, 24, 'AT_LEAST_ONE'),
+    (23, 24, 'AT_LEAST_TWO'),
     (24, 27, 'ANYTIME'),
-    (25, 27, 'AT_LEAST_ONE'),
+    (25, 27, 'AT_LEAST_TWO'),
     (26, 28, 'ANYTIME'),
-    (27, 28, 'AT_LEAST_ONE'),
+    (27, 28, 'AT_LEAST_TWO'),
     (28, 30, 'ANYTIME'),
-    (29, 30, 'AT_LEAST_ONE'),
+    (29, 30, 'AT_LEAST_TWO'),
     (30, 31, 'ANYTIME'),
-    (31, 31, 'AT_LEAST_ONE'),
+    (31, 31, 'AT_LEAST_THREE'),
     (32, 32, 'ANYTIME'),
-    (33, 32, 'AT_LEAST_ONE'),
+    (33, 32, 'AT_LEAST_TWO'),
     (34, 33, 'ANYTIME'),
-    (35, 33, 'AT_LEAST_ONE'),
+    (35, 33, 'AT_LEAST_TWO'),
     (36, 34, 'ANYTIME'),
-    (37, 34, 'AT_LEAST_ONE'),
+    (37, 34, 'AT_LEAST_TWO'),
     (38, 35, 'ANYTIME'),
-    (39, 35, 'AT_LEAST_ONE'),
+    (39, 35, 'AT_LEAST_TWO'),
     (40, 37, 'ANYTIME'),
     (41, 37, 'AT_LEAST_ONE'),
     (42, 38, 'ANYTIME'),
@@ -862,7 +863,7 @@ INSERT INTO event_conditions (id, event_id, condition) VALUES
     (44, 39, 'ANYTIME'),
     (45, 39, 'AT_LEAST_ONE'),
     (46, 41, 'ANYTIME'),
-    (47, 41, 'AT_LEAST_ONE'),
+    (47, 41, 'AT_LEAST_TWO'),
     (48, 43, 'ANYTIME'),
     (49, 43, 'AT_LEAST_ONE'),
     (50, 44, 'ANYTIME'),
@@ -874,7 +875,7 @@ INSERT INTO event_conditions (id, event_id, condition) VALUES
     (56, 48, 'ANYTIME'),
     (57, 48, 'AT_LEAST_ONE'),
     (58, 49, 'ANYTIME'),
-    (59, 49, 'AT_LEAST_ONE'),
+    (59, 49, 'AT_LEAST_TWO'),
     (60, 50, 'ANYTIME'),
     (61, 50, 'AT_LEAST_ONE'),
     (62, 51, 'ANYTIME'),
@@ -918,7 +919,8 @@ INSERT INTO survivor_count_conditions (id, name, "desc", flag, at_least_alive, a
     (1, 'All dead', 'No survivor is left alive.', 'ALL_DEAD', -1, 0, 1, -1),
     (2, 'At least one', 'A survivor is alive.', 'AT_LEAST_ONE', 1, -1, -1, -1),
     (3, 'At least two', 'Two survivors are alive.', 'AT_LEAST_TWO', 2, -1, -1, -1),
-    (4, 'Not a full house', 'One to four survivors are alive.', 'FULL_HOUSE', 1, 4, -1, -1);
+    (4, 'Not a full house', 'One to four survivors are alive.', 'FULL_HOUSE', 1, 4, -1, -1),
+    (5, 'At least three', 'Three survivors are alive.', 'AT_LEAST_THREE', 3, -1, -1, -1);
 
 -- Every scenario is lost when all its survivors are dead.
 INSERT INTO scenario_endings (id, scenario_id, ending, condition) VALUES
