@@ -60,11 +60,12 @@ public class DiaryJob : MonoBehaviour
             while (Diary.IsDiaryInHole || Diary.IsBusy)
                 yield return null;
             var pages = Diary.CurrentLayoutData.Pages.Count;
+            var last = pages > 2 || turn == 30;
             Console.WriteLine("Diary open after " + turn + " turn(s) (" + GameStateManager.GetActiveGameState() + ") with " + pages + " page(s); " + Spread());
 
             // Once a spread follows the first: the diary's keys for the previous and the next
             // spread (the basic inputs Right and Left).
-            if (pages > 2 || turn == 30)
+            if (last)
             {
                 yield return Turn(KeyCode.D);
                 Console.WriteLine("Page forward: " + Spread());
@@ -78,7 +79,7 @@ public class DiaryJob : MonoBehaviour
             while (!Diary.IsDiaryInHole)
                 yield return null;
             Console.WriteLine("Diary closed (" + GameStateManager.GetActiveGameState() + ").");
-            if (pages > 2 || turn == 30)
+            if (last)
                 break;
             yield return PlayerSteps.EndTurn();
             if (!survivors.Any(s => s.Status.IsAlive))
