@@ -6,8 +6,10 @@ public class NewArrivalTests
     [Fact]
     public void FromTheStartANewcomerIsLetInAndASecondTurnedAwayAndTheTurnsGoOn()
     {
+        // A game with an attack on the group's building (the dice of the defence can kill the
+        // newcomer or the whole group) is played again.
         using var start = new StartProcess();
-        var output = start.Run("--frames 4000 --new-game --job NewArrival", o => o.Contains("LoseEntry"));
+        var output = start.Run("--frames 4000 --new-game --job NewArrival", o => o.Contains("LoseEntry") || o.Contains("ZombieDefenseEntry"));
 
         // Each knocks in a turn of its own: the watch stops at the minute, the table shows the
         // newcomer's photo with the group's and the text; the button decides.
