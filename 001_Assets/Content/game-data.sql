@@ -989,3 +989,75 @@ INSERT INTO scenario_shelf_items (id, scenario_id, flag, is_note) VALUES
     (15, 5, 'AMBUSH_INTRO_NOTE', 1),
     (16, 5, 'MILITARY_COMPOSITION_NOTE', 1),
     (17, 5, 'MILITARY_ROUTE_PICTURE', 1);
+
+-- Issue 31: the conditions of the other kinds, one row for each flag that names a situation (the
+-- flags the code builds itself stay in the code), and the conditions of the events whose situation
+-- they decide. A few walkers around the building are one to five, many six or more; few in the town
+-- twenty at most, many over twenty. The toy is the radio (survivor attraction, the content's only
+-- thing to pass the time with) and the spare painkillers the medical artifact the content has, the
+-- bandage, three found ones (as the good samaritan takes about half of at least three). Someone is
+-- awake when someone here is not resting.
+INSERT INTO walker_count_conditions (id, name, "desc", flag, is_town_wide, at_least_walkers, at_most_walkers) VALUES
+    (1, 'Low walkers around', 'A few walkers are around the building.', 'LOW_WALKERS_AROUND', 0, 1, 5),
+    (2, 'High walkers around', 'Many walkers are around the building.', 'HIGH_WALKERS_AROUND', 0, 6, -1),
+    (3, 'Low town walkers', 'Few walkers are in the town.', 'LOW_TOWN_WALKERS', 1, -1, 20),
+    (4, 'High town walkers', 'Many walkers are in the town.', 'HIGH_TOWN_WALKERS', 1, 21, -1),
+    (5, 'Clear of walkers', 'No walker is around the building.', 'CLEAR_OF_WALKERS', 0, -1, 0);
+
+INSERT INTO survivor_status_conditions (id, name, "desc", flag, modifier, at_least) VALUES
+    (1, 'Addicted here', 'A survivor here is addicted.', 'ADDICTED_HERE', 'ADDICTION', 1);
+
+INSERT INTO survivor_activity_conditions (id, name, "desc", flag, order_short_name, at_least_doing, at_least_not_doing, all_here_doing, none_here_doing) VALUES
+    (1, 'Has awake', 'A survivor here is not resting.', 'HAS_AWAKE', 'REST', -1, 1, -1, -1),
+    (2, 'Has searchers', 'A survivor here is searching.', 'HAS_SEARCHERS', 'SEARCH', 1, -1, -1, -1),
+    (3, 'Someone cooking', 'A survivor here is cooking.', 'SOMEONE_COOKING', 'COOK', 1, -1, -1, -1);
+
+INSERT INTO relationship_conditions (id, name, "desc", flag, at_least_prejudices, at_least_highly_hated, max_average_relationship_percent) VALUES
+    (1, 'Prejudiced', 'A survivor is prejudiced against another.', 'PREJUDICED', 1, 0, 0),
+    (2, 'Bickering', 'Two survivors are enemies.', 'BICKERING', 0, 2, 0),
+    (3, 'Negative relationships', 'The survivors get on badly on average.', 'NEGATIVE_RELS', 0, 0, 40),
+    (4, 'Hateful', 'Several pairs of survivors are enemies.', 'HATEFUL', 0, 4, 0);
+
+INSERT INTO room_conditions (id, name, "desc", flag, partition_id, at_least, at_most) VALUES
+    (1, 'Exposed bathroom', 'The building has a bathroom.', 'EXPOSED_BATHROOOM', 8, 1, 0);
+
+INSERT INTO artifact_conditions (id, name, "desc", flag, artifact_id, at_least_here, at_most_here, visible_only) VALUES
+    (1, 'Spare painkillers', 'Medical supplies have been found here.', 'SPARE_PAINKILLERS', 6, 3, 0, 1);
+
+INSERT INTO component_conditions (id, name, "desc", flag, component_id, at_least_here, at_most_here, visible_only) VALUES
+    (1, 'Game or toy', 'Something to pass the time with has been found here.', 'GAME_OR_TOY', 17, 1, 0, 1);
+
+INSERT INTO time_duration_conditions (id, name, "desc", flag, duration_id) VALUES
+    (1, 'At least a week', 'A week has passed since the start.', 'AT_LEAST_WEEK', 1);
+
+INSERT INTO survivor_count_conditions (id, name, "desc", flag, at_least_alive, at_most_alive, at_least_dead, at_most_dead) VALUES
+    (6, 'At least three dead', 'Three survivors are dead.', 'AT_LEAST_THREE_DEAD', -1, -1, 3, -1);
+
+-- The addict (12), the prejudiced pair (13), the toy (10), the stranger who wants bandages and is
+-- met by someone awake (25), the fire against many walkers (26), the fighting group (46), the
+-- voice after a week (36) and the mob that demands one of three or more (40).
+INSERT INTO event_conditions (id, event_id, condition) VALUES
+    (66, 12, 'ANYTIME'),
+    (67, 12, 'AT_LEAST_ONE'),
+    (68, 12, 'ADDICTED_HERE'),
+    (69, 13, 'ANYTIME'),
+    (70, 13, 'AT_LEAST_TWO'),
+    (71, 13, 'PREJUDICED'),
+    (72, 10, 'ANYTIME'),
+    (73, 10, 'AT_LEAST_ONE'),
+    (74, 10, 'GAME_OR_TOY'),
+    (75, 25, 'ANYTIME'),
+    (76, 25, 'AT_LEAST_TWO'),
+    (77, 25, 'SPARE_PAINKILLERS'),
+    (78, 25, 'HAS_AWAKE'),
+    (79, 26, 'ANYTIME'),
+    (80, 26, 'AT_LEAST_TWO'),
+    (81, 26, 'HIGH_WALKERS_AROUND'),
+    (82, 46, 'ANYTIME'),
+    (83, 46, 'AT_LEAST_TWO'),
+    (84, 46, 'BICKERING'),
+    (85, 36, 'ANYTIME'),
+    (86, 36, 'AT_LEAST_TWO'),
+    (87, 36, 'AT_LEAST_WEEK'),
+    (88, 40, 'ANYTIME'),
+    (89, 40, 'AT_LEAST_THREE');

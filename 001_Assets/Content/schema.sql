@@ -120,3 +120,25 @@ CREATE VIEW vwWordsByThemes AS SELECT word_themes.id AS family, word_themes.name
 CREATE VIEW vwPronounTable AS SELECT gender, pronoun_type, perspective, count, pronoun FROM pronouns;
 CREATE VIEW vwFirstNames AS SELECT name, gender, weight FROM first_names;
 CREATE VIEW vwSecondNames AS SELECT name, weight FROM second_names;
+
+-- Issue 31: the other kinds of condition an event names (event_conditions.condition) by flag, each
+-- in its own table as each kind keeps its own ids. Walkers at the focal survivors' building or in
+-- the town (a bound below 0 is off); survivors here with a modifier (a Modifier.Flags name); here
+-- doing an order or not (below 0 is off); prejudices, friendly and hateful pairs (each pair counted
+-- twice) and the average relationship (0 is off); rooms of a partition, artifacts of a kind and
+-- artifacts with a component here (an at_most of 0 is off); time since the start.
+CREATE TABLE walker_count_conditions (id INTEGER PRIMARY KEY, name TEXT NOT NULL, "desc" TEXT, flag TEXT NOT NULL, is_town_wide INTEGER NOT NULL DEFAULT 0,
+    at_least_walkers INTEGER NOT NULL DEFAULT -1, at_most_walkers INTEGER NOT NULL DEFAULT -1);
+CREATE TABLE survivor_status_conditions (id INTEGER PRIMARY KEY, name TEXT NOT NULL, "desc" TEXT, flag TEXT NOT NULL, modifier TEXT NOT NULL, at_least INTEGER NOT NULL);
+CREATE TABLE survivor_activity_conditions (id INTEGER PRIMARY KEY, name TEXT NOT NULL, "desc" TEXT, flag TEXT NOT NULL, order_short_name TEXT NOT NULL,
+    at_least_doing INTEGER NOT NULL DEFAULT -1, at_least_not_doing INTEGER NOT NULL DEFAULT -1, all_here_doing INTEGER NOT NULL DEFAULT -1, none_here_doing INTEGER NOT NULL DEFAULT -1);
+CREATE TABLE relationship_conditions (id INTEGER PRIMARY KEY, name TEXT NOT NULL, "desc" TEXT, flag TEXT NOT NULL,
+    at_least_prejudices INTEGER NOT NULL DEFAULT 0, at_most_prejudices INTEGER NOT NULL DEFAULT 0, at_least_highly_liked INTEGER NOT NULL DEFAULT 0, at_most_highly_liked INTEGER NOT NULL DEFAULT 0,
+    at_least_highly_hated INTEGER NOT NULL DEFAULT 0, at_most_highly_hated INTEGER NOT NULL DEFAULT 0, min_average_relationship_percent INTEGER NOT NULL DEFAULT 0, max_average_relationship_percent INTEGER NOT NULL DEFAULT 0);
+CREATE TABLE room_conditions (id INTEGER PRIMARY KEY, name TEXT NOT NULL, "desc" TEXT, flag TEXT NOT NULL, partition_id INTEGER NOT NULL REFERENCES places (id),
+    at_least INTEGER NOT NULL DEFAULT 0, at_most INTEGER NOT NULL DEFAULT 0);
+CREATE TABLE artifact_conditions (id INTEGER PRIMARY KEY, name TEXT NOT NULL, "desc" TEXT, flag TEXT NOT NULL, artifact_id INTEGER NOT NULL REFERENCES artifacts (id),
+    at_least_here INTEGER NOT NULL DEFAULT 0, at_most_here INTEGER NOT NULL DEFAULT 0, visible_only INTEGER NOT NULL DEFAULT 0);
+CREATE TABLE component_conditions (id INTEGER PRIMARY KEY, name TEXT NOT NULL, "desc" TEXT, flag TEXT NOT NULL, component_id INTEGER NOT NULL REFERENCES components (id),
+    at_least_here INTEGER NOT NULL DEFAULT 0, at_most_here INTEGER NOT NULL DEFAULT 0, visible_only INTEGER NOT NULL DEFAULT 0);
+CREATE TABLE time_duration_conditions (id INTEGER PRIMARY KEY, name TEXT NOT NULL, "desc" TEXT, flag TEXT NOT NULL, duration_id INTEGER NOT NULL REFERENCES time_durations (id));

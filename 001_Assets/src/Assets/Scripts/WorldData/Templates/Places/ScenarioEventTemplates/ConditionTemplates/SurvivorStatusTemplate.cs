@@ -33,7 +33,7 @@ namespace Assets.Scripts.WorldData.Templates.Places.ScenarioEventTemplates.Condi
                 return false;
 
             // An agent with several matching modifiers still counts once.
-            return (alive.Where(agent => agent.Status.Modifiers.GetMods().Any(m => m.Flag == modifier))).ToList().Count < AtLeast;
+            return (alive.Where(agent => agent.Status.Modifiers.GetMods().Any(m => m.Flag == modifier))).ToList().Count >= AtLeast;
         }
 
         public override string ToString()
