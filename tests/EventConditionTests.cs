@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Text.RegularExpressions;
 using Assets.Scripts.WorldData.Artifacts;
 using Assets.Scripts.WorldData.Modifiers;
 using Assets.Scripts.WorldData.Orders;
@@ -81,5 +82,17 @@ public class EventConditionTests
                 }
             }
         }
+    }
+
+    [Fact]
+    public void FromTheStartADilemmaThatNamedNoConditionIsShownAndItsChoiceWrittenToTheDiary()
+    {
+        using var start = new StartProcess();
+        var output = start.Run("--frames 4000 --new-game --job Dilemma --dilemma FIRE_STARTER");
+
+        var dilemma = Regex.Match(output, @"Dilemma FIRE_STARTER shown in CinematicGameState .* over MapWorldGameState .*, options \[Start a fire\] \[Don't risk it\]; chose \[Start a fire\]: resolving False.*; diary: (.*)");
+        Assert.True(dilemma.Success, output);
+        Assert.Matches(@"incinerate nearby zombies.*trap.*\(in the diary True\)$", dilemma.Groups[1].Value);
+        Assert.DoesNotContain("Exception", output.Substring(output.IndexOf("Map reached")));
     }
 }

@@ -810,10 +810,9 @@ INSERT INTO event_outcomes (id, event_id, option_number, outcome) VALUES
 -- An event runs in a time window it names (the day-night change at sunrise and sunset, the others
 -- at any hour), for the survivors a survivor count names (the living; a pair for the relationship
 -- events and for the choices between two survivors' camps, three where the choice splits the others
--- into two camps around one). Not here, so never run: the
--- events whose own situation (a school, a hospital, an addict, a prejudiced pair, an earlier event,
--- the scenario's vehicle or chopper, ...) has no condition in the content yet, and those the events
--- phase never runs. The new arrival comes while the house is not full (a group of four at most
+-- into two camps around one). Not here: the events whose own situation needs another kind of
+-- condition (named in the section at the end) or has none (a school, an earlier event, the
+-- scenario's vehicle or chopper, ...), and those the events phase never runs. The new arrival comes while the house is not full (a group of four at most
 -- leaves the newcomer a place and an occupation). An interactive event (run level 1) ends the
 -- hour's events.
 INSERT INTO event_conditions (id, event_id, condition) VALUES

@@ -1,7 +1,8 @@
 // A dilemma and a notice on the map: a dilemma (the events' debug queue, in the hour's events
 // phase) plays its cinematic once the watch reaches its minute, which shows its choices; the first
 // option is picked through its text's input handler, the outcome reaches the model and the diary,
-// and the turn ends. Then a notice is shown in its hour and the next turn ends too.
+// and the turn ends. Then a notice is shown in its hour and the next turn ends too. The dilemma is
+// HANGOVER, or the one --dilemma LABEL names.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -42,6 +43,13 @@ public class DilemmaJob : MonoBehaviour
         return option.text;
     }
 
+    private static BaseEventTemplate.Labels Dilemma()
+    {
+        var args = Environment.GetCommandLineArgs();
+        var i = Array.IndexOf(args, "--dilemma");
+        return i >= 0 && i + 1 < args.Length ? (BaseEventTemplate.Labels)Enum.Parse(typeof(BaseEventTemplate.Labels), args[i + 1]) : BaseEventTemplate.Labels.HANGOVER;
+    }
+
     private static InteractiveEvent Playing()
     {
         var source = CinematicDirector.Instance.GetComponentsInChildren<CinematicBase>().Select(c => c.CinematicSource).OfType<CinematicDirector.EventCinematic>().FirstOrDefault();
@@ -67,7 +75,7 @@ public class DilemmaJob : MonoBehaviour
                     enabled = false;
                     break;
                 }
-                NewArrivalJob.Queue(step == 0 ? BaseEventTemplate.Labels.HANGOVER : BaseEventTemplate.Labels.LUCKY_DIP);
+                NewArrivalJob.Queue(step == 0 ? Dilemma() : BaseEventTemplate.Labels.LUCKY_DIP);
                 if (!GameEntityManager.Controller<WatchGameEntity>.Instance.EndTurn())
                     Console.WriteLine("The watch refused the turn at " + TimeManager.GameWorldTime.ToString("HH:mm"));
                 step++;
