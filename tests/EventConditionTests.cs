@@ -23,7 +23,6 @@ public class EventConditionTests
     [InlineData("relationship", new[] { Labels.REDEMPTION, Labels.TIME_OUT })]
     [InlineData("artifact", new[] { Labels.GOOD_SAMARITAN })]
     [InlineData("component", new[] { Labels.PLAY_EVENTS })]
-    [InlineData("duration", new[] { Labels.EXPERIMENT })]
     public void EventsRunOnlyWhereTheSituationTheirConditionsNameHolds(string kind, Labels[] events)
     {
         foreach (var holds in new[] { true, false })
@@ -40,8 +39,7 @@ public class EventConditionTests
                     foreach (var b in survivors.Where(b => b != a)) social.SetRelationship(a, b, RelationshipStates.NEUTRAL);
                 }
                 var bandages = town.House.Hierarchy.Children.Cast<Partition>().SelectMany(room => ArtifactData.CreateAndAddNewArtifact(artifacts.GetTemplatesWithProperty(ComponentTemplate.Flags.BANDAGING).First(), 1, room, ConcealmentState.Flags.VISIBLE)).ToList();
-                var start = TimeManager.GameWorldTime;
-                TimeManager.GameWorldTime = start.AddDays(8);
+                TimeManager.GameWorldTime = TimeManager.GameWorldTime.AddDays(1);
                 switch (kind)
                 {
                     case "walkers":
@@ -68,9 +66,6 @@ public class EventConditionTests
                     case "component":
                         var radio = ArtifactData.CreateAndAddNewArtifact(artifacts.GetTemplatesWithProperty(ComponentTemplate.Flags.SURVIVOR_ATTRACTION).First(), 1, town.House, ConcealmentState.Flags.VISIBLE);
                         if (!holds) radio[0].ChangeConcealment(ConcealmentState.Flags.HIDDEN);
-                        break;
-                    case "duration":
-                        if (!holds) TimeManager.GameWorldTime = start.AddDays(1);
                         break;
                 }
                 foreach (var label in events)

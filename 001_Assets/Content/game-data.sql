@@ -1033,8 +1033,8 @@ INSERT INTO survivor_count_conditions (id, name, "desc", flag, at_least_alive, a
     (6, 'At least three dead', 'Three survivors are dead.', 'AT_LEAST_THREE_DEAD', -1, -1, 3, -1);
 
 -- The addict (12), the prejudiced pair (13), the toy (10), the stranger who wants bandages and is
--- met by someone awake (25), the fire against many walkers (26), the fighting group (46), the
--- voice after a week (36) and the mob that demands one of three or more (40).
+-- met by someone awake (25), the fire against many walkers (26), the fighting group (46) and the
+-- mob that demands one of three or more (40).
 INSERT INTO event_conditions (id, event_id, condition) VALUES
     (66, 12, 'ANYTIME'),
     (67, 12, 'AT_LEAST_ONE'),
@@ -1055,8 +1055,5 @@ INSERT INTO event_conditions (id, event_id, condition) VALUES
     (82, 46, 'ANYTIME'),
     (83, 46, 'AT_LEAST_TWO'),
     (84, 46, 'BICKERING'),
-    (85, 36, 'ANYTIME'),
-    (86, 36, 'AT_LEAST_TWO'),
-    (87, 36, 'AT_LEAST_WEEK'),
-    (88, 40, 'ANYTIME'),
-    (89, 40, 'AT_LEAST_THREE');
+    (85, 40, 'ANYTIME'),
+    (86, 40, 'AT_LEAST_THREE');
