@@ -622,7 +622,7 @@ INSERT INTO orders (id, name, "desc", short_name, gerund, residents_only, reacti
     (19, 'Collect ammo', NULL, 'COLLECT_AMMO', 'collecting ammunition', 1, 0, 1, 30, 30, 20, 20),
     (20, 'Collect ingredients', NULL, 'COLLECT_INGREDIENTS', 'collecting ingredients', 1, 0, 1, 30, 30, 20, 20),
     (21, 'Collect medical', NULL, 'COLLECT_MEDICAL', 'collecting medicine', 1, 0, 1, 30, 30, 20, 20),
-    (22, 'Exit town', NULL, 'EXIT_TOWN', 'leaving town', 0, 0, 1, 40, 20, 20, 20);
+    (22, 'Exit town', NULL, 'EXIT_TOWN', 'leaving town', 1, 0, 1, 40, 20, 20, 20);
 
 INSERT INTO order_property_bonuses (id, order_id, property_short_name, percent, mandatory) VALUES
     (1, 3, 'BLUDGEON', 10, 0),
@@ -989,3 +989,146 @@ INSERT INTO scenario_shelf_items (id, scenario_id, flag, is_note) VALUES
     (15, 5, 'AMBUSH_INTRO_NOTE', 1),
     (16, 5, 'MILITARY_COMPOSITION_NOTE', 1),
     (17, 5, 'MILITARY_ROUTE_PICTURE', 1);
+
+-- Issue 32: the content the orders need.
+-- The meals the Cook order makes (it finds them by "meal" in the name, the plain ones by "simple"
+-- and "large", the special ones by their boost component, whose value is the percent chance of the
+-- meal's modifier).
+INSERT INTO artifacts (id, name, "desc", plural_name, category_id, always_caps, customisable, photo_filename) VALUES
+    (24, 'Simple meal', 'A simple meal.', 'Simple meals', 6, 0, 0, NULL),
+    (25, 'Large meal', 'A large meal.', 'Large meals', 6, 0, 0, NULL),
+    (26, 'Invigorating meal', 'An invigorating meal.', 'Invigorating meals', 6, 0, 0, NULL),
+    (27, 'Stimulating meal', 'A stimulating meal.', 'Stimulating meals', 6, 0, 0, NULL),
+    (28, 'Ammo reloader', 'An ammo reloader.', 'Ammo reloaders', 12, 0, 0, NULL),
+    (29, 'Greenhouse', 'A greenhouse.', 'Greenhouses', 12, 0, 0, NULL),
+    (30, 'Medical equipment', 'Medical equipment.', 'Medical equipment', 12, 0, 0, NULL);
+
+-- The special meals' boosts; the generators; the shells, flour and bandages the generators make.
+INSERT INTO artifact_components (id, artifact_id, component_id, value) VALUES
+    (35, 26, 20, 50),
+    (36, 27, 21, 50),
+    (37, 28, 5, 1),
+    (38, 29, 5, 1),
+    (39, 30, 5, 1),
+    (40, 4, 3, 1),
+    (41, 9, 3, 1),
+    (42, 6, 3, 1);
+
+INSERT INTO artifact_final_bonuses (id, artifact_id, bonus, percent) VALUES
+    (13, 24, 'NUTRITION', 30),
+    (14, 25, 'NUTRITION', 60),
+    (15, 26, 'NUTRITION', 30),
+    (16, 27, 'NUTRITION', 30);
+
+INSERT INTO artifact_concealments (id, artifact_id, concealment_id, weight) VALUES
+    (24, 24, 1, 100),
+    (25, 25, 1, 100),
+    (26, 26, 1, 100),
+    (27, 27, 1, 100),
+    (28, 28, 1, 100),
+    (29, 29, 1, 100),
+    (30, 30, 1, 100);
+
+-- What each generator holds, filled every six hours while its building has power.
+INSERT INTO artifact_containers (id, artifact_id, category, capacity) VALUES
+    (1, 28, 'AMMUNITION', 10),
+    (2, 29, 'INGREDIENT', 6),
+    (3, 30, 'MEDICAL', 6);
+
+-- Every shop holds an ammo reloader and the church medical equipment; a house may have a
+-- greenhouse (weight: the percent chance).
+INSERT INTO location_artifacts (id, location_id, artifact_id, min, max, weight) VALUES
+    (2, 14, 28, 1, 1, 100),
+    (3, 3, 29, 0, 1, 30),
+    (4, 4, 30, 1, 1, 100);
+
+-- Every scenario's town has power (FIX_POWER); only those with an exit location offer EXIT_TOWN.
+INSERT INTO scenario_manual_orders (id, scenario_id, order_short_name) VALUES
+    (1, 1, 'SEARCH'),
+    (2, 1, 'BARRICADE'),
+    (3, 1, 'SPOT'),
+    (4, 1, 'SNIPE'),
+    (5, 1, 'AMBUSH'),
+    (6, 1, 'PATROL'),
+    (7, 1, 'TRAPPING'),
+    (8, 1, 'DISTRACT'),
+    (9, 1, 'CLEAN'),
+    (10, 1, 'COOK'),
+    (11, 1, 'TREAT'),
+    (12, 1, 'MODIFY'),
+    (13, 1, 'FIX_POWER'),
+    (14, 1, 'REST'),
+    (15, 1, 'COLLECT_AMMO'),
+    (16, 1, 'COLLECT_INGREDIENTS'),
+    (17, 1, 'COLLECT_MEDICAL'),
+    (18, 1, 'EXIT_TOWN'),
+    (19, 2, 'SEARCH'),
+    (20, 2, 'BARRICADE'),
+    (21, 2, 'SPOT'),
+    (22, 2, 'SNIPE'),
+    (23, 2, 'AMBUSH'),
+    (24, 2, 'PATROL'),
+    (25, 2, 'TRAPPING'),
+    (26, 2, 'DISTRACT'),
+    (27, 2, 'CLEAN'),
+    (28, 2, 'COOK'),
+    (29, 2, 'TREAT'),
+    (30, 2, 'MODIFY'),
+    (31, 2, 'FIX_POWER'),
+    (32, 2, 'REST'),
+    (33, 2, 'COLLECT_AMMO'),
+    (34, 2, 'COLLECT_INGREDIENTS'),
+    (35, 2, 'COLLECT_MEDICAL'),
+    (36, 2, 'EXIT_TOWN'),
+    (37, 3, 'SEARCH'),
+    (38, 3, 'BARRICADE'),
+    (39, 3, 'SPOT'),
+    (40, 3, 'SNIPE'),
+    (41, 3, 'AMBUSH'),
+    (42, 3, 'PATROL'),
+    (43, 3, 'TRAPPING'),
+    (44, 3, 'DISTRACT'),
+    (45, 3, 'CLEAN'),
+    (46, 3, 'COOK'),
+    (47, 3, 'TREAT'),
+    (48, 3, 'MODIFY'),
+    (49, 3, 'FIX_POWER'),
+    (50, 3, 'REST'),
+    (51, 3, 'COLLECT_AMMO'),
+    (52, 3, 'COLLECT_INGREDIENTS'),
+    (53, 3, 'COLLECT_MEDICAL'),
+    (54, 4, 'SEARCH'),
+    (55, 4, 'BARRICADE'),
+    (56, 4, 'SPOT'),
+    (57, 4, 'SNIPE'),
+    (58, 4, 'AMBUSH'),
+    (59, 4, 'PATROL'),
+    (60, 4, 'TRAPPING'),
+    (61, 4, 'DISTRACT'),
+    (62, 4, 'CLEAN'),
+    (63, 4, 'COOK'),
+    (64, 4, 'TREAT'),
+    (65, 4, 'MODIFY'),
+    (66, 4, 'FIX_POWER'),
+    (67, 4, 'REST'),
+    (68, 4, 'COLLECT_AMMO'),
+    (69, 4, 'COLLECT_INGREDIENTS'),
+    (70, 4, 'COLLECT_MEDICAL'),
+    (71, 4, 'EXIT_TOWN'),
+    (72, 5, 'SEARCH'),
+    (73, 5, 'BARRICADE'),
+    (74, 5, 'SPOT'),
+    (75, 5, 'SNIPE'),
+    (76, 5, 'AMBUSH'),
+    (77, 5, 'PATROL'),
+    (78, 5, 'TRAPPING'),
+    (79, 5, 'DISTRACT'),
+    (80, 5, 'CLEAN'),
+    (81, 5, 'COOK'),
+    (82, 5, 'TREAT'),
+    (83, 5, 'MODIFY'),
+    (84, 5, 'FIX_POWER'),
+    (85, 5, 'REST'),
+    (86, 5, 'COLLECT_AMMO'),
+    (87, 5, 'COLLECT_INGREDIENTS'),
+    (88, 5, 'COLLECT_MEDICAL');

@@ -120,3 +120,9 @@ CREATE VIEW vwWordsByThemes AS SELECT word_themes.id AS family, word_themes.name
 CREATE VIEW vwPronounTable AS SELECT gender, pronoun_type, perspective, count, pronoun FROM pronouns;
 CREATE VIEW vwFirstNames AS SELECT name, gender, weight FROM first_names;
 CREATE VIEW vwSecondNames AS SELECT name, weight FROM second_names;
+
+-- Issue 32: the orders the player gives by hand in each scenario (an OrderTemplate.Flags name);
+-- a scenario with none gets every residential order.
+CREATE TABLE scenario_manual_orders (id INTEGER PRIMARY KEY, scenario_id INTEGER NOT NULL REFERENCES scenarios (id), order_short_name TEXT NOT NULL);
+-- What a generator artifact holds: how many artifacts of a category (an ArtifactCategory.Flags name).
+CREATE TABLE artifact_containers (id INTEGER PRIMARY KEY, artifact_id INTEGER NOT NULL REFERENCES artifacts (id), category TEXT NOT NULL, capacity INTEGER NOT NULL);

@@ -210,6 +210,10 @@ namespace Assets.Scripts.Managers
             {
                 Artifact(row).RegisterFinalBonus((ArtifactWorldData.FinalBonuses)row.GetEnum(typeof(ArtifactWorldData.FinalBonuses), "bonus"), row.GetInt32("percent"));
             }
+            foreach (DataRow row in Rows(db, "artifact_containers"))
+            {
+                Artifact(row).Containers.Add((ArtifactCategory.Flags)row.GetEnum(typeof(ArtifactCategory.Flags), "category"), row.GetInt32("capacity"));
+            }
             foreach (ArtifactTemplate artifact in artifacts.GetAllTemplates().Cast<ArtifactTemplate>())
             {
                 artifact.Refresh();
@@ -274,6 +278,10 @@ namespace Assets.Scripts.Managers
             foreach (DataRow row in Rows(db, "scenarios"))
             {
                 scenarios.RegisterScenario(CreateOfClass<ScenarioTemplate>(row, scenarios.GetProfile(row.GetInt32("start_profile_id")), row, db));
+            }
+            foreach (DataRow row in Rows(db, "scenario_manual_orders"))
+            {
+                scenarios.GetScenario(row.GetInt32("scenario_id")).ManualOrders.Add(orders.GetOrderTemplate(OrderFlag(row, "order_short_name")));
             }
             foreach (DataRow row in Rows(db, "scenario_endings"))
             {

@@ -187,6 +187,9 @@ namespace Assets.Scripts.WorldData.Orders
 
             if (walkersHere <= 0) return false;
 
+            // Only a gun with ammunition here can shoot.
+            if (!HasSnipeWeaponAndAmmo(agent)) return false;
+
             // See if we kill a zombie.
 
             Results r = RollChallenge(agent, new HashSet<ArtifactWorldData> { agent.Inventory.Primary }, 1f);
@@ -205,7 +208,8 @@ namespace Assets.Scripts.WorldData.Orders
 
             // Remove zombies.
             ZData.AdjustWalkerCount(target, -1, false);
-            // Kills are counted per weapon to drive the sounds in the report cinematic.
+            // Kills are counted per weapon to drive the sounds in the report cinematic, and per
+            // agent and target as sniped for the report.
             LogWeaponKill(agent, 1);
 
             return true;
@@ -217,6 +221,8 @@ namespace Assets.Scripts.WorldData.Orders
 
             if (!WeaponsUsedToKill.ContainsKey(w)) WeaponsUsedToKill.Add(w, 0);
             WeaponsUsedToKill[w] += kills;
+            if (!Sniped.ContainsKey(a)) Sniped.Add(a, new Dictionary<AmbushTargets, int> { { AmbushTarget, 0 } });
+            Sniped[a][AmbushTarget] += kills;
         }
 
         public void SetAmbushDirection(PlayerController player, BoxSpatial.Directions option, AmbushTargets targetType)

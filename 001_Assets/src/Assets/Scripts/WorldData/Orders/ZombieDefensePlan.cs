@@ -115,7 +115,7 @@ public class ZombieDefensePlan : DefensePlan {
 			num2 = 1f;
 		}
 		BreachResult breachResult = new BreachResult(Location, border, zombiesAtBorder);
-		var agentStartRooms = GetAgentStartRooms();
+		var agentStartRooms = GetAgentStartRooms().Where(a => a.Key.Status.IsAlive).ToList();
 		foreach (ExternalEntrance item in list) {
 			// Attack strength is the fraction of a full five-zombie group, scaled by momentum. Two
 			// zombies at momentum 1 gives 0.4.
