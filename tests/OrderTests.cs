@@ -91,6 +91,7 @@ public class OrderTests
             AmbushEntry entry = null;
             for (var hour = 0; hour < 6 && entry == null; hour++)
             {
+                Phases.ProcessToPhase(Phase.Phases.PREPARE_ORDER);
                 town.Sector.Zombies.SetWalkerCount(street, 30);
                 Phases.ProcessToPhase(Phase.Phases.DO_ORDERS);
                 entry = town.Player.Diary.Entries.OfType<AmbushEntry>().SingleOrDefault();
@@ -127,5 +128,17 @@ public class OrderTests
             Assert.Contains(window, breaches.SelectMany(b => b.BreachedEntrances.Keys));
             Assert.DoesNotContain(dead, breaches.SelectMany(b => b.DefendedEntrances.Values));
         }
+    }
+
+    [Fact]
+    public void FromTheStartTheGroupLeavesTownFromTheRescueBuildingAndWins()
+    {
+        using var start = new StartProcess();
+        var output = start.Run("--frames 6000 --new-game --job ExitTown");
+        // The exit order is at every building, offered at the rescue building once it is ready.
+        Assert.Matches(@"Exit order at (\d+ \w+ \w+, )+\d+ \w+ \w+; the rescue building \d+ \w+ \w+; offered there False", output);
+        Assert.Matches(@"Flare found, building fortified, everyone there: offered True; given to \w+(, \w+)+", output);
+        Assert.Matches(@"Left town at 06:07: .* fired a flare high into the sky\..* Survivors in town False; game over in GameOverGameState .*: WIN", output);
+        Assert.DoesNotContain("Exception", output.Substring(output.IndexOf("Map reached")));
     }
 }
