@@ -1020,11 +1020,12 @@ INSERT INTO artifact_final_bonuses (id, artifact_id, bonus, percent) VALUES
     (15, 26, 'NUTRITION', 30),
     (16, 27, 'NUTRITION', 30);
 
+-- Meals lie about exposed, as the other food does (a cooked one is put out visible).
 INSERT INTO artifact_concealments (id, artifact_id, concealment_id, weight) VALUES
-    (24, 24, 1, 100),
-    (25, 25, 1, 100),
-    (26, 26, 1, 100),
-    (27, 27, 1, 100),
+    (24, 24, 2, 100),
+    (25, 25, 2, 100),
+    (26, 26, 2, 100),
+    (27, 27, 2, 100),
     (28, 28, 1, 100),
     (29, 29, 1, 100),
     (30, 30, 1, 100);
