@@ -142,3 +142,9 @@ CREATE TABLE artifact_conditions (id INTEGER PRIMARY KEY, name TEXT NOT NULL, "d
 CREATE TABLE component_conditions (id INTEGER PRIMARY KEY, name TEXT NOT NULL, "desc" TEXT, flag TEXT NOT NULL, component_id INTEGER NOT NULL REFERENCES components (id),
     at_least_here INTEGER NOT NULL DEFAULT 0, at_most_here INTEGER NOT NULL DEFAULT 0, visible_only INTEGER NOT NULL DEFAULT 0);
 CREATE TABLE time_duration_conditions (id INTEGER PRIMARY KEY, name TEXT NOT NULL, "desc" TEXT, flag TEXT NOT NULL, duration_id INTEGER NOT NULL REFERENCES time_durations (id));
+
+-- Issue 32: the orders the player gives by hand in each scenario (an OrderTemplate.Flags name);
+-- a scenario with none gets every residential order.
+CREATE TABLE scenario_manual_orders (id INTEGER PRIMARY KEY, scenario_id INTEGER NOT NULL REFERENCES scenarios (id), order_short_name TEXT NOT NULL);
+-- What a generator artifact holds: how many artifacts of a category (an ArtifactCategory.Flags name).
+CREATE TABLE artifact_containers (id INTEGER PRIMARY KEY, artifact_id INTEGER NOT NULL REFERENCES artifacts (id), category TEXT NOT NULL, capacity INTEGER NOT NULL);
