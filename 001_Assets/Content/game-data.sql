@@ -889,12 +889,12 @@ INSERT INTO modifier_place_chances (id, modifier_id, place_id, percent_per_hour)
     (2, 11, 14, 10),
     (3, 20, 4, 10);
 
--- Scenarios and the start profiles they begin from.
+-- Scenarios and the start profiles they begin from (min_rels and max_rels on the relationship scale, 0 to 10, neutral 4 to 6).
 INSERT INTO start_profiles (id, name, "desc", short_name, min_starting_survivors, max_starting_survivors, min_rels, max_rels, hidden_survivors, occupied_buildings_at_start, starting_walkers_min, starting_walkers_max, sleeper_multiplier_as_percent, prejudice_chance_as_percent) VALUES
-    (1, 'Standard', NULL, 'STANDARD', 3, 5, 1, 3, 0, 1, 10, 20, 100, 10),
-    (2, 'Lone survivor', NULL, 'LONE_SURVIVOR', 1, 1, 0, 0, 0, 1, 5, 10, 100, 0),
-    (3, 'Soldiers', NULL, 'SOLDIERS', 3, 4, 2, 3, 0, 1, 15, 25, 100, 5),
-    (4, 'Standard plus', NULL, 'STANDARD_PLUS', 4, 5, 2, 4, 1, 2, 15, 30, 120, 15);
+    (1, 'Standard', NULL, 'STANDARD', 3, 5, 4, 6, 0, 1, 10, 20, 100, 10),
+    (2, 'Lone survivor', NULL, 'LONE_SURVIVOR', 1, 1, 4, 6, 0, 1, 5, 10, 100, 0),
+    (3, 'Soldiers', NULL, 'SOLDIERS', 3, 4, 5, 6, 0, 1, 15, 25, 100, 5),
+    (4, 'Standard plus', NULL, 'STANDARD_PLUS', 4, 5, 5, 7, 1, 2, 15, 30, 120, 15);
 
 INSERT INTO start_profile_occupations (id, start_profile_id, occupation_id, weight) VALUES
     (1, 1, 2, 1),

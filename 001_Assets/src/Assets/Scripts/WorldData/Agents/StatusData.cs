@@ -8,11 +8,14 @@ using Assets.Scripts.WorldData.Agents.Injuries;
 using Assets.Scripts.WorldData.Artifacts;
 using Assets.Scripts.WorldData.Modifiers;
 using Assets.Scripts.WorldData.Orders;
+using Assets.Scripts.WorldData.Places;
+using Assets.Scripts.WorldData.Player.BalanceOptions;
 using Assets.Scripts.WorldData.Templates;
 using Assets.Scripts.WorldData.Orders.Combat.Antagonists;
 using Assets.Scripts.WorldData.Templates.Agents;
 using Assets.Scripts.WorldData.Templates.Agents.Injuries;
 using Assets.Scripts.WorldData.Templates.Artifacts;
+using Assets.Scripts.WorldData.Templates.Places.ScenarioEventTemplates;
 using Dalrolin.Core;
 
 namespace Assets.Scripts.WorldData.Agents
@@ -73,6 +76,28 @@ namespace Assets.Scripts.WorldData.Agents
                 if (Died)
                     sb.Append(Agent.Identity.FirstName + " died of " + Agent.HisHerIts() + " injuries. ");
                 return sb.ToString();
+            }
+        }
+
+        /// <summary>
+        /// What an hour of the needs' course did to one agent.
+        /// </summary>
+        public class NeedsUpdateResult
+        {
+            public AgentWorldData Agent { get; private set; }
+
+            /// <summary>
+            /// The agent was put on the rest order, the food item it ate, whether it washed, and
+            /// what taking painkillers told (null when it took none).
+            /// </summary>
+            public bool WentToRest { get; internal set; }
+            public ArtifactWorldData Ate { get; internal set; }
+            public bool Washed { get; internal set; }
+            public string Painkillers { get; internal set; }
+
+            public NeedsUpdateResult(AgentWorldData agent)
+            {
+                Agent = agent;
             }
         }
 
@@ -318,6 +343,57 @@ namespace Assets.Scripts.WorldData.Agents
             if (rest == null) return false;
             rest.AssignAgent(_agent);
             return true;
+        }
+
+        /// <summary>
+        /// An hour of the needs' course. Rest, satiation and hygiene fall at their rates times the
+        /// status impact (none at 0 or below, the option off). An exhausted agent gets EXHAUSTED and,
+        /// unless on a mission, leaves its order here for the rest order; a hungry one eats the most
+        /// nourishing food item at its building; a dirty one washes where the building has a
+        /// bathroom. An addicted agent now and then takes painkillers from the building's medical
+        /// supplies, whatever the impact.
+        /// </summary>
+        public NeedsUpdateResult UpdateNeeds(float impact, SurvivorStatusRates rates)
+        {
+            var result = new NeedsUpdateResult(_agent);
+            var location = _agent.Place.CurrentLocation;
+            var atBuilding = location != null && location.Category == Location.Categories.BUILDING;
+            if (impact > 0f)
+            {
+                Rest = Maths.Clamp(Rest - rates.RestPerHour * impact, 0f, 1f);
+                Satiation = Maths.Clamp(Satiation - rates.SatiationPerHour * impact, 0f, 1f);
+                Hygiene = Maths.Clamp(Hygiene - rates.HygienePerHour * impact, 0f, 1f);
+
+                if (IsExhausted)
+                {
+                    if (!Modifiers.HasMod(Modifier.Flags.EXHAUSTED))
+                        Modifiers.AssignModifier(Modifier.Flags.EXHAUSTED);
+                    if (atBuilding && !IsResting && !location.MissionController.MissionsHere.Any(m => m.Assigned.Contains(_agent)))
+                    {
+                        location.Orders.TryRemoveAgentFromOrderHere(_agent);
+                        result.WentToRest = TrySleep();
+                    }
+                }
+                if (atBuilding && Satiation < rates.HungerThreshold)
+                {
+                    result.Ate = location.Artifacts.GetArtifactsOfPrimaryCategory(ArtifactCategory.Flags.FOOD, true)
+                        .Where(a => a.HasFinalBonus(ArtifactWorldData.FinalBonuses.NUTRITION))
+                        .OrderByDescending(a => a.GetFinalBonus(ArtifactWorldData.FinalBonuses.NUTRITION)).FirstOrDefault();
+                    if (result.Ate != null)
+                    {
+                        Satiation = Maths.Clamp(Satiation + result.Ate.GetFinalBonus(ArtifactWorldData.FinalBonuses.NUTRITION), 0f, 1f);
+                        result.Ate.Consume(new[] { result.Ate });
+                    }
+                }
+                if (atBuilding && Hygiene < rates.DirtThreshold && location.Hierarchy.Children.Cast<Partition>().Any(p => p.Template.Name == "Bathroom"))
+                {
+                    Hygiene = 1f;
+                    result.Washed = true;
+                }
+            }
+            if (atBuilding && Modifiers.HasMod(Modifier.Flags.ADDICTION) && Rng.Value < rates.PainkillerChancePerHour)
+                result.Painkillers = SimpleEventOutcomeCreator.StealPainkillers(location, new[] { _agent });
+            return result;
         }
 
         /// <summary>

@@ -70,6 +70,7 @@ namespace Assets.Scripts.WorldData.Places
         public readonly LocationOrders Orders;
         public readonly LocationCombat Combat;
         public readonly ResGeneratorData Generators;
+        public readonly AnxietyData Anxiety;
 
         public Accessibilities Accessibility { get; set; }
         public VisitStates VisitState { get; set; }
@@ -189,6 +190,7 @@ namespace Assets.Scripts.WorldData.Places
             Orders = new LocationOrders(this);
             Combat = new LocationCombat(this);
             Generators = new ResGeneratorData(this);
+            Anxiety = new AnxietyData(this);
         }
 
         /// <summary>

@@ -34,6 +34,7 @@ namespace Assets.Scripts.WorldData.Player
             RegisterCoreOption(new OrderContributions());
             RegisterCoreOption(new RelationshipRanges());
             RegisterCoreOption(new RoomFightFactors());
+            RegisterCoreOption(new SurvivorStatusRates());
             RegisterCoreOption(new ProtectionGearBonus());
             RegisterCoreOption(new WeatherEffects());
             RegisterCoreOption(new BarricadeVariables());

@@ -8,6 +8,7 @@ using Assets.Scripts.WorldData.Agents;
 using Assets.Scripts.WorldData.Broadcast;
 using Assets.Scripts.WorldData.GlobalFlags;
 using Assets.Scripts.WorldData.Orders;
+using Assets.Scripts.WorldData.Player.BalanceOptions;
 using Assets.Scripts.WorldData.Orders.Missions;
 using Assets.Scripts.WorldData.Phases;
 using Assets.Scripts.WorldData.Player.Diary;
@@ -90,7 +91,9 @@ namespace Assets.Scripts.WorldData.Player
         /// <summary>
         /// Each injury update while the survivors are in town: their injuries run an hour of their
         /// course (the changes at one location make one diary entry), the infected whose infection
-        /// has run out turn, and the redemptions that are over end.
+        /// has run out turn, their needs run an hour of theirs at the status impact (who ate, who
+        /// washed and who took painkillers at one location make an entry each), and the
+        /// redemptions that are over end.
         /// </summary>
         private void UpdateSurvivors(Phase phase)
         {
@@ -116,6 +119,23 @@ namespace Assets.Scripts.WorldData.Player
                     null, new HashSet<AgentWorldData> { survivor });
                 entry.AttachCinematicData(new CinematicData { CustomEffects = { CinematicData.CustomEffectTypes.ZOMBIE_TURN_SURPRISE }, Deaths = { survivor.Status.Obituary } });
                 Diary.RegisterEntry(entry);
+            }
+
+            var impact = GetDifficulty(DiffOption.DiffFlags.SURVIVOR_STATUS_IMPACT);
+            var rates = Balance.GetOption<SurvivorStatusRates>();
+            foreach (var here in _survivors.GroupBy(s => s.Place.CurrentLocation).ToList())
+            {
+                var needs = here.ToList().Select(s => s.Status.UpdateNeeds(impact, rates)).ToList();
+                var eaters = needs.Where(n => n.Ate != null).ToList();
+                if (eaters.Any())
+                    Diary.RegisterEntry(new EatEntry(here.Key, string.Concat(eaters.Select(n => n.Agent.Identity.FirstName + " ate the " + n.Ate.Template.Name.ToLower() + ". ")),
+                        null, eaters.Select(n => n.Agent).ToHashSet()));
+                var washers = needs.Where(n => n.Washed).Select(n => n.Agent).ToList();
+                if (washers.Any())
+                    Diary.RegisterEntry(new ShowerEntry(here.Key, washers.FirstNames(true) + " washed in the bathroom. ", null, washers.ToHashSet()));
+                foreach (var taker in needs.Where(n => n.Painkillers != null))
+                    Diary.RegisterEntry(new PainkillerEntry(here.Key, taker.Agent.Identity.FirstName + " took painkillers. " + taker.Painkillers, null,
+                        new HashSet<AgentWorldData> { taker.Agent }));
             }
 
             Social.EndMetRedemptions();
