@@ -13,7 +13,7 @@ namespace Assets.Scripts.WorldData.Player.BalanceOptions
         /// </summary>
         public float RestPerHour = 0.04f;
         public float SatiationPerHour = 0.04f;
-        public float HygienePerHour = 0.02f;
+        public float HygienePerHour = 0.03f;
 
         /// <summary>
         /// Below this satiation a survivor eats a food item at the building.
