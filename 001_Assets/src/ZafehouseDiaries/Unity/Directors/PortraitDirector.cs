@@ -671,10 +671,9 @@ namespace ZafehouseDiaries.Unity.Directors
 
             if (match == null)
             {
-                // The first miss retries with gender only. If that recursive call succeeds, it has
-                // already set the outputs and saved the portrait, yet the code below still
-                // overwrites portrait with null and returns false.
-                if (!matchGenderOnly && !GetPortraitForAgent(agent, true, out portrait, out editParams)) // Gender only fail-safe
+                if (!matchGenderOnly && GetPortraitForAgent(agent, true, out portrait, out editParams)) // Gender only fail-safe
+                    return true;
+                if (!matchGenderOnly)
                 {
                     // Not even just gender works? Make the matching portraits available again and retry.
                     if (!ResetPortraitAvailability(x => x.HasAttributes(attribs)))

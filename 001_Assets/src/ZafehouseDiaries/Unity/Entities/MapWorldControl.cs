@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using Dalrolin.Unity;
 using Dalrolin.Unity.Entities;
 using Dalrolin.Unity.UserInterface;
@@ -57,6 +58,15 @@ namespace ZafehouseDiaries.Unity.Entities
 
 		[SerializeField]
 		private Color zombieSpriteColour = Color.red;
+
+		/// <summary>
+		/// The sprites of the zombies the locations draw: the sleepers in their rooms and the
+		/// walkers at their borders.
+		/// </summary>
+		[SerializeField]
+		private ParticleSprites zombieSprites;
+
+		private readonly List<ParticleSprites.SpriteData> zombieSpriteData = new List<ParticleSprites.SpriteData>();
 
 		public RectTransform MapAnchor { get { return mapAnchor; } }
 
@@ -145,6 +155,21 @@ namespace ZafehouseDiaries.Unity.Entities
 			gameObject.SetActive(true);
 			SetMapOverlayMode(MapOverlayMode);
 			MapOverlayTabWorldControl.UpdateAllTabs();
+			UpdateZombies();
+		}
+
+		/// <summary>
+		/// Gathers the zombies every location draws into the map's sprites.
+		/// </summary>
+		public void UpdateZombies()
+		{
+			zombieSpriteData.Clear();
+			foreach (var location in GameEntityManager.GetEntitiesOfType<LocationGameEntity>())
+			{
+				if (location.WorldData != null)
+					location.UserInterface.UpdateZombies(zombieSpriteData);
+			}
+			zombieSprites.SetSpriteData(zombieSpriteData.ToArray(), zombieSpriteData.Count);
 		}
 
 		protected override void OnWorldControlStart()
@@ -154,6 +179,16 @@ namespace ZafehouseDiaries.Unity.Entities
 			// Set before the other selection listeners run, so they read the new location.
 			LocationWorldControl.OnPreLocationSelected.AddListener(OnPreLocationSelected);
 			DomainGameEntity.OnPreDomainUnload.AddListener(OnDomainUnload);
+			WatchGameEntity.OnWatchEndTimeAcceleration.AddListener(OnWatchEnd);
+		}
+
+		/// <summary>
+		/// Once the watch has caught up with the turn, the zombies are drawn where they now are.
+		/// </summary>
+		private void OnWatchEnd(WatchGameEntity.WatchAccelerationData watchData)
+		{
+			if (watchData.IsAccelerationFinished)
+				UpdateZombies();
 		}
 
 		private void OnPreLocationSelected(LocationWorldControl location)

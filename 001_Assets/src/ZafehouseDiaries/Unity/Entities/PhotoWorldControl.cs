@@ -195,8 +195,8 @@ namespace ZafehouseDiaries.Unity.Entities
         }
 
         /// <summary>
-        /// Dossier view always shows full colour. On the map, a survivor away from the selected
-        /// location is grey and desaturated, and a resting survivor is tinted and sepia but keeps
+        /// Dossier view always shows full colour. On the map, once a location is selected, a
+        /// survivor away from it is grey and desaturated, and a resting survivor is tinted and sepia but keeps
         /// full saturation. Other screens leave the look unchanged.
         /// </summary>
         private void UpdateSurvivorPhotoColour()
@@ -214,9 +214,8 @@ namespace ZafehouseDiaries.Unity.Entities
                 Sepia = false;
                 Saturation = 1;
             }
-            else if (GameStateManager.IsGameStateOnStack<MapWorldGameState>())
+            else if (GameStateManager.IsGameStateOnStack<MapWorldGameState>() && MapWorldControl.IsLocationSelected)
             {
-                // Assumes a location is selected while the map state is on the stack.
                 var home = MapWorldControl.SelectedLocation.Entity.IsSurvivorHere(Entity.WorldData);
                 PhotoColour = home ? (grayed ? color : Color.white) : Color.grey;
                 Sepia = grayed;
