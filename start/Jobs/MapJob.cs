@@ -26,6 +26,8 @@ public class MapJob : MonoBehaviour
 {
     private static MapWorldControl Map => MapWorldControl.Instance;
 
+    private static bool lost;
+
     private void Start()
     {
         StartCoroutine(Play());
@@ -73,6 +75,7 @@ public class MapJob : MonoBehaviour
             {
                 Console.WriteLine("The group was lost.");
                 Application.Quit();
+                lost = true;
                 yield break;
             }
             if (choice > 0 && DilemmaManager.IsDilemmaResolving)
@@ -132,11 +135,15 @@ public class MapJob : MonoBehaviour
         Console.WriteLine("Zombies: " + Zombies(out var before));
         NewArrivalJob.Queue(BaseEventTemplate.Labels.HUNTER);
         yield return EndTurn(1);
+        if (lost)
+            yield break;
         Console.WriteLine("Zombies after a turn: " + Zombies(out var after) + "; sprites changed " + !before.SequenceEqual(after));
         Console.WriteLine("Roamers: " + Roamers(out var marked));
         for (var turn = 0; turn < 6; turn++)
         {
             yield return EndTurn();
+            if (lost)
+                yield break;
             var shown = Roamers(out var now);
             if (now != marked)
             {
@@ -150,6 +157,8 @@ public class MapJob : MonoBehaviour
         NewArrivalJob.Queue(BaseEventTemplate.Labels.NEW_ARRIVAL);
         string portrait = null;
         yield return EndTurn(0, photo => portrait = photo.Entity.WorldData?.Identity.FullName + "'s photo shows " + (((Texture2D)PlayerSteps.Field(photo, "photoImage"))?.name ?? "no portrait"));
+        if (lost)
+            yield break;
         var newcomer = NewArrivalDirector.LastArrivingAgent;
         Console.WriteLine("Newcomer: " + (portrait ?? "none came") + "; let in " + DomainGameEntity.CurrentModel.Player.Survivors.Contains(newcomer) + "; in the group: " + string.Join(", ", DomainGameEntity.CurrentModel.Player.Survivors.Select(a => a.Identity.FullName)));
         Application.Quit();
