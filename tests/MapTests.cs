@@ -17,6 +17,8 @@ public class MapTests
         Assert.Matches(@"Overlay tab Default clicked: overlay Default, the \w+'s summary shown False; tabs Default 1, LocationInfo 0.5", output);
         Assert.Contains("Space: folder opened, Relationship 'Relationships'", output);
         Assert.Contains("Space: folder closed, TownMap 'Survivors'", output);
+        Assert.Matches(@"Survivors' photos with the other \w+ selected: \w+ grey(, \w+ grey)*\r?\n", output);
+        Assert.Matches(@"Survivors' photos with the survivors' \w+ selected: \w+ in colour(, \w+ in colour)*\r?\n", output);
 
         // A sprite for each walker at a building and each sleeper inside, drawn again after a turn.
         foreach (Match zombies in Regex.Matches(output, @"Zombies(?: after a turn)?: (\d+) walkers at the buildings and (\d+) asleep inside in the model, (\d+) sprites on the map \((\d+) outside\)"))

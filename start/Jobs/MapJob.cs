@@ -1,9 +1,10 @@
 // The town map after a new game: the legend shows an icon for each kind of building on the map; a
 // click on an overlay tab switches the map's overlay and a click on the default tab switches back;
-// Space opens the survivors' folder on the relationships and closes it again; the zombies at and in
-// the buildings show as the map's sprites, drawn again after a turn; the creature the Hunter
-// dilemma lets go (its second choice) shows as a marker that follows it from field to field; and a
-// newcomer let in gets a portrait.
+// Space opens the survivors' folder on the relationships and closes it again; the survivors' photos
+// grey out while another building is selected; the zombies at and in the buildings show as the
+// map's sprites, drawn again after a turn; the creature the Hunter dilemma lets go (its second
+// choice) shows as a marker that follows it from field to field; and a newcomer let in gets a
+// portrait.
 using System;
 using System.Collections;
 using System.Linq;
@@ -130,7 +131,14 @@ public class MapJob : MonoBehaviour
             Console.WriteLine("Space: folder " + press + ", " + folder.FolderPosition + " '" + ((TMPro.TextMeshProUGUI)PlayerSteps.Field(folder, "folderTitleText")).text + "' at " + folder.transform.localPosition);
         }
 
-        Console.WriteLine("Survivors' photos on the " + home.WorldData.Name + ": " + string.Join(", ", elements.Select(e => e.Photo.Entity.WorldData.Identity.FirstName + " " + (e.Photo.PhotoColour == Color.white ? "in colour" : "grey"))));
+        // The survivors' photos grey out while another building is selected.
+        var away = GameEntityManager.GetEntitiesOfType<LocationGameEntity>().First(l => l.WorldData != null && l != home && !l.IsInaccessible);
+        foreach (var selected in new[] { away, home })
+        {
+            PlayerSteps.Click(selected.UserInterface);
+            Console.WriteLine("Survivors' photos with the " + (selected == home ? "survivors' " : "other ") + selected.WorldData.Name + " selected: "
+                + string.Join(", ", elements.Where(e => e.Photo.Entity.WorldData != null).Select(e => e.Photo.Entity.WorldData.Identity.FirstName + " " + (e.Photo.PhotoColour == Color.white ? "in colour" : "grey"))));
+        }
 
         Console.WriteLine("Zombies: " + Zombies(out var before));
         NewArrivalJob.Queue(BaseEventTemplate.Labels.HUNTER);
