@@ -989,3 +989,30 @@ INSERT INTO scenario_shelf_items (id, scenario_id, flag, is_note) VALUES
     (15, 5, 'AMBUSH_INTRO_NOTE', 1),
     (16, 5, 'MILITARY_COMPOSITION_NOTE', 1),
     (17, 5, 'MILITARY_ROUTE_PICTURE', 1);
+
+-- Issue 30: what each scenario changes of its game. Every scenario's walkers try the survivors'
+-- buildings in a part of the hours only (the attack frequency's base; easier halves it, harder
+-- doubles it), the gentler scenarios less often. The chopper comes only in Deadline and the vehicle
+-- is repaired only in Roadkill (their classes read those scenarios' templates), so no other
+-- scenario includes them. Safe as houses (and its tutorial) pins three plain buildings nobody
+-- starts in as the flare's possible places, so its town has three shops at least.
+INSERT INTO scenario_difficulty_overrides (id, scenario_id, flag, percent) VALUES
+    (1, 1, 'ZOMBIE_ATTACK_FREQUENCY', 10),
+    (2, 2, 'ZOMBIE_ATTACK_FREQUENCY', 15),
+    (3, 3, 'ZOMBIE_ATTACK_FREQUENCY', 20),
+    (4, 4, 'ZOMBIE_ATTACK_FREQUENCY', 25),
+    (5, 5, 'ZOMBIE_ATTACK_FREQUENCY', 20);
+
+INSERT INTO scenario_event_overrides (id, scenario_id, event_id, percent_chance_included_in_game, percent_chance) VALUES
+    (1, 1, 15, 0, 100),
+    (2, 2, 15, 0, 100),
+    (3, 4, 15, 0, 100),
+    (4, 5, 15, 0, 100),
+    (5, 1, 14, 0, 100),
+    (6, 2, 14, 0, 100),
+    (7, 3, 14, 0, 100),
+    (8, 5, 14, 0, 100);
+
+INSERT INTO scenario_location_overrides (id, scenario_id, place_id, min, max, weight) VALUES
+    (1, 1, 14, 3, 0, 10),
+    (2, 2, 14, 3, 0, 10);

@@ -120,3 +120,13 @@ CREATE VIEW vwWordsByThemes AS SELECT word_themes.id AS family, word_themes.name
 CREATE VIEW vwPronounTable AS SELECT gender, pronoun_type, perspective, count, pronoun FROM pronouns;
 CREATE VIEW vwFirstNames AS SELECT name, gender, weight FROM first_names;
 CREATE VIEW vwSecondNames AS SELECT name, weight FROM second_names;
+
+-- What each scenario changes of the game (ScenarioTemplate's Register...Override): the base a
+-- difficulty flag (a DiffOption.DiffFlags name) scales, as a percent (100: the flag's own 1);
+-- an event's chance to be included in a game and its chance to run, as percents; a place's rule in
+-- its town (min and max count, both 0: no limit; weight), instead of the town's own.
+CREATE TABLE scenario_difficulty_overrides (id INTEGER PRIMARY KEY, scenario_id INTEGER NOT NULL REFERENCES scenarios (id), flag TEXT NOT NULL, percent INTEGER NOT NULL);
+CREATE TABLE scenario_event_overrides (id INTEGER PRIMARY KEY, scenario_id INTEGER NOT NULL REFERENCES scenarios (id), event_id INTEGER NOT NULL REFERENCES events (id),
+    percent_chance_included_in_game INTEGER NOT NULL, percent_chance INTEGER NOT NULL);
+CREATE TABLE scenario_location_overrides (id INTEGER PRIMARY KEY, scenario_id INTEGER NOT NULL REFERENCES scenarios (id), place_id INTEGER NOT NULL REFERENCES places (id),
+    min INTEGER NOT NULL, max INTEGER NOT NULL, weight INTEGER NOT NULL);

@@ -288,6 +288,20 @@ namespace Assets.Scripts.Managers
             {
                 scenarios.GetScenario(row.GetInt32("scenario_id")).AssociateShelfItem((ShelfData.ShelfItemFlags)row.GetEnum(typeof(ShelfData.ShelfItemFlags), "flag"), row.GetBool("is_note"));
             }
+            foreach (DataRow row in Rows(db, "scenario_difficulty_overrides"))
+            {
+                scenarios.GetScenario(row.GetInt32("scenario_id")).RegisterDifficultyOverride((DiffOption.DiffFlags)row.GetEnum(typeof(DiffOption.DiffFlags), "flag"), row.GetAsPercent("percent"));
+            }
+            foreach (DataRow row in Rows(db, "scenario_event_overrides"))
+            {
+                scenarios.GetScenario(row.GetInt32("scenario_id")).RegisterEventOverride(DataTemplates.EventTemplateManager.GetEventTemplate(row.GetInt32("event_id")),
+                    row.GetAsPercent("percent_chance_included_in_game"), row.GetAsPercent("percent_chance"));
+            }
+            foreach (DataRow row in Rows(db, "scenario_location_overrides"))
+            {
+                scenarios.GetScenario(row.GetInt32("scenario_id")).RegisterLocationOverride(DataTemplates.PlaceTemplates.GetTemplateByID(row.GetInt32("place_id")) as LocationTemplate,
+                    new MinMaxWeight(row.GetInt32("min"), row.GetInt32("max"), row.GetInt32("weight")));
+            }
 
             ArtifactTemplate Artifact(DataRow row)
             {
