@@ -40,6 +40,8 @@ public class HourlyRuleTests
             var armed = town.Player.Survivors.First();
             armed.Inventory.Assign(InventoryData.Slots.PRIMARY, town.Church.Artifacts.ArtifactsHere.First(i => i.HasFinalBonus(ArtifactWorldData.FinalBonuses.COMBAT) && !i.RequiresConsumable()));
             town.Sector.Zombies.SetWalkerCountAtBorderLocation(town.House, Directions.EAST, 30);
+            // The walkers try this hour (the scenario's base rate leaves hours without).
+            town.Sector.Scenario.GetTemplate().RegisterDifficultyOverride(DiffOption.DiffFlags.ZOMBIE_ATTACK_FREQUENCY, 1f);
 
             Phases.ProcessToPhase(Phase.Phases.TRY_ZOMBIE_ATTACK);
 
