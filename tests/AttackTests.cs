@@ -8,12 +8,11 @@ public class AttackTests
     [Fact]
     public void FromTheStartWalkersBreakInFightRoomByRoomAndTheDefenceIsKeptWrittenUpAndPlayed()
     {
-        // At the harder attack rate (the walkers try in two hours of five); seldom no breach comes
-        // within the job's turns, and such a game is played again.
+        // Seldom no breach comes within the job's turns; such a game is played again.
         using var start = new StartProcess();
         var output = "";
         for (var game = 0; game < 3 && !output.Contains("Attack job done."); game++)
-            output = start.Run("--frames 20000 --new-game --difficulty hard --job Attack");
+            output = start.Run("--frames 40000 --new-game --job Attack");
 
         Assert.Contains("Attack job done.", output);
         var attack = Regex.Matches(output, @"Attack at (\d\d:\d\d) on (.*): breached (\d+), held \d+, zombies in (\d+), fights (\d+), injured (\d+), dead (\d+); (.*)").Last();

@@ -998,7 +998,7 @@ INSERT INTO scenario_shelf_items (id, scenario_id, flag, is_note) VALUES
 -- starts in as the flare's possible places, so its town has three shops at least.
 INSERT INTO scenario_difficulty_overrides (id, scenario_id, flag, percent) VALUES
     (1, 1, 'ZOMBIE_ATTACK_FREQUENCY', 10),
-    (2, 2, 'ZOMBIE_ATTACK_FREQUENCY', 20),
+    (2, 2, 'ZOMBIE_ATTACK_FREQUENCY', 15),
     (3, 3, 'ZOMBIE_ATTACK_FREQUENCY', 20),
     (4, 4, 'ZOMBIE_ATTACK_FREQUENCY', 25),
     (5, 5, 'ZOMBIE_ATTACK_FREQUENCY', 20);

@@ -18,7 +18,7 @@ using ZafehouseDiaries.Unity.Entities;
 
 public class AttackJob : TurnPlayer
 {
-    private const int MaxTurns = 24;
+    private const int MaxTurns = 48;
 
     private Location home;
     private readonly HashSet<ZombieDefenseEntry> played = new HashSet<ZombieDefenseEntry>();
