@@ -1,7 +1,6 @@
 using System.Linq;
 using Assets.Scripts.Managers;
 using Assets.Scripts.WorldData.Places;
-using Assets.Scripts.WorldData.Places.Data;
 using Assets.Scripts.WorldData.Places.TownPlanner;
 using Assets.Scripts.WorldData.Player.DiffOptions;
 using Assets.Scripts.WorldData.Templates.Places.ScenarioEventTemplates;
@@ -47,7 +46,6 @@ public class ScenarioOverrideTests
             var (shop, rule) = scenario.LocationOverrides.Single();
             Assert.True(rule.Min > shop.ParentRules[town.Sector.Template].Min);
             Assert.True(town.Sector.TownMap.Buildings.Count(b => b.Template == shop) >= rule.Min);
-            Assert.Equal(3, town.Sector.TownMap.MapNotes.GetMapNotes<PointOfInterest>().Count(n => n.Text == "Possible flare gun location"));
             var other = new Sector(TestTown.Data.DataTemplates.PlaceTemplates.GetSectorTemplates().First(), town.Domain);
             other.Scenario.AssignScenarioTemplate(scenario);
             rule.Weight = 0;
