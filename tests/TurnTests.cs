@@ -37,6 +37,8 @@ public class TurnTests : IWorldListener
             Assert.False(SurvivorManagerGameEntity.Orders.AssignAgentToOrder(OrderTemplate.Flags.FIX_POWER, town.House, searcher));
             Assert.Equal(new[] { searcher }, search.Assigned);
             var strength = town.House.EntranceInfo.OuterEntrances.Sum(e => e.Strength);
+            // No attack in these hours takes the builder from the barricade.
+            town.Player.Difficulty.Settings[Assets.Scripts.WorldData.Player.DiffOptions.DiffOption.DiffFlags.ZOMBIE_ATTACK_FREQUENCY].State = Assets.Scripts.WorldData.Player.DiffOptions.DiffOption.States.OFF;
 
             // As after a new game: time stands still until a playable state is on top, so the
             // watch can't follow the model's hour and no second turn can end.
