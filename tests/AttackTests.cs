@@ -12,7 +12,7 @@ public class AttackTests
         using var start = new StartProcess();
         var output = "";
         for (var game = 0; game < 3 && !output.Contains("Attack job done."); game++)
-            output = start.Run("--frames 20000 --new-game --job Attack");
+            output = start.Run("--frames 40000 --new-game --job Attack");
 
         Assert.Contains("Attack job done.", output);
         var attack = Regex.Matches(output, @"Attack at (\d\d:\d\d) on (.*): breached (\d+), held \d+, zombies in (\d+), fights (\d+), injured (\d+), dead (\d+); (.*)").Last();

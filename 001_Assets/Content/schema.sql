@@ -148,3 +148,13 @@ CREATE TABLE time_duration_conditions (id INTEGER PRIMARY KEY, name TEXT NOT NUL
 CREATE TABLE scenario_manual_orders (id INTEGER PRIMARY KEY, scenario_id INTEGER NOT NULL REFERENCES scenarios (id), order_short_name TEXT NOT NULL);
 -- What a generator artifact holds: how many artifacts of a category (an ArtifactCategory.Flags name).
 CREATE TABLE artifact_containers (id INTEGER PRIMARY KEY, artifact_id INTEGER NOT NULL REFERENCES artifacts (id), category TEXT NOT NULL, capacity INTEGER NOT NULL);
+
+-- What each scenario changes of the game (ScenarioTemplate's Register...Override): the base a
+-- difficulty flag (a DiffOption.DiffFlags name) scales, as a percent (100: the flag's own 1);
+-- an event's chance to be included in a game and its chance to run, as percents; a place's rule in
+-- its town (min and max count, both 0: no limit; weight), instead of the town's own.
+CREATE TABLE scenario_difficulty_overrides (id INTEGER PRIMARY KEY, scenario_id INTEGER NOT NULL REFERENCES scenarios (id), flag TEXT NOT NULL, percent INTEGER NOT NULL);
+CREATE TABLE scenario_event_overrides (id INTEGER PRIMARY KEY, scenario_id INTEGER NOT NULL REFERENCES scenarios (id), event_id INTEGER NOT NULL REFERENCES events (id),
+    percent_chance_included_in_game INTEGER NOT NULL, percent_chance INTEGER NOT NULL);
+CREATE TABLE scenario_location_overrides (id INTEGER PRIMARY KEY, scenario_id INTEGER NOT NULL REFERENCES scenarios (id), place_id INTEGER NOT NULL REFERENCES places (id),
+    min INTEGER NOT NULL, max INTEGER NOT NULL, weight INTEGER NOT NULL);
