@@ -97,10 +97,10 @@ public class TurnTests : IWorldListener
             Assert.Equal(turns[i].Groups[2].Value, turns[i].Groups[3].Value);
             Assert.Equal(int.Parse(turns[i - 1].Groups[2].Value) + 1, int.Parse(turns[i].Groups[2].Value));
         }
-        // A search roll that finds nothing writes nothing, so the search's entry comes within the
-        // three turns; the barricade's is written each hour.
+        // A search roll that finds nothing writes nothing, and a barricade roll that adds nothing
+        // neither, so their entries come within the three turns.
         Assert.Contains("SearchEntry", turns[2].Groups[4].Value);
-        Assert.Contains("BarricadeEntry", turns[0].Groups[4].Value);
+        Assert.Contains("BarricadeEntry", turns[2].Groups[4].Value);
         Assert.DoesNotContain("Exception", output.Substring(output.IndexOf("Map reached", System.StringComparison.Ordinal)));
     }
 }
