@@ -7,6 +7,7 @@ using Assets.Scripts.WorldData.Artifacts;
 using Assets.Scripts.WorldData.Orders;
 using Assets.Scripts.WorldData.Phases;
 using Assets.Scripts.WorldData.Places;
+using Assets.Scripts.WorldData.Player.DiffOptions;
 using Assets.Scripts.WorldData.Player.Diary.Categories;
 using Assets.Scripts.WorldData.Templates.Agents;
 using Assets.Scripts.WorldData.Templates.Artifacts;
@@ -120,6 +121,8 @@ public class OrderTests
                 town.House.Combat.ZombieDefensePlan.SetAgentStartRoom(survivor, survivor == dead ? rooms[1] : rooms[0]);
             dead.Status.Kill(Obituary.Flags.DEBUG);
             town.Sector.Zombies.SetWalkerCountAtBorderLocation(town.House, Directions.EAST, 30);
+            // The walkers try this hour (the scenario's base rate leaves hours without).
+            town.Sector.Scenario.GetTemplate().RegisterDifficultyOverride(DiffOption.DiffFlags.ZOMBIE_ATTACK_FREQUENCY, 1f);
 
             Phases.ProcessToPhase(Phase.Phases.TRY_ZOMBIE_ATTACK);
 
