@@ -6,9 +6,9 @@ public class ReplayTests
     [Fact]
     public void FromTheStartAnAttackIsReplayedOverTheMapAndPlayGoesBackToIt()
     {
-        // Turns end until zombies attack the survivors' building; a day without one is played again.
+        // Turns end until zombies attack the survivors' building; two days without one are played again.
         using var start = new StartProcess();
-        var output = start.Run("--frames 8000 --new-game --job Cinematic", o => !o.Contains("Cinematic over"));
+        var output = start.Run("--frames 20000 --new-game --job Cinematic", o => !o.Contains("Cinematic over"));
 
         var replay = Regex.Match(output, @"(Defend|Breach) cinematic of the (ZombieDefenseEntry|MissionBreachEntry) of (\d\d:\d\d) plays in CinematicGameState .* over MapWorldGameState .* \(watch Paused at \3\)");
         Assert.True(replay.Success, output);

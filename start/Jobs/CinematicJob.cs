@@ -2,7 +2,7 @@
 // answered with its first option, a newcomer turned away) until the watch reaches the time of a
 // zombie attack on the survivors' building or a mission's breach; its cinematic plays in the
 // cinematic state over the map with the watch paused, and once it is over play returns to the
-// map and the turn ends. At most a day of turns.
+// map and the turn ends. At most two days of turns, as attacks come in some hours only.
 using System;
 using System.Linq;
 using Dalrolin.Unity.Entities;
@@ -15,6 +15,8 @@ using ZafehouseDiaries.Unity.Entities;
 
 public class CinematicJob : MonoBehaviour
 {
+    private const int MaxTurns = 48;
+
     private int turns;
     private GameState before;
     private CinematicBase playing;
@@ -42,7 +44,7 @@ public class CinematicJob : MonoBehaviour
         {
             Console.WriteLine("Cinematic over: " + GameStateManager.GetActiveGameState() + " (watch " + WatchGameEntity.TimeAccelerationState + ")");
             playing = null;
-            turns = 24;
+            turns = MaxTurns;
         }
         if (playing != null)
             return;
@@ -52,7 +54,7 @@ public class CinematicJob : MonoBehaviour
         before = GameStateManager.GetActiveGameState();
         if (turns > 0)
             Console.WriteLine("Turn ended: " + NewArrivalJob.Report());
-        if (turns++ >= 24)
+        if (turns++ >= MaxTurns)
         {
             Application.Quit();
             enabled = false;
