@@ -2,6 +2,7 @@
 // not in the sources, so this creates its root objects and then runs the engine stand-in's frame loop
 // until the game quits or --frames N frames have run.
 using System;
+using Assets.Scripts.WorldData.Templates.Places.ScenarioEventTemplates;
 using Assets.Scripts.WorldData.Templates.Scenarios;
 using Dalrolin.Unity.GameStates;
 using UnityEngine;
@@ -33,6 +34,8 @@ public static class Program
                 NewGameDriver.Scenario = (ScenarioTemplate.Labels)Enum.Parse(typeof(ScenarioTemplate.Labels), args[++i]);
             else if (args[i] == "--difficulty" && i + 1 < args.Length)
                 NewGameDriver.Difficulty = args[++i];
+            else if (args[i] == "--dilemma" && i + 1 < args.Length)
+                DilemmaJob.Dilemma = (BaseEventTemplate.Labels)Enum.Parse(typeof(BaseEventTemplate.Labels), args[++i]);
         }
 
         Scene.Open(newGame, save, continueGame, job);

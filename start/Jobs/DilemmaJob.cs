@@ -43,12 +43,8 @@ public class DilemmaJob : MonoBehaviour
         return option.text;
     }
 
-    private static BaseEventTemplate.Labels Dilemma()
-    {
-        var args = Environment.GetCommandLineArgs();
-        var i = Array.IndexOf(args, "--dilemma");
-        return i >= 0 && i + 1 < args.Length ? (BaseEventTemplate.Labels)Enum.Parse(typeof(BaseEventTemplate.Labels), args[i + 1]) : BaseEventTemplate.Labels.HANGOVER;
-    }
+    // The dilemma shown: HANGOVER, or the one --dilemma LABEL names.
+    public static BaseEventTemplate.Labels Dilemma = BaseEventTemplate.Labels.HANGOVER;
 
     private static InteractiveEvent Playing()
     {
@@ -75,7 +71,7 @@ public class DilemmaJob : MonoBehaviour
                     enabled = false;
                     break;
                 }
-                NewArrivalJob.Queue(step == 0 ? Dilemma() : BaseEventTemplate.Labels.LUCKY_DIP);
+                NewArrivalJob.Queue(step == 0 ? Dilemma : BaseEventTemplate.Labels.LUCKY_DIP);
                 if (!GameEntityManager.Controller<WatchGameEntity>.Instance.EndTurn())
                     Console.WriteLine("The watch refused the turn at " + TimeManager.GameWorldTime.ToString("HH:mm"));
                 step++;
