@@ -65,20 +65,8 @@ public class MapJob : MonoBehaviour
     /// </summary>
     private static IEnumerator EndTurn(int choice = 0, Action<PhotoWorldControl> newcomer = null)
     {
-        var start = TimeManager.GameWorldTime;
-        var shown = 0f;
-        if (!GameEntityManager.Controller<WatchGameEntity>.Instance.EndTurn())
-            throw new InvalidOperationException("The watch could not end the turn.");
-        while (TimeManager.GameWorldTime == start || WatchGameEntity.TimeAccelerationState != WatchGameEntity.TimeAccelerationStates.NotAccelerating
-            || !GameStateManager.IsGameStateActive<MapWorldGameState>() || TransitionManager.AreTransitionsRunning)
+        yield return PlayerSteps.EndTurn(() =>
         {
-            if (!DomainGameEntity.CurrentModel.Player.Survivors.Any(a => a.Status.IsAlive))
-            {
-                Console.WriteLine("The group was lost.");
-                Application.Quit();
-                lost = true;
-                yield break;
-            }
             if (choice > 0 && DilemmaManager.IsDilemmaResolving)
             {
                 var chosen = DilemmaJob.Choose(choice);
@@ -87,19 +75,25 @@ public class MapJob : MonoBehaviour
                     Console.WriteLine("Dilemma: chose " + chosen);
                     choice = 0;
                 }
+                return true;
             }
-            else if (newcomer != null && GameStateManager.IsGameStateActive<NewArrivalWorldGameState>() && !TransitionManager.AreTransitionsRunning)
+            if (newcomer != null && GameStateManager.IsGameStateActive<NewArrivalWorldGameState>() && !TransitionManager.AreTransitionsRunning)
             {
                 var photo = (PhotoWorldControl)PlayerSteps.Field(NewArrivalDirector.Instance, "arrivingSurvivorPhoto");
                 newcomer(photo);
                 if (NewArrivalJob.Answer(true))
                     newcomer = null;
+                return true;
             }
-            else
-                PlayerSteps.AnsweringWhatWaits(ref shown);
-            yield return null;
+            return false;
+        });
+        if (!DomainGameEntity.CurrentModel.Player.Survivors.Any(a => a.Status.IsAlive))
+        {
+            Console.WriteLine("The group was lost.");
+            Application.Quit();
+            lost = true;
+            yield break;
         }
-        yield return PlayerSteps.Until<MapWorldGameState>();
         // The markers glide to their roamers' new places.
         yield return new WaitForSeconds(1f);
     }
