@@ -260,7 +260,10 @@ namespace Assets.Scripts.Managers
                 DataTemplates.EventTemplateManager.RegisterCondition(new SurvivorCountTemplate(row.GetString("flag"), row, db));
             }
             EventTemplateManager conditions = DataTemplates.EventTemplateManager;
-            foreach (DataRow row in Rows(db, "walker_count_conditions")) conditions.RegisterCondition(new WalkerCountTemplate(row.GetString("flag"), row, db));
+            foreach (DataRow row in Rows(db, "walker_count_conditions"))
+            {
+                conditions.RegisterCondition(new WalkerCountTemplate(row.GetString("flag"), row, db));
+            }
             foreach (DataRow row in Rows(db, "survivor_status_conditions"))
             {
                 conditions.RegisterCondition(new SurvivorStatusTemplate((Modifier.Flags)row.GetEnum(typeof(Modifier.Flags), "modifier"), row.GetString("flag"), row, db));
@@ -269,12 +272,18 @@ namespace Assets.Scripts.Managers
             {
                 conditions.RegisterCondition(new SurvivorActivityTemplate(OrderFlag(row, "order_short_name"), row.GetString("flag"), row, db));
             }
-            foreach (DataRow row in Rows(db, "relationship_conditions")) conditions.RegisterCondition(new RelationshipAndGroups(row.GetString("flag"), row, db));
+            foreach (DataRow row in Rows(db, "relationship_conditions"))
+            {
+                conditions.RegisterCondition(new RelationshipAndGroups(row.GetString("flag"), row, db));
+            }
             foreach (DataRow row in Rows(db, "room_conditions"))
             {
                 conditions.RegisterCondition(new RoomRestriction((PartitionTemplate)DataTemplates.PlaceTemplates.GetTemplateByID(row.GetInt32("partition_id")), row.GetString("flag"), row, db));
             }
-            foreach (DataRow row in Rows(db, "artifact_conditions")) conditions.RegisterCondition(new ArtifactRestriction(Artifact(row), row.GetString("flag"), row, db));
+            foreach (DataRow row in Rows(db, "artifact_conditions"))
+            {
+                conditions.RegisterCondition(new ArtifactRestriction(Artifact(row), row.GetString("flag"), row, db));
+            }
             foreach (DataRow row in Rows(db, "component_conditions"))
             {
                 conditions.RegisterCondition(new ArtifactsWithComponentRestriction(artifacts.GetComponentPropertyById(row.GetInt32("component_id")), row.GetString("flag"), row, db));
