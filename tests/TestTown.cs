@@ -22,7 +22,8 @@ using Core = ZafehouseDiaries.Data.Module.Core;
 /// <summary>
 /// The game's managers with the shipped content loaded, and a small town built by hand: a 5 x 5
 /// grid with a street down the middle, two buildings of three rooms each beside it (the
-/// survivors' base on the west), fields around them. With <c>generate</c> the town is made as a
+/// survivors' base on the west, the east one a plain building or the place <c>east</c> names),
+/// fields around them. With <c>generate</c> the town is made as a
 /// new game makes it instead (House: the survivors' base, Church: the church). The scene callback
 /// makes the scene objects a test needs, before their Start and the town; the scenario is Safe as
 /// houses unless another is given. Start and Stop leave no world behind for the next test.
@@ -38,7 +39,7 @@ public sealed class TestTown : IDisposable
 
     public static DataManager Data { get { return DataManager.Instance; } }
 
-    public TestTown(Action scene = null, ScenarioTemplate.Labels scenario = ScenarioTemplate.Labels.SAFE_AS_HOUSES, bool generate = false, [CallerFilePath] string thisFile = "")
+    public TestTown(Action scene = null, ScenarioTemplate.Labels scenario = ScenarioTemplate.Labels.SAFE_AS_HOUSES, bool generate = false, string east = null, [CallerFilePath] string thisFile = "")
     {
         Stop();
         try
@@ -58,7 +59,7 @@ public sealed class TestTown : IDisposable
             Assert(Core.LoadCoreCustomModule(true), "custom module");
             for (var stage = 0; stage < 3; stage++) Assert(Data.InitialiseData(stage), "content stage " + stage);
             Rng.Seed = 7;
-            if (generate) Generate(scenario); else Build(scenario);
+            if (generate) Generate(scenario); else Build(scenario, east);
         }
         catch
         {
@@ -114,13 +115,14 @@ public sealed class TestTown : IDisposable
         Open(Domain, null);
     }
 
-    private void Build(ScenarioTemplate.Labels scenario)
+    private void Build(ScenarioTemplate.Labels scenario, string east)
     {
         var templates = Data.DataTemplates;
         var places = templates.PlaceTemplates;
         Begin(scenario);
 
-        // The east building is a plain one (no special flag), as the scenario's flare needs.
+        // The east building is a plain one (no special flag), as the scenario's flare needs, or
+        // the place east names.
         Func<Location.Categories, bool, LocationTemplate> kind = (category, plain) =>
             places.GetLocationTemplates().OrderBy(t => plain ? t.Flag != LocationTemplate.Flags.NONE : false).First(t => t.Category == category);
         // Buildings keep off the town's edge, where the roamers come in, as the town planner
@@ -130,7 +132,9 @@ public sealed class TestTown : IDisposable
             for (var y = 0; y < 5; y++)
             {
                 var building = y == 2 && (x == 1 || x == 3);
-                grid[x, y] = new Location(kind(x == 2 ? Location.Categories.ROAD : building ? Location.Categories.BUILDING : Location.Categories.FIELD, x == 3), Sector, new Vector3(x, y, 0), Vector3.one);
+                var template = building && x == 3 && east != null ? places.GetLocationTemplates().First(t => t.Name == east)
+                    : kind(x == 2 ? Location.Categories.ROAD : building ? Location.Categories.BUILDING : Location.Categories.FIELD, x == 3);
+                grid[x, y] = new Location(template, Sector, new Vector3(x, y, 0), Vector3.one);
                 if (!building) new Partition(places.GetPartitionTemplates().First(t => t.Name == (x == 2 ? "Road" : "Outdoor space")), grid[x, y], Vector3.zero, new Vector3(20, 20, 1));
             }
         House = grid[1, 2];

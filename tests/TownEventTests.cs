@@ -1,6 +1,7 @@
 using System.Linq;
 using Assets.Scripts.WorldData.Broadcast;
 using Assets.Scripts.WorldData.Modifiers;
+using Assets.Scripts.WorldData.Places;
 using Assets.Scripts.WorldData.Places.Data.TownEvents.Events;
 using Assets.Scripts.WorldData.Places.Data.TownEvents.Events.Interactive;
 using Assets.Scripts.WorldData.Player.Diary.Categories;
@@ -87,7 +88,11 @@ public class TownEventTests
         {
             // The events with a time window run; a choice between camps needs the survivors to
             // form them, which its survivor count must ask for (the camps are drawn at random, so
-            // each is set up ten times).
+            // each is set up ten times). The church is a safe house the group knows, as the bus
+            // needs another one.
+            town.Sector.Zombies.NukeSleepers(town.Church);
+            town.Church.VisitState = Location.VisitStates.BREACHED;
+            town.Church.Knowledge.SetKnowledge(1f, TimeManager.GameWorldTime);
             foreach (var template in TestTown.Data.DataTemplates.EventTemplateManager.GetAllEventTemplates().OfType<ChoiceEventTemplate>().Where(t => t.TimeWindows.Any()))
             {
                 var group = Enumerable.Range(1, town.Player.Survivors.Count()).Select(n => town.Player.Survivors.Take(n).ToList())

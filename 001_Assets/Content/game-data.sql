@@ -363,12 +363,12 @@ INSERT INTO location_artifact_categories (id, location_id, category, min, max, w
 INSERT INTO location_artifacts (id, location_id, artifact_id, min, max, weight) VALUES
     (1, 4, 16, 0, 1, 1);
 
--- People: every demographic flag, attribute, bias, body part, severity, injury and occupation.
+-- People: every demographic flag (of the genders, those one agent has: UNSPECIFIED is a group's), attribute, bias,
+-- body part, severity, injury and occupation.
 INSERT INTO demographics (id, name, "desc", category, flag, influences_portrait, min_age, max_age) VALUES
     (1, 'Female', NULL, 'GENDER', 'FEMALE', 1, NULL, NULL),
     (2, 'Male', NULL, 'GENDER', 'MALE', 1, NULL, NULL),
     (3, 'None', NULL, 'GENDER', 'NONE', 1, NULL, NULL),
-    (4, 'Unspecified', NULL, 'GENDER', 'UNSPECIFIED', 1, NULL, NULL),
     (5, 'Young', NULL, 'AGE_GROUP', 'YOUNG', 1, 18, 30),
     (6, 'Middle aged', NULL, 'AGE_GROUP', 'MIDDLE_AGED', 1, 31, 55),
     (7, 'Elderly', NULL, 'AGE_GROUP', 'ELDERLY', 1, 56, 80),
@@ -757,7 +757,7 @@ INSERT INTO events (id, name, "desc", class, short_name, percent_chance_included
     (8, 'Relationship events', NULL, 'SilentEventTemplate', 'RELATIONSHIP_EVENTS', 100, 0, 0, 12, -1, 5, 0, 0, NULL, NULL),
     (9, 'Waste events', NULL, 'SilentEventTemplate', 'WASTE_EVENTS', 100, 0, 0, 0, -1, 100, 0, 0, NULL, NULL),
     (10, 'Play events', NULL, 'SilentEventTemplate', 'PLAY_EVENTS', 100, 0, 0, 0, -1, 100, 0, 0, NULL, NULL),
-    (11, 'Special modifier events', NULL, 'SilentEventTemplate', 'SPECIAL_MODIFIER_EVENTS', 100, 0, 0, 0, -1, 100, 0, 0, NULL, NULL),
+    (11, 'Special modifier events', NULL, 'SilentEventTemplate', 'SPECIAL_MODIFIER_EVENTS', 100, 0, 0, 6, -1, 10, 0, 0, NULL, NULL),
     (12, 'Addiction', NULL, 'SilentEventTemplate', 'ADDICTION', 100, 0, 0, 0, -1, 100, 0, 0, NULL, NULL),
     (13, 'Redemption', NULL, 'SilentEventTemplate', 'REDEMPTION', 100, 0, 0, 0, -1, 100, 0, 0, NULL, NULL),
     (14, 'Repair vehicle', NULL, 'SilentEventTemplate', 'REPAIR_VEHICLE', 100, 0, 0, 0, -1, 100, 0, 0, NULL, NULL),
@@ -798,7 +798,7 @@ INSERT INTO events (id, name, "desc", class, short_name, percent_chance_included
     (49, 'Bombard', NULL, 'ChoiceEventTemplate', 'BOMBARD', 100, 1, 12, 24, 1, 1, 0, 0, NULL, 'Placeholder event text.'),
     (50, 'Saboteur', NULL, 'ChoiceEventTemplate', 'SABOTEUR', 100, 1, 12, 24, 1, 1, 0, 0, NULL, 'Placeholder event text.'),
     (51, 'Espionage', NULL, 'ChoiceEventTemplate', 'ESPIONAGE', 100, 1, 12, 24, 1, 1, 0, 0, NULL, 'Placeholder event text.'),
-    (52, 'School events', NULL, 'SilentEventTemplate', 'SCHOOL_EVENTS', 100, 0, 0, 0, -1, 100, 0, 0, NULL, NULL),
+    (52, 'School events', NULL, 'SilentEventTemplate', 'SCHOOL_EVENTS', 100, 0, 0, 6, -1, 10, 0, 0, NULL, NULL),
     (53, 'Scavengers swap', NULL, 'SilentEventTemplate', 'SCAVENGERS_SWAP', 100, 0, 0, 0, -1, 100, 0, 0, NULL, NULL),
     (54, 'Samaritan help', NULL, 'SilentEventTemplate', 'SAMARITAN_HELP', 100, 0, 0, 0, -1, 100, 0, 0, NULL, NULL),
     (55, 'Rejected survivor', NULL, 'SilentEventTemplate', 'REJECTED_SURVIVOR', 100, 0, 0, 0, -1, 100, 0, 0, NULL, NULL);
@@ -811,7 +811,7 @@ INSERT INTO event_outcomes (id, event_id, option_number, outcome) VALUES
 -- at any hour), for the survivors a survivor count names (the living; a pair for the relationship
 -- events and for the choices between two survivors' camps, three where the choice splits the others
 -- into two camps around one). Not here: the events whose own situation needs another kind of
--- condition (named in the section at the end) or has none (a school, an earlier event, the
+-- condition (named in the sections at the end) or has none (an earlier event, the
 -- scenario's vehicle or chopper, ...), and those the events phase never runs. The new arrival comes while the house is not full (a group of four at most
 -- leaves the newcomer a place and an occupation). An interactive event (run level 1) ends the
 -- hour's events.
@@ -914,12 +914,14 @@ INSERT INTO scenarios (id, name, "desc", class, short_name, start_profile_id, is
     (4, 'Roadkill', 'Placeholder scenario text.', 'RoadkillTemplate', 'ROADKILL', 4, 1),
     (5, 'Ambush', 'Placeholder scenario text.', 'AmbushScenarioTemplate', 'AMBUSH', 3, 1);
 
-INSERT INTO survivor_count_conditions (id, name, "desc", flag, at_least_alive, at_most_alive, at_least_dead, at_most_dead) VALUES
-    (1, 'All dead', 'No survivor is left alive.', 'ALL_DEAD', -1, 0, 1, -1),
-    (2, 'At least one', 'A survivor is alive.', 'AT_LEAST_ONE', 1, -1, -1, -1),
-    (3, 'At least two', 'Two survivors are alive.', 'AT_LEAST_TWO', 2, -1, -1, -1),
-    (4, 'Not a full house', 'One to four survivors are alive.', 'FULL_HOUSE', 1, 4, -1, -1),
-    (5, 'At least three', 'Three survivors are alive.', 'AT_LEAST_THREE', 3, -1, -1, -1);
+-- The counts the events name are of the survivors in one building (an event's conditions and its
+-- own set-up read the building of its survivors); the group's end counts the whole town.
+INSERT INTO survivor_count_conditions (id, name, "desc", flag, applies_to_same_location, at_least_alive, at_most_alive, at_least_dead, at_most_dead) VALUES
+    (1, 'All dead', 'No survivor is left alive.', 'ALL_DEAD', 0, -1, 0, 1, -1),
+    (2, 'At least one', 'A survivor is alive here.', 'AT_LEAST_ONE', 1, 1, -1, -1, -1),
+    (3, 'At least two', 'Two survivors are alive here.', 'AT_LEAST_TWO', 1, 2, -1, -1, -1),
+    (4, 'Not a full house', 'One to four survivors are alive here.', 'FULL_HOUSE', 1, 1, 4, -1, -1),
+    (5, 'At least three', 'Three survivors are alive here.', 'AT_LEAST_THREE', 1, 3, -1, -1, -1);
 
 -- Every scenario is lost when all its survivors are dead.
 INSERT INTO scenario_endings (id, scenario_id, ending, condition) VALUES
@@ -1228,3 +1230,38 @@ INSERT INTO scenario_event_overrides (id, scenario_id, event_id, percent_chance_
 INSERT INTO scenario_location_overrides (id, scenario_id, place_id, min, max, weight) VALUES
     (1, 1, 14, 3, 0, 10),
     (2, 2, 14, 3, 0, 10);
+
+-- Issue 37: a school (one at most in a town, rooms as a shop's), where the school events run while
+-- a survivor is there; the special modifiers a survivor picks up by occupation (a soldier gets
+-- combat ready) and by another modifier held (an addict goes into withdrawal), at the location
+-- event's pace; the bus to another safe house and the voice after a week, each between two camps.
+INSERT INTO places (id, name, "desc", type, abbreviated_name, width, length, height, child_limit_min, child_limit_max, flag, category, photo_flag, town_map_importance) VALUES
+    (15, 'School', 'A school.', 'LOCATION', 'SCH', 1, 1, 1, 2, 3, 'NONE', 'BUILDING', 'NONE', 1);
+
+INSERT INTO place_rules (id, parent_id, child_id, min, max, weight) VALUES
+    (14, 2, 15, 0, 1, 3),
+    (15, 15, 10, 1, 1, 10),
+    (16, 15, 8, 0, 1, 5);
+
+INSERT INTO place_positional_biases (id, place_id, bias, weight) VALUES
+    (6, 15, 'ANYWHERE', 1);
+
+INSERT INTO modifier_occupation_chances (id, modifier_id, occupation_id, percent_per_hour) VALUES
+    (1, 29, 4, 5);
+
+INSERT INTO modifier_other_modifier_chances (id, modifier_id, other_modifier_id, percent_per_hour) VALUES
+    (1, 3, 2, 5);
+
+INSERT INTO event_conditions (id, event_id, condition) VALUES
+    (87, 11, 'ANYTIME'),
+    (88, 11, 'AT_LEAST_ONE'),
+    (89, 52, 'ANYTIME'),
+    (90, 52, 'AT_LEAST_ONE'),
+    (91, 29, 'ANYTIME'),
+    (92, 29, 'AT_LEAST_TWO'),
+    (93, 36, 'ANYTIME'),
+    (94, 36, 'AT_LEAST_TWO'),
+    (95, 36, 'AT_LEAST_WEEK');
+
+INSERT INTO location_conditions (id, event_id, place_id) VALUES
+    (1, 52, 15);

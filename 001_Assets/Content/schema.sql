@@ -84,6 +84,9 @@ CREATE TABLE modifier_vawg_adjustments (id INTEGER PRIMARY KEY, modifier_id INTE
 CREATE TABLE modifier_order_adjustments (id INTEGER PRIMARY KEY, modifier_id INTEGER NOT NULL REFERENCES modifiers (id), order_short_name TEXT NOT NULL, percent INTEGER NOT NULL);
 -- The chance per hour (as a percent) of picking a modifier up in a place of the kind.
 CREATE TABLE modifier_place_chances (id INTEGER PRIMARY KEY, modifier_id INTEGER NOT NULL REFERENCES modifiers (id), place_id INTEGER NOT NULL REFERENCES places (id), percent_per_hour INTEGER NOT NULL);
+-- The same chance for a survivor of the occupation, or one holding the other modifier (the special modifier event).
+CREATE TABLE modifier_occupation_chances (id INTEGER PRIMARY KEY, modifier_id INTEGER NOT NULL REFERENCES modifiers (id), occupation_id INTEGER NOT NULL REFERENCES occupations (id), percent_per_hour INTEGER NOT NULL);
+CREATE TABLE modifier_other_modifier_chances (id INTEGER PRIMARY KEY, modifier_id INTEGER NOT NULL REFERENCES modifiers (id), other_modifier_id INTEGER NOT NULL REFERENCES modifiers (id), percent_per_hour INTEGER NOT NULL);
 -- What survivors fight: one per antagonist flag.
 CREATE TABLE antagonists (id INTEGER PRIMARY KEY, name TEXT NOT NULL, "desc" TEXT, short_name TEXT NOT NULL, base_challenge INTEGER NOT NULL, hits_required INTEGER NOT NULL);
 
@@ -142,6 +145,8 @@ CREATE TABLE artifact_conditions (id INTEGER PRIMARY KEY, name TEXT NOT NULL, "d
 CREATE TABLE component_conditions (id INTEGER PRIMARY KEY, name TEXT NOT NULL, "desc" TEXT, flag TEXT NOT NULL, component_id INTEGER NOT NULL REFERENCES components (id),
     at_least_here INTEGER NOT NULL DEFAULT 0, at_most_here INTEGER NOT NULL DEFAULT 0, visible_only INTEGER NOT NULL DEFAULT 0);
 CREATE TABLE time_duration_conditions (id INTEGER PRIMARY KEY, name TEXT NOT NULL, "desc" TEXT, flag TEXT NOT NULL, duration_id INTEGER NOT NULL REFERENCES time_durations (id));
+-- An event that runs only while one of its survivors is at a place of the kind (a location restriction, which has no flag to be named by).
+CREATE TABLE location_conditions (id INTEGER PRIMARY KEY, event_id INTEGER NOT NULL REFERENCES events (id), place_id INTEGER NOT NULL REFERENCES places (id));
 
 -- Issue 32: the orders the player gives by hand in each scenario (an OrderTemplate.Flags name);
 -- a scenario with none gets every residential order.

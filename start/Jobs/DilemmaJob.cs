@@ -2,11 +2,13 @@
 // phase) plays its cinematic once the watch reaches its minute, which shows its choices; the first
 // option is picked through its text's input handler, the outcome reaches the model and the diary,
 // and the turn ends. Then a notice is shown in its hour and the next turn ends too. The dilemma is
-// HANGOVER, or the one --dilemma LABEL names.
+// HANGOVER, or the one --dilemma LABEL names; for TIME_OUT the others first breach another
+// building, where the camps of the two left at home can go, and no notice follows.
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using Assets.Scripts.WorldData.Modifiers;
+using Assets.Scripts.WorldData.Places;
 using Assets.Scripts.WorldData.Places.Data.TownEvents.Events;
 using Assets.Scripts.WorldData.Places.Data.TownEvents.Events.Interactive;
 using Assets.Scripts.WorldData.Player.Diary.Categories;
@@ -24,6 +26,7 @@ using ZafehouseDiaries.Unity.Entities;
 public class DilemmaJob : MonoBehaviour
 {
     private int step;
+    private Location home, breaching;
 
     private static T Field<T>(string name)
     {
@@ -63,15 +66,39 @@ public class DilemmaJob : MonoBehaviour
                     break;
                 if (step > 0)
                     Console.WriteLine("Turn ended: " + NewArrivalJob.Report());
+                // A notice goes to the first survivor's place, where a time out's scatter may have
+                // left one on the road, so it has none.
+                var withNotice = Dilemma != BaseEventTemplate.Labels.TIME_OUT;
                 if (step == 3)
                 {
-                    var notice = DomainGameEntity.CurrentModel.Player.Diary.Entries.OfType<PostEventEntry>().Last(e => e.AssociatedEvent is NotifyEvent);
-                    Console.WriteLine("Notice " + notice.AssociatedEvent.Template.Label + " in the diary at " + notice.Timestamp.ToString("HH:mm") + ": " + notice.Text.Trim());
+                    if (withNotice)
+                    {
+                        var notice = DomainGameEntity.CurrentModel.Player.Diary.Entries.OfType<PostEventEntry>().Last(e => e.AssociatedEvent is NotifyEvent);
+                        Console.WriteLine("Notice " + notice.AssociatedEvent.Template.Label + " in the diary at " + notice.Timestamp.ToString("HH:mm") + ": " + notice.Text.Trim());
+                    }
                     Application.Quit();
                     enabled = false;
                     break;
                 }
-                NewArrivalJob.Queue(step == 0 ? Dilemma : BaseEventTemplate.Labels.LUCKY_DIP);
+                // The time out's camps need another breached building: the survivors but the first
+                // two (who stay, for the camps the dilemma splits here) breach the nearest building
+                // with the fewest sleepers first, in the mission the planner makes, and the turns
+                // end until it is breached.
+                if (step == 0 && Dilemma == BaseEventTemplate.Labels.TIME_OUT && !TimeOut.GetTimeOutLocations(home ??= DomainGameEntity.CurrentModel.Player.Survivors.First().Place.CurrentLocation).Any())
+                {
+                    if (breaching == null)
+                    {
+                        breaching = DomainGameEntity.CurrentModel.ActiveSector.TownMap.Buildings.Where(b => b != home && !b.Agents.AgentsHere.Any())
+                            .OrderBy(b => b.Town.Zombies.GetSleepers(b)).ThenBy(b => b.Spatial.DistanceTo(home.Spatial)).First();
+                        foreach (var survivor in DomainGameEntity.CurrentModel.Player.Survivors.Skip(2))
+                            SurvivorManagerGameEntity.Orders.CreateMissionAtLocationAndAssignAgent(home, breaching, survivor, true);
+                    }
+                    Console.WriteLine("Breaching the " + breaching.Name + ": " + NewArrivalJob.Report());
+                    GameEntityManager.Controller<WatchGameEntity>.Instance.EndTurn();
+                    break;
+                }
+                if (step == 0 || withNotice)
+                    NewArrivalJob.Queue(step == 0 ? Dilemma : BaseEventTemplate.Labels.LUCKY_DIP);
                 if (!GameEntityManager.Controller<WatchGameEntity>.Instance.EndTurn())
                     Console.WriteLine("The watch refused the turn at " + TimeManager.GameWorldTime.ToString("HH:mm"));
                 step++;

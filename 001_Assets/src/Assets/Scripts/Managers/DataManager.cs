@@ -236,6 +236,14 @@ namespace Assets.Scripts.Managers
             {
                 misc.GetModifier(row.GetInt32("modifier_id")).RegisterPlaceCondition((PlaceTemplate)DataTemplates.PlaceTemplates.GetTemplateByID(row.GetInt32("place_id")), row.GetAsPercent("percent_per_hour"));
             }
+            foreach (DataRow row in Rows(db, "modifier_occupation_chances"))
+            {
+                misc.GetModifier(row.GetInt32("modifier_id")).RegisterOccupationCondition(agents.GetOccupation(row.GetInt32("occupation_id")), row.GetAsPercent("percent_per_hour"));
+            }
+            foreach (DataRow row in Rows(db, "modifier_other_modifier_chances"))
+            {
+                misc.GetModifier(row.GetInt32("modifier_id")).RegisterOtherModCondition(misc.GetModifier(row.GetInt32("other_modifier_id")), row.GetAsPercent("percent_per_hour"));
+            }
             foreach (DataRow row in Rows(db, "injury_body_parts")) agents.GetInjury(row.GetInt32("injury_id")).RegisterBodyPartCategory(agents.GetBodyPartCategory(BodyPartFlag(row, "category")));
             foreach (DataRow row in Rows(db, "injury_treatments")) agents.GetInjury(row.GetInt32("injury_id")).RegisterTreatment(new InjuryTreatment(row));
             foreach (DataRow row in Rows(db, "injury_progressions"))
@@ -300,6 +308,11 @@ namespace Assets.Scripts.Managers
                 template.ConfigureSimpleConditions();
                 template.ConfigureSimpleOutcomes();
                 DataTemplates.EventTemplateManager.RegisterTemplate(template);
+            }
+            foreach (DataRow row in Rows(db, "location_conditions"))
+            {
+                // A location restriction has no flag an event could name it by, so its row names the event.
+                conditions.GetEventTemplate(row.GetInt32("event_id")).RegisterCondition(new LocationRestriction((LocationTemplate)DataTemplates.PlaceTemplates.GetTemplateByID(row.GetInt32("place_id"))));
             }
 
             ScenarioTemplateManager scenarios = DataTemplates.ScenarioTemplateManager;

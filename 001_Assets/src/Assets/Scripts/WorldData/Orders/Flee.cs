@@ -39,21 +39,21 @@ namespace Assets.Scripts.WorldData.Orders
         {
             var fleeing = Assigned.Living().ToList();
             var state = forcedState ?? Location.Town.Players.ActivePlayer.Balance.GetOption<RelationshipRanges>().GetState(cohesion);
-            // Every step of liking above ENEMIES keeps one more survivor together: enemies all split
-            // up, friends split into at most all but four groups.
-            int campCount = Math.Max(1, fleeing.Count - (int)state);
-            var camps = MultiCamp.GetNaturalCamps(fleeing, campCount, false).Where(c => c.Value.Any()).ToList();
-
             var destinations = locationFilter != null
                 ? locationFilter()
                 : GetPrioritisedLocations(Location, Location.Town.TownMap.AllBuildings.Where(b => b != Location && b.Accessibility == Location.Accessibilities.ACCESSIBLE));
+
+            // Every step of liking above ENEMIES keeps one more survivor together: enemies all split
+            // up, friends split into at most all but four groups. No two groups share a building,
+            // as each group's flight is a mission of its own.
+            int campCount = Math.Max(1, Math.Min(fleeing.Count - (int)state, destinations.Count));
+            var camps = MultiCamp.GetNaturalCamps(fleeing, campCount, false).Where(c => c.Value.Any()).ToList();
 
             // With nowhere to go there are no groups, and fleeing fails.
             Destinations = new FocusedCamps<Location>(fleeing, false, destinations.Any() ? camps.Select(c => c.Key).ToArray() : new int[0]);
             for (int i = 0; i < camps.Count && destinations.Any(); i++)
             {
-                // With more groups than buildings, the later groups share the best ones again.
-                Destinations.SetCamp(camps[i].Key, camps[i].Value, destinations[i % destinations.Count]);
+                Destinations.SetCamp(camps[i].Key, camps[i].Value, destinations[i]);
             }
         }
 

@@ -287,15 +287,14 @@ namespace Assets.Scripts.WorldData.Player
         }
 
         /// <summary>
-        /// Of the leaders, the one the other agents like least on average.
+        /// Of the agents, the one the leaders like least on average.
         /// </summary>
         public static AgentWorldData LeastPopularAmongGroups(IEnumerable<AgentWorldData> leaders, IEnumerable<AgentWorldData> agents)
         {
             var leaderList = leaders.ToList();
             if (!leaderList.Any()) return null;
             var social = leaderList.First().Controller.Social;
-            var group = agents.ToList();
-            return leaderList.Shuffle().OrderBy(l => Popularity(social, l, group)).First();
+            return agents.Shuffle().OrderBy(a => Popularity(social, a, leaderList)).First();
         }
 
         /// <summary>

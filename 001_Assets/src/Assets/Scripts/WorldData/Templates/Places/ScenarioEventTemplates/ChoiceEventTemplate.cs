@@ -28,8 +28,9 @@ namespace Assets.Scripts.WorldData.Templates.Places.ScenarioEventTemplates
         }
 
         /// <summary>
-        /// Fails whenever the base check fails or any local agent stands where a mission is active;
-        /// on success the focal agents are the same set the base check returned.
+        /// Fails whenever the base check fails, any local agent stands where a mission is active, or
+        /// the time out or the bus has nowhere to take the group; on success the focal agents are
+        /// the same set the base check returned.
         /// </summary>
         public override bool CanEventRun(Sector town, out HashSet<AgentWorldData> focalAgents, float chanceModifier = 1)
         {
@@ -43,6 +44,16 @@ namespace Assets.Scripts.WorldData.Templates.Places.ScenarioEventTemplates
             // not if there's a mission going on
 
             if (localAgents.Any(f => f.Place.CurrentLocation.MissionController.IsMissionHere))
+            {
+                focalAgents = null;
+                return false;
+            }
+
+            // not if the time out's camps or the bus have nowhere to go
+
+            var here = localAgents.First().Place.CurrentLocation;
+            if ((Label == Labels.TIME_OUT && !TimeOut.GetTimeOutLocations(here).Any())
+                || (Label == Labels.ROCK_AND_ROLL && !town.TownMap.SafeHouses.Any(b => b != here)))
             {
                 focalAgents = null;
                 return false;

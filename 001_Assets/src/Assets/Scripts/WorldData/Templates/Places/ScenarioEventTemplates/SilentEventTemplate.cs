@@ -29,6 +29,13 @@ namespace Assets.Scripts.WorldData.Templates.Places.ScenarioEventTemplates
                 return false;
             }
 
+            // A special modifier event needs a modifier that can apply to one of them.
+            if (Label == Labels.SPECIAL_MODIFIER_EVENTS && !Autoevents.SpecialModEvents.GetCandidates(town, localAgents).Any())
+            {
+                focalAgents = null;
+                return false;
+            }
+
             focalAgents = localAgents;
             return true;
         }

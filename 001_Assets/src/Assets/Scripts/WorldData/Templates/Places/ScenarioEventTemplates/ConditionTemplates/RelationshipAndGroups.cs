@@ -54,9 +54,9 @@ namespace Assets.Scripts.WorldData.Templates.Places.ScenarioEventTemplates.Condi
             // Each bound is active only when above zero, so zero in the row disables that limit.
             if (MinPrejudices > 0 || MaxPrejudices > 0)
             {
-                // Counts prejudice entries per agent, so one agent prejudiced against two groups
-                // adds 2.
-                var total = aliveHash.Sum(a => a.Personal.PrejudiceAgainst.Count);
+                // Counts prejudice entries per agent against the others here, so one agent
+                // prejudiced against two of them adds 2.
+                var total = aliveHash.Sum(a => a.Personal.PrejudiceAgainst.Count(aliveHash.Contains));
                 if (MinPrejudices > 0 && total < MinPrejudices)
                     return false;
                 if (MaxPrejudices > 0 && total > MaxPrejudices)

@@ -21,19 +21,28 @@ namespace Assets.Scripts.WorldData.Places.Data.TownEvents.Events.Autoevents
         public SpecialModEvents(BaseEventTemplate template, Location location, IEnumerable<AgentWorldData> focalAgents)
             : base(template, location, focalAgents)
         {
-            var passed = TimeManager.GameWorldTime - Town.Time.StartTime;
-            var candidates = FocalAgents.Living()
-                .SelectMany(a => Town.Scenario.Data.MiscTemplates.GetAgentModifiers(), (a, m) => new { a, m, chance = m.GetAgentChancePerHour(a) })
-                .Where(x => x.chance > 0 && !x.a.Status.Modifiers.HasMod(x.m.Flag))
-                .Where(x => !x.m.DelayFromStart.HasValue || passed >= x.m.DelayFromStart.Value)
-                .ToList();
+            var candidates = GetCandidates(Town, FocalAgents);
             if (!candidates.Any())
                 throw new Exception("Can't do special modifier event - no modifier can apply to the focal agents");
 
             var pick = candidates.RandomElementByWeight(x => x.chance);
-            Agent = pick.a;
-            Modifier = pick.m;
+            Agent = pick.agent;
+            Modifier = pick.modifier;
             ComplexOutcomes.Add(Apply);
+        }
+
+        /// <summary>
+        /// Each living focal survivor with each modifier they lack and can pick up by now, with its
+        /// chance per hour; empty when none can apply.
+        /// </summary>
+        public static List<(AgentWorldData agent, Modifier modifier, float chance)> GetCandidates(Sector town, IEnumerable<AgentWorldData> focalAgents)
+        {
+            var passed = TimeManager.GameWorldTime - town.Time.StartTime;
+            return focalAgents.Living()
+                .SelectMany(a => town.Scenario.Data.MiscTemplates.GetAgentModifiers(), (a, m) => (agent: a, modifier: m, chance: m.GetAgentChancePerHour(a)))
+                .Where(x => x.chance > 0 && !x.agent.Status.Modifiers.HasMod(x.modifier.Flag))
+                .Where(x => !x.modifier.DelayFromStart.HasValue || passed >= x.modifier.DelayFromStart.Value)
+                .ToList();
         }
 
         private string Apply()

@@ -101,17 +101,17 @@ namespace Assets.Scripts.WorldData.Places.Data.TownEvents.Events.Interactive
             var list = Location.Agents.AgentsHere.Living().ToList();
             list.Remove(NumericUtilities.Random(list));
             // Destinations come from GetTimeOutLocations.
-            var flee = Location.MissionController.SimpleFlee(list, 0f, SocialData.RelationshipStates.ENEMIES, GetTimeOutLocations);
+            var flee = Location.MissionController.SimpleFlee(list, 0f, SocialData.RelationshipStates.ENEMIES, () => GetTimeOutLocations(Location));
             return "The group decided it was safer to split. " + flee.GetFleeDescription();
         }
 
-        private List<Location> GetTimeOutLocations()
+        public static List<Location> GetTimeOutLocations(Location location)
         {
             // Only accessible, already breached buildings other than the current one qualify, in
             // the order Flee prioritises them.
-            return Flee.GetPrioritisedLocations(Location, Location.Town.TownMap.AllBuildings)
+            return Flee.GetPrioritisedLocations(location, location.Town.TownMap.AllBuildings)
                 .Where(loc => loc.Accessibility == Location.Accessibilities.ACCESSIBLE
-                                     && loc != Location && loc.VisitState == Location.VisitStates.BREACHED).ToList();
+                                     && loc != location && loc.VisitState == Location.VisitStates.BREACHED).ToList();
         }
 
         private string Stay()
