@@ -811,8 +811,8 @@ INSERT INTO event_outcomes (id, event_id, option_number, outcome) VALUES
 -- at any hour), for the survivors a survivor count names (the living; a pair for the relationship
 -- events and for the choices between two survivors' camps, three where the choice splits the others
 -- into two camps around one). Not here: the events whose own situation needs another kind of
--- condition (named in the section at the end) or has none (a school, an earlier event, the
--- scenario's vehicle or chopper, ...), and those the events phase never runs. The new arrival comes while the house is not full (a group of four at most
+-- condition (named in the section at the end) or has none (a school, an earlier event, ...), and
+-- those the events phase never runs. The new arrival comes while the house is not full (a group of four at most
 -- leaves the newcomer a place and an occupation). An interactive event (run level 1) ends the
 -- hour's events.
 INSERT INTO event_conditions (id, event_id, condition) VALUES
@@ -1228,3 +1228,15 @@ INSERT INTO scenario_event_overrides (id, scenario_id, event_id, percent_chance_
 INSERT INTO scenario_location_overrides (id, scenario_id, place_id, min, max, weight) VALUES
     (1, 1, 14, 3, 0, 10),
     (2, 2, 14, 3, 0, 10);
+
+-- Issue 38: the vehicle's repair and the chopper are looked at every hour while someone lives
+-- (their own situation, a part and someone free at the vehicle or the chopper's hours, is the
+-- code's). An engine part has a carrying weight, so a group takes it along as cargo.
+INSERT INTO event_conditions (id, event_id, condition) VALUES
+    (87, 14, 'ANYTIME'),
+    (88, 14, 'AT_LEAST_ONE'),
+    (89, 15, 'ANYTIME'),
+    (90, 15, 'AT_LEAST_ONE');
+
+INSERT INTO artifact_final_bonuses (id, artifact_id, bonus, percent) VALUES
+    (17, 22, 'ENCUMBRANCE', 10);

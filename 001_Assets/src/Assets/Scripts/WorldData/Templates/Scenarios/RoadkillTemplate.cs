@@ -5,9 +5,11 @@ using System.Linq;
 using System.Text;
 using Assets.Scripts.Extensions;
 using Assets.Scripts.WorldData.Agents;
+using Assets.Scripts.WorldData.Artifacts;
 using Assets.Scripts.WorldData.GlobalFlags;
 using Assets.Scripts.WorldData.Places;
 using Assets.Scripts.WorldData.Player.Shelf;
+using Assets.Scripts.WorldData.Templates.Artifacts;
 using Assets.Scripts.WorldData.Templates.Places.EndingEvents;
 using Assets.Scripts.WorldData.Templates.Places.ScenarioEventTemplates.ConditionTemplates;
 using Dalrolin.Data;
@@ -66,6 +68,16 @@ namespace Assets.Scripts.WorldData.Templates.Scenarios
 
             domain.GlobalFlags.RegisterCoreFlag(new GlobalFlag<Location>(GlobalData.CoreFlags.EXIT_LOCATION, false, new List<Location> { vehicle }) { Real = 0f });
             Debugging.Log("Registered vehicle: " + vehicle.NameAndCoord);
+
+            // Five engine parts lie in the empty buildings other than the vehicle's, hidden as their
+            // template has them, each named by its flag.
+            var parts = domain.ActiveSector.Scenario.Data.ArtifactTemplates.GetTemplatesWithProperty(ComponentTemplate.Flags.ENGINE_PART).ToList();
+            var places = map.Buildings.Where(b => !b.Agents.AgentsHere.Any() && b != vehicle).ToList();
+            foreach (var flag in new[] { GlobalData.CoreFlags.ENGINE_PART_1, GlobalData.CoreFlags.ENGINE_PART_2, GlobalData.CoreFlags.ENGINE_PART_3, GlobalData.CoreFlags.ENGINE_PART_4, GlobalData.CoreFlags.ENGINE_PART_5 })
+            {
+                var part = ArtifactData.CreateAndAddNewArtifact(parts.Random(), 1, places.Random());
+                domain.GlobalFlags.RegisterCoreFlag(new GlobalFlag<ArtifactWorldData>(flag, false, part));
+            }
         }
 
         public override void ConfigureCustomConditions(Domain domain)

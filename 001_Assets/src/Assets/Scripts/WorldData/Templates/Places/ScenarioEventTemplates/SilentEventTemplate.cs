@@ -6,6 +6,7 @@ using Assets.Scripts.WorldData.Agents;
 using Assets.Scripts.WorldData.Places;
 using Assets.Scripts.WorldData.Places.Data.TownEvents.Events;
 using Assets.Scripts.WorldData.Places.Data.TownEvents.Events.Autoevents;
+using Assets.Scripts.WorldData.Templates.Scenarios;
 using Dalrolin.Data;
 using Autoevents = Assets.Scripts.WorldData.Places.Data.TownEvents.Events.Autoevents;
 
@@ -24,6 +25,26 @@ namespace Assets.Scripts.WorldData.Templates.Places.ScenarioEventTemplates
         {
             HashSet<AgentWorldData> localAgents;
             if (!base.CanEventRun(town, out localAgents, chanceModifier))
+            {
+                focalAgents = null;
+                return false;
+            }
+
+            // The vehicle is repaired where it stands, by those there with no order, while the work
+            // is not done and a part lies there; they are the event's survivors.
+            if (Label == Labels.REPAIR_VEHICLE)
+            {
+                var roadkill = town.Scenario.GetTemplate<RoadkillTemplate>();
+                localAgents = RepairVehicle.Repairers(roadkill.VehicleLocation).ToHashSet();
+                if (roadkill.RepairProgress >= 1 || !RepairVehicle.VisibleVehicleParts(roadkill.VehicleLocation).Any() || !localAgents.Any())
+                {
+                    focalAgents = null;
+                    return false;
+                }
+            }
+
+            // The chopper is heard only at its hours before the rescue.
+            if (Label == Labels.CHOPPER_APPROACHING && ChopperApproaching.GetChopperDistance(localAgents.First().Place.CurrentLocation) == ChopperApproaching.ChopperDistances.NO_CHOPPER)
             {
                 focalAgents = null;
                 return false;

@@ -57,8 +57,9 @@ namespace Assets.Scripts.WorldData.Places.Data.TownEvents.Events.Autoevents
                     vrt.AdjustRepairProgress(0.05f);
                     repairTotal += 0.05f;
                 }
-                // This only true at these progress amounts:
-                if (repairTotal > 0 && vrt.RepairProgress > 0 && Math.Abs(vrt.RepairProgress % 0.2f) < 0.0001)
+                // True at each fifth of the work (0.2, 0.4 ... 1); the float sums drift a little
+                // either side of it, so the remainder is taken from the nearest fifth:
+                if (repairTotal > 0 && vrt.RepairProgress > 0 && Math.Abs(Math.IEEERemainder(vrt.RepairProgress, 0.2f)) < 0.0001)
                 {
                     var part = VisibleVehicleParts(Location).Random();
                     part.Destroy();
