@@ -100,4 +100,18 @@ public class TownEventTests
             }
         }
     }
+
+    [Fact]
+    public void ALocationEventTakesTheSurvivorsOfOneBuildingFromAGroupSplitOverTwo()
+    {
+        using (var town = new TestTown())
+        {
+            town.Player.Survivors.First().Place.MoveTo(town.Church);
+            var template = TestTown.Data.DataTemplates.EventTemplateManager.GetEventTemplate(BaseEventTemplate.Labels.LOCATION_EVENT);
+            // The buildings are tried in a random order.
+            for (var time = 0; time < 10; time++)
+                if (template.CanEventRun(town.Sector, out var focal, 0f))
+                    Assert.Single(focal.Select(a => a.Place.CurrentLocation).Distinct());
+        }
+    }
 }

@@ -808,9 +808,10 @@ INSERT INTO event_outcomes (id, event_id, option_number, outcome) VALUES
     (2, 3, 1, 'STEAL_PAINKILLERS');
 
 -- An event runs in a time window it names (the day-night change at sunrise and sunset, the others
--- at any hour), for the survivors a survivor count names (the living; a pair for the relationship
--- events and for the choices between two survivors' camps, three where the choice splits the others
--- into two camps around one). Not here: the events whose own situation needs another kind of
+-- at any hour), for the survivors a survivor count names (the living; those of one building for the
+-- location event, whose survivors must share it; a pair for the relationship events and for the
+-- choices between two survivors' camps, three where the choice splits the others into two camps
+-- around one). Not here: the events whose own situation needs another kind of
 -- condition (named in the section at the end) or has none (a school, an earlier event, ...), and
 -- those the events phase never runs. The new arrival comes while the house is not full (a group of four at most
 -- leaves the newcomer a place and an occupation). An interactive event (run level 1) ends the
@@ -819,7 +820,7 @@ INSERT INTO event_conditions (id, event_id, condition) VALUES
     (1, 2, 'ANYTIME'),
     (2, 2, 'AT_LEAST_ONE'),
     (3, 4, 'ANYTIME'),
-    (4, 4, 'AT_LEAST_ONE'),
+    (4, 4, 'AT_LEAST_ONE_HERE'),
     (5, 5, 'SUNRISE'),
     (6, 5, 'SUNSET'),
     (7, 5, 'AT_LEAST_ONE'),
@@ -1229,7 +1230,12 @@ INSERT INTO scenario_location_overrides (id, scenario_id, place_id, min, max, we
     (1, 1, 14, 3, 0, 10),
     (2, 2, 14, 3, 0, 10);
 
--- Issue 38: the vehicle's repair and the chopper are looked at every hour while someone lives
+-- Issue 38: a survivor alive in a building, counted building by building (the location event's
+-- survivors, who must share their building: a group split over two buildings made it throw).
+INSERT INTO survivor_count_conditions (id, name, "desc", flag, applies_to_same_location, at_least_alive, at_most_alive, at_least_dead, at_most_dead) VALUES
+    (7, 'At least one here', 'A survivor is alive here.', 'AT_LEAST_ONE_HERE', 1, 1, -1, -1, -1);
+
+-- The vehicle's repair and the chopper are looked at every hour while someone lives
 -- (their own situation, a part and someone free at the vehicle or the chopper's hours, is the
 -- code's). An engine part has a carrying weight, so a group takes it along as cargo.
 INSERT INTO event_conditions (id, event_id, condition) VALUES

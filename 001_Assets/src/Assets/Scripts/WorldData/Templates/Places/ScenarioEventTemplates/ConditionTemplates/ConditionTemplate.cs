@@ -50,7 +50,8 @@ namespace Assets.Scripts.WorldData.Templates.Places.ScenarioEventTemplates.Condi
             NEGATIVE_RELS,
             HATEFUL,
             TARGET_DATETIME_NOW,
-            GAME_OR_TOY
+            GAME_OR_TOY,
+            AT_LEAST_ONE_HERE
         }
 
         public Flags Flag
