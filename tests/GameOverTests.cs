@@ -3,7 +3,7 @@ using Xunit;
 public class GameOverTests
 {
     [Fact]
-    public void FromTheStartTheLastDeathLosesTheGameAndDeadlinesRescueWinsItWithItsScore()
+    public void FromTheStartTheLastDeathLosesTheGameAndDeadlinesRescueAfterTheChoppersCallsWinsItWithItsScore()
     {
         using var start = new StartProcess();
         var lost = start.Run("--frames 6000 --new-game --job GameOver");
@@ -17,6 +17,9 @@ public class GameOverTests
         var won = start.Run("--frames 6000 --new-game --scenario DEADLINE --job GameOver");
         Assert.Contains("Game over in GameOverGameState [Parent] [Nodeless] [NonPlayable] (PreEpilogue): WIN, epilogue WIN", won);
         Assert.Contains("challenge score 2, star True", won);
+        // On the way the chopper calls 48 and 24 hours before the rescue.
+        Assert.Matches(@"Chopper at \w+ \d\d:14, 48 hours before the rescue: \w+ heard a chopper in the distance\. \(HELICOPTER_FAR\)", won);
+        Assert.Matches(@"Chopper at \w+ \d\d:14, 24 hours before the rescue: \w+ thinks the chopper is getting closer\. \(HELICOPTER_CLOSE\)", won);
         Assert.Matches(@"Epilogue: .* heard the chopper long before they saw it\.", won);
         Assert.Contains("Epilogue: Outcome: Survived", won);
         Assert.Matches(@"Main menu reached: .*; challenge data saved: .*""DEADLINE"": 2", won);

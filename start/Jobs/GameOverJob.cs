@@ -1,12 +1,17 @@
-// The end of a game on the map. In Deadline everyone goes to the landing zone and the scenario's
-// own hook brings the chopper's hour (its end condition met); in the other scenarios every survivor
-// dies (StatusData.Kill). A turn later the hour's last phase ends the game: once the watch has
-// caught up, the epilogue plays in the game-over state line by line, the challenge score is kept,
-// and the epilogue's main menu button goes back to the main menu. A dilemma on the way is answered
-// with its first option, a newcomer turned away.
+// The end of a game on the map. In Deadline the clock is first brought to the hour before each of
+// the chopper's calls (49 and 25 hours before the rescue, as the scenario's own hook brings the
+// rescue's hour) and that turn ended on the watch: the diary tells of the chopper; then everyone
+// goes to the landing zone and the scenario's own hook brings the chopper's hour (its end condition
+// met); in the other scenarios every survivor dies (StatusData.Kill). A turn later the hour's last
+// phase ends the game: once the watch has caught up, the epilogue plays in the game-over state line
+// by line, the challenge score is kept, and the epilogue's main menu button goes back to the main
+// menu. A dilemma on the way is answered with its first option, a newcomer turned away.
 using System;
+using System.Collections;
 using System.Linq;
 using Assets.Scripts.WorldData.Agents.Injuries;
+using Assets.Scripts.WorldData.Places.Data.TownEvents.Events.Autoevents;
+using Assets.Scripts.WorldData.Player.Diary.Categories;
 using Assets.Scripts.WorldData.Templates.Scenarios;
 using Dalrolin.Unity;
 using Dalrolin.Unity.Entities;
@@ -23,6 +28,28 @@ public class GameOverJob : MonoBehaviour
     private int step;
     private string line;
     private float lineShown;
+
+    private void Start()
+    {
+        var deadline = DomainGameEntity.CurrentModel.ActiveSector.Scenario.GetTemplate<DeadlineTemplate>();
+        if (deadline == null)
+            return;
+        step = -1;
+        StartCoroutine(ChopperCalls(deadline));
+    }
+
+    private IEnumerator ChopperCalls(DeadlineTemplate deadline)
+    {
+        foreach (var hours in new[] { 49, 25 })
+        {
+            TimeManager.GameWorldTime = deadline.RescueTime.AddHours(-hours);
+            var seen = DomainGameEntity.CurrentModel.Player.Diary.Entries.Count();
+            yield return PlayerSteps.EndTurn();
+            foreach (var entry in DomainGameEntity.CurrentModel.Player.Diary.Entries.Skip(seen).OfType<PostEventEntry>().Where(e => e.AssociatedEvent is ChopperApproaching))
+                Console.WriteLine("Chopper at " + entry.Timestamp.ToString("ddd HH:mm") + ", " + (int)(deadline.RescueTime - entry.Timestamp).TotalHours + " hours before the rescue: " + entry.Text.Trim() + " (" + string.Join(", ", entry.Cinematic.CustomEffects) + ")");
+        }
+        step = 0;
+    }
 
     private void Update()
     {

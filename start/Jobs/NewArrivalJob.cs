@@ -48,7 +48,7 @@ public class NewArrivalJob : MonoBehaviour
     public static bool Answer(bool accept)
     {
         var button = Field<UIButton>(accept ? "acceptButton" : "rejectButton");
-        if (!GameStateManager.IsGameStateActive<NewArrivalWorldGameState>() || TransitionManager.AreTransitionsRunning || !button.gameObject.activeInHierarchy)
+        if (!GameStateManager.IsGameStateActive<NewArrivalWorldGameState>() || TransitionManager.AreTransitionsRunning || ZafehouseDiaries.Unity.Cameras.WorldCamera.PostProcess.IsCrossFading || !button.gameObject.activeInHierarchy)
             return false;
         button.OnMouseButtonDown.Invoke(new PointerEventData(EventSystem.current) { pointerEnter = button.gameObject, button = PointerEventData.InputButton.Left });
         return true;
