@@ -811,8 +811,8 @@ INSERT INTO event_outcomes (id, event_id, option_number, outcome) VALUES
 -- at any hour), for the survivors a survivor count names (the living; a pair for the relationship
 -- events and for the choices between two survivors' camps, three where the choice splits the others
 -- into two camps around one). Not here: the events whose own situation needs another kind of
--- condition (named in the sections at the end) or has none (an earlier event, the
--- scenario's vehicle or chopper, ...), and those the events phase never runs. The new arrival comes while the house is not full (a group of four at most
+-- condition (named in the sections at the end) or has none (an earlier event, ...), and those the
+-- events phase never runs. The new arrival comes while the house is not full (a group of four at most
 -- leaves the newcomer a place and an occupation). An interactive event (run level 1) ends the
 -- hour's events.
 INSERT INTO event_conditions (id, event_id, condition) VALUES
@@ -1265,3 +1265,15 @@ INSERT INTO event_conditions (id, event_id, condition) VALUES
 
 INSERT INTO location_conditions (id, event_id, place_id) VALUES
     (1, 52, 15);
+
+-- Issue 38: the vehicle's repair and the chopper are looked at every hour while someone is in a building
+-- (their own situation, a part and someone free at the vehicle or the chopper's hours, is the
+-- code's). An engine part has a carrying weight, so a group takes it along as cargo.
+INSERT INTO event_conditions (id, event_id, condition) VALUES
+    (96, 14, 'ANYTIME'),
+    (97, 14, 'AT_LEAST_ONE'),
+    (98, 15, 'ANYTIME'),
+    (99, 15, 'AT_LEAST_ONE');
+
+INSERT INTO artifact_final_bonuses (id, artifact_id, bonus, percent) VALUES
+    (17, 22, 'ENCUMBRANCE', 10);
