@@ -1,9 +1,10 @@
+using System.Text.RegularExpressions;
 using Xunit;
 
 public class GameOverTests
 {
     [Fact]
-    public void FromTheStartTheLastDeathLosesTheGameAndDeadlinesRescueWinsItWithItsScore()
+    public void FromTheStartTheLastDeathLosesTheGameDeadlinesRescueWinsItWithItsScoreAndAmbushsPatrolLoses()
     {
         using var start = new StartProcess();
         var lost = start.Run("--frames 6000 --new-game --job GameOver");
@@ -20,7 +21,13 @@ public class GameOverTests
         Assert.Matches(@"Epilogue: .* heard the chopper long before they saw it\.", won);
         Assert.Contains("Epilogue: Outcome: Survived", won);
         Assert.Matches(@"Main menu reached: .*; challenge data saved: .*""DEADLINE"": 2", won);
-        foreach (var output in new[] { lost, won })
+        // In Ambush a patrol left alone finishes its route (another game if walkers take the group first).
+        var passed = start.Run("--frames 8000 --new-game --scenario AMBUSH --job GameOver", played => played.Contains("patrol finished False"));
+        var route = Regex.Match(passed, @"The patrol left alone from (\w+) 06:00: (Field \(\d,\d\)) to (Field \(\d,\d\))");
+        Assert.Contains("Patrol on the " + route.Groups[2].Value + " at " + route.Groups[1].Value + " 07:00", passed);
+        Assert.Contains("Patrol on the " + route.Groups[3].Value + " at ", passed);
+        Assert.Contains("(PreEpilogue): LOSE, epilogue LOSE, diary's last LoseEntry; challenge score 0, star False; patrol finished True", passed);
+        foreach (var output in new[] { lost, won, passed })
             Assert.DoesNotContain("Exception", output.Substring(output.IndexOf("Map reached")));
     }
 }

@@ -19,12 +19,12 @@ public class OrderTests
 {
     private static PhaseManager Phases { get { return DataManager.Instance.PhaseManager; } }
 
-    private static ArtifactTemplate Item(string name)
+    internal static ArtifactTemplate Item(string name)
     {
         return TestTown.Data.DataTemplates.ArtifactTemplates.GetAllTemplates().Cast<ArtifactTemplate>().Single(t => t.Name == name);
     }
 
-    private static void Skilled(AgentWorldData survivor)
+    internal static void Skilled(AgentWorldData survivor)
     {
         foreach (Vawg.Flags v in Enum.GetValues(typeof(Vawg.Flags)))
             survivor.Personal.SetBaseVawg(v, int.MaxValue);

@@ -1,12 +1,14 @@
 // The end of a game on the map. In Deadline everyone goes to the landing zone and the scenario's
-// own hook brings the chopper's hour (its end condition met); in the other scenarios every survivor
-// dies (StatusData.Kill). A turn later the hour's last phase ends the game: once the watch has
+// own hook brings the chopper's hour (its end condition met); in Ambush the patrol's start is
+// brought to the present hour and turns end until it has passed the last step of its route; in the
+// other scenarios every survivor dies (StatusData.Kill). A turn later the hour's last phase ends the game: once the watch has
 // caught up, the epilogue plays in the game-over state line by line, the challenge score is kept,
 // and the epilogue's main menu button goes back to the main menu. A dilemma on the way is answered
 // with its first option, a newcomer turned away.
 using System;
 using System.Linq;
 using Assets.Scripts.WorldData.Agents.Injuries;
+using Assets.Scripts.WorldData.GlobalFlags;
 using Assets.Scripts.WorldData.Templates.Scenarios;
 using Dalrolin.Unity;
 using Dalrolin.Unity.Entities;
@@ -38,6 +40,12 @@ public class GameOverJob : MonoBehaviour
                     model.ActiveSector.Scenario.ForceWin();
                     Console.WriteLine("Everyone at the " + deadline.RescueLocation.Name.ToLower() + " at " + TimeManager.GameWorldTime.ToString("ddd HH:mm") + ", the chopper's hour");
                 }
+                else if (model.ActiveSector.Scenario.GetTemplate<AmbushScenarioTemplate>() is AmbushScenarioTemplate ambush)
+                {
+                    model.GlobalFlags.GetFlag(GlobalData.CoreFlags.TARGET_DATETIME).Timestamp = TimeManager.GameWorldTime;
+                    Console.WriteLine("The patrol left alone from " + ambush.MilitaryStartTime.ToString("ddd HH:mm") + ": " + ambush.MilitaryRoute.First().NameAndCoord + " to " + ambush.MilitaryRoute.Last().NameAndCoord
+                        + " (" + ambush.MilitaryRoute.Count + " steps)");
+                }
                 else
                 {
                     foreach (var survivor in model.Player.Survivors.ToList())
@@ -50,10 +58,18 @@ public class GameOverJob : MonoBehaviour
             case 1:
                 CinematicJob.AnswerEvents();
                 if (!GameStateManager.IsGameStateActive<GameOverGameState>())
+                {
+                    // In Ambush the turns go on until the patrol has passed the last step of its route.
+                    if (model.ActiveSector.Scenario.GetTemplate<AmbushScenarioTemplate>() is AmbushScenarioTemplate left && GameOverManager.GameOverState == GameOverManager.GameOverStates.None
+                        && NewArrivalJob.IsTurnOver() && GameStateManager.IsGameStateActive<MapWorldGameState>())
+                        Console.WriteLine("Patrol on the " + (left.Patrol?.CurrentLocation.NameAndCoord ?? "way") + " at " + TimeManager.GameWorldTime.ToString("ddd HH:mm")
+                            + "; turn ended " + GameEntityManager.Controller<WatchGameEntity>.Instance.EndTurn());
                     break;
+                }
                 var label = model.ActiveSector.Scenario.GetTemplate().Label;
                 Console.WriteLine("Game over in " + GameStateManager.GetActiveGameState() + " (" + GameOverManager.GameOverState + "): " + GameOverManager.EndGameData.EndingType + ", epilogue " + model.ActiveSector.Scenario.Epilogue.Ending
-                    + ", diary's last " + model.Player.Diary.Entries.Last().GetType().Name + "; challenge score " + ChallengeDirector.GetScoreForScenario(label) + ", star " + ChallengeDirector.WasStarAwardedForScenario(label));
+                    + ", diary's last " + model.Player.Diary.Entries.Last().GetType().Name + "; challenge score " + ChallengeDirector.GetScoreForScenario(label) + ", star " + ChallengeDirector.WasStarAwardedForScenario(label)
+                    + (label == ScenarioTemplate.Labels.AMBUSH ? "; patrol finished " + model.GlobalFlags.GetFlag(GlobalData.CoreFlags.AMBUSH_MILITARY_FINISHED_PATROL).Boolean : ""));
                 step++;
                 break;
             case 2:

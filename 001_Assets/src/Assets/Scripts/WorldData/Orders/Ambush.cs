@@ -10,6 +10,7 @@ namespace Assets.Scripts.WorldData.Orders
     using Dalrolin.Data;
 
     using Templates.Artifacts;
+    using Templates.Scenarios;
 
     using Player;
 
@@ -182,10 +183,14 @@ namespace Assets.Scripts.WorldData.Orders
             // Agent will know more about the field we are ambushing.
             target.Knowledge.AdjustKnowledge(0.1f, TimeManager.GameWorldTime);
 
+            // The patrol passing through the field is shot at before the walkers there.
+            AmbushScenarioTemplate scenario = Location.Town.Scenario.GetTemplate<AmbushScenarioTemplate>();
+            bool patrolHere = scenario != null && scenario.Patrol?.CurrentLocation == target;
+
             // Not worth the effort if the field is empty!
             int walkersHere = ZData.GetWalkersHere(target);
 
-            if (walkersHere <= 0) return false;
+            if (walkersHere <= 0 && !patrolHere) return false;
 
             // Only a gun with ammunition here can shoot.
             if (!HasSnipeWeaponAndAmmo(agent)) return false;
@@ -206,8 +211,11 @@ namespace Assets.Scripts.WorldData.Orders
             if (r <= Results.SUCCESS) return false;
 
 
+            // A kill on the patrol counts only where it takes the passing element down.
+            if (patrolHere && !scenario.TryKillPassingElement(AmbushTarget)) return false;
+
             // Remove zombies.
-            ZData.AdjustWalkerCount(target, -1, false);
+            if (!patrolHere) ZData.AdjustWalkerCount(target, -1, false);
             // Kills are counted per weapon to drive the sounds in the report cinematic, and per
             // agent and target as sniped for the report.
             LogWeaponKill(agent, 1);

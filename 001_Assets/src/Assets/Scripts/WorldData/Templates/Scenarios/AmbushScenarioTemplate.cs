@@ -4,10 +4,13 @@ using System.Data;
 using System.Linq;
 using System.Text;
 using Assets.Scripts.Extensions;
+using Assets.Scripts.Managers;
 using Assets.Scripts.Utilities;
 using Assets.Scripts.WorldData.Agents;
+using Assets.Scripts.WorldData.Broadcast;
 using Assets.Scripts.WorldData.GlobalFlags;
 using static Assets.Scripts.WorldData.Orders.Ambush;
+using Assets.Scripts.WorldData.Phases;
 using Assets.Scripts.WorldData.Places;
 using Assets.Scripts.WorldData.Places.Data;
 using Assets.Scripts.WorldData.Player.Shelf;
@@ -19,7 +22,7 @@ using Dalrolin.Unity;
 
 namespace Assets.Scripts.WorldData.Templates.Scenarios
 {
-    public class AmbushScenarioTemplate : ScenarioTemplate
+    public class AmbushScenarioTemplate : ScenarioTemplate, IWorldListener
     {
         #region Properties
 
@@ -48,6 +51,15 @@ namespace Assets.Scripts.WorldData.Templates.Scenarios
                    (AmbushTargets) Enum.Parse(typeof(AmbushTargets), _domain.GlobalFlags.GetFlag(GlobalData.CoreFlags.AMBUSH_MILITARY_3).Text),
                 };
             }
+        }
+
+        /// <summary>
+        /// The patrol on the map while it has elements left: the military roamer, from its start
+        /// time.
+        /// </summary>
+        public Roamer Patrol
+        {
+            get { return _domain.ActiveSector.Roamers.ActiveRoamers.FirstOrDefault(r => r.Category == Roamer.Categories.MILITARY && !r.ToDestroy()); }
         }
 
         #endregion
@@ -141,19 +153,65 @@ namespace Assets.Scripts.WorldData.Templates.Scenarios
 
         public override void ConfigureCustomConditions(Domain domain)
         {
-            // The flag's Boolean is read once here, and the lambdas below capture this copied
-            // nullable value; a later change to the flag is not seen by them.
-            bool? milDead = domain.GlobalFlags.GetFlag(GlobalData.CoreFlags.AMBUSH_MILITARY_KILLED).Boolean;
+            GlobalFlag milDead = domain.GlobalFlags.GetFlag(GlobalData.CoreFlags.AMBUSH_MILITARY_KILLED);
 
-            // The win condition reads the captured value; Value throws if the flag's Boolean was
-            // null at registration.
-            CustomLogicCondition win = new CustomLogicCondition("Is military dead", (sector, datas) => milDead.Value == true);
+            CustomLogicCondition win = new CustomLogicCondition("Is military dead", (sector, datas) => milDead.Boolean == true);
             RegisterCondition(EndingEventTemplate.EndingTypes.WIN, win, true);
 
-            bool? milFinished = domain.GlobalFlags.GetFlag(GlobalData.CoreFlags.AMBUSH_MILITARY_FINISHED_PATROL).Boolean;
+            GlobalFlag milFinished = domain.GlobalFlags.GetFlag(GlobalData.CoreFlags.AMBUSH_MILITARY_FINISHED_PATROL);
 
-            CustomLogicCondition lose = new CustomLogicCondition("Did military finish patrol?", (sector, datas) => milFinished.Value == true);
+            CustomLogicCondition lose = new CustomLogicCondition("Did military finish patrol?", (sector, datas) => milFinished.Boolean == true);
             RegisterCondition(EndingEventTemplate.EndingTypes.LOSE, lose, true);
+
+            // The patrol's course is looked at each hour: after the orders, and once the roamers have
+            // moved.
+            BroadcastRegister.DeregisterListener(this);
+            DataManager.Instance.PhaseManager.Listeners.Subscribe(this, MovePatrol, x => x.Flag == Phase.Phases.EVENTS || x.Flag == Phase.Phases.TRAP_UPDATE);
+        }
+
+        /// <summary>
+        /// From its start time, once the roamers have moved, the patrol is a military roamer at the
+        /// route's first step, routed to its last. It moves on a step each hour, and the hour after
+        /// it came to the last step it has passed it once the orders are done: it has finished its
+        /// patrol and leaves town.
+        /// </summary>
+        private void MovePatrol(Phase phase)
+        {
+            RoamingData roamers = _domain.ActiveSector.Roamers;
+            Roamer patrol = Patrol;
+            GlobalFlag finished = _domain.GlobalFlags.GetFlag(GlobalData.CoreFlags.AMBUSH_MILITARY_FINISHED_PATROL);
+
+            if (phase.Flag == Phase.Phases.EVENTS)
+            {
+                if (patrol == null || patrol.CurrentLocation != MilitaryRoute.Last()) return;
+                finished.Boolean = true;
+                roamers.RemoveRoamer(patrol);
+            }
+            else if (patrol == null && TimeManager.GameWorldTime >= MilitaryStartTime && finished.Boolean != true && _domain.GlobalFlags.GetFlag(GlobalData.CoreFlags.AMBUSH_MILITARY_KILLED).Boolean != true)
+            {
+                patrol = new RoadRoamer(MilitaryRoute.First());
+                patrol.SetRoute(MilitaryRoute.Last());
+                roamers.RegisterRoamer(patrol);
+                patrol.SetMapVisibility();
+            }
+        }
+
+        /// <summary>
+        /// A kill on the patrol. Its elements pass in order (lead, follow, rear), its health the
+        /// share of them still up; the passing one goes down only when the ambush targets its kind,
+        /// and with the last the patrol is dead. True when an element went down.
+        /// </summary>
+        public bool TryKillPassingElement(AmbushTargets target)
+        {
+            Roamer patrol = Patrol;
+            List<AmbushTargets> composition = MilitaryComposition;
+            int left = (int)Math.Round(patrol.Health * composition.Count);
+
+            if (composition[composition.Count - left] != target) return false;
+
+            patrol.Health = (left - 1f) / composition.Count;
+            _domain.GlobalFlags.GetFlag(GlobalData.CoreFlags.AMBUSH_MILITARY_KILLED).Boolean = patrol.Health <= 0;
+            return true;
         }
 
         public override void GenerateShelfItems(ShelfData shelf)
