@@ -109,10 +109,11 @@ public class AmbushTests
     public void FromTheStartThePatrolShowsOnTheMapAndAmbushesForEachPassingElementWin()
     {
         using var start = new StartProcess();
-        // The shots' dice and the town (the fields of the route a building borders) may let the
-        // patrol through: another game is played then.
+        // The shots' dice, walkers breaking in on the group and the town (a route may pass fewer
+        // than three fields beside a building) let the patrol through in about one game in four:
+        // another game is played then.
         var output = "";
-        for (var game = 0; game < 5 && !output.Contains("WIN; patrol killed True"); game++)
+        for (var game = 0; game < 6 && !output.Contains("WIN; patrol killed True"); game++)
             output = start.Run("--frames 8000 --new-game --scenario AMBUSH --job Ambush");
 
         var planned = Regex.Match(output, @"Patrol planned: (\w+), \w+, \w+ from (Field \(\d,\d\)) to ");

@@ -1,10 +1,11 @@
 // The end of a game on the map. In Deadline everyone goes to the landing zone and the scenario's
 // own hook brings the chopper's hour (its end condition met); in Ambush the patrol's start is
 // brought to the present hour and turns end until it has passed the last step of its route; in the
-// other scenarios every survivor dies (StatusData.Kill). A turn later the hour's last phase ends the game: once the watch has
-// caught up, the epilogue plays in the game-over state line by line, the challenge score is kept,
-// and the epilogue's main menu button goes back to the main menu. A dilemma on the way is answered
-// with its first option, a newcomer turned away.
+// other scenarios every survivor dies (StatusData.Kill). A turn later (in Ambush the turn it
+// passes) the hour's last phase ends the game: once the watch has caught up, the epilogue plays in
+// the game-over state line by line, the challenge score is kept, and the epilogue's main menu
+// button goes back to the main menu. A dilemma on the way is answered with its first option, a
+// newcomer turned away.
 using System;
 using System.Linq;
 using Assets.Scripts.WorldData.Agents.Injuries;
