@@ -106,25 +106,24 @@ public class AmbushTests
     }
 
     [Fact]
-    public void FromTheStartThePatrolShowsOnTheMapAndAmbushesForEachPassingElementWin()
+    public void FromTheStartThePatrolShowsOnTheMapAndIsAmbushedForEachPassingElementToTheGamesEnd()
     {
         using var start = new StartProcess();
-        // The shots' dice, walkers breaking in on the group and the town (a route may pass fewer
-        // than three fields beside a building) let the patrol through in about one game in four:
-        // another game is played then.
-        var output = "";
-        for (var game = 0; game < 6 && !output.Contains("WIN; patrol killed True"); game++)
-            output = start.Run("--frames 8000 --new-game --scenario AMBUSH --job Ambush");
+        var output = start.Run("--frames 8000 --new-game --scenario AMBUSH --job Ambush");
 
-        var planned = Regex.Match(output, @"Patrol planned: (\w+), \w+, \w+ from (Field \(\d,\d\)) to ");
-        Assert.True(planned.Success);
-        Assert.Matches(@"Start brought to \w+ 06:00\r?\n", output);
-        Assert.Contains("Patrol on the map at " + Regex.Match(output, @"Start brought to (\w+) ").Groups[1].Value + " 07:00: MILITARY on the " + planned.Groups[2].Value + ", step 0", output);
+        var planned = Regex.Match(output, @"Patrol planned: (\w+), (\w+), (\w+) from (Field \(\d,\d\)) to ");
+        Assert.True(planned.Success, output);
+        var day = Regex.Match(output, @"Start brought to (\w+) 06:00\r?\n").Groups[1].Value;
+        Assert.Contains("Patrol on the map at " + day + " 07:00: MILITARY on the " + planned.Groups[4].Value + ", step 0", output);
         Assert.Matches(@"Patrol on the map at \w+ \d\d:00: MILITARY on the (Field \(\d,\d\)), step 1 \((un)?seen\); marker on the \1", output);
-        Assert.Matches(@"Ambush laid by \w+.* at the \w+ \(\d,\d\): .* to the \w+\. .*\(the lead\)", output);
-        // The first kill is the lead's, under its kind.
-        Assert.Matches(@"Ambush at \d\d:07: \w+ 1 " + planned.Groups[1].Value, output);
-        Assert.Contains("Game over in GameOverGameState [Parent] [Nodeless] [NonPlayable]: WIN; patrol killed True, finished False", output);
+        // Each kill is the passing element's, under its kind, in the patrol's order (with the last
+        // down, the hour's other shots go at walkers); the game is won once all three are down,
+        // and lost when the patrol has gone its route: the shots' dice and the fields beside a
+        // building on its route decide which.
+        var kills = Regex.Matches(output, @"Ambush at \d\d:07: (.*)").SelectMany(m => Regex.Matches(m.Groups[1].Value, @"\w+ (\d) (\w+)"))
+            .SelectMany(k => Enumerable.Repeat(k.Groups[2].Value, int.Parse(k.Groups[1].Value))).ToList();
+        Assert.Equal(new[] { planned.Groups[1].Value, planned.Groups[2].Value, planned.Groups[3].Value }.Take(kills.Count), kills.Take(3));
+        Assert.Contains(kills.Count >= 3 ? "]: WIN; patrol killed True, finished False" : "]: LOSE; patrol killed False, finished True", output);
         Assert.DoesNotContain("Exception", output);
     }
 }

@@ -24,8 +24,8 @@ public class GameOverTests
         Assert.Matches(@"Epilogue: .* heard the chopper long before they saw it\.", won);
         Assert.Contains("Epilogue: Outcome: Survived", won);
         Assert.Matches(@"Main menu reached: .*; challenge data saved: .*""DEADLINE"": 2", won);
-        // In Ambush a patrol left alone finishes its route (another game if walkers take the group first).
-        var passed = start.Run("--frames 8000 --new-game --scenario AMBUSH --job GameOver", played => played.Contains("patrol finished False"));
+        // In Ambush a patrol left alone finishes its route.
+        var passed = start.Run("--frames 8000 --new-game --scenario AMBUSH --job GameOver");
         var route = Regex.Match(passed, @"The patrol left alone from (\w+) 06:00: (Field \(\d,\d\)) to (Field \(\d,\d\))");
         Assert.Contains("Patrol on the " + route.Groups[2].Value + " at " + route.Groups[1].Value + " 07:00", passed);
         Assert.Contains("Patrol on the " + route.Groups[3].Value + " at ", passed);

@@ -1,8 +1,9 @@
-// Ambush from the start: the patrol's start is brought to the present hour (its route and
-// composition stay the scenario's own); from then it shows on the map as a military roamer, a step
-// along its road route each hour, its marker following it. The group is armed (a shotgun for each
-// without a gun, and a box of shells, found at home); each hour it goes to a building beside the
-// patrol's field, with the shells, and lays the AMBUSH order there facing the field, for the kind of
+// Ambush from the start: the walkers' attacks are turned off and the patrol's start is brought to
+// the present hour (its route and composition stay the scenario's own); from then it shows on the
+// map as a military roamer, a step along its road route each hour, its marker following it. The
+// group is armed (a shotgun for each without a gun, and a box of shells, found at home); each hour
+// it is moved to a building beside the patrol's field, with the shells (no journey: the patrol moves
+// on in an hour), and lays the AMBUSH order there facing the field, for the kind of
 // the element passing (lead, follow, rear, as the composition note has them); the diary's ambush
 // entries tell the kills. With the patrol killed the hour's last phase ends the game with a win. A
 // dilemma on the way is answered with its first choice, a newcomer turned away.
@@ -15,6 +16,7 @@ using Assets.Scripts.WorldData.Orders;
 using Assets.Scripts.WorldData.Places;
 using Assets.Scripts.WorldData.Places.Data;
 using Assets.Scripts.WorldData.Player.Diary.Categories;
+using Assets.Scripts.WorldData.Player.DiffOptions;
 using Assets.Scripts.WorldData.Templates.Artifacts;
 using Assets.Scripts.WorldData.Templates.Scenarios;
 using Dalrolin.Unity.Entities;
@@ -34,6 +36,8 @@ public class AmbushJob : TurnPlayer
     private void OnEnable()
     {
         var model = DomainGameEntity.CurrentModel;
+        // The walkers' attacks off, as the customise screen's attack frequency selector sets it.
+        model.Player.Difficulty.Settings[DiffOption.DiffFlags.ZOMBIE_ATTACK_FREQUENCY].State = DiffOption.States.OFF;
         scenario = model.ActiveSector.Scenario.GetTemplate<AmbushScenarioTemplate>();
         var route = scenario.MilitaryRoute;
         Console.WriteLine("Patrol planned: " + string.Join(", ", scenario.MilitaryComposition) + " from " + route.First().NameAndCoord + " to " + route.Last().NameAndCoord

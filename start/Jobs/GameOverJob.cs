@@ -2,8 +2,8 @@
 // the chopper's calls (49 and 25 hours before the rescue, as the scenario's own hook brings the
 // rescue's hour) and that turn ended on the watch: the diary tells of the chopper; then everyone
 // goes to the landing zone and the scenario's own hook brings the chopper's hour (its end condition
-// met); in Ambush the patrol's start is brought to the present hour and turns end until it has
-// passed the last step of its route; in the other scenarios every survivor dies (StatusData.Kill).
+// met); in Ambush the walkers' attacks are turned off, the patrol's start is brought to the present
+// hour and turns end until it has passed the last step of its route; in the other scenarios every survivor dies (StatusData.Kill).
 // A turn later (in Ambush the turn it passes) the hour's last phase ends the game: once the watch
 // has caught up, the epilogue plays in the game-over state line by line, the challenge score is
 // kept, and the epilogue's main menu button goes back to the main menu. A dilemma on the way is
@@ -15,6 +15,7 @@ using Assets.Scripts.WorldData.Agents.Injuries;
 using Assets.Scripts.WorldData.GlobalFlags;
 using Assets.Scripts.WorldData.Places.Data.TownEvents.Events.Autoevents;
 using Assets.Scripts.WorldData.Player.Diary.Categories;
+using Assets.Scripts.WorldData.Player.DiffOptions;
 using Assets.Scripts.WorldData.Templates.Scenarios;
 using Dalrolin.Unity;
 using Dalrolin.Unity.Entities;
@@ -70,6 +71,8 @@ public class GameOverJob : MonoBehaviour
                 }
                 else if (model.ActiveSector.Scenario.GetTemplate<AmbushScenarioTemplate>() is AmbushScenarioTemplate ambush)
                 {
+                    // The walkers' attacks off (as the customise screen sets them), so that the patrol ends the game.
+                    model.Player.Difficulty.Settings[DiffOption.DiffFlags.ZOMBIE_ATTACK_FREQUENCY].State = DiffOption.States.OFF;
                     model.GlobalFlags.GetFlag(GlobalData.CoreFlags.TARGET_DATETIME).Timestamp = TimeManager.GameWorldTime;
                     Console.WriteLine("The patrol left alone from " + ambush.MilitaryStartTime.ToString("ddd HH:mm") + ": " + ambush.MilitaryRoute.First().NameAndCoord + " to " + ambush.MilitaryRoute.Last().NameAndCoord
                         + " (" + ambush.MilitaryRoute.Count + " steps)");
