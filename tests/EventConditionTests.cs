@@ -124,10 +124,10 @@ public class EventConditionTests
         using var start = new StartProcess();
         var output = start.Run("--frames 8000 --new-game --job Dilemma --dilemma TIME_OUT");
 
-        // Two survivors breach a building first; the camps' leaders are two survivors, and one of
-        // those here flees to a breached building; both turns after it end.
+        // The others breach a building first; the camps' leaders are two survivors, and those here
+        // but one flee to a breached building; both turns after it end.
         Assert.Matches(@"Breaching the \w+: ", output);
-        var dilemma = Regex.Match(output, @"Dilemma TIME_OUT shown .*; chose \[Everyone splits up\]: .*; diary: (\w+) said the fighting .* but (\w+) thought .* safer to split\. \w+ fled to the \w+ at ");
+        var dilemma = Regex.Match(output, @"Dilemma TIME_OUT shown .*; chose \[Everyone splits up\]: .*; diary: (\w+) said the fighting .* but (\w+) thought .* safer to split\. [\w ,]+ fled to the \w+ at ");
         Assert.True(dilemma.Success, output);
         Assert.NotEqual(dilemma.Groups[1].Value, dilemma.Groups[2].Value);
         Assert.Equal(2, Regex.Matches(output, @"Turn ended: model (\d\d):00, watch \1:00, MapWorldGameState").Count);

@@ -11,6 +11,7 @@ using Assets.Scripts.WorldData.Player.DiffOptions;
 using Assets.Scripts.WorldData.Player.Diary.Categories;
 using Assets.Scripts.WorldData.Templates.Agents;
 using Assets.Scripts.WorldData.Templates.Artifacts;
+using Dalrolin.Core;
 using Xunit;
 using static Dalrolin.Data.BoxSpatial;
 
@@ -65,6 +66,9 @@ public class OrderTests
                 order.AssignAgents(new[] { survivor });
             }
 
+            // The rolls from here on are the seed's, whatever the town drew before: a skilled cook's
+            // roll is average one time in seven, and then cooks one time in six.
+            Rng.Seed = 7;
             Phases.ProcessToPhase(Phase.Phases.DO_ORDERS);
 
             var entries = town.Player.Diary.Entries;

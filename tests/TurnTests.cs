@@ -30,6 +30,8 @@ public class TurnTests : IWorldListener
             var watch = new GameObject("Watch").AddComponent<WatchGameEntity>();
             var searcher = town.Player.Survivors.ElementAt(0);
             var builder = town.Player.Survivors.ElementAt(1);
+            // A skilled builder adds to the barricade with every roll (a terrible one adds nothing).
+            OrderTests.Skilled(builder);
             var search = town.House.Orders.AllOrders.Single(o => o.Template.Flag == OrderTemplate.Flags.SEARCH);
             Assert.True(SurvivorManagerGameEntity.Orders.AssignAgentToOrder(OrderTemplate.Flags.SEARCH, town.House, searcher));
             Assert.True(SurvivorManagerGameEntity.Orders.AssignAgentToOrder(OrderTemplate.Flags.BARRICADE, town.House, builder));

@@ -1231,7 +1231,7 @@ INSERT INTO scenario_location_overrides (id, scenario_id, place_id, min, max, we
     (1, 1, 14, 3, 0, 10),
     (2, 2, 14, 3, 0, 10);
 
--- Issue 37: a school (one at most in a town, rooms as a shop's), where the school events run while
+-- Issue 37: a school (one at most in a town, rooms and finds as a shop's), where the school events run while
 -- a survivor is there; the special modifiers a survivor picks up by occupation (a soldier gets
 -- combat ready) and by another modifier held (an addict goes into withdrawal), at the location
 -- event's pace; the bus to another safe house and the voice after a week, each between two camps.
@@ -1245,6 +1245,10 @@ INSERT INTO place_rules (id, parent_id, child_id, min, max, weight) VALUES
 
 INSERT INTO place_positional_biases (id, place_id, bias, weight) VALUES
     (6, 15, 'ANYWHERE', 1);
+
+INSERT INTO location_artifact_categories (id, location_id, category, min, max, weight) VALUES
+    (15, 15, 'FOOD', 1, 2, 10),
+    (16, 15, 'TOOL', 0, 2, 5);
 
 INSERT INTO modifier_occupation_chances (id, modifier_id, occupation_id, percent_per_hour) VALUES
     (1, 29, 4, 5);

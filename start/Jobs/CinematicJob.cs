@@ -1,8 +1,8 @@
 // A breach or defence replayed on the map: turns end one after another (a dilemma on the way is
-// answered with its first option, a newcomer turned away) until the watch reaches the time of a
-// zombie attack on the survivors' building or a mission's breach; its cinematic plays in the
-// cinematic state over the map with the watch paused, and once it is over play returns to the
-// map and the turn ends. At most two days of turns, as attacks come in some hours only.
+// answered with its first option, a newcomer turned away, a diary that opens closed) until the
+// watch reaches the time of a zombie attack on the survivors' building or a mission's breach; its
+// cinematic plays in the cinematic state over the map with the watch paused, and once it is over
+// play returns to the map and the turn ends. At most two days of turns, as attacks come in some hours only.
 using System;
 using System.Linq;
 using Dalrolin.Unity.Entities;
@@ -20,6 +20,7 @@ public class CinematicJob : MonoBehaviour
     private int turns;
     private GameState before;
     private CinematicBase playing;
+    private float dilemmaShown;
 
     /// <summary>
     /// Answers what holds the turn on the way: a dilemma's first option, a newcomer turned away.
@@ -46,10 +47,7 @@ public class CinematicJob : MonoBehaviour
             playing = null;
             turns = MaxTurns;
         }
-        if (playing != null)
-            return;
-        AnswerEvents();
-        if (!NewArrivalJob.IsTurnOver())
+        if (playing != null || PlayerSteps.AnsweringWhatWaits(ref dilemmaShown) || !NewArrivalJob.IsTurnOver())
             return;
         before = GameStateManager.GetActiveGameState();
         if (turns > 0)
