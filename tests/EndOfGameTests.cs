@@ -69,6 +69,23 @@ public class EndOfGameTests : IDisposable
     }
 
     [Fact]
+    public void ADeadlineGroupDeadWhenTheChopperComesLoses()
+    {
+        using (var town = new TestTown(GameOverScene, ScenarioTemplate.Labels.DEADLINE, generate: true))
+        {
+            var deadline = town.Sector.Scenario.GetTemplate<DeadlineTemplate>();
+            TimeManager.GameWorldTime = deadline.RescueTime;
+            foreach (var survivor in town.Player.Survivors.ToList())
+            {
+                survivor.Place.MoveTo(deadline.RescueLocation);
+                survivor.Status.Kill(Obituary.Flags.DEBUG);
+            }
+            EndHour();
+            Assert.Equal(EndingEventTemplate.EndingTypes.LOSE, GameOverManager.EndGameData.EndingType);
+        }
+    }
+
+    [Fact]
     public void TheDeadlineIsLostAnHourAfterTheChopperCameWhoeverLives()
     {
         using (var town = new TestTown(GameOverScene, ScenarioTemplate.Labels.DEADLINE, generate: true))

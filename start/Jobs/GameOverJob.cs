@@ -1,10 +1,10 @@
 // The end of a game on the map. In Deadline the clock is first brought to the hour before each of
 // the chopper's calls (49 and 25 hours before the rescue, as the scenario's own hook brings the
-// rescue's hour) and that turn ended on the watch: the diary tells of the chopper; then everyone
+// rescue's hour) and that turn ended on the watch: the diary tells of the chopper (a group lost on the way ends the game there); then everyone
 // goes to the landing zone and the scenario's own hook brings the chopper's hour (its end condition
 // met); in Ambush the walkers' attacks are turned off, the patrol's start is brought to the present
 // hour and turns end until it has passed the last step of its route; in the other scenarios every survivor dies (StatusData.Kill).
-// A turn later (in Ambush the turn it passes) the hour's last phase ends the game: once the watch
+// A turn later (in Ambush the turn it passes; turns go on until the game is over) the hour's last phase ends the game: once the watch
 // has caught up, the epilogue plays in the game-over state line by line, the challenge score is
 // kept, and the epilogue's main menu button goes back to the main menu. A dilemma on the way is
 // answered with its first option, a newcomer turned away.
@@ -51,6 +51,11 @@ public class GameOverJob : MonoBehaviour
             yield return PlayerSteps.EndTurn();
             foreach (var entry in DomainGameEntity.CurrentModel.Player.Diary.Entries.Skip(seen).OfType<PostEventEntry>().Where(e => e.AssociatedEvent is ChopperApproaching))
                 Console.WriteLine("Chopper at " + entry.Timestamp.ToString("ddd HH:mm") + ", " + (int)(deadline.RescueTime - entry.Timestamp).TotalHours + " hours before the rescue: " + entry.Text.Trim() + " (" + string.Join(", ", entry.Cinematic.CustomEffects) + ")");
+            if (GameOverManager.GameOverState != GameOverManager.GameOverStates.None)
+            {
+                step = 1;
+                yield break;
+            }
         }
         step = 0;
     }
@@ -90,11 +95,11 @@ public class GameOverJob : MonoBehaviour
                 CinematicJob.AnswerEvents();
                 if (!GameStateManager.IsGameStateActive<GameOverGameState>())
                 {
-                    // In Ambush the turns go on until the patrol has passed the last step of its route.
-                    if (model.ActiveSector.Scenario.GetTemplate<AmbushScenarioTemplate>() is AmbushScenarioTemplate left && GameOverManager.GameOverState == GameOverManager.GameOverStates.None
-                        && NewArrivalJob.IsTurnOver() && GameStateManager.IsGameStateActive<MapWorldGameState>())
-                        Console.WriteLine("Patrol on the " + (left.Patrol?.CurrentLocation.NameAndCoord ?? "way") + " at " + TimeManager.GameWorldTime.ToString("ddd HH:mm")
-                            + "; turn ended " + GameEntityManager.Controller<WatchGameEntity>.Instance.EndTurn());
+                    // The turns go on until the game is over: in Ambush until the patrol has passed the last
+                    // step of its route, in Deadline where a dilemma took the group from the landing zone.
+                    if (GameOverManager.GameOverState == GameOverManager.GameOverStates.None && NewArrivalJob.IsTurnOver() && GameStateManager.IsGameStateActive<MapWorldGameState>())
+                        Console.WriteLine((model.ActiveSector.Scenario.GetTemplate<AmbushScenarioTemplate>() is AmbushScenarioTemplate left ? "Patrol on the " + (left.Patrol?.CurrentLocation.NameAndCoord ?? "way") : "Game on")
+                            + " at " + TimeManager.GameWorldTime.ToString("ddd HH:mm") + "; turn ended " + GameEntityManager.Controller<WatchGameEntity>.Instance.EndTurn());
                     break;
                 }
                 var label = model.ActiveSector.Scenario.GetTemplate().Label;

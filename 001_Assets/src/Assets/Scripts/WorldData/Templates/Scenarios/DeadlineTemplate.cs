@@ -56,7 +56,7 @@ namespace Assets.Scripts.WorldData.Templates.Scenarios
         public override void ConfigureCustomConditions(Domain domain)
         {
             var win = new CustomLogicCondition("Everyone at the rescue when the chopper lands", (sector, agents) =>
-                TimeManager.GameWorldTime >= RescueTime && sector.Agents.AgentsHere.Living().All(a => a.Place.CurrentLocation == RescueLocation));
+                TimeManager.GameWorldTime >= RescueTime && sector.Agents.AgentsHere.Living().Any() && sector.Agents.AgentsHere.Living().All(a => a.Place.CurrentLocation == RescueLocation));
             RegisterCondition(EndingEventTemplate.EndingTypes.WIN, win, true);
 
             var lose = new CustomLogicCondition("Missed the chopper", (sector, agents) => TimeManager.GameWorldTime > RescueTime.AddHours(1));
