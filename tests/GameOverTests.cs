@@ -15,7 +15,7 @@ public class GameOverTests
         // A lost game scores nothing.
         Assert.Contains("Main menu reached: MainMenuGameState [Parent] [Nodeless] [NonPlayable], game over None, domain loaded False; challenge data saved: none", lost);
 
-        // A group lost on the way to the chopper's hour (a dilemma's fight) is played again.
+        // A group lost on the way (a dilemma's fight) or taken from the landing zone (a dilemma's bus) is played again.
         var won = start.Run("--frames 6000 --new-game --scenario DEADLINE --job GameOver", o => o.Contains("(PreEpilogue): LOSE"));
         Assert.Contains("Game over in GameOverGameState [Parent] [Nodeless] [NonPlayable] (PreEpilogue): WIN, epilogue WIN", won);
         Assert.Contains("challenge score 2, star True", won);
