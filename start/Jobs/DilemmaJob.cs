@@ -1,9 +1,9 @@
 // A dilemma and a notice on the map: a dilemma (the events' debug queue, in the hour's events
 // phase) plays its cinematic once the watch reaches its minute, which shows its choices; the first
 // option is picked through its text's input handler, the outcome reaches the model and the diary,
-// and the turn ends. Then a notice is shown in its hour and the next turn ends too. The dilemma is
-// HANGOVER, or the one --dilemma LABEL names; for TIME_OUT the others first breach another
-// building, where the camps of the two left at home can go, and no notice follows.
+// and the turn ends. Then a notice is shown in its hour, where the survivors still share a building,
+// and the next turn ends too. The dilemma is HANGOVER, or the one --dilemma LABEL names; for
+// TIME_OUT the others first breach another building, where the camps of the two left at home can go.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -26,6 +26,7 @@ using ZafehouseDiaries.Unity.Entities;
 public class DilemmaJob : MonoBehaviour
 {
     private int step;
+    private bool withNotice;
     private Location home, breaching;
 
     private static T Field<T>(string name)
@@ -66,9 +67,6 @@ public class DilemmaJob : MonoBehaviour
                     break;
                 if (step > 0)
                     Console.WriteLine("Turn ended: " + NewArrivalJob.Report());
-                // A notice goes to the first survivor's place, where a time out's scatter may have
-                // left one on the road, so it has none.
-                var withNotice = Dilemma != BaseEventTemplate.Labels.TIME_OUT;
                 if (step == 3)
                 {
                     if (withNotice)
@@ -97,6 +95,10 @@ public class DilemmaJob : MonoBehaviour
                     GameEntityManager.Controller<WatchGameEntity>.Instance.EndTurn();
                     break;
                 }
+                // A notice goes to the first survivor's place, for them all: none follows where the
+                // survivors no longer share a building (a time out's scatter, a fire's flight on the road).
+                var places = DomainGameEntity.CurrentModel.Player.Survivors.Where(s => s.Status.IsAlive).Select(s => s.Place.CurrentLocation).Distinct().ToList();
+                withNotice = step == 2 && places.Count == 1 && places[0].Category == Location.Categories.BUILDING;
                 if (step == 0 || withNotice)
                     NewArrivalJob.Queue(step == 0 ? Dilemma : BaseEventTemplate.Labels.LUCKY_DIP);
                 if (!GameEntityManager.Controller<WatchGameEntity>.Instance.EndTurn())
