@@ -6,7 +6,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Assets.Scripts.WorldData.Places;
 using Assets.Scripts.WorldData.Player.Diary.Categories;
 using Dalrolin.Unity.Entities;
 using Dalrolin.Unity.GameStates;
@@ -20,12 +19,11 @@ public class AttackJob : TurnPlayer
 {
     private const int MaxTurns = 48;
 
-    private Location home;
     private readonly HashSet<ZombieDefenseEntry> played = new HashSet<ZombieDefenseEntry>();
 
     private void OnEnable()
     {
-        home = DomainGameEntity.CurrentModel.Player.Survivors.First().Place.CurrentLocation;
+        var home = DomainGameEntity.CurrentModel.Player.Survivors.First().Place.CurrentLocation;
         Console.WriteLine(DomainGameEntity.CurrentModel.Player.Survivors.Count() + " survivors at " + home.Address);
     }
 
@@ -55,7 +53,7 @@ public class AttackJob : TurnPlayer
         Console.WriteLine("Attack at " + attack.Timestamp.ToString("HH:mm") + " on " + attack.Location.Address + ": breached " + result.Breaches.Sum(b => b.BreachedEntrances.Count)
             + ", held " + result.Breaches.Sum(b => b.StandStrongEntrances.Count + b.DefendedEntrances.Count) + ", zombies in " + result.TotalZsThroughBreach.Values.Sum()
             + ", fights " + result.Fights.Count + ", injured " + injuries.Count + ", dead " + result.TotalDeaths.Count
-            + "; the location's latest " + (result == home.Combat.LastOrActiveZombieDefenseResult)
+            + "; the location's latest " + (result == attack.Location.Combat.LastOrActiveZombieDefenseResult)
             + "; wounds carried " + injuries.All(i => i.Key.Status.IsDead || i.Value.All(w => i.Key.Status.GetInjuries().Contains(w) || w.SelfHealed))
             + "; dead killed " + result.TotalDeaths.Keys.All(a => a.Status.IsDead)
             + "; cinematic played " + played.Contains(attack));
