@@ -16,10 +16,9 @@ public class RoadkillJobTests
         Assert.Matches(@"To the \w+ at .*; cargo Spark plug", output);
         // All five parts reach the vehicle: those there when the job prints its line, and those an
         // arrival hour's repair used up before it.
-        var arrival = output.IndexOf("At the vehicle with ");
-        Assert.True(arrival >= 0, "the group did not reach the vehicle");
-        var partsThere = int.Parse(Regex.Match(output.Substring(arrival), @"^At the vehicle with (\d) parts").Groups[1].Value);
-        Assert.Equal(5, partsThere + Regex.Matches(output.Substring(0, arrival), @"Repair at .*replaced the vehicle's").Count);
+        var arrival = Regex.Match(output, @"At the vehicle with (\d) parts");
+        Assert.True(arrival.Success, "the group did not reach the vehicle");
+        Assert.Equal(5, int.Parse(arrival.Groups[1].Value) + Regex.Matches(output.Substring(0, arrival.Index), @"Repair at .*replaced the vehicle's").Count);
         Assert.Matches(@"ShelfDiscover at .*: \w+ found a road map\.", output);
         // A part is used up as each fifth of the repairs is done.
         foreach (var fifth in new[] { "20 %, parts 4", "40 %, parts 3", "60 %, parts 2", "80 %, parts 1", "100 %, parts 0" })
