@@ -33,7 +33,8 @@ public class MapTests
         Assert.Matches(@"Roamers: 1 marker\(s\) for 1 roamer\(s\): SUPER_ZOMBIE on the (Field \(\d,\d\)) \((un)?seen\); marking \1 at", output);
         Assert.Matches(@"Roamer moved: 1 marker\(s\) for 1 roamer\(s\): SUPER_ZOMBIE on the (Field \(\d,\d\)) \((un)?seen\); marking \1 at", output);
 
-        Assert.Matches(@"Newcomer: (\w+ \w+)'s photo shows (male|female)\.\w+\.\w+; let in True; in the group: .*\1", output);
+        // Let in, the newcomer joins the group, unless the rest of the hour's fights kill them.
+        Assert.Matches(@"Newcomer: ((\w+) \w+)'s photo shows (male|female)\.\w+\.\w+; diary: .*\b\2 was let in and joined the group\..*; (alive; in the group: .*\1|died in the hour, \w+;)", output);
         Assert.DoesNotContain("[PORTRAITS] Could not find portrait", output);
         Assert.DoesNotContain("Exception", output);
     }

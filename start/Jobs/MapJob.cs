@@ -10,6 +10,8 @@ using System.Collections;
 using System.Linq;
 using Assets.Scripts.WorldData.Places;
 using Assets.Scripts.WorldData.Places.Data;
+using Assets.Scripts.WorldData.Places.Data.TownEvents.Events.Interactive;
+using Assets.Scripts.WorldData.Player.Diary.Categories;
 using Assets.Scripts.WorldData.Agents.Injuries;
 using Assets.Scripts.WorldData.Templates.Places.ScenarioEventTemplates;
 using Dalrolin.Unity;
@@ -141,7 +143,9 @@ public class MapJob : MonoBehaviour
             yield break;
         Console.WriteLine("Zombies after a turn: " + Zombies(out var after) + "; sprites changed " + !before.SequenceEqual(after));
         Console.WriteLine("Roamers: " + Roamers(out var marked));
-        for (var turn = 0; turn < 6; turn++)
+        // Half the time the creature heads for the first field by people, which can be the one it
+        // stands on, so the job gives it a day to move on.
+        for (var turn = 0; turn < 24; turn++)
         {
             yield return EndTurn();
             if (lost)
@@ -162,7 +166,11 @@ public class MapJob : MonoBehaviour
         if (lost)
             yield break;
         var newcomer = NewArrivalDirector.LastArrivingAgent;
-        Console.WriteLine("Newcomer: " + (portrait ?? "none came") + "; let in " + DomainGameEntity.CurrentModel.Player.Survivors.Contains(newcomer) + "; in the group: " + string.Join(", ", DomainGameEntity.CurrentModel.Player.Survivors.Select(a => a.Identity.FullName)));
+        // The click runs the rest of the hour, whose fights can kill a newcomer just let in; the
+        // arrival's diary entry tells what the answer did.
+        var arrival = DomainGameEntity.CurrentModel.Player.Diary.Entries.OfType<PostEventEntry>().LastOrDefault(e => e.AssociatedEvent is NewArrival a && a.ArrivingAgent == newcomer);
+        Console.WriteLine("Newcomer: " + (portrait ?? "none came") + "; diary: " + arrival?.Text.Replace("\n", " ").Trim() + "; " + (newcomer?.Status.IsDead == true ? "died in the hour, " + newcomer.Status.Obituary.Flag : "alive")
+            + "; in the group: " + string.Join(", ", DomainGameEntity.CurrentModel.Player.Survivors.Select(a => a.Identity.FullName)));
         Application.Quit();
     }
 }
