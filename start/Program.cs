@@ -36,6 +36,8 @@ public static class Program
                 NewGameDriver.Difficulty = args[++i];
             else if (args[i] == "--dilemma" && i + 1 < args.Length)
                 DilemmaJob.Dilemma = (BaseEventTemplate.Labels)Enum.Parse(typeof(BaseEventTemplate.Labels), args[++i]);
+            else if (args[i] == "--find")
+                NewArrivalJob.Find = true;
         }
 
         Scene.Open(newGame, save, continueGame, job);

@@ -27,4 +27,17 @@ public class NewArrivalTests
         Assert.Contains(arrivals[1].Groups[1].Value + " was turned away.", done);
         Assert.DoesNotContain("Exception", output.Substring(output.IndexOf("Map reached")));
     }
+
+    [Fact]
+    public void FromTheStartANewcomerAtTheDoorInTheMinuteOfAFindIsAnsweredThenTheFindPlaysAndTheTurnEnds()
+    {
+        using var start = new StartProcess();
+        var output = start.Run("--frames 4000 --new-game --job NewArrival --find", o => o.Contains("LoseEntry") || o.Contains("ZombieDefenseEntry"));
+
+        // The find's cinematic and the newcomer are due at the same minute: the newcomer's screen
+        // comes first and waits for the answer, the cinematic plays after it, the turn ends.
+        Assert.Matches(@"Found \w+ at (\d\d:14) with a newcomer at the door\n(?:.*\n)*?Newcomer \w+ shown in NewArrivalWorldGameState .*\(watch Paused at \1\).*; accepted: in the group True;.*\n"
+            + @"(?:.*\n)*?The find's cinematic plays \(watch Paused at \d\d:\d\d\), newcomer answered True\n(?:.*\n)*?Turn ended: model (\d\d):00, watch \2:00", output);
+        Assert.DoesNotContain("Exception", output.Substring(output.IndexOf("Map reached")));
+    }
 }

@@ -2,11 +2,13 @@
 // phase), and once the watch reaches the minute the new-arrival state opens; the first newcomer is
 // let in with the accept button, a second is turned away with the reject button, and after each
 // the turn ends and play goes on. A group of five has no room for two more, so the survivors
-// beyond three die first (StatusData.Kill).
+// beyond three die first (StatusData.Kill). With --find a shelf item is found at the group's
+// building in the minute the first newcomer knocks, so that its cinematic is due with them.
 using System;
 using System.Linq;
 using Assets.Scripts.Managers;
 using Assets.Scripts.WorldData.Agents.Injuries;
+using Assets.Scripts.WorldData.Player.Shelf;
 using Assets.Scripts.WorldData.Templates.Places.ScenarioEventTemplates;
 using Dalrolin.Unity;
 using Dalrolin.Unity.Entities;
@@ -15,12 +17,16 @@ using Dalrolin.Unity.UserInterface;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using ZafehouseDiaries.GameStates;
+using ZafehouseDiaries.Unity.Cinematics;
 using ZafehouseDiaries.Unity.Directors;
 using ZafehouseDiaries.Unity.Entities;
 
 public class NewArrivalJob : MonoBehaviour
 {
+    public static bool Find;
+
     private int step;
+    private ShelfItem found;
 
     /// <summary>The town event the next events phase runs.</summary>
     public static void Queue(BaseEventTemplate.Labels label)
@@ -69,6 +75,11 @@ public class NewArrivalJob : MonoBehaviour
     private void Update()
     {
         var survivors = DomainGameEntity.CurrentModel.Player.Survivors;
+        if (found != null && CinematicDirector.Instance.GetComponentsInChildren<CinematicBase>().Any(c => (c.CinematicSource as CinematicDirector.ShelfItemCinematic)?.ShelfItem.ShelfItem == found))
+        {
+            found = null;
+            Console.WriteLine("The find's cinematic plays (watch " + WatchGameEntity.TimeAccelerationState + " at " + WatchGameEntity.CurrentTime.ToString("HH:mm") + "), newcomer answered " + (NewArrivalDirector.LastArrivingAgent != null));
+        }
         switch (step)
         {
             case 0:
@@ -76,6 +87,15 @@ public class NewArrivalJob : MonoBehaviour
                     survivor.Status.Kill(Obituary.Flags.DEBUG);
                 Queue(BaseEventTemplate.Labels.NEW_ARRIVAL);
                 EndTurn();
+                if (Find)
+                {
+                    // The model waits at the door; the find is made in the same minute, as the
+                    // shelf's own hourly discovery makes it.
+                    var item = found = GameEntityManager.GetEntitiesOfType<ShelfItemGameEntity>().Select(e => e.ShelfItem).First(i => i != null && !DomainGameEntity.CurrentModel.Player.Shelf.DiscoveredShelfItems.Contains(i));
+                    var home = survivors.First().Place.CurrentLocation;
+                    DomainGameEntity.CurrentModel.Player.Shelf.Discover(item, home, home.Agents.AgentsHere.Where(a => a.Status.IsAlive));
+                    Console.WriteLine("Found " + item.Flag + " at " + TimeManager.GameWorldTime.ToString("HH:mm") + " with a newcomer at the door");
+                }
                 step++;
                 break;
             case 1:

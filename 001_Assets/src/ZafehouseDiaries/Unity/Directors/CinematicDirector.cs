@@ -30,7 +30,8 @@ namespace ZafehouseDiaries.Unity.Directors
     /// (<see cref="Tools"/>). It plays the scene's cinematics (one of each type, on objects under
     /// this one): a breach or a defence in the diary, a dilemma of the town's events and a shelf
     /// item found are each played once the watch's clock reaches the time they happened at. The
-    /// clock waits while they play, in the cinematic game state over the view they interrupt.
+    /// clock waits while they play, in the cinematic game state over the view they interrupt; a
+    /// newcomer at the door in the same step is shown first.
     /// </summary>
     public class CinematicDirector : Singleton<CinematicDirector>, IWorldListener
     {
@@ -111,6 +112,12 @@ namespace ZafehouseDiaries.Unity.Directors
         private IEnumerator cinematicCoroutine;
 
         /// <summary>
+        /// When the last newcomer came to the door; their own director shows them once the clock
+        /// reaches it.
+        /// </summary>
+        private DateTime newArrivalTime = DateTime.MaxValue;
+
+        /// <summary>
         /// A zombie marker on the cinematic map; Tools makes and removes the copies.
         /// </summary>
         [SerializeField]
@@ -180,12 +187,13 @@ namespace ZafehouseDiaries.Unity.Directors
         /// <summary>
         /// The model waits for every interactive event. A dilemma waits for the player's choice in
         /// its cinematic; a notice has no choice, so it runs once the model's phases are done, and
-        /// the phases go on. New arrivals have a director of their own.
+        /// the phases go on. New arrivals have a director of their own; only their time is kept.
         /// </summary>
         private void OnTownEvent(InteractiveEvent townEvent)
         {
             if (townEvent is NewArrival)
             {
+                newArrivalTime = TimeManager.GameWorldTime;
                 return;
             }
 
@@ -199,9 +207,15 @@ namespace ZafehouseDiaries.Unity.Directors
             pendingCinematics.Enqueue(new PendingCinematic(CinematicBase.CinematicTypes.Dilemma, new EventCinematic(dilemma), TimeManager.GameWorldTime));
         }
 
+        /// <summary>
+        /// A newcomer the clock has reached takes the screen in this step (their director hears the
+        /// clock too), so the cinematics due wait until the answer lets the clock run on to its
+        /// next minute.
+        /// </summary>
         private void OnWatchProgressChanged(WatchGameEntity.WatchAccelerationData watchData)
         {
-            if (cinematicCoroutine != null || pendingCinematics.Count == 0 || pendingCinematics.Peek().Time > watchData.Time)
+            if (cinematicCoroutine != null || pendingCinematics.Count == 0 || pendingCinematics.Peek().Time > watchData.Time
+                || (newArrivalTime <= watchData.Time && NewArrivalDirector.IsNewArrivalPending))
             {
                 return;
             }
