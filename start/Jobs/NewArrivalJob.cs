@@ -6,6 +6,7 @@
 // building in the minute the first newcomer knocks, so that its cinematic is due with them.
 using System;
 using System.Linq;
+using Assets.Scripts.Extensions;
 using Assets.Scripts.Managers;
 using Assets.Scripts.WorldData.Agents.Injuries;
 using Assets.Scripts.WorldData.Player.Shelf;
@@ -91,9 +92,10 @@ public class NewArrivalJob : MonoBehaviour
                 {
                     // The model waits at the door; the find is made in the same minute, as the
                     // shelf's own hourly discovery makes it.
-                    var item = found = GameEntityManager.GetEntitiesOfType<ShelfItemGameEntity>().Select(e => e.ShelfItem).First(i => i != null && !DomainGameEntity.CurrentModel.Player.Shelf.DiscoveredShelfItems.Contains(i));
+                    var shelf = DomainGameEntity.CurrentModel.Player.Shelf;
+                    var item = found = GameEntityManager.GetEntitiesOfType<ShelfItemGameEntity>().Select(e => e.ShelfItem).First(i => i != null && !shelf.DiscoveredShelfItems.Contains(i));
                     var home = survivors.First().Place.CurrentLocation;
-                    DomainGameEntity.CurrentModel.Player.Shelf.Discover(item, home, home.Agents.AgentsHere.Where(a => a.Status.IsAlive));
+                    shelf.Discover(item, home, home.Agents.AgentsHere.Living());
                     Console.WriteLine("Found " + item.Flag + " at " + TimeManager.GameWorldTime.ToString("HH:mm") + " with a newcomer at the door");
                 }
                 step++;
