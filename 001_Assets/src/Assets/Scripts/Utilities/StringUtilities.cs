@@ -262,6 +262,8 @@ namespace Assets.Scripts.Utilities
                 
                 if (oxfordComma) {
                     conjunction = delimiter + conjunction;
+                } else if (smartSpacing && conjunction.Length > 0) {
+                    conjunction = " " + conjunction;
                 }
                 
                 return firstNMinusOne + conjunction + enumerable.Last().ToString();
