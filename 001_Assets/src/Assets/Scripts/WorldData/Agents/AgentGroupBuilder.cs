@@ -424,7 +424,7 @@ namespace Assets.Scripts.WorldData.Agents {
                                          DiffOption.DiffFlags.SURVIVOR_PREJUDICES)));
             // This iterates over a snapshot list, stopping once the budget is used up. Each
             // survivor first has to pass the scenario's PrejudiceChance roll.
-            foreach (var survivor in controller.Survivors.ToList()) {
+            foreach (var survivor in (subGroup ?? controller.Survivors).ToList()) {
                 if (prejudicesTotal <= 0) {
                     break;
                 }
