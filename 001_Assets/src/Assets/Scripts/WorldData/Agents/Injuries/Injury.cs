@@ -108,11 +108,11 @@ namespace Assets.Scripts.WorldData.Agents.Injuries
 			if (ActiveTreatment == null)
 				return false;
 
-			if (ActiveTreatment.EffectDuration == null)
+			if (ActiveTreatment.EffectDuration == null || _treatmentApplied == null)
 				return false;
 
-			// When a treatment has an EffectDuration, _treatmentApplied was set with it by
-			// ApplyTreatment, so Value is present here.
+			// _treatmentApplied is set by ApplyTreatment and cleared on expiry, so Value is
+			// present here.
 			if (!TimeManager.GameWorldTime.HasDurationPassed(_treatmentApplied.Value, ActiveTreatment.EffectDuration.Value))
 				return false;
 
