@@ -131,6 +131,11 @@ namespace Assets.Scripts.WorldData.Orders.Combat
             // picked fresh each round because ammunition is used up.
             foreach (AgentWorldData sniper in snipers.ToList())
             {
+                if (Targets <= 0)
+                {
+                    break;
+                }
+
                 if (sniper.Status.IsDead)
                 {
                     continue;
@@ -153,10 +158,11 @@ namespace Assets.Scripts.WorldData.Orders.Combat
                     // Each hit removes 1/HitsRequired of a target, so a kill is counted when
                     // Targets lands on a whole number. With HitsRequired 3 and Targets 2, hits
                     // leave 1.667, 1.333, then 1.0, and only the third is a kill. The tolerance
-                    // catches values a hair above a whole number; one a hair below has a remainder
-                    // near 1 and is counted as a miss.
-                    if (Targets % 1 < _error) // Floating point precision: just assume 0.999999 this is dead
+                    // catches values a hair above or below a whole number, and Targets is then
+                    // set to that whole number.
+                    if (Targets % 1 < _error || Targets % 1 > 1 - _error) // Floating point precision: just assume 0.999999 this is dead
                     {
+                        Targets = (float)Math.Round(Targets);
                         Debugging.Log("Dead");
                         LogKill(sniper, weapon, 1);
                     }
