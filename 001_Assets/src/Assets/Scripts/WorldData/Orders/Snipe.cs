@@ -358,7 +358,7 @@ namespace Assets.Scripts.WorldData.Orders
             if (nearbyCreatures.Any())
                 return TrySnipePowerRoamers(agent, nearbyCreatures);
             // Sniping into neighbouring locations
-            if (SnipeOption == SnipeOptions.ANYWHERE || Coin.Toss())
+            if (Coin.Toss())
                 return TryBorderSnipe(agent);
             return TrySleeperSnipe(agent);
         }
