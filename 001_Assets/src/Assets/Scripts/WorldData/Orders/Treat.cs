@@ -111,7 +111,7 @@ namespace Assets.Scripts.WorldData.Orders
                 SeenPatients.Add(patient);
                 UnseenPatients.Remove(patient);
 
-                var meds = Location.Artifacts.ArtifactsOfCategory(ArtifactCategory.Flags.MEDICAL);
+                var meds = Location.Artifacts.ArtifactsOfCategory(ArtifactCategory.Flags.MEDICAL).Where(a=>a.Concealment.Flag == ConcealmentState.Flags.VISIBLE);
                 if (meds.Any())
                 {
                     // Injuries sharing a template are grouped, so a single roll and a single
@@ -126,7 +126,7 @@ namespace Assets.Scripts.WorldData.Orders
 
                         // Supplies are queried again because earlier groups may already have
                         // destroyed artifacts this group would otherwise pick.
-                        var treatments = pair.Value.First().PotentialTreatments(Location.Artifacts.ArtifactsOfCategory(ArtifactCategory.Flags.MEDICAL)).ToList();
+                        var treatments = pair.Value.First().PotentialTreatments(Location.Artifacts.ArtifactsOfCategory(ArtifactCategory.Flags.MEDICAL).Where(a=>a.Concealment.Flag == ConcealmentState.Flags.VISIBLE)).ToList();
 
                         if (treatments.Any())
                         {

@@ -80,7 +80,7 @@ namespace Assets.Scripts.WorldData.Templates.Places.ScenarioEventTemplates
         /// </summary>
         public static string StealPainkillers(Location loc, IEnumerable<AgentWorldData> focalAgents)
         {
-            ArtifactWorldData supply = loc.Artifacts.GetArtifactsOfPrimaryCategory(ArtifactCategory.Flags.MEDICAL).FirstOrDefault();
+            ArtifactWorldData supply = loc.Artifacts.GetArtifactsOfPrimaryCategory(ArtifactCategory.Flags.MEDICAL, true).FirstOrDefault();
             if (supply == null)
             {
                 return "There was nothing left in the medical supplies to take. ";
