@@ -95,21 +95,32 @@ namespace Assets.Scripts.WorldData.Phases
             Phase lastPhase = GetPhaseAtTime(TimeManager.GameWorldTime);
 
             // After the last phase the index wraps to the first, moving into the next hour.
-            int getIndex = (PhaseSequence.IndexOf(lastPhase) + 1) % PhaseSequence.Count;
+            // Phases whose hourly window excludes the time reached are stepped past.
+            int getIndex = PhaseSequence.IndexOf(lastPhase);
+            DateTime targetTime = TimeManager.GameWorldTime;
 
-            int increaseByTicks = PhaseSequence[getIndex].StartMinute - TimeManager.GameWorldTime.Minute;
-
-            // Going from a bigger number to the next smallest, so need a big jump
-            if (increaseByTicks < 0)
+            for (int step = 0; step < PhaseSequence.Count * 24; step++)
             {
-                // For example from minute 45 to a next phase starting at minute 0, -45 becomes 15.
-                increaseByTicks = 60 + increaseByTicks;
+                getIndex = (getIndex + 1) % PhaseSequence.Count;
+
+                int increaseByTicks = PhaseSequence[getIndex].StartMinute - targetTime.Minute;
+
+                // Going from a bigger number to the next smallest, so need a big jump
+                if (increaseByTicks < 0)
+                {
+                    // For example from minute 45 to a next phase starting at minute 0, -45 becomes 15.
+                    increaseByTicks = 60 + increaseByTicks;
+                }
+
+                targetTime += TimeSpan.FromMinutes(increaseByTicks);
+
+                if (PhaseSequence[getIndex].IsActive(targetTime)) break;
             }
 
-            TimeManager.GameWorldTime += TimeSpan.FromMinutes(increaseByTicks);
+            TimeManager.GameWorldTime = targetTime;
 
-            // The next phase is looked up again because its hourly window may exclude the new
-            // time, which then throws or yields the wrong phase.
+            // The next phase is looked up again to confirm exactly one phase is active at the
+            // new time.
             Phase nextPhase = GetPhaseAtTime(TimeManager.GameWorldTime); 
 
             if (nextPhase != lastPhase)
