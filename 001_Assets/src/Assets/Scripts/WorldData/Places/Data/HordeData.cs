@@ -324,6 +324,12 @@ namespace Assets.Scripts.WorldData.Places.Data
 				}
 				
 				Location target = loc.Borders.GetBorderLocation(MoveDirection);
+
+				if (target == null)
+				{
+					remainingOldPath.Remove(loc);
+					continue;
+				}
 				
 				if (IsDestinationValid(target))
 				{
@@ -439,6 +445,8 @@ namespace Assets.Scripts.WorldData.Places.Data
 			}
 
 			float entryPointsDist = (pointsMax - pointsMin);
+			if (entryPointsDist == 0)
+				return 1;
 			float midPoint = (pointsMin + pointsMax) / 2;
 			float dist = Math.Abs(fieldPos - midPoint);
 
