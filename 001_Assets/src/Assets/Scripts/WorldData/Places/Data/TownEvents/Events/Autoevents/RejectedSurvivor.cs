@@ -264,7 +264,7 @@ namespace Assets.Scripts.WorldData.Places.Data.TownEvents.Events.Autoevents
                 // A null injury falls through to the plain miss message below.
                 if (inj != null) // They could be unkillable, unshootable for plot-related reasons
                 {
-                    sb.AppendLine($"Someone outside fired on {agent.Identity.FirstName} while {agent.HeSheIt()} was watching for zombies. Fortunately, the bullets missed. ");
+                    sb.AppendLine($"Someone outside fired on {agent.Identity.FirstName} while {agent.HeSheIt()} was watching for zombies. {agent.HeSheIt(true)} was hit. ");
 
                     // The outsider can only die on this branch, giving 1 in 8 overall when
                     // injuries apply.
