@@ -85,8 +85,9 @@ namespace Assets.Scripts.WorldData.Places.Data.TownEvents.Events.Autoevents
                 {
                     outText.AppendLine("They left empty-handed. ");
                 }
-                foreach (var wep in allWeapons)
-                    wep.Destroy();
+                if (!scavengersHere)
+                    foreach (var wep in allWeapons)
+                        wep.Destroy();
             }
             else if (!haveEnoughWeapons && haveEngine)
             {
