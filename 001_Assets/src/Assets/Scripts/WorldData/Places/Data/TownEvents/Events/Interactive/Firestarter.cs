@@ -195,12 +195,11 @@ namespace Assets.Scripts.WorldData.Places.Data.TownEvents.Events.Interactive
         {
             NukeWideAndFar();
 
-            // The flee order concerns this location whatever building the loop is on, so it runs
-            // once per wider-area building.
+            // Each wider-area building is destroyed and everyone in it is sent away.
             foreach (var loc in WideArea)
             {
                 loc.Accessibility = Location.Accessibilities.DESTROYED;
-                Location.MissionController.SimpleFlee();
+                loc.MissionController.SimpleFlee();
             }
 
             var sb = new StringBuilder(BestTrapper.Identity.FirstName + "'s trap was a total disaster. Not only did it burn the place down, but the fire has spread throughout the town. ");
