@@ -83,7 +83,7 @@ namespace Assets.Scripts.WorldData.Places.Data
         {
             get
             {
-                // Returns the earliest attack, since the list is sorted ascending, or null when
+                // Returns the most recent attack, since the list is sorted descending, or null when
                 // there has been none.
                 return
                      _sector.TownMap.Buildings.Select((loc) => new
@@ -92,7 +92,7 @@ namespace Assets.Scripts.WorldData.Places.Data
                              lastAttack = loc.Combat.LastOrActiveZombieDefenseResult
                          })
                          .Where((a) => a.lastAttack != null)
-                         .OrderBy((a) => a.lastAttack.Time)
+                         .OrderByDescending((a) => a.lastAttack.Time)
                          .Select((a) => a.lastAttack.Time)
                          .FirstOrDefault();
             }
