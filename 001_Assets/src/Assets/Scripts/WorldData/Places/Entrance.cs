@@ -130,7 +130,7 @@ namespace Assets.Scripts.WorldData.Places {
 				throw new Exception("Can only adjust strength between -1f and 1f, supplied adjustment is " + adjustment);
 			}
 
-			Strength += (int)Math.Floor(adjustment * 100);
+			Strength = (int)Math.Max(0L, Math.Min(100L, (long)Strength + (long)Math.Floor(adjustment * 100)));
             Strength = Mathf.Clamp(Strength, 0, 100);
 		    // Capping sets the Max of the cap status, e.g. FORTIFIED gives 75 even if the
 		    // adjustment was larger.
