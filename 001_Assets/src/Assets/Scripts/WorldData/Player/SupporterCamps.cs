@@ -23,7 +23,7 @@ namespace Assets.Scripts.WorldData.Player {
 
         public SupporterCamps(IEnumerable<AgentWorldData> agents, AgentWorldData focalAgent)
         {
-            if (agents.Distinct().Count() < 2)
+            if (agents.Where(a => a != focalAgent).Distinct().Count() < 2)
             {
                 throw new Exception("Can't create supporter camps around focal agent: need at least two agents to form camps");
             }
