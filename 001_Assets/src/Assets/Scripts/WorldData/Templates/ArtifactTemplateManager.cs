@@ -63,7 +63,7 @@ namespace Assets.Scripts.WorldData.Templates {
 
         /// <summary>
         /// Returns false for a null source, an artifact with no source filename, a negative id or
-        /// an unknown source. The artifact stays in its category set either way.
+        /// an unknown source. A removed artifact is also taken out of its category set.
         /// </summary>
         public bool TryDeleteCustomArtifact( string source, ArtifactTemplate customArtifact ) {
             if ( source == null || customArtifact.CustomSourceFilename == null || customArtifact.Id < 0 )
@@ -72,7 +72,13 @@ namespace Assets.Scripts.WorldData.Templates {
             if ( !_customArtifacts.ContainsKey( source ) )
                 return false;
 
-            return _customArtifacts[source].Remove( customArtifact.Id );
+            ArtifactTemplate stored;
+            if ( !_customArtifacts[source].TryGetValue( customArtifact.Id, out stored ) )
+                return false;
+
+            _customArtifacts[source].Remove( customArtifact.Id );
+            _artifactByCategory[stored.PrimaryCategory].Remove( stored );
+            return true;
         }
 
         /// <summary>
