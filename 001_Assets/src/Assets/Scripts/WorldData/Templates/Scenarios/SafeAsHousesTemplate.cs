@@ -22,10 +22,10 @@ namespace Assets.Scripts.WorldData.Templates.Scenarios
     public class SafeAsHousesTemplate : ScenarioTemplate
     {
         /// <summary>
-        /// Reads TARGET_LOCATION, while InitialiseGlobals registers TARGET_LOCATIONS; every other
-        /// lookup in this class uses the plural flag.
+        /// Reads TARGET_LOCATIONS, the flag InitialiseGlobals registers; every other
+        /// lookup in this class uses the same plural flag.
         /// </summary>
-        public Location LocationToSecure => DomainGameEntity.CurrentModel.GlobalFlags.GetFlag<Location>(GlobalData.CoreFlags.TARGET_LOCATION).Association;
+        public Location LocationToSecure => DomainGameEntity.CurrentModel.GlobalFlags.GetFlag<Location>(GlobalData.CoreFlags.TARGET_LOCATIONS).Association;
         
         public SafeAsHousesTemplate(StartProfile startProfile, System.Data.DataRow r, Database db) : base(startProfile, r, db)
         {
