@@ -152,6 +152,10 @@ namespace Dalrolin.Collections.Generic
 
         public T Pop()
         {
+            if (elements.Length <= 1 && elementsToAdd.Count > 0)
+            {
+                CheckForReshuffle(true);
+            }
             if (elements.Length == 0)
             {
                 throw new IndexOutOfRangeException("Shuffle bag is empty. Populate it first before use.");
