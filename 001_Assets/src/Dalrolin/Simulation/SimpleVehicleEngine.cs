@@ -603,9 +603,8 @@ namespace Dalrolin.Simulation
             previousVelocity = currentVelocity;
             // Get new velocity.
             currentVelocity = Mathf.Max(0f, currentVelocity + dt * acceleration);
-            // This adds speed and not speed times dt, so the figure sums per-step velocities
-            // rather than metres.
-            distanceTravelled += currentVelocity;
+            // This adds speed times dt, so the figure accumulates metres travelled.
+            distanceTravelled += currentVelocity * dt;
 
             // Have we stopped?
             if (previousVelocity > 0f && currentVelocity == 0f)
