@@ -112,10 +112,10 @@ namespace Dalrolin.Threading {
 				frameAction();
 			}
 
-			// onComplete runs after the action and before Recycle, because Recycle leaves it set
-			// until the promise is handed out again.
+			// onComplete runs after the action and before Kill; the promise goes back to the pool
+			// only when its holder recycles it.
 			if (parentPromise != null && parentPromise.onComplete != null) parentPromise.onComplete();
-			if (parentPromise != null) parentPromise.Recycle();
+			if (parentPromise != null) parentPromise.Kill();
 		}
 
 		static IEnumerator WhenAction(Action frameAction, Func<bool> predicate, Promise parentPromise = null) {
@@ -129,7 +129,7 @@ namespace Dalrolin.Threading {
 			}
 
 			if (parentPromise != null && parentPromise.onComplete != null) parentPromise.onComplete();
-			if (parentPromise != null) parentPromise.Recycle();
+			if (parentPromise != null) parentPromise.Kill();
 		}
 
 		#endregion
