@@ -873,10 +873,13 @@ namespace Dalrolin.Unity.Audio
                 modifiers = this.noModifiers;
             }
 
-            AudioSource soundSource;
-            if (soundObjectPool.Count > 0)
+            AudioSource soundSource = null;
+            while (soundObjectPool.Count > 0 && soundSource == null)
             {
                 soundSource = soundObjectPool.Pop();
+            }
+            if (soundSource != null)
+            {
                 soundSource.enabled = true;
                 // A pooled source may still hold the previous clip's playback position and loop
                 // flag, so both are reset before reuse.
@@ -1147,15 +1150,23 @@ namespace Dalrolin.Unity.Audio
 
             // Removal runs whether or not the name was counted as a short sound. The set is keyed
             // by name, so two short sounds with the same name count once.
-            globalPlayingSounds.Remove(name);
-            this.playingSounds.Remove(name);
-            this.playingSoundData.Remove(name);
+            PlayingSoundData currentData;
+            bool isCurrent = this.playingSoundData.TryGetValue(name, out currentData) && currentData == soundData;
+            if (isCurrent)
+            {
+                globalPlayingSounds.Remove(name);
+                this.playingSounds.Remove(name);
+                this.playingSoundData.Remove(name);
+            }
 
             // Released after removal from the dictionary, so a reused data object is never still
             // reachable under this name.
             PlayingSoundData.Release(soundData);
 
-            actions.Clear();
+            if (isCurrent)
+            {
+                actions.Clear();
+            }
 
             soundSource.Stop();
 
