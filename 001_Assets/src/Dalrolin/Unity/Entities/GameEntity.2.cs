@@ -53,6 +53,13 @@ namespace Dalrolin.Unity.Entities
 		}
 
 
+		void OnDestroy()
+		{
+			DomainGameEntity.OnPostDomainLoad.RemoveListener(OnDomainLoad);
+			DomainGameEntity.OnPreDomainUnload.RemoveListener(OnDomainUnload);
+		}
+
+
 		public void UpdateEntity()
 		{
 			// Allow deferred setting.
