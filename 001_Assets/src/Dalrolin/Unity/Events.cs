@@ -374,8 +374,8 @@ namespace Dalrolin.Unity
 
         bool ITimeProvider.Paused
         {
-            // True while time is running, that is, while timeScale is above 0.
-            get { return Time.timeScale > 0; }
+            // True while time is stopped, that is, while timeScale is 0 or below.
+            get { return Time.timeScale <= 0; }
         }
 
         private IEnumerator QuitGameRoutine()
