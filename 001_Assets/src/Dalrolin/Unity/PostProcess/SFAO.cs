@@ -117,7 +117,7 @@ namespace Dalrolin.Unity.PostProcess
 				aoCamera = GetComponent<Camera>();
 			}
 
-			if (aoMaterial == null)
+			if (aoMaterial == null && aoShader != null)
 			{
 				aoMaterial = new Material(aoShader);
 				aoMaterial.hideFlags = HideFlags.DontSaveInEditor;
