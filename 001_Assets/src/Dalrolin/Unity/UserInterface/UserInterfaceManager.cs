@@ -647,6 +647,8 @@ namespace Dalrolin.Unity.UserInterface
 
 				batchedText.Clear();
 			}
+
+			mouseWheel = 0;
 		}
 
 		private void OnGUI()
@@ -654,12 +656,8 @@ namespace Dalrolin.Unity.UserInterface
 			if(Event.current.type == EventType.ScrollWheel)
 			{
 				// The scroll delta is reduced to a fixed step of plus or minus 0.1; its magnitude
-				// is discarded. Any non-scroll event resets it to zero.
+				// is discarded. It is reset to zero at the end of LateUpdate.
 				mouseWheel = -Event.current.delta.y < 0 ? -0.1f : 0.1f;
-			}
-			else
-			{
-				mouseWheel = 0;
 			}
 		}
 
@@ -805,7 +803,7 @@ namespace Dalrolin.Unity.UserInterface
 			// mesh before the next call changes it.
 			proto.text = text;
 			proto.fontSize = size;
-			proto.ForceMeshUpdate();
+			proto.ForceMeshUpdate(true);
 
 			QueuedText queued;
 			if(instance.cachedTextBatches.Count > 0)
