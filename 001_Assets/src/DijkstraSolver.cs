@@ -73,8 +73,10 @@ public class DijkstraSolver<T> where T : class
         var isValid = false;
         while (this.queue.Count > 0)
         {
-            // Reaching the end node is checked before the queue test, so a start equal to the end
-            // still succeeds.
+            c = this.queue.Dequeue();
+            this.closed.Add(c);
+
+            // The start is dequeued first, so a start equal to the end still succeeds.
             if (c == endNode)
             {
                 isValid = true;
@@ -91,16 +93,15 @@ public class DijkstraSolver<T> where T : class
                     continue;
                 }
 
-                // The priority is the distance from the start node to the neighbour, not the
-                // distance summed along the path walked.
-                var d = this.distanceFunction(startNode, p);
-                this.queue.Enqueue(p, d);
-                this.distancesCache[p] = d;
-                this.previousCache[p] = c;
+                // The priority is the distance summed along the path walked to the neighbour.
+                var d = this.distancesCache[c] + this.distanceFunction(c, p);
+                if (d < this.distancesCache[p])
+                {
+                    this.queue.Enqueue(p, d);
+                    this.distancesCache[p] = d;
+                    this.previousCache[p] = c;
+                }
             }
-
-            c = this.queue.Dequeue();
-            this.closed.Add(c);
         }
 
         if (!isValid)
