@@ -55,8 +55,8 @@ namespace Engineer.Cameras
         private bool isDocked = false;
 
         /// <summary>
-        /// Every started dock registers here and is never removed, so UndockAll and
-        /// AreThereActiveDocks also reach docks whose objects were later destroyed.
+        /// Every started dock registers here and is removed when destroyed, so UndockAll and
+        /// AreThereActiveDocks only reach docks whose objects still exist.
         /// </summary>
         private static HashSet<CameraDock> allCameraDocks = new HashSet<CameraDock>();
 
@@ -135,6 +135,11 @@ namespace Engineer.Cameras
             this.LoadTransform("Undocked", true);
 
             allCameraDocks.Add(this);
+        }
+
+        private void OnDestroy()
+        {
+            allCameraDocks.Remove(this);
         }
 
         /// <summary>
