@@ -179,7 +179,7 @@ public class PlayerPerceptionImageEffects : Singleton<PlayerPerceptionImageEffec
 		// scream sits near ear level.
 		Vector3 offset = UnityEngine.Random.onUnitSphere * UnityEngine.Random.Range(3f, 4f);
 		offset.y = UnityEngine.Random.Range(0.1f, 0.2f);
-		screamObject.transform.localPosition = offset;
+		screamObject.transform.position += offset;
 		// Global volume comes back to full just before the scream so that the scream is heard
 		// after the fade to silence.
 		SoundEmitter.GlobalVolume = 1;
