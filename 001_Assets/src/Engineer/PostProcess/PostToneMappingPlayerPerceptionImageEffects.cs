@@ -183,7 +183,7 @@ namespace Engineer.PostProcess
 
                     // The blurred image is handed to the return pass, which combines it with the
                     // current buffer using the cutoff and strength set above.
-                    input.Blit(blurredInput, null, (int)ShaderPasses.ReturnPass);
+                    input.Blit(blurredInput, perceptionEffectsMaterial, (int)ShaderPasses.ReturnPass);
 
                     RenderTexture.ReleaseTemporary(blurredInput);
                     RenderTexture.ReleaseTemporary(tmpInput);
