@@ -43,8 +43,8 @@ public class HemisphereAmbientLighting : MonoBehaviourBase
     #region Mono Behaviours Methods
 
     /// <summary>
-    /// OnValidate runs in the editor when the component loads or a value changes, so the globals
-    /// are only pushed from here.
+    /// OnValidate runs in the editor when the component loads or a value changes; OnEnable also
+    /// pushes the globals at runtime.
     /// </summary>
     void OnValidate()
     {
@@ -61,6 +61,12 @@ public class HemisphereAmbientLighting : MonoBehaviourBase
         Shader.SetGlobalColor("_BounceModColour", bounceModulationColour);
         Shader.SetGlobalFloat("_BounceIntensity", bounceIntensity);
         Shader.SetGlobalFloat("_AttenuationLimit", directionalBounceAttenuationLimit);
+    }
+
+    protected override void OnEnable()
+    {
+        base.OnEnable();
+        OnValidate();
     }
 
     #endregion Mono Behaviours Methods
