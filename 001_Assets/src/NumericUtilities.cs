@@ -346,9 +346,10 @@ public static class NumericUtilities
             var value2 = v2[key];
 
             dotProduct += value1 * value2;
-            magnitude1 += value1 * value1;
-            magnitude2 += value2 * value2;
         }
+
+        foreach (var value in v1.Values) magnitude1 += (float) value * value;
+        foreach (var value in v2.Values) magnitude2 += (float) value * value;
 
         var sim = dotProduct / (Mathf.Sqrt(magnitude1) * Mathf.Sqrt(magnitude2));
         return !float.IsNaN(sim) ? sim : 0f;
@@ -473,7 +474,8 @@ public static class NumericUtilities
     public static bool IsCollinear(float a1, float a2, float b1, float b2)
     {
         return a1 <= b1 && b1 < a2 ||
-               a1 < b2 && b2 <= a2;
+               a1 < b2 && b2 <= a2 ||
+               b1 <= a1 && a2 <= b2;
     }
 
     public static bool IsAdjacent(this Rect r1, Rect r2)
@@ -503,7 +505,7 @@ public static class NumericUtilities
 
     public static float RoundToNearest(this float value, float increment)
     {
-        return Mathf.Floor(value / increment) * increment;
+        return Mathf.Round(value / increment) * increment;
     }
 
     public static float PopulationStandardDeviation(IEnumerable<float> nums)
