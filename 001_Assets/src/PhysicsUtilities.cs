@@ -8,7 +8,7 @@ public static class PhysicsUtilities
     {
         var ray = new Ray(origin, direction);
         var distance = 2048f;
-        WorldPlane.Raycast(ray, out distance);
+        if (!WorldPlane.Raycast(ray, out distance)) distance = 2048f;
 
         return ray.GetPoint(distance);
     }
