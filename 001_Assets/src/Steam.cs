@@ -152,8 +152,16 @@ public static class Steam
       {
         // Fresh stats are requested and awaited before each batch, so the Get calls below read
         // current values.
-        SteamUserStats.RequestCurrentStats();
-        WaitForCallback();
+        statsReceivedOK = false;
+        if (SteamUserStats.RequestCurrentStats())
+        {
+          WaitForCallback();
+        }
+        if (!statsReceivedOK)
+        {
+          Thread.Sleep(10);
+          continue;
+        }
 
         // The locks are taken in the same order here and in DoAchievementAction, and the three
         // lists hold one entry per queued action at the same index.
@@ -284,10 +292,10 @@ public static class Steam
     {
       return;
     }
-    // This blocks until a successful UserStatsReceived for this game arrives; a failed result
-    // leaves callbackReceived false and the loop keeps waiting.
+    // This blocks until a UserStatsReceived for this game arrives, Steam is shut down, or the
+    // worker is cancelled; statsReceivedOK records whether the result was successful.
     callbackReceived = false;
-    while (!callbackReceived)
+    while (!callbackReceived && initialised && !steamWorker.CancellationPending)
     {
       SteamAPI.RunCallbacks();
       Thread.Sleep(10);
@@ -298,9 +306,10 @@ public static class Steam
   /// <param name="pCallback">The callback data.</param>
   private static void OnUserStatsReceived(UserStatsReceived_t pCallback)
   {
-    // Only a successful result for this game's ID ends WaitForCallback.
-    if ((ulong)gameID == pCallback.m_nGameID && EResult.k_EResultOK == pCallback.m_eResult)
+    // Any result for this game's ID ends WaitForCallback; only a successful one marks stats as ready.
+    if ((ulong)gameID == pCallback.m_nGameID)
     {
+      statsReceivedOK = EResult.k_EResultOK == pCallback.m_eResult;
       callbackReceived = true;
     }
   }
@@ -340,15 +349,11 @@ public static class Steam
       return;
     }
     lock (queuedAchievements)
-    {
-      queuedAchievements.Add(achievementName);
-    }
     lock (queuedAchievementActions)
-    {
-      queuedAchievementActions.Add(action);
-    }
     lock (queuedAchievementData)
     {
+      queuedAchievements.Add(achievementName);
+      queuedAchievementActions.Add(action);
       queuedAchievementData.Add(data);
     }
   }
@@ -370,4 +375,5 @@ public static class Steam
   private static string lastError;
 
   private static bool callbackReceived = false;
+  private static bool statsReceivedOK = false;
 }
