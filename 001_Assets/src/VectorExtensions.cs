@@ -115,7 +115,7 @@ public static class VectorExtensions
     /// </summary>
     public static void Smooth(this List<Vector3> pointList, float increment)
     {
-        if (pointList.Count == 1)
+        if (pointList.Count <= 1)
         {
             return;
         }
