@@ -353,11 +353,14 @@ namespace ZafehouseDiaries.GameStates
 
             // The start date is today's month and day, placed 35 to 44 years in the past (Range is
             // presumably max-exclusive), at 06:00. For example, from 2030 the year falls between
-            // 1986 and 1995. A 29 February date fails when the chosen year is not a leap year.
+            // 1986 and 1995. A 29 February date becomes 28 February when the chosen year is not a
+            // leap year.
+            var startYear = System.DateTime.Now.Year - Rng.Range(35, 45);
             TimeManager.GameWorldTime = new System.DateTime(
-                year: System.DateTime.Now.Year - Rng.Range(35, 45),
+                year: startYear,
                 month: System.DateTime.Now.Month,
-                day: System.DateTime.Now.Day,
+                day: System.Math.Min(System.DateTime.Now.Day,
+                    System.DateTime.DaysInMonth(startYear, System.DateTime.Now.Month)),
                 hour: 6,
                 minute: 0,
                 second: 0);
