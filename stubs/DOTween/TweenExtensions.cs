@@ -122,6 +122,21 @@ namespace DG.Tweening
             t.GotoFull(t.FullDuration);
         }
 
+        /// <summary>Holds the tween where it is until Play; a sequence not yet started can still be filled.</summary>
+        public static T Pause<T>(this T t) where T : Tween
+        {
+            if (t != null && t.active)
+                t.isPlaying = false;
+            return t;
+        }
+
+        public static T Play<T>(this T t) where T : Tween
+        {
+            if (t != null && t.active && !t.isComplete)
+                t.isPlaying = true;
+            return t;
+        }
+
         public static bool IsActive(this Tween t)
         {
             return t != null && t.active;

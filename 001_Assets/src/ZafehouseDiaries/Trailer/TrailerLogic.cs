@@ -144,7 +144,7 @@ namespace ZafehouseDiaries.Trailer
 
             // Created empty now so the closing Kill can reach it; it is only filled when the
             // scheduled action runs.
-            Sequence splatTween = DOTween.Sequence();
+            Sequence splatTween = DOTween.Sequence().Pause();
 
             sfxEmitter.PlayAttachedSound("Zombie", 0f, 0.5f, transform);
 
@@ -167,6 +167,7 @@ namespace ZafehouseDiaries.Trailer
                 splatTween.Join(diaryPageMaterials[1].DOFloat(4, "_BackgroundLevel", 0.2f).SetEase(Ease.OutCirc));
                 splatTween.Append(diaryPageMaterials[0].DOFloat(1, "_BackgroundLevel", 1.5f).SetEase(Ease.OutBounce));
                 splatTween.Join(diaryPageMaterials[1].DOFloat(1, "_BackgroundLevel", 1.5f).SetEase(Ease.OutBounce));
+                splatTween.Play();
 
             }, 0.2f);
 
