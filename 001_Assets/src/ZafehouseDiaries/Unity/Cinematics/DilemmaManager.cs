@@ -371,7 +371,7 @@ namespace ZafehouseDiaries.Unity.Cinematics
             foreach (var optionData in activeDilemma.Options)
             {
                 // Look for a bundle with a photo for the option's speaker
-                var bundle = optionBundles.FirstOrDefault(x => x.LeaderPhoto != null && x.LeaderPhoto.Entity.WorldData == optionData.Value.Speaker, true);
+                var bundle = optionBundles.FirstOrDefault(x => x.Enabled && x.LeaderPhoto != null && x.LeaderPhoto.Entity.WorldData == optionData.Value.Speaker, true);
 
                 // A bundle with a photo doesn't exist, so let's find a bundle without one to use
                 if (bundle == null)
