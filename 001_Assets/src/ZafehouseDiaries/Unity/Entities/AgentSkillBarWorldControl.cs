@@ -72,7 +72,7 @@ namespace ZafehouseDiaries.Unity.Entities
       {
          get
          {
-            return stars.CountOf(x => x.color == actualColour);
+            return stars.Count - stars.CountOf(x => x.color == actualColour);
          }
          set
          {
@@ -104,8 +104,9 @@ namespace ZafehouseDiaries.Unity.Entities
          float starSize = starTemplate.GetRenderedSize().width;
          float starTrueGap = starSize * starGap;
 
-         // The loop starts at 1, so it makes maximumStars - 1 copies. The template is never added
-         // to the list, and MaxValue counts only the copies.
+         // The loop starts at 1, so it makes maximumStars - 1 copies. The template is added to the
+         // list first, so MaxValue counts it with the copies.
+         stars.Add(starTemplate);
          for (int a = 1; a < maximumStars; a++)
          {
             Image nextStarImage = starTemplate.Instantiate();
