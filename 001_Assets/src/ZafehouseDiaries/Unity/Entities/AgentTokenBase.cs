@@ -606,6 +606,12 @@ namespace ZafehouseDiaries.Unity.Entities
                if (placementCancelled)
                {
                   overTokenHolders.Clear();
+
+                  foreach (IAcceptsAgentToken nextHolder in holdersOver)
+                  {
+                     nextHolder.OnTokenLeave(this);
+                  }
+
                   holdersOver.Clear();
                   holdersExited.Clear();
                }
