@@ -46,6 +46,9 @@ namespace ZafehouseDiaries.Unity.Entities
                 .SelectMany(x => x.WorldData.MissionController.MissionsHere)
                 .FirstOrDefault(m => m.Assigned.Count > 0 && m.Destination == MapWorldControl.SelectedLocation.Entity.WorldData);
             
+            if (mission == null)
+                return;
+
             itemManager.Show(mission.Origin, mission.Destination, null, InventoryData.Slots.CARGO);
         }
         
