@@ -230,10 +230,11 @@ namespace ZafehouseDiaries.Unity.Entities
 				{
 					// Trailing NeverOrphan entries are pulled off this page, from the bottom up,
 					// so they travel to the next page together with the overflowing entry. The
-					// loop stops at the first entry that may be left behind.
+					// loop stops at the first entry that may be left behind, and never takes the
+					// page's first entry, so a page is never emptied.
 					var ordansVictims = PooledList<EntryLayoutData>.GetFreeCollection();
 
-					for (int i = ActivePage.Entries.Count - 1; i >= 0; i--)
+					for (int i = ActivePage.Entries.Count - 1; i > 0; i--)
 					{
 						if (!ActivePage.Entries[i].DiaryEntry.NeverOrphan)
 						{
@@ -293,11 +294,16 @@ namespace ZafehouseDiaries.Unity.Entities
 					return;
 				}
 
+				var orderedEntries = new List<EntryLayoutData>(AllEntries);
+				orderedEntries.Sort((a, b) => a.EntryID.CompareTo(b.EntryID));
+
 				Clear();
+				AllEntries.Clear();
+				AllEntriesByID.Clear();
 
 				using (var staleEntries = PooledList<EntryLayoutData>.GetFreeCollection())
 				{
-					foreach (var entryLayout in AllEntries.OrderBy(x => x.EntryID).Consume())
+					foreach (var entryLayout in orderedEntries)
 					{
 						LayoutDiaryEntry(entryLayout, staleEntries);
 					}
