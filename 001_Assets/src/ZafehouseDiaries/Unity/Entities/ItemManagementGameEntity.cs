@@ -171,9 +171,9 @@ namespace ZafehouseDiaries.Unity.Entities
 
         public bool TryAddCargo(Location origin, Location destination, ArtifactWorldData artifact)
         {
-            // Assumes a mission to the destination exists at the origin; the cargo event fires
+            // Returns false when no mission to the destination exists at the origin; the cargo event fires
             // even when the add fails.
-            var result = origin.MissionController.MissionsHere.FirstOrDefault(x => { return x.Destination == destination; }, true).TryAddCargo(artifact, false);
+            var result = origin.MissionController.MissionsHere.FirstOrDefault(x => { return x.Destination == destination; }, true)?.TryAddCargo(artifact, false) ?? false;
             OnCargoChanged.Invoke();
             return result;
         }
