@@ -1716,7 +1716,7 @@ namespace ZafehouseDiaries.Unity.Entities
             }
             else
             {
-                locationToAgent = firstSnapshot.AgentsInRooms;
+                locationToAgent = firstSnapshot != null ? firstSnapshot.AgentsInRooms : null;
             }
 
             var deathMap = CreateAgentDeathInjuriesRoomFromResult(result, true);
