@@ -199,12 +199,12 @@ namespace ZafehouseDiaries.Unity.Entities
 		}
 
 		/// <summary>
-		/// Reads the weight level cached by the last ConfigureFromMission, including tabs now
-		/// hidden, so it is only as current as the last UpdateTabs.
+		/// Reads the weight level cached by the last ConfigureFromMission of each tab still linked
+		/// to a mission (hidden ones included), so it is only as current as the last UpdateTabs.
 		/// </summary>
 		public static InvalidMissionReasons AreMissionsValid()
 		{
-			if (allMissionTabs.Any(x => x.weightLevel == Mission.EncumbranceLevels.IMMOVABLE))
+			if (allMissionTabs.Any(x => x.LinkedMission != null && x.weightLevel == Mission.EncumbranceLevels.IMMOVABLE))
 			{
 				return InvalidMissionReasons.Overweight;
 			}
