@@ -110,9 +110,19 @@ namespace ZafehouseDiaries.Unity.Entities
         public void ConfigureForOrder(Type orderType)
         {
             var currentLocation = MapWorldControl.SelectedLocation.Entity.WorldData;
-            // This assumes the selected location has an order of the active detail type; if none
-            // matches, reading Template throws.
-            var orderFlag = currentLocation.Orders.AllOrders.FirstOrDefault(x => x.GetType() == orderType, true).Template.Flag;
+            // When the selected location has no order of the active detail type, the slots are
+            // cleared and nothing else is built.
+            var locationOrder = currentLocation.Orders.AllOrders.FirstOrDefault(x => x.GetType() == orderType, true);
+            if (locationOrder == null)
+            {
+                foreach (var orderAgent in orderAgentElements)
+                {
+                    orderAgent.WorldData = null;
+                    orderAgent.UserInterface.DisableElement();
+                }
+                return;
+            }
+            var orderFlag = locationOrder.Template.Flag;
 
             // Ranked by ideal skill score for the order, highest first, so the leftmost slots
             // offer the best candidates. The pooled list is released at the end of the using
