@@ -407,6 +407,7 @@ namespace ZafehouseDiaries.Unity.Entities
             flashTween.Append(DOTween.To(() => flashValue, x => flashValue = x, 0.75f, 0.5f));
             flashTween.AppendInterval(0.1f);
             flashTween.Append(DOTween.To(() => flashValue, x => flashValue = x, 0, 0.5f));
+            flashTween.OnUpdate(UpdateFlash);
             flashTween.OnComplete(() =>
             {
                 flashTween = null;
