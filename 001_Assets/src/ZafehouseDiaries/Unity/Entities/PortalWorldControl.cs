@@ -277,9 +277,9 @@ namespace ZafehouseDiaries.Unity.Entities
             sharedTokenPlacementData.Clear();
         }
         public static PortalGameEntity GetExteriorPortalForPartition(Partition partition) {
-            // Returns the first portal touching the partition of any type, interior doors
-            // included, or null if none does.
-            return (GameEntityManager.GetEntitiesOfType<PortalGameEntity>().FirstOrDefault((x =>
+            // Returns the first portal touching the partition that is not an interior door,
+            // or null if none does.
+            return (GameEntityManager.GetEntitiesOfType<PortalGameEntity>().FirstOrDefault((x => x.PortalType != PortalTypes.DoorInterior &&
                 (x.EntranceWorldData.RoomA == partition || x.EntranceWorldData.RoomB == partition))));
         }
         private AgentTokenBase.TokenPlacementData GetPlacementDataForInteriorPartition() {
