@@ -244,12 +244,12 @@ namespace ZafehouseDiaries.Unity.Entities
 
         /// <summary>
         /// Moves the given camera, or the world camera when none is given, to the fixed photo
-        /// angle. Unless moveOnly is set, it also starts the reveal animation. Calls made while a
-        /// reveal is running are ignored.
+        /// angle. Unless moveOnly is set, it also starts the reveal animation. Calls without
+        /// moveOnly made while a reveal is running are ignored.
         /// </summary>
         public void LookAtShelfItem(Transform camTransform = null, bool moveOnly = false)
         {
-            if (IsAnimating)
+            if (IsAnimating && !moveOnly)
             {
                 return;
             }
@@ -396,7 +396,7 @@ namespace ZafehouseDiaries.Unity.Entities
             }
 
             // The coroutine is cleared only after the optional trailing pause. IsAnimating stays
-            // true until then, so LookAtShelfItem ignores repeat calls during the whole reveal.
+            // true until then, so LookAtShelfItem ignores repeat reveal calls during the whole reveal.
             revealAnimationCoroutine = null;
         }
         
