@@ -543,11 +543,6 @@ namespace ZafehouseDiaries.Unity.Entities
                     return false;
                 }
 
-                if (location.MissionController.MissionsHere.Count == 0)
-                {
-                    return false;
-                }
-
                 foreach (var loc_mission in location.MissionController.MissionsHere)
                 {
                     if (loc_mission.Assigned.Count == 0)
