@@ -342,7 +342,7 @@ namespace ZafehouseDiaries.Unity.UserInterface
       } else if (weaponItem == null) {
         // Same mission check as CanChangeEquipment, so the tooltip explains why the slot is
         // locked.
-        if (CurrentAgent.Place.CurrentLocation.MissionController.MissionsHere.FirstOrDefault(
+        if (CurrentAgent.Place.CurrentLocation == null || CurrentAgent.Place.CurrentLocation.MissionController.MissionsHere.FirstOrDefault(
           x => x.Assigned.Contains(CurrentAgent) && x.Status != Mission.Statuses.None, true) != null) {
           GenericTooltip.Show("Equip weapon (unavailable)", "Can't equip weapon, survivor is currently between locations.");
         }
@@ -381,7 +381,7 @@ namespace ZafehouseDiaries.Unity.UserInterface
       if (protectionItem != null && !OrderPagesUserInterfaceObject.IsPageAnimating) {
         ItemDetailsTooltip.Show(protectionItem);
       } else if (protectionItem == null) {
-        if (CurrentAgent.Place.CurrentLocation.MissionController.MissionsHere.FirstOrDefault(
+        if (CurrentAgent.Place.CurrentLocation == null || CurrentAgent.Place.CurrentLocation.MissionController.MissionsHere.FirstOrDefault(
           x => x.Assigned.Contains(CurrentAgent) && x.Status != Mission.Statuses.None, true) != null) {
           GenericTooltip.Show("Equip protection gear (unavailable)", "Can't equip protection gear, survivor is currently between locations.");
         }
