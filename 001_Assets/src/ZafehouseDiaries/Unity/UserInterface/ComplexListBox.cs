@@ -78,9 +78,7 @@ namespace ZafehouseDiaries.Unity.UserInterface
                     var item = this.listBoxItems.FirstOrDefault(x => x.OptionReference == value);
                     if (item != null)
                     {
-                        this.selectedListBoxOption = item;
-
-                        UpdateSelectedOption(this.selectedListBoxOption);
+                        UpdateSelectedOption(item);
                     }
                 }
             }
@@ -335,6 +333,7 @@ namespace ZafehouseDiaries.Unity.UserInterface
             this.Initialise();
 
             var itemsCount = items.Count; 
+            var previousReference = this.selectedListBoxOption != null ? this.selectedListBoxOption.OptionReference : null;
             // Every item is cleared first, so pool entries beyond the new count become empty and
             // drop out of AvailableItems.
             this.elementToListBoxItem.Clear();
@@ -380,6 +379,19 @@ namespace ZafehouseDiaries.Unity.UserInterface
 
             // The scroll bar appears only when there is more than one page of items.
             GameObjects.SetActiveChecked(this.scrollBar.gameObject, availableItems > MaxVisibleItems);
+
+            if (this.selectedListBoxOption != null)
+            {
+                var keptOption = this.listBoxItems.FirstOrDefault(x => x.OptionReference != null && x.OptionReference == previousReference);
+                if (keptOption == null)
+                {
+                    UpdateSelectedOption(null, false);
+                }
+                else
+                {
+                    this.selectedListBoxOption = keptOption;
+                }
+            }
 
             if (this.selectedListBoxOption != null)
             {
@@ -454,6 +466,11 @@ namespace ZafehouseDiaries.Unity.UserInterface
                 item.HideElement();
             }
 
+            foreach (var boundItem in this.elementToListBoxItem.Values)
+            {
+                boundItem.Set(null, boundItem.OptionReference);
+            }
+
             this.elementToListBoxItem.Clear();
 
             // Needs listBoxScrollIndex plus the visible count to be within the pool; the scroll
@@ -465,6 +482,7 @@ namespace ZafehouseDiaries.Unity.UserInterface
 
                 activeElement.ShowElement();
                 activeElement.ConfigureFromObjectReference(listBoxItem.OptionReference);
+                listBoxItem.Set(activeElement, listBoxItem.OptionReference);
                 this.elementToListBoxItem.Add(activeElement, listBoxItem);
             }
 
