@@ -2875,10 +2875,9 @@ namespace ZafehouseDiaries.Unity.UserInterface
             }
             private void AddGroup()
             {
-                // The new group is excluded from its own name check by passing the current
-                // selection, which differs from the new group. This only matters when the current
-                // selection already holds the default name.
-                editingGroup = new CustomGroupData(GetValidGroupName("Custom group", editingGroup));
+                // The new group is not in the list yet, so no group is excluded from the name
+                // check.
+                editingGroup = new CustomGroupData(GetValidGroupName("Custom group", null));
 
                 allGroups.Add(editingGroup);
 
@@ -2894,7 +2893,7 @@ namespace ZafehouseDiaries.Unity.UserInterface
                 if (editingGroup == null)
                     return;
 
-                string name = GetValidGroupName(editingGroup.Name, editingGroup);
+                string name = GetValidGroupName(editingGroup.Name, null);
 
                 editingGroup = editingGroup.Clone(name);
                 allGroups.Add(editingGroup);
