@@ -143,7 +143,8 @@ namespace ZafehouseDiaries.Unity.UserInterface
                 image.material.SetVector("_ScaleOffset", PortraitDirector.DefaultPortraitScaleOffset);
                 image.GetComponent<UIButton>().enabled = false;
                 
-                portraitTextMeshes[i].text = "";
+                if (portraitTextMeshes[i] != null)
+                    portraitTextMeshes[i].text = "";
             }
             for (int i = startIndex; i < endIndex; i++)
             {
@@ -155,7 +156,8 @@ namespace ZafehouseDiaries.Unity.UserInterface
                 image.material.SetVector("_ScaleOffset", data.IsCustomPhoto ? data.ScaleOffset : PortraitDirector.DefaultPortraitScaleOffset);
                 image.color = Color.white;
                 image.GetComponent<UIButton>().enabled = true;
-                tmp.text = SurvivorManagerGameEntity.ParseSurvivorUIName(data.AgentCreator.AgentInProgress, true);
+                if (tmp != null)
+                    tmp.text = SurvivorManagerGameEntity.ParseSurvivorUIName(data.AgentCreator.AgentInProgress, true);
 
                 imageToAgent.Add(image, data);
                 cursor++;
