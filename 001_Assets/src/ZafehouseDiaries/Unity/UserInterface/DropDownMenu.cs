@@ -348,6 +348,7 @@ namespace ZafehouseDiaries.Unity.UserInterface
 
 					if(newSelectedOption != null)
 						UpdateSelectedOption(newSelectedOption);
+					else UpdateSelectedOption(null);
 				}
 				else
 				{
