@@ -599,7 +599,7 @@ namespace ZafehouseDiaries.Unity.UserInterface
                         currentItemPosition.y += maxHeight + offsetPosition.y;
                         maxHeight = 0;
                     }
-                    else if (-itemRect2.yMax > containerHeight)
+                    else if (-itemRect2.y + rect.height > containerHeight)
                     {
                         // Page overflow: the next page starts again at the top-left. Its page list
                         // is created only when no earlier call already made one.
