@@ -81,8 +81,7 @@ namespace ZafehouseDiaries.Unity.UserInterface
 
                 if (option != null)
                 {
-                    this.selectedListBoxOption = option;
-                    this.UpdateSelectedOption(this.selectedListBoxOption, true);
+                    this.UpdateSelectedOption(option, true);
                 }
             }
         }
@@ -354,6 +353,7 @@ namespace ZafehouseDiaries.Unity.UserInterface
             this.Initialise();
              
             var itemCount = items.Count;
+            var previousReference = this.selectedListBoxOption != null ? this.selectedListBoxOption.OptionReference : null;
             this.textMeshToListBoxItem.Clear();
 
             for (var i = 0; i < this.listBoxItems.Count; i++)
@@ -403,6 +403,18 @@ namespace ZafehouseDiaries.Unity.UserInterface
             this.scrollBar.gameObject.SetActiveChecked(availableItems > this.MaxVisibleItems);
             LayoutRebuilder.MarkLayoutForRebuild(this.rectTransform);
             
+            if (this.selectedListBoxOption != null)
+            {
+                var keptOption = this.listBoxItems.FirstOrDefault(x => x.OptionReference != null && x.OptionReference == previousReference);
+                if (keptOption == null)
+                {
+                    this.UpdateSelectedOption(null);
+                }
+                else
+                {
+                    this.selectedListBoxOption = keptOption;
+                }
+            }
 
             if (this.selectedListBoxOption != null)
             {
