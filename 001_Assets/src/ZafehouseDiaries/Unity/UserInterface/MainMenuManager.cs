@@ -1782,6 +1782,12 @@ namespace ZafehouseDiaries.Unity.UserInterface
             }
             #endregion
 
+            if (activeMenuMode != MenuModes.ScenarioCustomisation)
+            {
+                ShowDifficultySelector();
+                return;
+            }
+
             // The sting is only started when it is not already playing, so repeated Enter presses
             // do not layer it.
             if (!sfxEmitter.IsSpecificSoundPlaying("StartGameSting"))
