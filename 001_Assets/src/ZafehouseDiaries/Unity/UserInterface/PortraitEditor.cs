@@ -71,7 +71,7 @@ namespace ZafehouseDiaries.Unity.UserInterface
 				Vector3 edit = (screenStart - screenCurrent) * 4.0f;
 				edit.z = 0.0f;
 				
-				// Drag offsets always add to the values captured at the last drag end, so a drag
+				// Drag offsets always add to the values captured at the drag start, so a drag
 				// never accumulates frame by frame.
 				this.currentEditParams.x = this.originalEditParams.x + edit.x;
 				this.currentEditParams.y = this.originalEditParams.y + edit.y;
@@ -131,6 +131,7 @@ namespace ZafehouseDiaries.Unity.UserInterface
 			}
 			
 			this.editMouseStartPosition = Input.mousePosition;
+			this.originalEditParams = this.currentEditParams;
 
 			this.IsMovingPhoto = true;
 		}
@@ -202,8 +203,8 @@ namespace ZafehouseDiaries.Unity.UserInterface
 
 			if (cancelled)
 			{
-				// On cancel the material is restored to the values from the last drag end or
-				// reset, not necessarily the ones passed to StartEditing.
+				// On cancel the material is restored to the values from the last drag start, drag
+				// end or reset, not necessarily the ones passed to StartEditing.
 				this.editingMaterial.SetVector (this.scaleOffsetShaderId, this.originalEditParams);
 			}
 
