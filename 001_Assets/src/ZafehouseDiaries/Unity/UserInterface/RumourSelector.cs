@@ -144,6 +144,8 @@ namespace ZafehouseDiaries.Unity.UserInterface
             // Accept does nothing until a rumour type has been picked in the selection state.
             if (selectedRumour == null)
                 return;
+            if (rumourTween != null)
+                return;
 
             WorldCamera.Instance.GetComponent<SoundEmitter>().PlayAttachedSound("Whispers", 0, 0.75f, WorldCamera.Instance.transform);
 
