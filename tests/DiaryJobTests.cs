@@ -1,7 +1,10 @@
 using System;
 using System.Linq;
+using System.Collections.Generic;
 using System.Text.RegularExpressions;
+using UnityEngine;
 using Xunit;
+using ZafehouseDiaries.Unity.Entities;
 
 // The diary in play after a new game (start/Jobs/DiaryJob.cs): it comes out of its hole with the
 // map's key and goes back with its own, showing the start's entries; once turns have filled a second spread,
@@ -28,5 +31,24 @@ public class DiaryJobTests : IDisposable
         Assert.Equal(last.Groups[2].Value, Regex.Match(output, "Page back: (.*)").Groups[1].Value);
         Assert.EndsWith("Diary closed (MapWorldGameState [Parent] [Nodeless]).", output.Substring(0, output.IndexOf("Ran ", StringComparison.Ordinal)).Trim());
         Assert.DoesNotContain("Exception", output.Substring(output.IndexOf("Map reached", StringComparison.Ordinal)));
+    }
+
+    private static DiaryWorldControl.EntryLayoutData Entry(float height, bool neverOrphan)
+    {
+        var entry = (DiaryWorldControl.EntryLayoutData)Activator.CreateInstance(typeof(DiaryWorldControl.EntryLayoutData), true);
+        entry.DiaryEntry = new DiaryEntryGameEntity.FormattedEntryData("x", 0UL) { NeverOrphan = neverOrphan };
+        entry.OriginalLayoutHeight = height;
+        return entry;
+    }
+
+    [Fact]
+    public void AnHoursHeadingAloneOnAPageStaysThereWhenTheEntryAfterItNeedsAPageOfItsOwn()
+    {
+        DiaryWorldControl.LeftPageDimensions = DiaryWorldControl.RightPageDimensions = new Vector2(1, 1);
+        var layout = new DiaryWorldControl.DiaryLayoutData();
+        var stale = new List<DiaryWorldControl.EntryLayoutData>();
+        layout.LayoutDiaryEntry(Entry(0.1f, true), stale);
+        layout.LayoutDiaryEntry(Entry(0.95f, false), stale);
+        Assert.Equal(2, layout.Pages.Count);
     }
 }
