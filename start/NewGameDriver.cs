@@ -1,6 +1,7 @@
 // Reports when the main menu is reached. With --new-game it then takes the path a player's clicks
 // take (New game, the scenario carousel's next banner until --scenario shows, then the Easy, Normal
-// or Hard button of --difficulty, or for "custom" the customisation screen, where each difficulty
+// or Hard button of --difficulty, in Safe as houses on the difficulty popup that the scenario's
+// start button opens, or for "custom" the customisation screen, where each difficulty
 // selector of the page gets a button of its own, and its start button), waits for the world to be
 // generated and the starting diary to open, closes it with its close button, and once on the map ends one turn on
 // the watch, prints a summary of the town and quits; with --save it first saves through the pause
@@ -112,6 +113,17 @@ public class NewGameDriver : MonoBehaviour
                 // that hands over to the world generation.
                 if (!TransitionManager.AreTransitionsRunning && !WorldCamera.IsFading)
                 {
+                    // In Safe as houses, which warns of nothing before the tutorial is played, the
+                    // scenario's start button opens the difficulty popup first, as a player's click does.
+                    var popup = MenuField<CanvasGroup>(MainMenuManager.Instance, "selectDifficultyPopup");
+                    if (Difficulty != "custom" && Scenario == ScenarioTemplate.Labels.SAFE_AS_HOUSES && !popup.gameObject.activeSelf)
+                    {
+                        MainMenuManager.Instance.OnScenarioStartGameClick();
+                        Console.WriteLine("Start clicked: difficulty popup shown " + popup.gameObject.activeSelf);
+                        if (WorldCamera.IsFading)
+                            step = Steps.Generating;
+                        break;
+                    }
                     if (Difficulty == "easy")
                         MainMenuManager.Instance.OnEasyDifficultyButtonClick();
                     else if (Difficulty == "hard")

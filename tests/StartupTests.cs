@@ -31,6 +31,8 @@ public class StartupTests : IDisposable
     {
         var output = start.Run("--frames 3000 --new-game");
 
+        // The scenario's start button asks for the difficulty, whose Normal button starts the game.
+        Assert.Contains("Start clicked: difficulty popup shown True", output);
         var summary = new Regex(@"Town [^:]*: (\d+) locations \((\d+) buildings\), (\d+) items, (\d+) survivors .*; time ([\d-]+ [\d:]+)");
         var generated = summary.Match(output.Substring(output.IndexOf("World generated", StringComparison.Ordinal)));
         var turned = summary.Match(output.Substring(output.IndexOf("Turn ended", StringComparison.Ordinal)));
