@@ -20,61 +20,59 @@ public class ZombieDefensePlan : DefensePlan {
 	public ZombieDefensePlan(OrderTemplate template, Location location, Antagonist.Flags antag) : base(template, location, antag) {
 	}
 	public void TryLocationBreach(ZombieDefenseResult result) {
-		foreach (KeyValuePair<AgentWorldData, Partition> item in GetAgentStartRooms()) {
-			item.Key.Place.MoveTo(item.Value);
+		foreach (KeyValuePair<AgentWorldData, Partition> agentRoom in GetAgentStartRooms()) {
+			agentRoom.Key.Place.MoveTo(agentRoom.Value);
 		}
-		var val = TownZombies.GetZombieBorderCounts(Location, false);
-		int num = val.Values.Sum();
-		if (num < 1) {
+		var borderCounts = TownZombies.GetZombieBorderCounts(Location, false);
+		int zombieCount = borderCounts.Values.Sum();
+		if (zombieCount < 1) {
 			return;
 		}
 		// Picks a border weighted by count to the power 1.5, so larger groups are favoured more
 		// than proportionally: borders of 4 and 1 weigh 8 to 1.
-		KeyValuePair<Directions, int> borderPreference = NumericUtilities.RandomElementByWeight(val, (KeyValuePair<Directions, int> x) => Math.Pow(x.Value, 1.5));
+		KeyValuePair<Directions, int> borderPreference = NumericUtilities.RandomElementByWeight(borderCounts, (KeyValuePair<Directions, int> x) => Math.Pow(x.Value, 1.5));
 		BreachResult breachResult = TryEnterLocation(borderPreference.Key, borderPreference.Value);
 		if (breachResult == null) {
 			return;
 		}
 		result.RegisterMoment(breachResult);
-		var val2 = breachResult.BreachedEntrances;
+		var breachedEntrances = breachResult.BreachedEntrances;
 		// A further border is tried only after a breach, each with less starting momentum (1,
 		// 0.75, 0.5, 0.25), at most four borders in all.
-		if (val2.Any()) {
-			val.Remove(borderPreference.Key);
-			if (val.Values.Sum() >= 1) {
-				KeyValuePair<Directions, int> borderPreference2 = NumericUtilities.RandomElementByWeight(val, (KeyValuePair<Directions, int> x) => Math.Pow(x.Value, 1.5));
+		if (breachedEntrances.Any()) {
+			borderCounts.Remove(borderPreference.Key);
+			if (borderCounts.Values.Sum() >= 1) {
+				KeyValuePair<Directions, int> borderPreference2 = NumericUtilities.RandomElementByWeight(borderCounts, (KeyValuePair<Directions, int> x) => Math.Pow(x.Value, 1.5));
 				BreachResult breachResult2 = TryEnterLocation(borderPreference2.Key, borderPreference2.Value, 0.75f);
 				if (breachResult2 == null) {
 					return;
 				}
 				result.RegisterMoment(breachResult2);
-				var breachedEntrances = breachResult2.BreachedEntrances;
-				if (breachedEntrances.Any()) {
-					val.Remove(borderPreference.Key);
-					val.Remove(borderPreference2.Key);
-					if (val.Values.Sum() < 1) {
+				var breachedEntrances2 = breachResult2.BreachedEntrances;
+				if (breachedEntrances2.Any()) {
+					borderCounts.Remove(borderPreference.Key);
+					borderCounts.Remove(borderPreference2.Key);
+					if (borderCounts.Values.Sum() < 1) {
 						return;
 					}
-					KeyValuePair<Directions, int> borderPreference3 = NumericUtilities.RandomElementByWeight(val, (KeyValuePair<Directions, int> x) => Math.Pow(x.Value, 1.5));
+					KeyValuePair<Directions, int> borderPreference3 = NumericUtilities.RandomElementByWeight(borderCounts, (KeyValuePair<Directions, int> x) => Math.Pow(x.Value, 1.5));
 					BreachResult breachResult3 = TryEnterLocation(borderPreference3.Key, borderPreference3.Value, 0.5f);
 					if (breachResult3 == null) {
 						return;
 					}
 					result.RegisterMoment(breachResult3);
-					var breachedEntrances2 = breachResult3.BreachedEntrances;
-					if (breachedEntrances2.Any()) {
-						val.Remove(borderPreference.Key);
-						val.Remove(borderPreference2.Key);
-						val.Remove(borderPreference3.Key);
-						if (val.Values.Sum() < 1) {
+					var breachedEntrances3 = breachResult3.BreachedEntrances;
+					if (breachedEntrances3.Any()) {
+						borderCounts.Remove(borderPreference.Key);
+						borderCounts.Remove(borderPreference2.Key);
+						borderCounts.Remove(borderPreference3.Key);
+						if (borderCounts.Values.Sum() < 1) {
 							return;
 						}
-						KeyValuePair<Directions, int> borderPreference4 = NumericUtilities.RandomElementByWeight(val, (KeyValuePair<Directions, int> x) => Math.Pow(x.Value, 1.5));
+						KeyValuePair<Directions, int> borderPreference4 = NumericUtilities.RandomElementByWeight(borderCounts, (KeyValuePair<Directions, int> x) => Math.Pow(x.Value, 1.5));
 						BreachResult breachResult4 = TryEnterLocation(borderPreference4.Key, borderPreference4.Value, 0.25f);
 						if (breachResult4 != null) {
 							result.RegisterMoment(breachResult4);
-							var breachedEntrances3 = breachResult4.BreachedEntrances;
-							breachedEntrances3.Any();
 						}
 					}
 				}
@@ -90,14 +88,14 @@ public class ZombieDefensePlan : DefensePlan {
 		if (zombiesAtBorder < 1) {
 			return null;
 		}
-		List<ExternalEntrance> list = (from a in (from e in Location.EntranceInfo.OuterEntrances
+		List<ExternalEntrance> exposedEntrances = (from a in (from e in Location.EntranceInfo.OuterEntrances
 				select new
 				{
 					e = e,
 					vuln = e.GetProximityVulnerability(border)
 				}).Where(a => a.vuln > 0f).OrderByDescending(a => a.vuln)
 			select a.e).ToList();
-		if (!list.Any()) {
+		if (!exposedEntrances.Any()) {
 			return null;
 		}
 		if (Location.Borders.BorderLocations[border].Traps.FieldTrap != null) {
@@ -106,59 +104,59 @@ public class ZombieDefensePlan : DefensePlan {
 		}
 		// Zombies split evenly across exposed entrances, floored and capped at _maxZsPerEntrance.
 		// Example: 12 zombies over 5 entrances gives 2 each; 30 over 3 gives 5, not 10.
-		float num = (float)Math.Min(_maxZsPerEntrance, Math.Floor((float)zombiesAtBorder / (float)list.Count));
-		if (num <= 0f) {
+		float zombiesPerEntrance = (float)Math.Min(_maxZsPerEntrance, Math.Floor((float)zombiesAtBorder / exposedEntrances.Count));
+		if (zombiesPerEntrance <= 0f) {
 			return null;
 		}
-		float num2 = startingMomentum;
-		if (num2 > 1f) {
-			num2 = 1f;
+		float momentum = startingMomentum;
+		if (momentum > 1f) {
+			momentum = 1f;
 		}
 		BreachResult breachResult = new BreachResult(Location, border, zombiesAtBorder);
 		var agentStartRooms = GetAgentStartRooms().Where(a => a.Key.Status.IsAlive).ToList();
-		foreach (ExternalEntrance item in list) {
+		foreach (ExternalEntrance entrance in exposedEntrances) {
 			// Attack strength is the fraction of a full five-zombie group, scaled by momentum. Two
 			// zombies at momentum 1 gives 0.4.
-			float num3 = num / (float)_maxZsPerEntrance;
-			num3 *= num2;
-			float strengthPercent = item.StrengthPercent;
-			float num4 = Rng.Range(0f, num3);
-			float num5 = Rng.Range(0f, strengthPercent);
+			float attackStrength = zombiesPerEntrance / _maxZsPerEntrance;
+			attackStrength *= momentum;
+			float strengthPercent = entrance.StrengthPercent;
+			float attackRoll = Rng.Range(0f, attackStrength);
+			float strengthRoll = Rng.Range(0f, strengthPercent);
 			// Holds when a uniform roll up to attack strength falls below one up to the entrance's
 			// strength, so a stronger entrance holds more often.
-			if (num4 < num5) {
-				breachResult.StandStrongEntrances.Add(item);
+			if (attackRoll < strengthRoll) {
+				breachResult.StandStrongEntrances.Add(entrance);
 				// Every held or defended entrance cuts momentum by 5%, so later entrances in the
 				// list are easier to hold.
-				num2 *= 0.95f;
+				momentum *= 0.95f;
 			} else {
 				// Damage scales with the active player's entrance-damage difficulty; it applies
 				// even when a defender then stops the breach.
-				float value = -0.1f * Location.Town.Players.ActivePlayer.GetDifficulty(Player.DiffOptions.DiffOption.DiffFlags.ZOMBIE_DAMAGE_ENTRANCES);
-				item.AdjustStrength(value, Entrance.Statuses.FORTIFIED);
-				bool breached = false;
-				foreach (KeyValuePair<AgentWorldData, Partition> item2 in agentStartRooms) {
-					if (item.GetInnerRoom() != item2.Value) {
+				float damage = BaseBreachDamage * Location.Town.Players.ActivePlayer.GetDifficulty(Player.DiffOptions.DiffOption.DiffFlags.ZOMBIE_DAMAGE_ENTRANCES);
+				entrance.AdjustStrength(damage, Entrance.Statuses.FORTIFIED);
+				bool defended = false;
+				foreach (KeyValuePair<AgentWorldData, Partition> agentRoom in agentStartRooms) {
+					if (entrance.GetInnerRoom() != agentRoom.Value) {
 						continue;
 					}
 					// Defender roll adds the already weakened entrance strength to the survivor's
 					// performance.
-					float num6 = item.StrengthPercent + GetFinalPerformance(item2.Key);
-					float num7 = Rng.Range(0f, num6);
-					if (!(num7 > Rng.Range(0f, num3))) {
+					float defenceStrength = entrance.StrengthPercent + GetFinalPerformance(agentRoom.Key);
+					float defenceRoll = Rng.Range(0f, defenceStrength);
+					if (!(defenceRoll > Rng.Range(0f, attackStrength))) {
 						continue;
 					}
 					// Several defenders may succeed on one entrance; only the first is recorded,
 					// but each success still lowers momentum.
-					if (!breachResult.DefendedEntrances.ContainsKey(item)) {
-						breachResult.DefendedEntrances.Add(item, item2.Key);
+					if (!breachResult.DefendedEntrances.ContainsKey(entrance)) {
+						breachResult.DefendedEntrances.Add(entrance, agentRoom.Key);
 					}
-					num2 *= 0.95f;
-					breached = true;
+					momentum *= 0.95f;
+					defended = true;
 				}
-				if (!breached) {
+				if (!defended) {
 					// The stored count is the per-entrance share, not the border total.
-					breachResult.BreachedEntrances.Add(item, (int)num);
+					breachResult.BreachedEntrances.Add(entrance, (int)zombiesPerEntrance);
 				}
 			}
 		}
@@ -172,24 +170,24 @@ public class ZombieDefensePlan : DefensePlan {
 	}
 	public void MoveZombiesThroughBuilding(ZombieDefenseResult result, bool addSnapshot = true) {
 		// Iterates over a copy because TrySendZombiesToRooms changes the dictionary values.
-		foreach (KeyValuePair<Partition, float> item in result.InsideAntags.ToList()) {
+		foreach (KeyValuePair<Partition, float> room in result.InsideAntags.ToList()) {
 			// Rooms holding under one zombie do not move on; nor does a room that still has a
 			// living survivor, since it fights there.
-			if (!(item.Value < 1f)) {
-				bool flag = item.Key.Agents.AgentsHere.Any((AgentWorldData a) => a.Status.IsAlive);
+			if (!(room.Value < 1f)) {
+				bool hasLivingSurvivor = room.Key.Agents.AgentsHere.Any((AgentWorldData a) => a.Status.IsAlive);
 				// Routes go toward the rooms of the first two agents at the location only.
-				IEnumerable<Partition> enumerable = from r in Location.Agents.AgentsHere.Take(2)
+				IEnumerable<Partition> survivorRooms = from r in Location.Agents.AgentsHere.Take(2)
 					select r.Place.CurrentPartition;
-				if (!flag) {
-					HashSet<Partition> hashSet = new HashSet<Partition>();
-					foreach (Partition item2 in enumerable) {
-						if (!RoomGraph.ContainsKey(item.Key)) {
+				if (!hasLivingSurvivor) {
+					HashSet<Partition> nextRooms = new HashSet<Partition>();
+					foreach (Partition survivorRoom in survivorRooms) {
+						if (!RoomGraph.ContainsKey(room.Key)) {
 							throw new Exception("Zombie room is not in graph!");
 						}
-						if (!RoomGraph.ContainsKey(item2)) {
+						if (!RoomGraph.ContainsKey(survivorRoom)) {
 							throw new Exception("Destination room is not in graph!");
 						}
-						List<Partition> route = GetRoute(item.Key, item2);
+						List<Partition> route = GetRoute(room.Key, survivorRoom);
 						if (route.Count == 0) {
 							throw new Exception("Tried to find route to a living survivor not in this room, but couldn't find a route");
 						}
@@ -198,10 +196,10 @@ public class ZombieDefensePlan : DefensePlan {
 						}
 						// The first step of the route, index 1, is the next room; index 0 is the
 						// room the zombies are in.
-						hashSet.Add(route[1]);
+						nextRooms.Add(route[1]);
 					}
-					if (hashSet.Any()) {
-						TrySendZombiesToRooms(item.Key, hashSet, result.InsideAntags);
+					if (nextRooms.Any()) {
+						TrySendZombiesToRooms(room.Key, nextRooms, result.InsideAntags);
 					}
 				}
 			}
@@ -211,26 +209,26 @@ public class ZombieDefensePlan : DefensePlan {
 		// later call.
 		foreach (BreachResult breach in result.Breaches) {
 			foreach (KeyValuePair<ExternalEntrance, int> breachedEntrance in breach.BreachedEntrances) {
-				float num = result.AntagsAtBorder[breach.Border];
+				float zombiesAtBorder = result.AntagsAtBorder[breach.Border];
 				int roomAvailable = GetRoomAvailable(breachedEntrance.Key.GetInnerRoom(), result.InsideAntags);
-				if (num <= 0f) {
+				if (zombiesAtBorder <= 0f) {
 					break;
 				}
 				if (roomAvailable <= 0) {
 					break;
 				}
-				int num2 = 0;
+				int admitted = 0;
 				if (roomAvailable == 1) {
-					num2++;
-				} else if (num == 1f) {
-					num2++;
+					admitted++;
+				} else if (zombiesAtBorder == 1f) {
+					admitted++;
 				} else {
-					num2 += 2;
+					admitted += 2;
 				}
-				result.InsideAntags[breachedEntrance.Key.GetInnerRoom()] += num2;
-				result.AntagsAtBorder[breach.Border] -= num2;
-				TownZombies.AdjustWalkerCountAtBorderLocation(Location, breach.Border, -num2);
-				result.TotalZsThroughBreach[breachedEntrance.Key] += num2;
+				result.InsideAntags[breachedEntrance.Key.GetInnerRoom()] += admitted;
+				result.AntagsAtBorder[breach.Border] -= admitted;
+				TownZombies.AdjustWalkerCountAtBorderLocation(Location, breach.Border, -admitted);
+				result.TotalZsThroughBreach[breachedEntrance.Key] += admitted;
 			}
 		}
 		if (addSnapshot) {
@@ -238,18 +236,15 @@ public class ZombieDefensePlan : DefensePlan {
 		}
 	}
 	public void TryRoomFights(ZombieDefenseResult result, bool addSnapshot = true) {
-		foreach (KeyValuePair<Partition, float> item in result.InsideAntags.Where(x => x.Value > 0f).ToList()) {
-			if (item.Key.Agents.AgentsHere.Any((AgentWorldData a) => a.Status.IsAlive)) {
-				ZombieRoomFight zombieRoomFight = new ZombieRoomFight(item.Key);
-				float num = result.InsideAntags[item.Key];
-				zombieRoomFight.Generate(num);
-				var insideAntags = result.InsideAntags;
-				Partition key = item.Key;
+		foreach (KeyValuePair<Partition, float> room in result.InsideAntags.Where(x => x.Value > 0f).ToList()) {
+			if (room.Key.Agents.AgentsHere.Any((AgentWorldData a) => a.Status.IsAlive)) {
+				ZombieRoomFight zombieRoomFight = new ZombieRoomFight(room.Key);
+				zombieRoomFight.Generate(result.InsideAntags[room.Key]);
 				// Subtracts every kill counted in the fight, over all agents and artifacts, then
 				// clamps at zero because kills may exceed the zombies present.
-				insideAntags[key] -= zombieRoomFight.Kills.SelectMany((KeyValuePair<AgentWorldData, Dictionary<ArtifactWorldData, int>> k) => k.Value.Values).Sum();
-				if (result.InsideAntags[item.Key] < 0f) {
-					result.InsideAntags[item.Key] = 0f;
+				result.InsideAntags[room.Key] -= zombieRoomFight.Kills.SelectMany((KeyValuePair<AgentWorldData, Dictionary<ArtifactWorldData, int>> k) => k.Value.Values).Sum();
+				if (result.InsideAntags[room.Key] < 0f) {
+					result.InsideAntags[room.Key] = 0f;
 				}
 				result.RegisterMoment(zombieRoomFight);
 			}
@@ -264,8 +259,8 @@ public class ZombieDefensePlan : DefensePlan {
 		return (int)Math.Min(partition.Spatial.Area, 8f) - (int)Math.Ceiling(insideZombies[partition]);
 	}
 	private static bool TrySendZombiesToRoom(Partition sourceRoom, Partition destination, Dictionary<Partition, float> insideZombies) {
-		float num = insideZombies[sourceRoom];
-		if (num <= 0.0001f) {
+		float zombiesInSource = insideZombies[sourceRoom];
+		if (zombiesInSource <= 0.0001f) {
 			return false;
 		}
 		int roomAvailable = GetRoomAvailable(destination, insideZombies);
@@ -279,28 +274,28 @@ public class ZombieDefensePlan : DefensePlan {
 			insideZombies[destination] += roomAvailable;
 			return true;
 		}
-		if (num <= 1f) {
-			insideZombies[sourceRoom] -= num;
-			insideZombies[destination] += num;
-		} else if (num > 1f) {
+		if (zombiesInSource <= 1f) {
+			insideZombies[sourceRoom] -= zombiesInSource;
+			insideZombies[destination] += zombiesInSource;
+		} else if (zombiesInSource > 1f) {
 			// Moves at most two zombies per step, or the whole fraction when one or fewer remain.
-			float num2 = Math.Min(num, 2f);
-			insideZombies[sourceRoom] -= num2;
-			insideZombies[destination] += num2;
+			float moving = Math.Min(zombiesInSource, 2f);
+			insideZombies[sourceRoom] -= moving;
+			insideZombies[destination] += moving;
 		}
 		return true;
 	}
 	private static void TrySendZombiesToRooms(Partition sourceRoom, HashSet<Partition> destinations, Dictionary<Partition, float> insideZombies) {
 		// Shuffled so no destination is always served first when the source runs short.
-		foreach (Partition item in destinations.Shuffle().ToList()) {
-			TrySendZombiesToRoom(sourceRoom, item, insideZombies);
+		foreach (Partition destination in destinations.Shuffle().ToList()) {
+			TrySendZombiesToRoom(sourceRoom, destination, insideZombies);
 		}
 	}
 	public void OutputDebugStartRooms() {
 		StringBuilder stringBuilder = new StringBuilder();
 		stringBuilder.AppendLine("Start rooms assigned");
-		foreach (KeyValuePair<AgentWorldData, Partition> item in GetAgentStartRooms()) {
-			stringBuilder.AppendLine(item.Key.Identity.FullName + " -> " + item.Value.NameWithCoord);
+		foreach (KeyValuePair<AgentWorldData, Partition> agentRoom in GetAgentStartRooms()) {
+			stringBuilder.AppendLine(agentRoom.Key.Identity.FullName + " -> " + agentRoom.Value.NameWithCoord);
 		}
 		Debugging.Log(stringBuilder.ToString());
 	}
