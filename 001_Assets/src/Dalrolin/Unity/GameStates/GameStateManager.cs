@@ -104,12 +104,12 @@ namespace Dalrolin.Unity.GameStates
             if (rootGameStateObjects.Length == 0 || rootGameStateObjects.Length != rootInfo.Count)
                 rootGameStateObjects = new GameObject[rootInfo.Count];
 
-            var num = 0;
+            var index = 0;
             foreach (var kvp in rootInfo)
             {
-                rootGameStateTypeNames[num] = kvp.Key;
-                rootGameStateObjects[num] = kvp.Value;
-                num++;
+                rootGameStateTypeNames[index] = kvp.Key;
+                rootGameStateObjects[index] = kvp.Value;
+                index++;
             }
         }
 

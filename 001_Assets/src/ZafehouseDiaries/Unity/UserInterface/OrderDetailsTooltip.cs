@@ -119,16 +119,16 @@ namespace ZafehouseDiaries.Unity.UserInterface
 
             if (!HandleSpecialOrder(activeOrder, nameLines, starLines))
             {
-                SharedStringBuilder shared1 = SharedStringBuilder.GetSharedStringBuilder();
-                SharedStringBuilder shared2 = SharedStringBuilder.GetSharedStringBuilder();
-                shared1.Append(activeOrder.Template.Desc);
-                shared1.TrimEnd();
-                nameLines.text = shared1.ToString();
+                SharedStringBuilder nameColumn = SharedStringBuilder.GetSharedStringBuilder();
+                SharedStringBuilder starColumn = SharedStringBuilder.GetSharedStringBuilder();
+                nameColumn.Append(activeOrder.Template.Desc);
+                nameColumn.TrimEnd();
+                nameLines.text = nameColumn.ToString();
                 // The mesh is refreshed here so lineCount matches the description. The star column
                 // then gets lineCount+1 blank lines to line up with the name column: for example a
                 // 3-line description pads the star column by 4 lines.
                 nameLines.ForceMeshUpdate(false);
-                shared2.AppendLines(nameLines.textInfo.lineCount + 1);
+                starColumn.AppendLines(nameLines.textInfo.lineCount + 1);
                 if (!available)
                 {
                     string text = activeOrder.WhyUnavailable;
@@ -139,14 +139,14 @@ namespace ZafehouseDiaries.Unity.UserInterface
                         text = "!! ERROR - Unavailable text undefined !!";
                         Dalrolin.Unity.Debugging.Log("[TOOLTIP] Unavailable text is undefined for order " + activeOrder.GetType(), Dalrolin.Unity.Debugging.MessageTypes.Error);
                     }
-                    shared1.AppendLines(2);
-                    shared1.Append("Unavailable: ");
-                    shared1.Append(text);
-                    shared1.TrimEnd();
+                    nameColumn.AppendLines(2);
+                    nameColumn.Append("Unavailable: ");
+                    nameColumn.Append(text);
+                    nameColumn.TrimEnd();
                     // A full stop is added only when the reason does not already end with one.
                     if (!text.EndsWith("."))
                     {
-                        shared1.Append(".");
+                        nameColumn.Append(".");
                     }
                 }
                 else if (activeOrder.Template.ShowStars)
@@ -170,13 +170,13 @@ namespace ZafehouseDiaries.Unity.UserInterface
 
                     bool showAvailable = available_workers.Count > 0;
 
-                    shared1.AppendLines(2);
+                    nameColumn.AppendLines(2);
 
                     foreach (var x in aboutToWork.Consume())
                     {
-                        shared1.StringBuilder.AppendFormat("{0}\n", x.Identity.FirstName);
-                        string text2 = SurvivorManagerUserInterfaceObject.GenerateStarRatingText(x.Personal.GetIdealSkillScore(activeOrder.Template.Flag));
-                        shared2.StringBuilder.AppendFormat("{0}\n", text2);
+                        nameColumn.StringBuilder.AppendFormat("{0}\n", x.Identity.FirstName);
+                        string starRating = SurvivorManagerUserInterfaceObject.GenerateStarRatingText(x.Personal.GetIdealSkillScore(activeOrder.Template.Flag));
+                        starColumn.StringBuilder.AppendFormat("{0}\n", starRating);
                     }
 
                     // A heading appears only when there are assigned survivors above it. It is
@@ -184,37 +184,37 @@ namespace ZafehouseDiaries.Unity.UserInterface
                     // heading adds a line to both columns so they stay lined up.
                     if(showUnassigned && (showAvailable || showBusy))
                     {
-                        shared1.Append(showAvailable ? "<size=11><#EEE8AA><u><smallcaps>Unassigned</smallcaps>                                         </u><alpha=0>.</alpha></size>" : "<size=11><#EEE8AA><u><smallcaps>Busy / resting</smallcaps>                                      </u><alpha=0>.</alpha></size>");
-                        shared1.AppendLine();
-                        shared2.AppendLine();
+                        nameColumn.Append(showAvailable ? "<size=11><#EEE8AA><u><smallcaps>Unassigned</smallcaps>                                         </u><alpha=0>.</alpha></size>" : "<size=11><#EEE8AA><u><smallcaps>Busy / resting</smallcaps>                                      </u><alpha=0>.</alpha></size>");
+                        nameColumn.AppendLine();
+                        starColumn.AppendLine();
                     }
 
                     foreach (var x in available_workers.Consume())
                     {
-                        shared1.StringBuilder.AppendFormat("<#{0}>{1}</color>\n", cachedDisabledColour, x.Identity.FirstName);
-                        string text2 = SurvivorManagerUserInterfaceObject.GenerateStarRatingText(x.Personal.GetIdealSkillScore(activeOrder.Template.Flag));
-                        shared2.StringBuilder.AppendFormat("<#{0}>{1}</color>\n", cachedDisabledColour, text2);
+                        nameColumn.StringBuilder.AppendFormat("<#{0}>{1}</color>\n", cachedDisabledColour, x.Identity.FirstName);
+                        string starRating = SurvivorManagerUserInterfaceObject.GenerateStarRatingText(x.Personal.GetIdealSkillScore(activeOrder.Template.Flag));
+                        starColumn.StringBuilder.AppendFormat("<#{0}>{1}</color>\n", cachedDisabledColour, starRating);
                     }
 
                     // The Busy heading is needed only when free survivors came before it.
                     if(showAvailable && showBusy)
                     {
-                        shared1.Append("<size=11><#EEE8AA><u><smallcaps>Busy / resting</smallcaps>                                      </u><alpha=0>.</alpha></size>");
-                        shared1.AppendLine();
-                        shared2.AppendLine();
+                        nameColumn.Append("<size=11><#EEE8AA><u><smallcaps>Busy / resting</smallcaps>                                      </u><alpha=0>.</alpha></size>");
+                        nameColumn.AppendLine();
+                        starColumn.AppendLine();
                     }
 
                     foreach (var x in busyAgents.Consume())
                     {
-                        shared1.StringBuilder.AppendFormat("<#{0}>{1}</color>\n", cachedBusyColour, x.Identity.FirstName);
-                        string text2 = SurvivorManagerUserInterfaceObject.GenerateStarRatingText(x.Personal.GetIdealSkillScore(activeOrder.Template.Flag));
-                        shared2.StringBuilder.AppendFormat("<#{0}>{1}</color>\n", cachedBusyColour, text2);
+                        nameColumn.StringBuilder.AppendFormat("<#{0}>{1}</color>\n", cachedBusyColour, x.Identity.FirstName);
+                        string starRating = SurvivorManagerUserInterfaceObject.GenerateStarRatingText(x.Personal.GetIdealSkillScore(activeOrder.Template.Flag));
+                        starColumn.StringBuilder.AppendFormat("<#{0}>{1}</color>\n", cachedBusyColour, starRating);
                     }
                 }
-                nameLines.text = shared1.ToString();
-                starLines.text = shared2.ToString();
-                shared1.Dispose();
-                shared2.Dispose();
+                nameLines.text = nameColumn.ToString();
+                starLines.text = starColumn.ToString();
+                nameColumn.Dispose();
+                starColumn.Dispose();
             }
             orderTitle.ForceMeshUpdate(false);
             nameLines.ForceMeshUpdate(false);

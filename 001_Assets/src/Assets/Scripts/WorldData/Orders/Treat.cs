@@ -359,19 +359,19 @@ namespace Assets.Scripts.WorldData.Orders
         /// </summary>
         public override string GetOptionSummary()
         {
-            var enumerable = TreatableAgentsHere();
-            if (!enumerable.Any())
+            var treatableAgents = TreatableAgentsHere();
+            if (!treatableAgents.Any())
                 throw new Exception("Trying to get option summary for treatment, but no treatable agents here");
-            var list = enumerable.ToList();
+            var patients = treatableAgents.ToList();
             if (!Assigned.Any())
             {
                 return "At least one survivor must be assigned to the order. The survivor with the best treatment skill will attempt to treat survivors at this location. ";
             }
             if (PriorityAgent == null)
-                return "" + list.FirstNames() + " will be treated at this location, if possible. To increase the chance that medical supplies can be reused, assign survivors with higher treatment skills. ";
-            if (list.Count == 1)
+                return "" + patients.FirstNames() + " will be treated at this location, if possible. To increase the chance that medical supplies can be reused, assign survivors with higher treatment skills. ";
+            if (patients.Count == 1)
                 return PriorityAgent.Identity.FirstName + "'s injuries will be prioritised. To increase the chance that medical supplies can be reused, assign survivors with higher treatment skills. ";
-            return "" + list.FirstNames() + " will be treated at this location, if possible. " + PriorityAgent.Identity.FirstName + "'s injuries will be prioritised. To increase the chance that medical supplies can be reused, assign survivors with higher treatment skills. ";
+            return "" + patients.FirstNames() + " will be treated at this location, if possible. " + PriorityAgent.Identity.FirstName + "'s injuries will be prioritised. To increase the chance that medical supplies can be reused, assign survivors with higher treatment skills. ";
         }
     }
 }
