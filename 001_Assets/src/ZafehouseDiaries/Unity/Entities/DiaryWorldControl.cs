@@ -232,7 +232,7 @@ namespace ZafehouseDiaries.Unity.Entities
 					// so they travel to the next page together with the overflowing entry. The
 					// loop stops at the first entry that may be left behind, and never takes the
 					// page's first entry, so a page is never emptied.
-					var ordansVictims = PooledList<EntryLayoutData>.GetFreeCollection();
+					var orphanVictims = PooledList<EntryLayoutData>.GetFreeCollection();
 
 					for (int i = ActivePage.Entries.Count - 1; i > 0; i--)
 					{
@@ -241,20 +241,20 @@ namespace ZafehouseDiaries.Unity.Entities
 							break;
 						}
 
-						ordansVictims.Add(RemoveLastDiaryEntry(ActivePage));
+						orphanVictims.Add(RemoveLastDiaryEntry(ActivePage));
 					}
 
 					int nextPageIndex = ActivePage.PageNumber + 1;
 					ActivePage = nextPageIndex < Pages.Count ? Pages[nextPageIndex] : AddNewPage();
 
-					if (ordansVictims.Count > 0)
+					if (orphanVictims.Count > 0)
 					{
 						// The victims were collected last-first, so walking the list backwards
 						// lays them out again in their original order. They keep their EntryID,
 						// because AddDiaryEntry only assigns an ID when it is negative.
-						for (int i = ordansVictims.Count - 1; i >= 0; i--)
+						for (int i = orphanVictims.Count - 1; i >= 0; i--)
 						{
-							var victim = ordansVictims[i];
+							var victim = orphanVictims[i];
 							// The offset is reset because the old offset belongs to the previous
 							// page; LayoutDiaryEntry sets it again unless the entry lands first on
 							// an empty page.
@@ -264,7 +264,7 @@ namespace ZafehouseDiaries.Unity.Entities
 						}
 					}
 
-					ordansVictims.Dispose();
+					orphanVictims.Dispose();
 
 					// Retried after the move so that the new page applies the same overflow rules.
 					// This can cascade again if it also fills up.

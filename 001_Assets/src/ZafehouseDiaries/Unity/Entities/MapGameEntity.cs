@@ -182,7 +182,7 @@ namespace ZafehouseDiaries.Unity.Entities
 			// Instantiate game entities.
 			float scale = 1f;
 			// With scale at 1 this is just ModelToWorldScale on both axes.
-			var drawingSacle = new Vector3(ModelToWorldScale, ModelToWorldScale) * scale;
+			var drawingScale = new Vector3(ModelToWorldScale, ModelToWorldScale) * scale;
 			foreach (var building in buildings)
 			{
 				var entity = GameEntityManager.GetNewGameEntityForWorld<LocationGameEntity>(null);
@@ -201,7 +201,7 @@ namespace ZafehouseDiaries.Unity.Entities
 				// Keeps the shared icon size but moves it to this building's own bounds centre.
 				uiIconBounds.center = boundCache[building].center;
 
-				entity.LoadLocation(building, uiIconBounds, boundCache[building], drawingSacle);
+				entity.LoadLocation(building, uiIconBounds, boundCache[building], drawingScale);
 
 				locationToEntity.Add(building, entity);
 			}

@@ -880,7 +880,7 @@ namespace ZafehouseDiaries.Unity.Entities
                     .OrderBy(x => x.Template.Name)
                     .Consume();
 
-                var unailOrders = locationData.Orders.Unavailable
+                var unavailableOrders = locationData.Orders.Unavailable
                     .Where(x => !ordersToIgnore.Contains(x.Template.Flag))
                     .OrderBy(x => x.Template.Name)
                     .Consume();
@@ -925,7 +925,7 @@ namespace ZafehouseDiaries.Unity.Entities
                     nextOrderCellIndex++;
                 }
 
-                foreach (var order in unailOrders)
+                foreach (var order in unavailableOrders)
                 {
                     Sprite sprite;
 

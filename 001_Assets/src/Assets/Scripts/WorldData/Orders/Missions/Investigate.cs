@@ -626,7 +626,7 @@ namespace Assets.Scripts.WorldData.Orders.Missions
                 avg = rooms.Values.Average((x => x));
             }
 
-            int totalZombiesSeen = rooms.Keys.Select((r => new { r, sleepeers = Location.Town.Zombies.GetSleepers(r, true) })).Sum((a => a.sleepeers));
+            int totalZombiesSeen = rooms.Keys.Select((r => new { r, sleepers = Location.Town.Zombies.GetSleepers(r, true) })).Sum((a => a.sleepers));
             if (totalZombiesSeen <= 0)
             {
                 sb.AppendLine(livingAgents.HeSheItThey(true) + " looked through the windows, but didn't see any zombies inside. ");

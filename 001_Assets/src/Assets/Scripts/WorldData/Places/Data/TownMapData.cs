@@ -249,9 +249,9 @@ namespace Assets.Scripts.WorldData.Places.Data
             //motion sensor infleunce here
             foreach (var a in Town.Artifacts.ArtifactsHere.Where(a => a.HasProperty(ComponentTemplate.Flags.MOTION_SENSOR) && a.Concealment.Flag == ConcealmentState.Flags.VISIBLE).ToList())
             {
-                var fiedsHere = Spot.GetFieldsInRadius(a.CurrentPartition.Hierarchy.Parent as Location, 5f);
+                var fieldsHere = Spot.GetFieldsInRadius(a.CurrentPartition.Hierarchy.Parent as Location, 5f);
 
-                foreach (var f in fiedsHere)
+                foreach (var f in fieldsHere)
                 {
                     f.Key.Knowledge.SetKnowledge(1, TimeManager.GameWorldTime);
                 }

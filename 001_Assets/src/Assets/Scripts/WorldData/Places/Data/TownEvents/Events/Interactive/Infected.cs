@@ -139,7 +139,7 @@ namespace Assets.Scripts.WorldData.Places.Data.TownEvents.Events.Interactive
     /// </summary>
     public BodyPartTemplate GetBodyPartToCut(AgentWorldData agent)
     {
-      var injuries = agent.Status.AllBodyPartsAndInjuries.Where(bpInjurines => bpInjurines.Key.Category.Flag == BodyPartCategory.Flags.ARM || bpInjurines.Key.Category.Flag == BodyPartCategory.Flags.LEG).SelectMany(bpInjurines => bpInjurines.Value, (bpInjurines, injs) => new {bpInjurines, injs}).Select(a => new {BodyPart = a.bpInjurines.Key, a.injs}).GroupBy(a => a.BodyPart).Select(grp => new {BodyPart = grp.Key, Injuries = grp.ToList()}).Select(x => new {BodyPart = x.BodyPart, x.Injuries}).ToDictionary(x => x.BodyPart, x => x.Injuries);
+      var injuries = agent.Status.AllBodyPartsAndInjuries.Where(bpInjuries => bpInjuries.Key.Category.Flag == BodyPartCategory.Flags.ARM || bpInjuries.Key.Category.Flag == BodyPartCategory.Flags.LEG).SelectMany(bpInjuries => bpInjuries.Value, (bpInjuries, injs) => new {bpInjuries, injs}).Select(a => new {BodyPart = a.bpInjuries.Key, a.injs}).GroupBy(a => a.BodyPart).Select(grp => new {BodyPart = grp.Key, Injuries = grp.ToList()}).Select(x => new {BodyPart = x.BodyPart, x.Injuries}).ToDictionary(x => x.BodyPart, x => x.Injuries);
 
       if (injuries.Any())
       {
