@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using Dalrolin.Serialisation;
 using UnityEngine;
@@ -19,6 +20,11 @@ public class JsonFormatterTests
         public List<string> Notes = new List<string>();
         public Dictionary<string, int> Skills = new Dictionary<string, int>();
         public Survivor Friend;
+        public long Id;
+        public double Weight;
+        public List<int[]> Shifts;
+        public Dictionary<string, List<int>> Rota;
+        public Group Home;
     }
 
     public class Group
@@ -30,19 +36,21 @@ public class JsonFormatterTests
     [Fact]
     public void RoundTripKeepsValuesCollectionsAndSharedReferences()
     {
-        var ann = new Survivor { Name = "Ann \"Doc\"", Age = 41, Morale = 0.75f, Injured = true, Mood = Mood.Anxious,
-            Position = new Vector3(1.5f, -2f, 3f), Scores = new[] { 3, 1, 2 } };
+        var ann = new Survivor { Name = "Ann \"Doc\" of C:\\Camp\\", Age = 41, Morale = 0.75f, Injured = true, Mood = Mood.Anxious,
+            Position = new Vector3(1.5f, -2f, 3f), Scores = new[] { 3, 1, 2 }, Id = 1L << 40, Weight = 0.1,
+            Shifts = new List<int[]> { new[] { 6, 7 }, new[] { 22 } }, Rota = new Dictionary<string, List<int>> { ["Watch"] = new List<int> { 1, 2 } } };
         ann.Notes.Add("line one\nline two");
         ann.Skills["Cook"] = 3;
         var bob = new Survivor { Name = "Bob", Friend = ann };
         var group = new Group { Leader = bob };
+        ann.Home = group;
         group.Members.Add(ann);
         group.Members.Add(bob);
 
         var copy = JSONFormatter.Deserialise<Group>(group.Serialise());
 
         var a = copy.Members[0];
-        Assert.Equal("Ann \"Doc\"", a.Name);
+        Assert.Equal("Ann \"Doc\" of C:\\Camp\\", a.Name);
         Assert.Equal(41, a.Age);
         Assert.Equal(0.75f, a.Morale);
         Assert.True(a.Injured);
@@ -51,9 +59,16 @@ public class JsonFormatterTests
         Assert.Equal(new[] { 3, 1, 2 }, a.Scores);
         Assert.Equal(new[] { "line one\nline two" }, a.Notes);
         Assert.Equal(3, a.Skills["Cook"]);
+        Assert.Equal(1L << 40, a.Id);
+        Assert.Equal(0.1, a.Weight);
+        Assert.Equal(new[] { 6, 7 }, a.Shifts[0]);
+        Assert.Equal(new[] { 22 }, a.Shifts[1]);
+        Assert.Equal(new[] { 1, 2 }, a.Rota["Watch"]);
         // An object written once and referenced again comes back as one object.
         Assert.Same(copy.Members[1], copy.Leader);
         Assert.Same(a, copy.Leader.Friend);
+        // A reference back to the object still being read is that object.
+        Assert.Same(copy, a.Home);
     }
 
     [Fact]
@@ -67,5 +82,16 @@ public class JsonFormatterTests
 
         Assert.Equal("Ann", copy.Leader.Name);
         Assert.NotSame(copy.Leader, copy.Members[0]);
+    }
+
+    [Fact]
+    public void AnObjectForAFieldNoLongerThereIsSkippedAndACycleWithoutReferencesIsRefused()
+    {
+        var read = JSONFormatter.Deserialise<Survivor>("{\"Retired\": {\"Since\": 3, \"Where\": {\"Town\": \"Ash\"}}, \"Name\": \"Ann\"}");
+        Assert.Equal("Ann", read.Name);
+
+        var ann = new Survivor { Name = "Ann" };
+        ann.Friend = ann;
+        Assert.Throws<InvalidOperationException>(() => ann.Serialise(false));
     }
 }

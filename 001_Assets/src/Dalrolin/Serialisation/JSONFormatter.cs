@@ -290,8 +290,8 @@ namespace Dalrolin.Serialisation
             for (int i = 0; i < value.Length; i++)
             {
                 char c = value[i];
-                // Only CR, LF and the double quote are escaped. ReadPropertyData turns \r and \n
-                // back into control characters and reads \" as a quote.
+                // Only CR, LF, the double quote and the backslash are escaped. ReadPropertyData
+                // turns \r and \n back into control characters and reads \" and \\ as themselves.
                 switch (c)
                 {
                     case '\r':
@@ -305,6 +305,7 @@ namespace Dalrolin.Serialisation
                         break;
 
                     case '"':
+                    case '\\':
                         buffer[bufferIndex++] = '\\';
                         buffer[bufferIndex++] = c;
                         break;
@@ -382,6 +383,11 @@ namespace Dalrolin.Serialisation
             public bool PreserveReferences;
 
             public Dictionary<int, object> IdToReference = new Dictionary<int, object>();
+
+            /// <summary>
+            /// How many objects are being written inside one another.
+            /// </summary>
+            public int Depth;
             /// <summary>
             /// ReferenceToId uses the default comparer, so lookups go through Equals and
             /// GetHashCode. Distinct objects that compare equal, including boxed structs with equal
@@ -499,6 +505,14 @@ namespace Dalrolin.Serialisation
                 }
             }
 
+            // Without preserved references a cyclic graph would recurse until the stack overflows.
+            if (jsonObj.Depth >= maxSerialisationDepth)
+            {
+                throw new InvalidOperationException("Objects are nested deeper than " + maxSerialisationDepth + " levels; the graph may be cyclic.");
+            }
+
+            jsonObj.Depth++;
+
             // Serialise object fields as properties
             for (int i = 0; i < fields.Length; i++)
             {
@@ -533,6 +547,7 @@ namespace Dalrolin.Serialisation
                 }
             }
 
+            jsonObj.Depth--;
             AppendToBuffer('}', ref buffer, ref bufferIndex);
         }
 
@@ -707,6 +722,18 @@ namespace Dalrolin.Serialisation
                 AppendToBuffer(((ulong)data).ToString(CultureInfo.InvariantCulture), ref buffer, ref bufferIndex);
                 return;
             }
+
+            if (data is long)
+            {
+                AppendToBuffer(((long)data).ToString(CultureInfo.InvariantCulture), ref buffer, ref bufferIndex);
+                return;
+            }
+
+            if (data is double)
+            {
+                AppendToBuffer(((double)data).ToString("R", CultureInfo.InvariantCulture), ref buffer, ref bufferIndex);
+                return;
+            }
             
             // Enums are written as the quoted string from EnumExtensions.GetName, not as a number.
             if (dataType.IsEnum)
@@ -863,7 +890,8 @@ namespace Dalrolin.Serialisation
 
         /// <summary>
         /// Turns text into a value of the target type. int and float fall back to 0 when parsing
-        /// fails. Failed bool, ulong and enum parses fall through to InvalidCastException. Custom
+        /// fails. Failed bool, ulong, long, double and enum parses fall through to
+        /// InvalidCastException. Custom
         /// deserialisers are consulted only for types not matched above.
         /// </summary>
         static object Convert(Type toType, string propertyValue)
@@ -909,6 +937,22 @@ namespace Dalrolin.Serialisation
             {
                 ulong result;
                 if (ulong.TryParse(propertyValue, out result))
+                {
+                    return result;
+                }
+            }
+            else if (toType == typeof(long))
+            {
+                long result;
+                if (long.TryParse(propertyValue, NumberStyles.Integer, CultureInfo.InvariantCulture, out result))
+                {
+                    return result;
+                }
+            }
+            else if (toType == typeof(double))
+            {
+                double result;
+                if (double.TryParse(propertyValue, NumberStyles.Float, CultureInfo.InvariantCulture, out result))
                 {
                     return result;
                 }
@@ -1162,6 +1206,18 @@ namespace Dalrolin.Serialisation
                         currentKey = null;
                     }
                 }
+                // Array value
+                else if (readChar == '[')
+                {
+                    if (currentKey == null)
+                    {
+                        throw new Exception("Array encountered outside of property value.");
+                    }
+
+                    readIndex++;
+                    collection.Add(currentKey, DeserialiseInnerListInternal(fromValueType, jsonObj, data, ref readIndex));
+                    currentKey = null;
+                }
                 // Class
                 else if (readChar == '{')
                 {
@@ -1260,6 +1316,12 @@ namespace Dalrolin.Serialisation
 
                     collection.Add(Convert(toType, value));
                 }
+                // Inner array
+                else if (readChar == '[')
+                {
+                    readIndex++;
+                    collection.Add(DeserialiseInnerListInternal(toType, jsonObj, data, ref readIndex));
+                }
                 // Class
                 else if (readChar == '{')
                 {
@@ -1278,6 +1340,36 @@ namespace Dalrolin.Serialisation
 
             ReleaseObjectBuffer(collection);
             throw new Exception("List deserialisation failed.");
+        }
+
+        /// <summary>
+        /// Reads an array held in a list or a dictionary into a new list or array of listType. An
+        /// empty one stands in as the owner, whose own type gives the element type.
+        /// </summary>
+        static IList DeserialiseInnerListInternal(Type listType, JSONObject jsonObj, string data, ref int readIndex)
+        {
+            IList list = listType.IsArray ? Array.CreateInstance(listType.GetElementType(), 0) : (IList)New.Create(listType);
+            List<object> elements = DeserialiseListInternal(list, jsonObj, string.Empty, data, ref readIndex);
+
+            if (listType.IsArray)
+            {
+                list = Array.CreateInstance(listType.GetElementType(), elements.Count);
+            }
+
+            for (int i = 0; i < elements.Count; ++i)
+            {
+                if (listType.IsArray)
+                {
+                    list[i] = elements[i];
+                }
+                else
+                {
+                    list.Add(elements[i]);
+                }
+            }
+
+            ReleaseObjectBuffer(elements);
+            return list;
         }
 
         /// <summary>
@@ -1555,10 +1647,17 @@ namespace Dalrolin.Serialisation
                     string number = ReadPropertyData(data, true, ref readIndex);
 
                     // "$id" and "$ref" are bookkeeping rather than fields. Their number is kept as
-                    // referenceId and never written to the object.
+                    // referenceId and never written to the object. An object is registered when
+                    // its "$id" is read, so the objects inside it can refer back to it.
                     if (propertyName == idToken || propertyName == referenceToken)
                     {
                         referenceId = (int)Convert(typeof(int), number);
+
+                        object registered;
+                        if (propertyName == idToken && !jsonObj.TryGetReference(referenceId, out registered))
+                        {
+                            jsonObj.RegisterObject(referenceId, deserialisedObject);
+                        }
                     }
                     else
                     {
@@ -1611,8 +1710,13 @@ namespace Dalrolin.Serialisation
                     var fieldInfo = GetFieldForType(deserialisedObject.GetType(), propertyName);
 
                     // Dictionaries and objects are both written with braces, so the field's
-                    // declared type decides which reader runs.
-                    if (typeof(IDictionary).IsAssignableFrom(fieldInfo.FieldType))
+                    // declared type decides which reader runs. An object for a field the type no
+                    // longer has is read and dropped.
+                    if (fieldInfo == null)
+                    {
+                        DeserialiseObjectInternal(typeof(object), jsonObj, data, ref readIndex);
+                    }
+                    else if (typeof(IDictionary).IsAssignableFrom(fieldInfo.FieldType))
                     {
                         var dictionary = DeserialiseDictionaryInternal(deserialisedObject, jsonObj, propertyName, data, ref readIndex);
                         SetProperty(deserialisedObject, propertyName, dictionary);
@@ -1634,9 +1738,8 @@ namespace Dalrolin.Serialisation
                 // End of class
                 else if (readChar == '}')
                 {
-                    // Registration happens only at the closing brace, so an object can be found
-                    // through "$ref" only after its whole body has been read. The first
-                    // registration of an id wins.
+                    // An object with an "$id" is registered already; this registers one whose
+                    // "$ref" was not found. The first registration of an id wins.
                     object obj;
                     if (referenceId >= 0 && !jsonObj.TryGetReference(referenceId, out obj))
                     {
