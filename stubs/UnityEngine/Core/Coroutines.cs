@@ -1,5 +1,5 @@
-// Stands in for the Unity engine's YieldInstruction, Coroutine and WaitForSeconds: what a coroutine
-// can yield to wait.
+// Stands in for the Unity engine's YieldInstruction, Coroutine, WaitForSeconds, CustomYieldInstruction
+// and WaitUntil: what a coroutine can yield to wait.
 using System.Collections;
 using System.Collections.Generic;
 
@@ -18,6 +18,36 @@ namespace UnityEngine
         {
             this.seconds = seconds;
         }
+    }
+
+    /// <summary>A yield that a coroutine waits on while keepWaiting is true, checked each frame.</summary>
+    public abstract class CustomYieldInstruction : IEnumerator
+    {
+        public abstract bool keepWaiting { get; }
+
+        public object Current { get { return null; } }
+
+        public bool MoveNext()
+        {
+            return keepWaiting;
+        }
+
+        public virtual void Reset()
+        {
+        }
+    }
+
+    /// <summary>Waits until the predicate returns true.</summary>
+    public sealed class WaitUntil : CustomYieldInstruction
+    {
+        private readonly System.Func<bool> predicate;
+
+        public WaitUntil(System.Func<bool> predicate)
+        {
+            this.predicate = predicate;
+        }
+
+        public override bool keepWaiting { get { return !predicate(); } }
     }
 
     /// <summary>A running coroutine; yielding it waits until it has finished.</summary>

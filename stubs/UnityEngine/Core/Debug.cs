@@ -26,6 +26,11 @@ namespace UnityEngine
             Console.Error.WriteLine("Error: " + Text(message));
         }
 
+        public static void LogException(Exception exception)
+        {
+            WriteException(exception);
+        }
+
         /// <summary>Debug lines show only in the editor's scene view; nothing is drawn here.</summary>
         public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration)
         {

@@ -38,14 +38,17 @@ namespace Dalrolin.Threading {
 
 		static Stack<ThreadedPromise> threadedPromisePool = new Stack<ThreadedPromise>(8);
 		static ThreadedPromise GetFreeThreadedPromise() {
-			if (threadedPromisePool.Count > 0) {
-				ThreadedPromise tp = threadedPromisePool.Pop();
-				tp.complete = false;
-				tp.activeCallback = null;
-				tp.recycled = false;
-				return tp;
+			lock (threadedPromisePool) {
+				if (threadedPromisePool.Count > 0) {
+					ThreadedPromise tp = threadedPromisePool.Pop();
+					tp.complete = false;
+					tp.activeCallback = null;
+					tp.recycled = false;
+					tp.recycleWhenDone = false;
+					return tp;
+				}
+				else return new ThreadedPromise();
 			}
-			else return new ThreadedPromise();
 		}
 
 		/// <summary>
@@ -56,8 +59,10 @@ namespace Dalrolin.Threading {
 		/// <returns></returns>
 		public static ThreadedPromise Start(Action callback, bool autoRecycle = false) {
 			ThreadedPromise tp = GetFreeThreadedPromise();
-			tp.recycleWhenDone = autoRecycle;
+			// Set after the first callback, which runs before Then returns, so the promise is
+			// still usable for chaining and is recycled when the last chained action finishes.
 			tp.Then(callback);
+			tp.recycleWhenDone = autoRecycle;
 			return tp;
 		}
 
@@ -78,12 +83,14 @@ namespace Dalrolin.Threading {
 
 		#region MEMBER VARIABLES
 
+		/// <summary>
+		/// Guarded by a lock on itself, as the main thread and a pool thread both use it.
+		/// </summary>
 		Queue<Action> callbacks = new Queue<Action>();
 		/// <summary>
-		/// Keyed by the action itself, so the same delegate instance cannot be queued twice while
-		/// it is pending; Add would throw.
+		/// In step with callbacks: whether each queued action runs on the thread pool.
 		/// </summary>
-		Dictionary<Action, bool> threadedCallbacks = new Dictionary<Action, bool>();
+		Queue<bool> threadedCallbacks = new Queue<bool>();
 
 		Action activeCallback;
 		Action<Exception> errorCallback;
@@ -106,12 +113,14 @@ namespace Dalrolin.Threading {
 			if (recycled) throw new Exception("A promise cannot be used once it has been recycled!");
 			// A chain with nothing active runs the callback synchronously on the calling thread
 			// before Then returns.
-			if (activeCallback == null) Run(callback, false);
-			else {
-				callbacks.Enqueue(callback);
-				// The flag records whether the queued action should later run on the thread pool
-				// or on whichever thread finishes the active one.
-				threadedCallbacks.Add(callback, false);
+			lock (callbacks) {
+				if (activeCallback == null) Run(callback, false);
+				else {
+					callbacks.Enqueue(callback);
+					// The flag records whether the queued action should later run on the thread
+					// pool or on the main thread.
+					threadedCallbacks.Enqueue(false);
+				}
 			}
 			return this;
 		}
@@ -124,25 +133,29 @@ namespace Dalrolin.Threading {
 		/// <returns></returns>
 		public YieldInstruction YieldUntilComplete(bool recycle = false) {
 			if (recycled) throw new Exception("A promise cannot be used once it has been recycled!");
-			// This only returns null in every branch, so yielding it waits a single frame; on an
-			// incomplete promise it also skips recycling.
-			if (!IsComplete) return null;
-			if (recycle) Recycle();
-			return null;
+			// A coroutine that waits frame by frame until the chain has completed, then recycles
+			// if asked; yielding it waits for it.
+			return Events.StartGlobalCoroutine(new WaitUntil(() => {
+				if (!IsComplete) return false;
+				if (recycle) Recycle();
+				return true;
+			}));
 		}
 
 		/// <summary>
-		/// Note the rest of the promise chain will run on the thread pool!  Any unity-specific functions
+		/// Note this action will run on the thread pool!  Any unity-specific functions in it
 		/// simply won't behave as you might expect - and will likely cause an error.
 		/// </summary>
 		/// <param name="callback"></param>
 		/// <returns></returns>
 		public ThreadedPromise AsyncThen(Action callback) {
 			if (recycled) throw new Exception("A promise cannot be used once it has been recycled!");
-			if (activeCallback == null) Run(callback, true);
-			else {
-				callbacks.Enqueue(callback);
-				threadedCallbacks.Add(callback, true);
+			lock (callbacks) {
+				if (activeCallback == null) Run(callback, true);
+				else {
+					callbacks.Enqueue(callback);
+					threadedCallbacks.Enqueue(true);
+				}
 			}
 			return this;
 		}
@@ -151,8 +164,8 @@ namespace Dalrolin.Threading {
 			activeCallback = callback;
 			if (threaded) {
 				// Process picks up activeCallback from the field, so the field must be set before
-				// the work item is queued.
-				ThreadPool.QueueUserWorkItem(Process);
+				// the work item is queued. The promise as state marks a run on the pool.
+				ThreadPool.QueueUserWorkItem(Process, this);
 			}
 			else {
 				Process(null);
@@ -162,27 +175,47 @@ namespace Dalrolin.Threading {
 		private void Process(object context) {
 			try {
 				activeCallback();
-				// Queued actions are started from inside Process, so a synchronous follow-up runs
-				// on the thread that finished the previous action, which may be a pool thread.
-				if (callbacks.Count > 0) {
-					Action nextAction = callbacks.Dequeue();
-					bool threadedAction = threadedCallbacks[nextAction];
-					threadedCallbacks.Remove(nextAction);
-					Run(nextAction, threadedAction);
-				}
-				else {
-					activeCallback = null;
-					complete = true;
-					if (recycleWhenDone) Recycle();
+				lock (callbacks) {
+					// Queued actions are started from inside Process. A synchronous follow-up to
+					// an action that ran on the pool (context set) waits for the main thread's
+					// next update.
+					if (callbacks.Count > 0) {
+						Action nextAction = callbacks.Dequeue();
+						bool threadedAction = threadedCallbacks.Dequeue();
+						if (context != null && !threadedAction) {
+							activeCallback = nextAction;
+							Events.OnUpdateEvent += RunOnMainThread;
+						}
+						else Run(nextAction, threadedAction);
+					}
+					else {
+						activeCallback = null;
+						complete = true;
+						if (recycleWhenDone) Recycle();
+					}
 				}
 			}
 			catch(Exception e) {
-				// Without a Fail callback the exception is swallowed here and the chain stops
-				// silently.
+				// The chain stops: what is queued is dropped and the promise completes, so it can
+				// be waited on, recycled and used again. Without a Fail callback the exception is
+				// logged.
+				lock (callbacks) {
+					callbacks.Clear();
+					threadedCallbacks.Clear();
+					activeCallback = null;
+					complete = true;
+				}
 				if (errorCallback != null)
 					errorCallback(e);
-
+				else
+					Debug.LogException(e);
+				if (recycleWhenDone) Recycle();
 			}
+		}
+
+		private void RunOnMainThread() {
+			Events.OnUpdateEvent -= RunOnMainThread;
+			lock (callbacks) Run(activeCallback, false);
 		}
 		public ThreadedPromise Fail(Action<Exception> callback) {
 			if (recycled) throw new Exception("A promise cannot be used once it has been recycled!");
@@ -196,16 +229,16 @@ namespace Dalrolin.Threading {
 		/// <returns></returns>
 		public bool Recycle() {
 			if (recycled) throw new Exception("A promise cannot be used once it has been recycled!");
-			// A promise is only pooled once it has finished its whole queue without an error;
-			// otherwise nothing happens and false is returned.
+			// A promise is only pooled once its chain has completed, whether it finished its whole
+			// queue or stopped at an error; otherwise nothing happens and false is returned.
 			if (activeCallback != null || !complete) return false;
 			errorCallback = null;
 			callbacks.Clear();
 			threadedCallbacks.Clear();
 			recycled = true;
-			// The queue and flag table are reused with the object; only complete, activeCallback
-			// and recycled are reset when it is popped.
-			threadedPromisePool.Push(this);
+			// The queue and flag queue are reused with the object; only complete, activeCallback,
+			// recycled and recycleWhenDone are reset when it is popped.
+			lock (threadedPromisePool) threadedPromisePool.Push(this);
 			return true;
 		}
 		#endregion
