@@ -27,6 +27,9 @@ namespace Dalrolin.Unity.Entities
 		{
 			get
 			{
+				// Made on first use, so it is there for entities that wake before the manager starts.
+				if (Instance.readOnlyAllEntities == null)
+					Instance.readOnlyAllEntities = new ReadOnlyHashSet<GameEntity>(Instance.allEntities);
 				return Instance.readOnlyAllEntities;
 			}
 		}
@@ -66,9 +69,6 @@ namespace Dalrolin.Unity.Entities
 
 				Instance.entityPoolObject = obj;
 			}
-
-			// The read-only view wraps the live set, so AllEntities is null until Start has run.
-			readOnlyAllEntities = new ReadOnlyHashSet<GameEntity>(allEntities);
 
 			// Entity types marked [ControllerInitialize] have their controller resolved now, so
 			// their scene instance is found before anything asks for it.
@@ -297,9 +297,7 @@ namespace Dalrolin.Unity.Entities
 			{
 				for (int i = 0; i < entityTypes.Length; i++)
 				{
-					// The union goes from the given set into the type's read-only view, not into
-					// the given set.
-					GetEntitiesOfType(entityTypes[i]).UnionWith(entityHashSet);
+					entityHashSet.UnionWith(GetEntitiesOfType(entityTypes[i]));
 				}
 
 				return;
@@ -488,9 +486,10 @@ namespace Dalrolin.Unity.Entities
 			// If the pool already exists, pop an element out.
 			Stack<GameEntity> existingStack;
 
-			// Pooled reuse ignores subTypeName and prefab, so any pooled entity of the type can
-			// come back whatever variant it was.
-			if (Instance.entityPools.TryGetValue(entityType, out existingStack) && existingStack.Count > 0)
+			// A pooled entity is reused only when it was made from the same variant, which its
+			// hierarchy name records.
+			if (Instance.entityPools.TryGetValue(entityType, out existingStack) && existingStack.Count > 0 &&
+			    existingStack.Peek().name == hierarchyName)
 			{
 				GameEntity entity = existingStack.Pop();
 				entity.gameObject.SetActive(true);
@@ -501,8 +500,6 @@ namespace Dalrolin.Unity.Entities
 
 				// We need to reparent here since we need to reparent/teleport if no pooling is enabled.
 				entity.transform.SetParent(parent);
-				// Reuse sets local position, while fresh creation sets world position. The same
-				// argument places the two paths differently when a parent has an offset.
 				entity.transform.localPosition = localPosition;
 
 				InitialisePrivateMethodCallersForGameEntity();
@@ -556,7 +553,7 @@ namespace Dalrolin.Unity.Entities
 
 			newEntityObject.name = hierarchyName;
 			newEntityObject.transform.SetParent(parent);
-			newEntityObject.transform.position = localPosition;
+			newEntityObject.transform.localPosition = localPosition;
 
 			// RegisterGameEntity important since can occur in logic executed in Awake/OnEnable
 			RegisterGameEntity(newEntity);
