@@ -317,16 +317,16 @@ namespace Dalrolin.Unity.GameStates
         }
 
         /// <summary>
-        /// The startup state is pushed here, before cachedRootGameStateObjects is built.
+        /// The startup state is pushed here, after cachedRootGameStateObjects is built.
         /// </summary>
         protected override void OnBehaviourAwake()
         {
             base.OnBehaviourAwake();
-            LoadStartupGameState();
 
             // IndexOf returns the first match, so with a repeated type name ToDictionary throws on
             // the duplicate key.
             cachedRootGameStateObjects = rootGameStateTypeNames.ToDictionary(x => x, x => rootGameStateObjects[Array.IndexOf(rootGameStateTypeNames, x)]);
+            LoadStartupGameState();
         }
 
         private void LoadStartupGameState()
