@@ -91,8 +91,8 @@ namespace ZafehouseDiaries.Unity.Cameras
             resolution = Mathf.Clamp(resolution, 128, 1024);
 
             float aspect = snapshotCamera.aspect;
-            // Only the square case changes the aspect. The previous aspect is read but never
-            // restored.
+            // Only the square case changes the aspect. The camera's own aspect is restored after
+            // the render.
             snapshotCamera.aspect = squareAspect ? 1 : aspect;
 
             snapshotCamera.backgroundColor = transparent ? Color.clear : mapCam.backgroundColor;
@@ -162,6 +162,7 @@ namespace ZafehouseDiaries.Unity.Cameras
             snapshotCamera.enabled = true;
             snapshotCamera.Render();
             snapshotCamera.enabled = false;
+            snapshotCamera.ResetAspect();
             snapshotCamera.cullingMask = cullingMask;
 
             // Entry configuration is undone only when an entry or reconstruction data was
@@ -261,6 +262,7 @@ namespace ZafehouseDiaries.Unity.Cameras
             snapshotCamera.enabled = true;
             snapshotCamera.Render();
             snapshotCamera.enabled = false;
+            snapshotCamera.ResetAspect();
 
             if (configureFromEntry != null || reconData != null)
             {
