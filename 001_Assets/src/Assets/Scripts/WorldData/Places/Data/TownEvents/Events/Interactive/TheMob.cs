@@ -295,12 +295,11 @@ namespace Assets.Scripts.WorldData.Places.Data.TownEvents.Events.Interactive
 
                 if (gotTrapped)
                 {
-                    // trappedNumber is half the remaining mob, rounded up and capped at 4. The
-                    // loop then removes origAntags minus that number. For example, 7 attackers
-                    // gives trappedNumber 4, so 3 are removed. The text reports that removed
-                    // count.
+                    // trappedNumber is half the remaining mob, rounded up and capped at 4, and the
+                    // loop removes that many. For example, 7 attackers gives 4 removed, and 20
+                    // gives 4 too. The text reports that removed count.
                     var trappedNumber = Math.Min(4, (int) Math.Ceiling(origAntags/2f));
-                    trappedAntags = origAntags - trappedNumber;
+                    trappedAntags = trappedNumber;
                     for (var x = 0; x < trappedAntags; x++)
                     {
                         // Only directions with someone left are picked, so the loop stops early
