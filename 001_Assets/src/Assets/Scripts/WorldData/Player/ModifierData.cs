@@ -145,9 +145,9 @@ namespace Assets.Scripts.WorldData.Player
             if (!_registeredMods.Any())
                 return 1;
 
-            // Bonuses from the matching modifiers are added together, not multiplied, and 1 is
-            // returned when none apply. Two bonuses of 0.2 and 0.3, for example, give 0.5.
-            return _registeredMods.Where(m => m.Key.HasOrderBonus(flag)).Select(m => m.Key.GetOrderBonus(flag)).DefaultIfEmpty(1).Sum();
+            // Each matching modifier's bonus scales the factor by 1 plus the bonus, and 1 is
+            // returned when none apply. Bonuses of 0.2 and 0.3, for example, give 1.2 x 1.3 = 1.56.
+            return _registeredMods.Where(m => m.Key.HasOrderBonus(flag)).Select(m => m.Key.GetOrderBonus(flag)).Aggregate(1f, (factor, bonus) => factor * (1 + bonus));
         }
 
         public void Dispose()
