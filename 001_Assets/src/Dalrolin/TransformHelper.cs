@@ -7,7 +7,8 @@ namespace Dalrolin
     using Core;
 
     /// <summary>
-    /// Shifts the object along one of its own axes each time the inspector validates.
+    /// Shifts the object along one of its own axes by the offset, set again each time the inspector
+    /// validates.
     /// </summary>
     public class TransformHelper : MonoBehaviourBase
     {
@@ -23,6 +24,12 @@ namespace Dalrolin
 
         [SerializeField, Range(-1, 1)]
         private float offset = 0f;
+
+        /// <summary>
+        /// The shift last added to the position; saved with it, so a reload adds nothing again.
+        /// </summary>
+        [SerializeField, HideInInspector]
+        private Vector3 appliedOffset;
 
         /// <summary>
         /// The lookup is filled lazily because the lambdas read this.transform, which is only
@@ -50,9 +57,11 @@ namespace Dalrolin
                 );
             }
 
-            // The offset is added on every validation, so repeated edits accumulate: three
-            // validations with offset 0.5 on Forward move the object 1.5 units forward.
-            this.transform.position += this.axesDict[this.Axis]();
+            // Only the change from the offset applied last is added, so repeated validations with
+            // offset 0.5 on Forward leave the object 0.5 units forward of where it started.
+            var shift = this.axesDict[this.Axis]();
+            this.transform.position += shift - this.appliedOffset;
+            this.appliedOffset = shift;
         }
     }
 }
