@@ -891,8 +891,8 @@ namespace Dalrolin.Serialisation
         /// <summary>
         /// Turns text into a value of the target type. int and float fall back to 0 when parsing
         /// fails. Failed bool, ulong, long, double and enum parses fall through to
-        /// InvalidCastException. Custom
-        /// deserialisers are consulted only for types not matched above.
+        /// InvalidCastException. Custom deserialisers are consulted only for types not matched
+        /// above.
         /// </summary>
         static object Convert(Type toType, string propertyValue)
         {
